@@ -1,0 +1,22 @@
+namespace Conditions
+{
+	using Newtonsoft.Json.Linq;
+
+	/// <summary>
+	/// Inverts the single child condition parsed from "cond.1".
+	/// </summary>
+	class NotCondition : Condition
+	{
+		private Condition a;
+
+		public NotCondition(JToken t)
+		{
+			a = Parse(t["cond.1"]);
+		}
+
+		public override bool Evaluate(object context)
+		{
+			return !a.Evaluate(context);
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using Items;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Converters;
+using MyJsonConverters;
+using Op = Conditions.ConditionOperator;
+using Conditions;
+using Newtonsoft.Json.Linq;
+
+namespace Items
+{
+	class BattleOrb : Item
+	{
+		/// <summary>
+		/// Only the base Item's loading applies.
+		/// </summary>
+		public BattleOrb(){}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Items {
+	/// <summary>
+	/// Fuel for afterburner.
+	/// </summary>
+	public class MWDFuel : Item {
+	}
+}

@@ -1,0 +1,11 @@
+namespace MonoSource.Linq
+{
+    /// <summary>
+    /// Ascending is 0, so an unset field of this type means ascending.
+    /// </summary>
+    internal enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}

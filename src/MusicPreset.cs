@@ -1,0 +1,43 @@
+using UnityEngine;
+using BehaviourMachine;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Collections.Generic;
+
+public partial class MusicPreset  {
+    public MusicSpace musicLocation;
+
+    public List<string> listMusic = new List<string>();
+    public List<string> listAmbient = new List<string>();
+
+    public List<string> listAreas = new List<string>();
+    public Dictionary<string, bool> dicAreas = new Dictionary<string, bool>();
+
+    /// <summary>
+    /// Everything is filled from editor data when the object is built. LoadFromEditorData is
+    /// declared in another part of this partial class.
+    /// </summary>
+    public MusicPreset(JToken t) {
+        LoadFromEditorData(t);
+    }
+
+    void addClip(List<string> list, JArray arr)
+    {
+        foreach (JToken a in arr)
+        {
+            list.Add(a.Value<string>());
+        }
+    }
+
+    /// <summary>
+    /// Every area name maps to true, so the dictionary works as a set. A repeated name in the array
+    /// throws, because Dictionary.Add rejects duplicate keys.
+    /// </summary>
+    void addAreas(JArray arr)
+    {
+        foreach (JToken a in arr)
+        {
+            dicAreas.Add(a.Value<string>(), true);
+        }
+    }
+}

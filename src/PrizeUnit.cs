@@ -1,0 +1,17 @@
+using System;
+
+/// <summary>
+/// Event data carrying a prize code.
+/// </summary>
+public class PrizeUnit : EventArgs {
+    private string _prizeCode;
+
+    public string PrizeCode {
+        get {
+            return _prizeCode;
+        }
+        set {
+            _prizeCode = value;
+        }
+    }
+}

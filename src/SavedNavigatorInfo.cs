@@ -1,0 +1,7 @@
+/// <summary>
+/// Base type for saved navigator state.
+/// </summary>
+public abstract class SavedNavigatorInfo
+{
+
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour base.
+/// </summary>
+public abstract class SpacerComponent : MonoBehaviour
+{
+	protected SpacerComponent()
+	{
+	}
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+// Token: 0x020000A8 RID: 168
+[RequireComponent(typeof(UIArrowButton))]
+[ExecuteInEditMode]
+public class UIArrowButtonAnimation : UIButtonAnimation
+{
+	// Token: 0x06000614 RID: 1556 RVA: 0x00043AFC File Offset: 0x00041CFC
+	protected override void fillStatesArrays()
+	{
+		base.fillStatesArrays();
+		// Slots 4 and 5 are UIArrowButton's ship layers, and they get the background and overlay
+		// alphas.
+		this.newStatesAlpha[4] = this.NewStateBackgroundAlpha;
+		this.newStatesAlpha[5] = this.NewStateOverlayAlpha;
+		this.oldStatesAlpha[4] = this.OldStateBackgroundAlpha;
+		this.oldStatesAlpha[5] = this.OldStateOverlayAlpha;
+	}
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Base panel that only adds a single label.
+/// </summary>
+public class UILabelPanel : UIBasePanel
+{
+	public UILabel Label;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// This component is empty and is only used as a marker.
+/// </summary>
+public class UIObjectFrame : MonoBehaviour
+{
+}

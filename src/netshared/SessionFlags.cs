@@ -1,0 +1,10 @@
+namespace netshared
+{
+    using System;
+
+    [Flags]
+    public enum SessionFlags
+    {
+        Robust = 0x00000001
+    }
+}
