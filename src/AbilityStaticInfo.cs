@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Linq;
 
 /// <summary>
 /// Only members marked JsonProperty are read from JSON; the rest, such as Damage, NumShots and
@@ -115,6 +117,65 @@ public class AbilityStaticInfo : IAdditionalDeserializable
 	/// Not read from JSON itself; the raw "combosOrder" string is kept in comboOrderDelimited.
 	/// </summary>
 	public string[] ComboOrder { get; private set; }
+
+	/// <summary>
+	/// Fills what the attributes cannot: the first price entry [crystal item id, amount] gives the
+	/// crystal colour and amount; "stats" gives damage ranges, shot count and intervals, and its
+	/// entries named after EffectTypes members the effects; "impacts" lists the buffs put on the
+	/// target; "combosOrder" is split at commas, semicolons or spaces.
+	/// </summary>
+	public void AdditionalDeserialize(JsonSerializer serializer, JObject obj)
+	{
+		if (price != null && price.Length > 0)
+		{
+			PriceCrystalType = ItemUtility.PowerCrystals.First(a => a.Value.TemplateID == price[0][0]).Key;
+			PriceCrystalAmount = price[0][1];
+		}
+
+		Description = rawDescription;
+
+		var stats = obj["stats"] as JObject ?? new JObject();
+		EffectsWhileUsing = stats.Properties().Select(Effect.TryParse).Where(a => a != null).ToList();
+		Damage = ReadRange(stats["damage"]);
+		WeaponDamageRange = ReadRange(stats["weaponDamage"]);
+		NumShots = stats["numberOfShoots"].ValueDefaultIfNull<int>();
+		CritRatingMultiplier = stats["critRating"].ValueDefaultIfNull<float>();
+		FixedCritRating = stats["fixedCritRating"] == null ? (float?)null : stats["fixedCritRating"].Value<float>();
+		IsIgnoringShield = stats["shieldIgnore"].ValueDefaultIfNull<bool>();
+		IsAlwaysHits = EffectsWhileUsing.Any(a => a.Type == EffectTypes.WeaponAlwaysHits);
+
+		// Both intervals are overridden together, as in the gun's own [shot, volley] pair.
+		var intervals = stats["shootingInterval"] as JArray;
+		OverridesIntervals = intervals != null;
+		if (OverridesIntervals)
+		{
+			ShootInterval = intervals[0].Value<float>();
+			VolleyInterval = intervals[1].Value<float>();
+		}
+
+		var impacts = obj["impacts"] as JArray;
+		if (impacts != null)
+		{
+			BuffsOnTarget.AddRange(impacts.Select(a => new BuffsWithConditionAndProbability(a)));
+		}
+
+		if (!string.IsNullOrEmpty(comboOrderDelimited))
+		{
+			ComboOrder = comboOrderDelimited.Split(new[] { ',', ';', ' ' }, StringSplitOptions.RemoveEmptyEntries);
+		}
+	}
+
+	/// <summary>
+	/// A [min, max] pair or a single number; null when absent.
+	/// </summary>
+	private static RandomRange ReadRange(JToken t)
+	{
+		if (t == null)
+		{
+			return null;
+		}
+		return t.Type == JTokenType.Array ? new RandomRange((JArray)t) : new RandomRange(t.Value<float>(), t.Value<float>());
+	}
 
 	public override string ToString()
 	{

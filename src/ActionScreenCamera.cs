@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using AssemblyCSharp;
 
 /// <summary>
 /// Camera that glides its look-at point toward a chosen ship, the weighted centre of TrackObjects

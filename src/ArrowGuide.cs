@@ -124,7 +124,7 @@ public class ArrowGuide
 	{
 		// Hides the idle arrow while the ship is doing something other than moving in free space,
 		// while the tutorial locks the interface, or while a cinematic plays.
-		if ((PlayerContext.S.CurrentScreen == GameScreen.FreeSpace && !WindowManager.HasWindows && (PlayerContext.S.FreeSpacePlayer != null && PlayerContext.S.FreeSpacePlayer.Navigator != null && PlayerContext.S.FreeSpacePlayer.Navigator.Mode != NavigatorMode.Move)) || PlayerContext.S.TutorialInterfaceState.IsInterfaceLocked || CinematicsController.Instance != null)
+		if ((PlayerContext.S.CurrentScreen == GameScreen.FreeSpace && !WindowManager.HasWindows && (PlayerContext.S.FreeSpacePlayer != null && PlayerContext.S.FreeSpacePlayer.Navigator != null && PlayerContext.S.FreeSpacePlayer.Navigator.Mode != Navigators.PlayerFreeSpaceNavigator.Modes.Drifting)) || PlayerContext.S.TutorialInterfaceState.IsInterfaceLocked || CinematicsController.Instance != null)
 		{
 			HideIdleArrow();
 		}
@@ -189,7 +189,7 @@ public class ArrowGuide
 				}
 				else if (WindowManager.IsOnTop<PVPWindow>() && PlayerContext.S.Pvp != null)
 				{
-					if (PVPWindow.RequestedMode == PVPWindow.StationModes.STATION && PlayerContext.S.Pvp.Connected)
+					if (PVPWindow.RequestedMode == PVPWindow.Modes.PLAYER_STATS && PlayerContext.S.Pvp.Connected)
 					{
 						ArrowController.ShowArrow(PVPWindow.Instance.ActionButton.gameObject, TutorialArrowDirections.Top, 50, true);
 						flag = true;
@@ -210,7 +210,7 @@ public class ArrowGuide
 							ArrowController.ShowArrow(FreeSpaceModeController.Instance.ActionButton.gameObject, TutorialArrowDirections.Left, 50, true);
 							flag = true;
 						}
-						else if (!FreeSpaceModeController.Instance.TrackedTasksList.IsScrollingInProgress && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList.size > 0 && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton != null && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).Visible && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).ShowButton.Phase != UITrackedTaskButton.PhaseEnum.Completed)
+						else if (!FreeSpaceModeController.Instance.TrackedTasksList.IsScrollingInProgress && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList.size > 0 && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton != null && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).Visible && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).ShowButton.Phase != (int)UITrackedTaskButton.ShowButtonStates.INVISIBLE)
 						{
 							ArrowController.ShowArrow(((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).ShowButton.gameObject, TutorialArrowDirections.Right, 50, true);
 							flag = true;
@@ -295,7 +295,7 @@ public class ArrowGuide
 							ArrowController.ShowArrow(uINPCButton.ActionButton.gameObject, TutorialArrowDirections.Bottom, 0, true);
 							flag = true;
 						}
-						else if (flag3 && FreeSpaceModeController.Instance != null && !FreeSpaceModeController.Instance.TrackedTasksList.IsScrollingInProgress && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList.size > 0 && !FreeSpaceModeController.Instance.TrackedTasksList.IsAnimationInProgress && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton != null && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).Visible && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).ShowButton.Phase != UITrackedTaskButton.PhaseEnum.Completed)
+						else if (flag3 && FreeSpaceModeController.Instance != null && !FreeSpaceModeController.Instance.TrackedTasksList.IsScrollingInProgress && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList.size > 0 && !FreeSpaceModeController.Instance.TrackedTasksList.IsAnimationInProgress && FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton != null && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).Visible && ((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).ShowButton.Phase != (int)UITrackedTaskButton.ShowButtonStates.INVISIBLE)
 						{
 							ArrowController.ShowArrow(((UITrackedTaskButton)FreeSpaceModeController.Instance.TrackedTasksList.ItemsList[0].cachedButton).ShowButton.gameObject, TutorialArrowDirections.Right, 50, true);
 							flag = true;

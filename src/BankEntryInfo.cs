@@ -122,7 +122,7 @@ public partial class BankEntryInfo : IAdditionalDeserializable
         }
     }
 
-    [JsonConverter(typeof(StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberPrefixJsonConverter))]
     [EnumMemberPrefix("special.")]
     public enum BonusTypes
     {

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Json;
 
 public abstract class BaseDealWindow : MonoBehaviour, IDragAndDropController
 {

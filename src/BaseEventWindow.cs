@@ -1,11 +1,14 @@
 using System.Collections.Generic;
-using Json;
 using UnityEngine;
 
 public abstract class BaseEventWindow : SocialEventWindow
 {
 	public UIComplexImageButton OKButton;
 	public UIComplexImageButton CloseButton;
+	/// <summary>
+	/// Check box "post to Twitter"; its state is remembered in SocialStats when the window closes.
+	/// </summary>
+	public UICheckedImageButton TwitterButton;
 	public UITable MonetaryRewardsTable;
 	public UILabel HeaderLabel;
 	public UILabel CongratulationsLabel;
@@ -57,6 +60,7 @@ public abstract class BaseEventWindow : SocialEventWindow
 		}
 
 		OKButton.SetText(Localization.Instance.Get("LevelUp.Hurray"));
+		TwitterButton.Checked = SocialStats.S.UseTwitter;
 		CongratulationsLabel.text = Localization.Instance.Get("LevelUp.Congratulations");
 		RewardsLabel.text = Localization.Instance.Get("LevelUp.Rewards");
 		MonetaryRewardsLabel.text = Localization.Instance.Get("LevelUp.AvailableItems");

@@ -44,7 +44,8 @@ public enum DamageType
 public enum DroneType
 {
     Attack,
-    Logistics
+    Logistics,
+    Repair
 }
 
 public enum EffectWeaponType

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using ModelCommon;
 using MonoSource.Linq;
 
 public class BattleInstance : MonoBehaviour
@@ -502,7 +501,7 @@ public class BattleInstance : MonoBehaviour
 
         bs.Init(ctx,
                     null,
-                    drone.DroneType == DroneTypes.Attack
+                    drone.DroneType == DroneType.Attack
                         ? new DroneAttackAI(bs)
                         : (ShipAI)new DroneLogisticsAI(bs, (Items.DroneLogistics)drone),
                     true,

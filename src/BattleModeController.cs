@@ -1286,7 +1286,7 @@ public class BattleModeController : MonoBehaviour
 
         for (int i = 0; i < abilityButtons.Count; ++i)
         {
-            UICooldownImageButton button = abilityButtons[i];
+            UIBattleCooldownButton button = abilityButtons[i];
             Ability ability = (Ability)button.UserData;
             button.Hilight = ability == hilightedAbility;
         }

@@ -1,5 +1,3 @@
-using Brunet;
-using I2.Loc;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Conditions;
 using Data;
-using Loading;
 using MonoSource.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

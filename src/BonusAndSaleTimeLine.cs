@@ -13,7 +13,7 @@ public class BonusAndSaleTimeLine
     {
     }
 
-    [JsonConverter(typeof(Newtonsoft.Json.Converters.StringEnumConverter))]
+    [JsonConverter(typeof(EnumMemberPrefixJsonConverter))]
     [EnumMemberPrefix("special.")]
     public enum Types
     {

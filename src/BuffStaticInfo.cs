@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using System.Linq;
 
 [JsonObject(MemberSerialization.OptIn)]
 [JsonConverter(typeof(AdditionalDeserializeJsonConverter<BuffStaticInfo>))]
@@ -50,6 +52,22 @@ public class BuffStaticInfo : IAdditionalDeserializable
     /// timer.
     /// </summary>
     public float ApplicationDelay { get; private set; }
+
+    /// <summary>
+    /// Effects come from the "stats" entries whose names are EffectTypes members; the same object
+    /// gives the duration in steps ("numSteps") and the delay before an instant buff applies
+    /// ("delay").
+    /// </summary>
+    public void AdditionalDeserialize(JsonSerializer serializer, JObject obj)
+    {
+        var stats = obj["stats"] as JObject;
+        Effects = stats == null ? new List<Effect>() : stats.Properties().Select(Effect.TryParse).Where(a => a != null).ToList();
+        if (stats != null)
+        {
+            Duration = stats["numSteps"].ValueDefaultIfNull<int>();
+            ApplicationDelay = stats["delay"].ValueDefaultIfNull<float>();
+        }
+    }
 
     public override string ToString()
     {

@@ -209,7 +209,7 @@ public class CinematicsController : MonoBehaviour
     {
         Events.DialoguePhrase currentPhrase = currentDialog.Phrases[currentDialogIndex];
 
-        currentActiveDialogPanel = (currentPhrase.Side == Side.Top) ? TopDialogPanel : BottomDialogPanel;
+        currentActiveDialogPanel = (currentPhrase.Side == DialogueSide.Left) ? TopDialogPanel : BottomDialogPanel;
 
         currentActiveDialogPanel.Dialogue = new Events.Dialogue();
         for (int i = currentDialogIndex; i < currentDialog.Phrases.Count && currentDialog.Phrases[i].Side == currentPhrase.Side; i++)

@@ -1,4 +1,4 @@
-using FlyingNumbers;
+using static FlyingNumbers;
 using Newtonsoft.Json;
 using System.Collections;
 using System.Collections.Generic;

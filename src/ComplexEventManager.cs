@@ -5,7 +5,6 @@ using Conditions;
 using Constructor.People.States;
 using Constructor.Satellites;
 using Data;
-using Negotiator;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Data;
 using UnityEngine;
 
 public class DevourersComplexEvent : ComplexEvent

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using IFacebook;
 using UnityEngine;
 
 public class ECinema

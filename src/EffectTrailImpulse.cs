@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Models;
 using System.Collections.Generic;
 using Visuals;
 using System;

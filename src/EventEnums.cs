@@ -51,7 +51,7 @@ public enum DialogueSide
 /// Stored in JSON by name, so members may be reordered but not renamed without updating data.
 /// </summary>
 [EnumMemberPrefix("task.")]
-[JsonConverter(typeof(StringEnumConverter))]
+[JsonConverter(typeof(EnumMemberPrefixJsonConverter))]
 public enum GameEventTaskType
 {
     KillEnemies,

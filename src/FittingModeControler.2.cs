@@ -1,8 +1,6 @@
 using UnityEngine;
-using Core.ItemSystem;
 using MonoSource;
 using MonoSource.Linq;
-using ItemModifiers;
 using Newtonsoft.Json.Linq;
 
 public partial class FittingModeControler : ItemsController
@@ -84,7 +82,7 @@ public partial class FittingModeControler : ItemsController
 						// Outside a station the store always resets to the normal special tab;
 						// tabsCount stays 0 unless in PvP, because the yellow frame replaces the
 						// side frames and they are not resized.
-						SpecialTab = SpecialTabs.Normal;
+						SpecialTab = SpecialTabs.Store;
 						if (PVPMode)
 						{
 							PVPModeStoreCategoryButton.Checked = true;
@@ -526,7 +524,7 @@ public partial class FittingModeControler : ItemsController
 			}
 			else
 			{
-				UIEquipmentActionButton.ActionButtonType type = activation ? UIEquipmentActionButton.ActionButtonType.SELL : UIEquipmentActionButton.ActionButtonType.BUY_IN_STOCK;
+				UIEquipmentActionButton.ActionButtonType type = activation ? UIEquipmentActionButton.ActionButtonType.NORMAL : UIEquipmentActionButton.ActionButtonType.SPECIAL;
 				// A ship the player does not own is bought at its first listed price, and the
 				// button phase depends on whether that price is in credits or tokens; this throws
 				// if Price is empty.
@@ -534,7 +532,7 @@ public partial class FittingModeControler : ItemsController
 				{
 					Price priceAndCurrency = currentHangarShip.Price.First();
 					bool bIsCreditsCurrency = priceAndCurrency.Currency == Currency.Credits;
-					type = bIsCreditsCurrency ? UIEquipmentActionButton.ActionButtonType.BUY_FOR_CREDITS : UIEquipmentActionButton.ActionButtonType.BUY_FOR_TOKENS;
+					type = bIsCreditsCurrency ? UIEquipmentActionButton.ActionButtonType.PURCHASE_CREDITS : UIEquipmentActionButton.ActionButtonType.PURCHASE_CRYSTALS;
 				}
 
 				string actionLabel = string.Empty;
@@ -566,7 +564,7 @@ public partial class FittingModeControler : ItemsController
 				HangarActionButton.SetText(0, actionLabel);
 				HangarActionButton.SetText(1, goldActionLabel);
 				HangarActionButton.SetText(2, actionPriceLabel);
-				if (type == UIEquipmentActionButton.ActionButtonType.BUY_IN_STOCK)
+				if (type == UIEquipmentActionButton.ActionButtonType.SPECIAL)
 				{
 					HangarActionButton.SetLayerSprite(1, "Deinstall_Item_Icon", "Deinstall_Item_Icon", "Deinstall_Item_Icon");
 					HangarActionButton.CenterIconAndLabel();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using MonoSource.Linq;
 using UnityEngine;
 using MonoSource;
-using Generic;
 using Object = UnityEngine.Object;
 
 public partial class FittingModeControler : ItemsController

@@ -130,7 +130,7 @@ public partial class FittingModeControler : ItemsController
 
 		if (Mode == FittingModes.STORE)
 		{
-			if (parent.SpecialMode == SpecialTabs.None)
+			if (parent.SpecialMode == SpecialTabs.Store)
 			{
 				PurchaseItem(item);
 			}
@@ -170,8 +170,8 @@ public partial class FittingModeControler : ItemsController
 					// means nothing fits.
 					Item invItem = PlayerContext.S.Inventory.Items
 						.Where(a => (bool)ItemUtility.CanUseItemStatus(a) && FittingTypes.GetItemGroup
-						(ModuleCell == SelectedBeltButton ? FittingTypes.Belt.Other : (bDefense ? FittingTypes.Belt.DefenceBelt :
-						FittingTypes.Belt.AttackBelt)).Group == a.Group
+						(ModuleCell == SelectedBeltButton ? FittingTypes.Belt.Modules : (bDefense ? FittingTypes.Belt.Equipment :
+						FittingTypes.Belt.Ammunition)).Group == a.Group
 						&& (a.Group != ItemGroup.Equipment || a.Type != ItemType.PlasmaDrill)
 						&& (ModuleCell == SelectedBeltButton || (bDefense ? PlayerContext.S.DefenceBelt : PlayerContext.S.AttackBelt).
 						GetReference(a.TemplateID) == null)).MaxBy(a => a.Awesomeness);
@@ -203,8 +203,8 @@ public partial class FittingModeControler : ItemsController
 					{
 						// Switching the filter makes the chosen item's row exist in the list.
 						// First then finds it, and it throws if the row is absent.
-						Filters.SelectFilter(ModuleCell == SelectedBeltButton ? FittingTypes.Belt.Other : (bDefense ? FittingTypes.Belt.DefenceBelt :
-						FittingTypes.Belt.AttackBelt), true);
+						Filters.SelectFilter(ModuleCell == SelectedBeltButton ? FittingTypes.Belt.Modules : (bDefense ? FittingTypes.Belt.Equipment :
+						FittingTypes.Belt.Ammunition), true);
 						UIFittingListItemData itemData = ItemsList.ItemsList.AsEnumerable().
 						First(a => (((IAggregatedItem)a.ID).Item).TemplateID == invItem.TemplateID) as UIFittingListItemData;
 						UIFittingListItemData.HighlightedItem = itemData;
@@ -328,7 +328,7 @@ public partial class FittingModeControler : ItemsController
 			}
 		}
 		// fitting window
-		else if (Mode == FittingModes.NONE)
+		else if (Mode == FittingModes.EQUIPMENT)
 		{
 			if (button == tooltip.EquipmentPanel.ActionButton)
 			{
@@ -501,7 +501,7 @@ public partial class FittingModeControler : ItemsController
 		tooltip.Visible = false;
 		tooltip.skipAnimation();
 
-		if (Mode == FittingModes.NONE)
+		if (Mode == FittingModes.EQUIPMENT)
 		{
 			// Auto-fit is refused while the cargo holds more bags than allowed, because removing
 			// installed items would add more cargo.
@@ -612,7 +612,7 @@ public partial class FittingModeControler : ItemsController
 			ItemConfirmationWindow.CurrentItem = CurrentHangarShip;
 			ItemConfirmationWindow.OnClick = delegate()
 			{
-				PlayerContext.S.LoadShip(SavedSelectedHangarShipID);
+				PlayerContext.S.LoadShip(SavedSelectedHangarShipID, true);
 				EventsManager.S.ActivateShip(SavedSelectedHangarShipID);
 
 				updateHangarShips();
@@ -675,7 +675,7 @@ public partial class FittingModeControler : ItemsController
 				return;
 			}
 
-			PlayerContext.S.LoadShip(CurrentHangarShip.TemplateID);
+			PlayerContext.S.LoadShip(CurrentHangarShip.TemplateID, true);
 			EventsManager.S.ActivateShip(CurrentHangarShip.TemplateID);
 			PlayerContext.S.SaveToDisk();
 			SavedSelectedHangarShipID = CurrentHangarShip.TemplateID;

@@ -3,7 +3,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using UnityEngine;
-using JsonFx.Json;
 
 public partial class FittingModeControler : ItemsController
 {
@@ -72,7 +71,7 @@ public partial class FittingModeControler : ItemsController
 					break;
 				case FittingModes.STORE:
 					{
-						// Sell shows a group only if the player holds a purchasable, non-IGG item
+						// Sell shows a group only if the player holds a purchasable item
 						// of it in the inventory or ship slots. Groups with Categories or Skins
 						// are always shown.
 						if(SpecialTab == SpecialTabs.Sell)
@@ -84,7 +83,7 @@ public partial class FittingModeControler : ItemsController
 										group = FittingTypes.GetItemGroup(a),
 									})
 							.Where(a => 
-								   items.Any(b => b.Group == a.group.Group && b.Type.HaveFlag(ItemFlags.Purchasable) && b.Type != ItemType.IGG) 
+								   items.Any(b => b.Group == a.group.Group && b.Type.HaveFlag(ItemFlags.Purchasable)) 
 								   || (a.group.Categories != null) 
 								   || (a.group.Skins != null))
 							.OrderBy(a => a.group.Order);

@@ -1,13 +1,5 @@
 using System;
 using MonoSource.Linq;
-using Hub;
-using Hub.Weapons;
-using Hub.View;
-using Hub.Model;
-using Hub.Devel;
-using Core;
-using Hub.Animation;
-using Hub.Data;
 
 
 
@@ -320,7 +312,7 @@ public partial class FittingModeControler : ItemsController
                 // of the slot's group, not a plasma drill, and not already referenced on the same
                 // belt (the module slot skips that last check). It picks between the "show in
                 // inventory" and "show in shop" text.
-                bool bHasInventoryItem = (item == null) ? PlayerContext.S.Inventory.Items.Any((Item a) => (bool)ItemUtility.CanUseItemStatus(a, FittingModeControler.FittingModes.NONE) && FittingTypes.GetItemGroup((object)((SelectedBeltButton == ModuleCell) ? FittingTypes.Belt.Modules : ((!bDefense) ? FittingTypes.Belt.ConsumableAmmunition : FittingTypes.Belt.Consumables))).Group == a.Group && (a.Group != ItemGroup.Equipment || a.Type != ItemType.PlasmaDrill) && (SelectedBeltButton == ModuleCell || ((!bDefense) ? PlayerContext.S.AttackBelt : PlayerContext.S.DefenceBelt).GetReference(a.TemplateID) == null)) : false;
+                bool bHasInventoryItem = (item == null) ? PlayerContext.S.Inventory.Items.Any((Item a) => (bool)ItemUtility.CanUseItemStatus(a, FittingModeControler.FittingModes.NONE) && FittingTypes.GetItemGroup((object)((SelectedBeltButton == ModuleCell) ? FittingTypes.Belt.Modules : ((!bDefense) ? FittingTypes.Belt.Ammunition : FittingTypes.Belt.Equipment))).Group == a.Group && (a.Group != ItemGroup.Equipment || a.Type != ItemType.PlasmaDrill) && (SelectedBeltButton == ModuleCell || ((!bDefense) ? PlayerContext.S.AttackBelt : PlayerContext.S.DefenceBelt).GetReference(a.TemplateID) == null)) : false;
                 bool bInInventory = (item == null) ? false : PlayerContext.S.Inventory.Items.Any((Item a) => a.TemplateID == item.TemplateID);
                 string actionText = string.Empty;
                 if (bNotInventoryReference)
@@ -391,7 +383,7 @@ public partial class FittingModeControler : ItemsController
                     tooltip.EquipmentPanel.EquipmentButton.Type = UIEquipmentButton.EquipmentType.CONSUMABLE;
                     tooltip.EquipmentPanel.EquipmentButton.Show(true, spriteName);
                     tooltip.EquipmentPanel.ActionButton.Phase = (SelectedBeltButton.Disabled ? 3 : 2);
-                    ItemGroup slotGroup = (!bDefense) ? ItemGroup.Missiles : ItemGroup.Defence;
+                    ItemGroup slotGroup = (!bDefense) ? ItemGroup.Ammunition : ItemGroup.Equipment;
                     if (SelectedBeltButton == ModuleCell)
                     {
                         slotGroup = ItemGroup.Modules;
@@ -740,7 +732,7 @@ public partial class FittingModeControler : ItemsController
             // Animation is turned off while the range and value are set, so the initial fill does
             // not animate or trigger callbacks.
             this.bAllowBeltAnimation = false;
-            UIBeltItemPopUp beltQuantity = this.BeltQuantity;
+            UIPopUp beltQuantity = this.BeltQuantity;
             // The maximum is the smaller of the total inventory amount and the current amount plus
             // the units that fit. With 5 installed, 6 free volume and 20 owned, it is min(20, 5 +
             // 6 / 1) = 11.

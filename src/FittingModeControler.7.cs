@@ -254,7 +254,7 @@ public partial class FittingModeControler : ItemsController
 
                     IDraggableCell dstCell = null;
 
-                    if (Mode == FittingModeControler.FittingModes.FITTING)
+                    if (Mode == FittingModeControler.FittingModes.EQUIPMENT)
                     {
                         for (int i = 0; i < equipmentCellsList.Count; i++)
                         {
@@ -376,7 +376,7 @@ public partial class FittingModeControler : ItemsController
 
         if (item != null)
         {
-            if (Mode == FittingModeControler.FittingModes.FITTING || 
+            if (Mode == FittingModeControler.FittingModes.EQUIPMENT || 
                 Mode == FittingModeControler.FittingModes.INVENTORY || 
                 Mode == FittingModeControler.FittingModes.STORE)
             {
@@ -435,6 +435,9 @@ public partial class FittingModeControler : ItemsController
         StoreAnimationLabel.SetColorAlpha(1f);
 
         startAnimation(item.Item, data.GetItemIcon(), PurchasedItemDestination);
+        // The label fades out over the flight; Update applies the alpha.
+        alphaInterpolator.AnimationDuration = AnimationDuration;
+        alphaInterpolator.StartAnimation();
     }
 
     private void startAnimation(Item item, Transform source, Transform destination)
@@ -530,7 +533,7 @@ public partial class FittingModeControler : ItemsController
 
             CellLockedByAnimation = null;
 
-            if (Mode == FittingModeControler.FittingModes.FITTING)
+            if (Mode == FittingModeControler.FittingModes.EQUIPMENT)
             {
                 updateCells();
                 ItemsList.UpdateItems();
@@ -606,8 +609,8 @@ public partial class FittingModeControler : ItemsController
 			
         SelectRequestedFilter();
         
-        UIComplexImageButton result = ItemsList.ItemsList.AsEnumerable()
-            .First(a => ((UIFittingListItemData)a).item.TemplateID == itemTemplateId).GetActionButton();
+        UIComplexImageButton result = ((UIFittingListItemData)ItemsList.ItemsList.AsEnumerable()
+            .First(a => ((UIFittingListItemData)a).item.TemplateID == itemTemplateId)).GetActionButton();
         
         RequestedSelectedItem = null;
             
@@ -638,7 +641,7 @@ public partial class FittingModeControler : ItemsController
         return null;
     }
 
-    public static int? SelectInvIdForItemToInstall(Item item, bool installOnlyOnEmptySlotOrWorseInUniqueGroup)
+    public static int? SelectInvIdForItemToInstall(Item item, bool installOnlyOnEmptySlotOrWorseInUniqueGroup = false)
     {
         // Проверим а не стоит ли в слоте уже этот предмет :
         if (!string.IsNullOrEmpty(item.UniqueGroup))

@@ -15,7 +15,7 @@ public static class FittingTypes {
 	/// Converts any enum value to ItemGroup and looks up its info in the parsed editor data.
 	/// </summary>
 	public static ItemGroupInfo GetItemGroup(object enm) {
-		return Data.EditorParsedData.S.ItemGroups[Useful.CastEnum<ItemGroup>(enm)];
+		return Data.EditorParsedData.S.ItemGroups[Useful.CastEnum<ItemGroup>((System.Enum)enm)];
 	}
 
 	public enum Fitting {
@@ -95,7 +95,7 @@ public partial class FittingModeControler : ItemsController {
 	}
 
 	public enum SpecialTabs {
-		Normal,
+		Store,
 		Sell
 	}
 

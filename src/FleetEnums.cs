@@ -32,7 +32,7 @@ public enum BehaviorTypes
 /// <summary>
 /// Serialized by name and carries the "special." prefix attribute.
 /// </summary>
-[JsonConverter(typeof(StringEnumConverter))]
+[JsonConverter(typeof(EnumMemberPrefixJsonConverter))]
 [EnumMemberPrefix("special.")]
 public enum FleetShipInfoTypes
 {

@@ -51,7 +51,7 @@ public class FrameManagerTarget : MonoBehaviour
                 Show();
             }
 
-            if (visFlags == FrameManager.VisFlags.Galaxymap && WindowManager.IsOnTop<GalaxyWindow>() )
+            if (visFlags == FrameManager.VisFlags.Galaxy && WindowManager.IsOnTop<GalaxyWindow>() )
             {
                 Show();
             }
@@ -89,7 +89,7 @@ public class FrameManagerTarget : MonoBehaviour
                     }
                 }
 
-                if (visFlags == FrameManager.VisFlags.Galaxymap && !WindowManager.IsOnTop<GalaxyWindow>() )
+                if (visFlags == FrameManager.VisFlags.Galaxy && !WindowManager.IsOnTop<GalaxyWindow>() )
                 {
                     Hide();
                 }
@@ -109,7 +109,7 @@ public class FrameManagerTarget : MonoBehaviour
         if(IsVisible && owner.GameObject != null)
         {
             var p = owner.GameObject.transform.position;
-            if( visFlags == FrameManager.VisFlags.Galaxymap )
+            if( visFlags == FrameManager.VisFlags.Galaxy )
             {
                 // Viewport 0..1 maps to -1..1 on y and to -aspect..aspect on x, the UI camera's
                 // space; e.g. x 0.75 at aspect 1.6 gives (1.5 - 1) * 1.6 = 0.8.

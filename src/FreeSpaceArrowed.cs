@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Infrastructure;
-using Maths;
 
 /// <summary>
 /// Tracks one object in free space: shows an edge arrow while its mesh is off screen and a frame

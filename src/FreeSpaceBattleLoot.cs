@@ -1,6 +1,5 @@
 using MonoSource.Linq;
 using UnityEngine;
-using Core;
 using System;
 using Core.Library;
 using Data;

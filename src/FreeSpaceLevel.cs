@@ -100,9 +100,7 @@ public class FreeSpaceLevel : MonoBehaviour
         if (FlyingNumbers.Instance != null)
             FlyingNumbers.Instance.DeleteAll(false);
 
-        TranswarpEffect.Release();
         ChainLightingEffect.Release();
-        PowerShotEffect.Release();
 
         PrefabCache.Clear();
     }

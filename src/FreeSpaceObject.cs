@@ -124,6 +124,67 @@ public abstract class FreeSpaceObject : NavigationBase, UIFrameIndicator.IDataPr
 
     protected FreeSpaceObject() : base() { }
 
+    /// <summary>
+    /// Reads what every free-space object shares from its editor entry. Subclasses read their own
+    /// keys, and ActivationCondition, around this call. "model" is a list or a comma-separated
+    /// string of prefab paths; "scale" and "rotationSpeed" are a number or a [min, max] pair;
+    /// "position" is an [x, y] pair, absent for objects placed by the level; "drops" and "events"
+    /// are id lists like NumberedArrayJsonConverterInt reads; "respawn" is in minutes.
+    /// </summary>
+    public virtual void LoadFromEditorData(JToken t)
+    {
+        TemplateID = t["id"].Value<int>();
+        Title = t["shortName"].ValueDefaultIfNull<string>() ?? t["title"].ValueDefaultIfNull<string>();
+        Description = t["description"].ValueDefaultIfNull<string>();
+
+        var model = t["model"];
+        var models = model == null ? new string[0]
+            : model.Type == JTokenType.Array ? model.Values<string>().ToArray()
+            : model.Value<string>().Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+        Model = models.Select(a => Useful.removeStringPostfix(a.Trim(), ".prefab")).ToArray();
+
+        zdepth = t["depth"].ValueDefaultIfNull<float>();
+        var scale = ReadRange(t["scale"], 1f);
+        scale1 = scale.Min;
+        scale2 = scale.Max;
+        rotSpeed = ReadRange(t["rotationSpeed"], 0f);
+        rotAxis = new Vector3(UnityEngine.Random.value - 0.5f, UnityEngine.Random.value - 0.5f, UnityEngine.Random.value - 0.5f).normalized;
+        var pos = t["position"] as JArray;
+        position = pos == null ? Vector2.zero : new Vector2(pos[0].Value<float>(), pos[1].Value<float>());
+
+        RespawnDelay = t["respawn"].ValueDefaultIfNull<float>();
+        DropTables = ReadIds(t["drops"]).ToList();
+        refEvents = ReadIds(t["events"]);
+        ActionText = t["actionText"].ValueDefaultIfNull<string>();
+        ActionTime = t["actionTime"].ValueDefaultIfNull<float>();
+        ActivationType = ObjectActivation.ConstantActivation;
+
+        // Events that name this object among their owners and are not completed yet.
+        OwnedEvents = EditorParsedData.S.GameEventLaunchInfos.Values
+            .Where(a => a.Owners != null &&
+                a.Owners.Any(b => b.Type == Type && b.TemplateIDs.Contains(TemplateID)) &&
+                !EventsManager.S.Opt.CompletedEventIDs.Contains(a.ID))
+            .Select(a => new OwnedEventWithStatus(a))
+            .ToList();
+    }
+
+    private static RandomRange ReadRange(JToken t, float def)
+    {
+        if (t == null)
+            return new RandomRange(def, def);
+        if (t.Type == JTokenType.Array)
+            return new RandomRange((JArray)t);
+        return new RandomRange(t.Value<float>(), t.Value<float>());
+    }
+
+    private static int[] ReadIds(JToken t)
+    {
+        if (t == null)
+            return new int[0];
+        var items = t.Type == JTokenType.Object ? ((JObject)t).PropertyValues() : t.Children();
+        return items.Select(a => (a.Type == JTokenType.Array ? a[0] : a).Value<int>()).ToArray();
+    }
+
     protected abstract void OnSpawn();
 
     protected abstract void OnUpdate();

@@ -1,4 +1,3 @@
-using Assets.ClientApiCommon;
 using MonoSource.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -291,7 +290,7 @@ public class FreeSpaceStaticObject : FreeSpaceObject
                 EventsManager.S.LaunchEvent(currentEvent.Event.ID, this);
             }
 
-            if (ActivationType == DropOnDeathType.NonRecoverable)
+            if (ActivationType == ObjectActivation.SingleActivation)
                 IsActive = false;
 
             ActionScreenCamera.S.Target = PlayerContext.S.FreeSpacePlayer;

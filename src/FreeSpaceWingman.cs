@@ -1,6 +1,5 @@
 using System;
 using MonoSource.Linq;
-using Assets.ClientApiCommon;
 using UnityEngine;
 
 public class FreeSpaceWingman : NavigationBase
@@ -34,14 +33,14 @@ public class FreeSpaceWingman : NavigationBase
         {
             formOffset.x = -formOffset.x;
         }
-        var wingmanFreeSpaceNavigator = new Navigators.NewWingmanFreeSpaceNavigator(this, leader, formOffset, 1);
+        var wingmanFreeSpaceNavigator = new Navigators.WingmanFreeSpaceNavigator(this, leader, formOffset, 1);
         wingmanFreeSpaceNavigator.Init();
         Navigators.Add(wingmanFreeSpaceNavigator);
     }
 
     public void InitNavigation()
     {
-        ((Navigators.NewWingmanFreeSpaceNavigator)Navigators.Single()).Init();
+        ((Navigators.WingmanFreeSpaceNavigator)Navigators.Single()).Init();
         Context.VisualShip.ResetTrails();
     }
 

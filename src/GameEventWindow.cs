@@ -99,7 +99,7 @@ public abstract class GameEventWindow : MonoBehaviour
 	/// Items and ships are collected from the top level and one level inside MultipleRewards;
 	/// deeper nesting is not searched.
 	/// </summary>
-	protected void addItemRewards(UITable table, List<Reward> rewardsList, bool bShowPlate)
+	protected void addItemRewards(UITable table, List<Reward> rewardsList, bool bShowPlate = true)
 	{
 		IEnumerable<ItemReward> itemsList = rewardsList
 			.OfType<ItemReward>()

@@ -1,7 +1,6 @@
 using UnityEngine;
 using MonoSource.Linq;
 
-using Tutorial;
 using Rewards;
 using Data;
 

@@ -7,11 +7,6 @@ using Items;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
-public interface IItemFactory<out T> where T : ICanBeLoadedFromEditorData
-{
-    new T Produce();
-}
-
 public class JsonItemFactory<T> : IItemFactory<T>, IEquatable<IItemFactory<T>> where T:ICanBeLoadedFromEditorData, new()
 {
 	public JsonItemFactory ( string id )
@@ -31,17 +26,6 @@ public class JsonItemFactory<T> : IItemFactory<T>, IEquatable<IItemFactory<T>> w
     }
 
     private readonly string id;
-}
-
-public interface IUniqueItemBag : IItemBag
-{
-
-}
-
-public interface IItemStack : IItemBag
-{
-	new IItemStack Split( int amount );
-	void Grow( int amount ); 
 }
 
 internal class UniqueItemBag<T> : IUniqueItemBag where T:Item
@@ -218,6 +202,108 @@ public abstract class Item : ICanBeLoadedFromEditorData, IHaveContext, FittingMo
     Item FittingModeControler.IAggregatedItem.Item
     {
         get { return this; }
+    }
+
+    /// <summary>
+    /// Reads the item template. Subclasses call this first and then read their own keys. Every
+    /// property marked with a non-calculated Stat is filled from "stats" by its code (its default
+    /// when absent), and the "stats" entries named after EffectTypes members become Effects. The
+    /// type's info gives TypeString, the tooltip flag and the descriptions the item leaves out.
+    /// </summary>
+    public virtual void LoadFromEditorData( JToken t )
+    {
+        TemplateID = t[ "id" ].Value<int>();
+        systemName = t[ "title" ].ValueDefaultIfNull<string>();
+        Name = t[ "shortname" ] != null ? t[ "shortname" ].Value<string>() : systemName;
+        Source = t[ "source" ].ValueDefaultIfNull<string>();
+        Icon = t[ "icon" ].ValueDefaultIfNull<string>();
+        Level = t[ "level" ].ValueDefaultIfNull<int>();
+        TechLevel = t[ "techLevel" ].ValueDefaultIfNull<int>();
+
+        Type = Useful.EnumParse<ItemType>( t[ "type" ].Value<string>() );
+        Group = Useful.EnumParse<ItemGroup>( t[ "group" ].Value<string>() );
+        var typeInfo = EditorParsedData.S.ItemTypes[ Type ];
+        TypeString = typeInfo.Name;
+        ShowDescriptionInTooltip = typeInfo.ShowDescriptionInTooltip;
+        UniqueGroup = t[ "unique" ].ValueDefaultIfNull<string>();
+        Quality = t[ "quality" ].ValueDefaultIfNull<string>() == null ? ItemQuality.Common : Useful.EnumParse<ItemQuality>( t[ "quality" ].Value<string>() );
+        Race = Useful.TryEnumParse<Races>( t[ "race" ].ValueDefaultIfNull<string>() );
+
+        // "price" and "repear" map currency names to amounts; the shown price is the original one
+        // less StoreDiscount percent.
+        StoreDiscount = t[ "discount" ].ValueDefaultIfNull<int>();
+        OriginalPrice = ReadPrices( t[ "price" ] );
+        Price = OriginalPrice.Select( a => new Price( a.Currency, Mathf.RoundToInt( a.Value * ( 100 - StoreDiscount ) * 0.01f ) ) ).ToList();
+        RepairCost = ReadPrices( t[ "repear" ] );
+
+        StoreStack = t[ "stack" ].ValueDefaultIfNullOrZero( 1 );
+        StoreTags = t[ "tag" ] == null ? ShopItemTags.None : Useful.EnumParse<ShopItemTags>( t[ "tag" ].Value<string>() );
+        StoreSortOrder = t[ "sort" ].ValueDefaultIfNull<int>();
+        CantBeSold = t[ "cantBeSold" ].ValueDefaultIfNull<bool>();
+        LimitedAmount = t[ "limit" ].ValueDefaultIfNull<int>();
+        RecommendedShopFilterGroup = t[ "filterGroup" ].ValueDefaultIfNull<int>();
+        ChangesShipModelTo = t[ "shipModel" ].ValueDefaultIfNull<string>();
+        DroneShipID = t[ "droneShip" ].ValueDefaultIfNull<int>();
+        NeededPvpRating = t[ "pvpRating" ].ValueDefaultIfNull<int>();
+        var reputationToken = t[ "reputation" ];
+        if( reputationToken != null ) NeededReputation = EditorParsedData.S.Reputations[ reputationToken.Value<int>() ];
+        DontShowInShopIfCantBeGained = t[ "hideIfCantBeGained" ].ValueDefaultIfNull<bool>();
+
+        // Without a condition the item can always be gained.
+        if( t[ "condition" ] == null )
+        {
+            itemGainCondition = new Conditions.TrueCondition();
+        }
+        else
+        {
+            var ser = new Newtonsoft.Json.JsonSerializer();
+            ser.Converters.Add( new ConditionJsonConverter() );
+            itemGainCondition = ser.Deserialize<Conditions.Condition>( t[ "condition" ].CreateReader() );
+        }
+
+        var stats = t[ "stats" ] as JObject ?? new JObject();
+        foreach( var prop in GetType().GetProperties() )
+        {
+            var attr = ( Items.StatAttribute )Attribute.GetCustomAttribute( prop, typeof( Items.StatAttribute ) );
+            if( attr == null || attr.IsCalculated ) continue;
+            var token = stats[ attr.Code ];
+            object value;
+            if( prop.PropertyType == typeof( RandomRange ) )
+                value = token == null ? new RandomRange( attr.DefaultValue, attr.DefaultValue )
+                    : token.Type == JTokenType.Array ? new RandomRange( ( JArray )token ) : new RandomRange( token.Value<float>(), token.Value<float>() );
+            else
+                value = Convert.ChangeType( token == null ? attr.DefaultValue : token.Value<float>(), prop.PropertyType );
+            // The setter may be private to the declaring class, so it is looked up there.
+            prop.DeclaringType.GetProperty( prop.Name, prop.PropertyType ).GetSetMethod( true ).Invoke( this, new[] { value } );
+        }
+
+        BattlesLimitMax = stats[ "itemDurability" ].ValueDefaultIfNull<int>();
+        BattlesLimitLeft = BattlesLimitMax;
+        JediEnergyMax = stats[ "energyCapacity" ].ValueDefaultIfNull<int>();
+        ExpirationMinutes = stats[ "lifeTime" ].ValueDefaultIfNull<int>();
+
+        Effects = stats.Properties().Select( a => Effect.TryParse( a ) ).OfType<ShipParameterEffect>().ToList();
+        ProcessEffects();
+
+        var impacts = t[ "impacts" ] as JArray;
+        ControlledBuffs = impacts == null ? new BuffControl[ 0 ] : impacts.Select( a => new BuffControl( a ) ).ToArray();
+
+        InfoWindowDescription = ProcessDescription( t[ "description" ].ValueDefaultIfNull<string>() ?? typeInfo.InfoWindowDescription, t );
+        PanelDescription = ProcessDescription( t[ "specification" ].ValueDefaultIfNull<string>() ?? typeInfo.PanelDescription, t );
+        // The descriptions read the stats before the subclass has finished loading.
+        ClearAllStatsCache();
+    }
+
+    private static List<Price> ReadPrices( JToken t )
+    {
+        var prices = new List<Price>();
+        var obj = t as JObject;
+        if( obj != null )
+        {
+            foreach( var p in obj.Properties() )
+                prices.Add( new Price( Useful.EnumParse<Currency>( p.Name ), p.Value.Value<int>() ) );
+        }
+        return prices;
     }
 
     public int TemplateID { get; protected set; }

@@ -31,4 +31,16 @@ public class ItemGroupInfo
 
     [JsonProperty( "sort" )]
     public int Order { get; private set; }
+
+    /// <summary>
+    /// Null when the group has no categories; the fitting filters always show a group that has them.
+    /// </summary>
+    [JsonProperty( "categories" )]
+    public Newtonsoft.Json.Linq.JToken Categories { get; private set; }
+
+    /// <summary>
+    /// Null when the group has no skins; such a group is likewise always shown.
+    /// </summary>
+    [JsonProperty( "skins" )]
+    public Newtonsoft.Json.Linq.JToken Skins { get; private set; }
 }

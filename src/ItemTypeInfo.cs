@@ -55,6 +55,12 @@ public class ItemTypeInfo : IAdditionalDeserializable
 	[JsonProperty("condMessage")]
 	public string ItemGainConditionFailedMessage { get; private set; }
 
+	/// <summary>
+	/// Flags of the type, e.g. whether its items can be traded; given as a number or as flag names.
+	/// </summary>
+	[JsonProperty("flags")]
+	public ItemFlags Flags { get; private set; }
+
 	// How to sort equipment thas is better.
 	[JsonProperty("sort")]
 	public int BetterEquipmentSortOrder { get; private set; }

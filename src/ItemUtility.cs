@@ -338,7 +338,7 @@ internal static class ItemUtility
 		throw new ArgumentException("WTF");
 	}
 
-	public static UIEquipmentCell.CellTypes GetEquipmentCellType(Item item)
+	public static UIEquipmentCell.CellTypes GetEquipmentCellType(this Item item)
 	{
 		if (item.Type == ItemType.LaserDrill)
 		{
@@ -354,6 +354,14 @@ internal static class ItemUtility
 		}
 		// Cast by value, so these cell types must follow the numbering of ItemGroup.
 		return Useful.CastEnum<UIEquipmentCell.CellTypes>(item.Group);
+	}
+
+	/// <summary>
+	/// Tests the flags that the editor data gives the item type.
+	/// </summary>
+	public static bool HaveFlag(this ItemType type, ItemFlags flag)
+	{
+		return (Data.EditorParsedData.S.ItemTypes[type].Flags & flag) == flag;
 	}
 
 	public static int GetItemSellPrice(Item item)

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Game;
 
 /// <summary>
 /// Level-up celebration window. Level must be set before AddToScene.

@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 
 public partial class ModulesController : MonoBehaviour
@@ -128,6 +129,30 @@ public partial class ModulesController : MonoBehaviour
 	void OnDestroy()
 	{
 		Instance = null;
+	}
+
+	/// <summary>
+	/// One row per battle orb stack in the inventory that the player can use, best first; a row's
+	/// action button selects that stack as the buff charge.
+	/// </summary>
+	private void updateModulesList()
+	{
+		ModulesList.Lock();
+		ModulesList.ClearAll();
+		ModulesList.ResetScrolling();
+
+		foreach (IItemStack stack in PlayerContext.S.Inventory.GetStacksOfType<Items.BattleOrb>()
+			.Where(a => a.Amount > 0 && (bool)ItemUtility.CanUseItemStatus(a.BaseItem, FittingModeControler.FittingModes.NONE))
+			.OrderByDescending(a => a.BaseItem.Awesomeness))
+		{
+			UIModuleListItemData data = new UIModuleListItemData();
+			data.ID = stack;
+			data.item = stack.BaseItem;
+			data.ItemStack = stack;
+			ModulesList.Add(data);
+		}
+
+		ModulesList.Unlock();
 	}
 
 	void onCloseButtonClick(UIComplexImageButton button)

@@ -55,6 +55,22 @@ public abstract class MonoBehaviorShimInterface {
     return ShimMonoBehavior.GetComponent (t);
   }
 
+  public T GetComponent<T> () where T : Component {
+    return ShimMonoBehavior.GetComponent<T> ();
+  }
+
+  public static UnityEngine.Object Instantiate (UnityEngine.Object original) {
+    return UnityEngine.Object.Instantiate (original);
+  }
+
+  public static void Destroy (UnityEngine.Object obj) {
+    UnityEngine.Object.Destroy (obj);
+  }
+
+  public static void DestroyImmediate (UnityEngine.Object obj) {
+    UnityEngine.Object.DestroyImmediate (obj);
+  }
+
   public Component[] GetComponentsInChildren (Type t) {
     return ShimMonoBehavior.GetComponentsInChildren (t);
   }

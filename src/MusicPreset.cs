@@ -1,5 +1,4 @@
 using UnityEngine;
-using BehaviourMachine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;
@@ -14,11 +13,21 @@ public partial class MusicPreset  {
     public Dictionary<string, bool> dicAreas = new Dictionary<string, bool>();
 
     /// <summary>
-    /// Everything is filled from editor data when the object is built. LoadFromEditorData is
-    /// declared in another part of this partial class.
+    /// Everything is filled from editor data when the object is built.
     /// </summary>
     public MusicPreset(JToken t) {
         LoadFromEditorData(t);
+    }
+
+    /// <summary>
+    /// "location" names a MusicSpace member; "music", "ambient" and "areas" are lists, and a
+    /// missing ambient or area list leaves that list empty.
+    /// </summary>
+    void LoadFromEditorData(JToken t) {
+        musicLocation = Useful.EnumParse<MusicSpace>(t["location"].Value<string>());
+        addClip(listMusic, (JArray)t["music"]);
+        if (t["ambient"] is JArray) addClip(listAmbient, (JArray)t["ambient"]);
+        if (t["areas"] is JArray) addAreas((JArray)t["areas"]);
     }
 
     void addClip(List<string> list, JArray arr)

@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
-using Utils;
 
 /// <summary>
 /// Only members marked JsonProperty are saved: course, speed, roll and the position.

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Net.Sockets;
 using JetBrains.Annotations;
-using Lzf;
 using SevenZip;
 
 /// <summary>

@@ -4,16 +4,13 @@ using System.Linq;
 using Spaceport.UI.Tweeners;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Valdavio;
 using Battles.Abilities;
 using Events;
 using Events.TaskStaticInfos;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Newtonsoft.Json.Converters;
-using Clouds2;
 using Rewards;
-using UI;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class NewFreeSpaceFleet : FreeSpaceObject

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Json;
 
 /// <summary>
 /// Pairs a launch description with a flag saying whether it may be launched now; only the flag can

@@ -889,7 +889,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		else
 			curLoadProgress = 50;
 
-		while( Data.EditorParsedData == null || !Data.EditorParsedData.isReady )
+		while( Data.EditorParsedData.S == null || !Data.EditorParsedData.S.isReady )
 		{
 			yield return null;
 		}
@@ -915,7 +915,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		StationStorage = new ListInventory();
 
 		Function.DeclareStructs();
-		FastLoad();
+		SaveManager.S.ExperimentalPlayerContextLoad();
         yield return new Async().Wait(null, () => SetFileSystemLoadingMarker());
 
 		// A negative ID is replaced by the default preset's ID.

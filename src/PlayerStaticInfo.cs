@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Json;
 
 using Newtonsoft.Json;
 

@@ -5,8 +5,6 @@ using Data;
 using Newtonsoft.Json;
 using netshared;
 using ClientServices.FreeSpace.Simplified;
-using Json;
-using DataBase;
 using System.Text;
 using System.IO;
 using Pvp;
@@ -791,7 +789,7 @@ public class PvpManager
 		
 		var bev = ev;
 		CurrentBattleId = bev.BattleId;
-		if (bev.BattleType != PvpArenaBattleType.ONE_PVS_ONE)
+		if (bev.BattleType != netshared.BattleType.DUEL)
 		{
 			ResetConnection();
 		}

@@ -2,11 +2,9 @@ using System.Linq;
 
 using UnityEngine;
 
-using Controls;
 
 using Events;
 
-using Tutorial;
 
 /// <summary>
 /// One quest task row: icon, description with progress, and show/track/purchase buttons. Filled

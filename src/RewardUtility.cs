@@ -8,7 +8,7 @@ using Rewards;
 /// </summary>
 public static class RewardUtility
 {
-    public static IEnumerable<ItemReward> GetItems(Reward reward)
+    public static IEnumerable<ItemReward> GetItems(this Reward reward)
     {
         return GetRewards(reward).OfType<ItemReward>();
     }
@@ -21,7 +21,7 @@ public static class RewardUtility
         return moneyReward == null ? 0 : moneyReward.GetNumericValue();
     }
 
-    public static int GetCrystals(Reward reward)
+    public static int GetCrystals(this Reward reward)
     {
         var rewards = GetRewards(reward);
 

@@ -39,6 +39,17 @@ public class SaveManager
 
     public JObject SavedState { get; private set; }
 
+    /// <summary>
+    /// True once a save state exists, loaded or newly initialized.
+    /// </summary>
+    public bool isReady { get { return SavedState != null; } }
+
+    /// <summary>
+    /// True when the state holds a player save, read from disk or an asset; a newly initialized
+    /// state has none.
+    /// </summary>
+    public bool isSaveLoaded { get { return SavedState != null && SavedState["playercontext"] != null; } }
+
     private MemoryStream saveBuffer;
 
     public void initDir (string nameDir) {

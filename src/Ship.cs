@@ -1,13 +1,11 @@
 using System;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
-using Utility;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Data;
 using Items;
-using Device;
 using MonoSource;
 using MonoSource.Linq;
 
@@ -714,6 +712,26 @@ public partial class Ship : ICanBeLoadedFromEditorData, IHasShipSlotInfo, IFastS
         writer.WritePropertyName("TemplateID");
         writer.WriteValue(TemplateID);
         writer.WriteEndObject();
+    }
+
+    /// <summary>
+    /// Reads what FastSave wrote, like a normal deserialization of the JsonProperty members.
+    /// </summary>
+    public void FastLoad(JsonReader reader, JsonSerializer serializer)
+    {
+        serializer.Populate(reader, this);
+    }
+
+    /// <summary>
+    /// Default equipment of a ship template: "items" maps numbers to [item template id, amount]
+    /// pairs; a ship without it has none.
+    /// </summary>
+    public static List<ItemIDAndAmount> GetEquipFromShip(JToken t)
+    {
+        var items = t["items"] as JObject;
+        if (items == null)
+            return new List<ItemIDAndAmount>();
+        return items.PropertyValues().Select(a => new ItemIDAndAmount(a[0].Value<int>(), a[1].Value<int>())).ToList();
     }
 
     #endregion

@@ -1,5 +1,4 @@
 using UnityEngine;
-using BehaviourMachine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

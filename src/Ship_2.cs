@@ -1,14 +1,11 @@
-using SmartLocalization;
 using UnityEngine;
 using System;
-using Utility;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Runtime.Serialization;
 using Items;
-using Device;
 using MonoSource;
 
 using MonoSource.Linq;

@@ -3,15 +3,11 @@ using System.Collections;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DataSerializer;
 using Newtonsoft.Json;
 using System.Text;
 
 using Data;
-using ItemRefs;
-using RaceRefs;
 using Items;
-using ShipEditor;
 
 [JsonObject(MemberSerialization.OptIn)]
 public class SocialStats

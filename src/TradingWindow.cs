@@ -97,7 +97,7 @@ public class TradingWindow : MonoBehaviour
 	private CustomAnimation blendingInterpolator = new CustomAnimation((GameObject)null);
 	private TradingWindow.StationModes mode = StationModes.STATION;
 	private TradingWindow.StationModes requestedMode = StationModes.STATION;
-	private DialogueSide dialogSide = DialogueSide.LEFT;
+	private DialogueSide dialogSide = DialogueSide.Left;
 
 	private List<WantsToTalkInfo> wantsToTalkInfos = new List<WantsToTalkInfo>();
 	private NPCStaticInfo[] stationNPCs = null;
@@ -193,7 +193,7 @@ public class TradingWindow : MonoBehaviour
 				RemoveFromScene();
 				FittingModeControler.Instance.Station = Station;
 				FittingModeControler.Instance.StationTabsList = categories;
-				FittingModeControler.Instance.RequestedMode = (value == StationModes.SHOP) ? FittingModeControler.FittingModes.SHOP : FittingModeControler.FittingModes.HANGAR;
+				FittingModeControler.Instance.RequestedMode = (value == StationModes.SHOP) ? FittingModeControler.FittingModes.STORE : FittingModeControler.FittingModes.HANGAR;
 
 				return;
 			}
@@ -411,7 +411,7 @@ public class TradingWindow : MonoBehaviour
 	{
 		get
 		{
-			return (dialogSide == DialogueSide.LEFT) ? LeftPersonaDialog : RightPersonaDialog;
+			return (dialogSide == DialogueSide.Left) ? LeftPersonaDialog : RightPersonaDialog;
 		}
 	}
 
@@ -1956,13 +1956,13 @@ public class TradingWindow : MonoBehaviour
 	{
 		// The image is mirrored by side. For example, with a default of 300 and an offset of 50,
 		// the left side sits at -250 and the right at 250, turned 180°.
-		float xPos = (defaultPersonaImageXPos - xOffset) * ((side == DialogueSide.LEFT) ? -1 : 1);
+		float xPos = (defaultPersonaImageXPos - xOffset) * ((side == DialogueSide.Left) ? -1 : 1);
 		UITools.RepositionX(PersonaImage.cachedTransform, xPos);
-		UITools.SetRotationY(PersonaImage.cachedTransform, (side == DialogueSide.LEFT) ? 0 : 180);
+		UITools.SetRotationY(PersonaImage.cachedTransform, (side == DialogueSide.Left) ? 0 : 180);
 		PersonaImage.UpdateOnce = true;
 
-		UIQuestDialogue dialog1 = (side == DialogueSide.LEFT) ? LeftPersonaDialog : RightPersonaDialog;
-		UIQuestDialogue dialog2 = (side == DialogueSide.LEFT) ? RightPersonaDialog : LeftPersonaDialog;
+		UIQuestDialogue dialog1 = (side == DialogueSide.Left) ? LeftPersonaDialog : RightPersonaDialog;
+		UIQuestDialogue dialog2 = (side == DialogueSide.Left) ? RightPersonaDialog : LeftPersonaDialog;
 		dialog1.Visible = true;
 		dialog2.Visible = false;
 		dialogSide = side;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using FeaturesDecorating;
 
 /// <summary>
 /// Artifact list row: buying from the shop or using one from the inventory.
@@ -13,7 +12,7 @@ public class UIArtifactListItemData : UIFittingListItemData
     {
         var equipmentButton = (UIEquipmentButton)button;
         equipmentPanel = equipmentButton.EquipmentPanel;
-        equipmentPanel.Mode = bInventoryItem ? FittingModeControler.FittingModes.INVENTORY_ARTIFACT : FittingModeControler.FittingModes.TRADING_ARTIFACT;
+        equipmentPanel.Mode = bInventoryItem ? FittingModeControler.FittingModes.ARTIFACTS_INVENTORY : FittingModeControler.FittingModes.ARTIFACTS_STORE;
         equipmentPanel.PrefabOverride = "Prefabs/UI/Fitting/FittingEquipmentFeature";
         equipmentPanel.QuestBackground.Visible = false;
         equipmentPanel.SetItemData(true, false, item, null);

@@ -21,6 +21,17 @@ public class UIBattleCooldownButton : UICooldownImageButton
 		}
 	}
 
+	/// <summary>
+	/// Icon layer names for the normal and the pressed look; the disabled look uses the normal one.
+	/// </summary>
+	public void setIconSprites(string normalSpriteName, string pushedSpriteName)
+	{
+		if (this.SetLayerSprite(UIComplexImageButton.OverlaySpriteIndex, normalSpriteName, pushedSpriteName, normalSpriteName))
+		{
+			this.ForEachSprite(this.Contents, new UIComplexImageButton.ProcessSprite(this.updateSprites));
+		}
+	}
+
 	// Token: 0x06000642 RID: 1602 RVA: 0x00044A2B File Offset: 0x00042C2B
 	public void forceUpdate()
 	{

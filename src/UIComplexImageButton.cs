@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Foundation.Tasks;
-using Thrive;
 
 
 /// <summary>
@@ -34,6 +32,11 @@ public class UIComplexImageButton : MonoBehaviour, IDragAndDropController
 
 	public const int LabelIndex = 0;
 	public const int OverlayLabelIndex = 1;
+
+	/// <summary>
+	/// Hide and Show swap sprites with this name to blank the icon and overlay.
+	/// </summary>
+	public const string DummySpriteName = "dummy";
 		
 	public GameObject Contents;
 	public GameObject OldStates;

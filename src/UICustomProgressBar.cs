@@ -421,6 +421,61 @@ public class UICustomProgressBar : UISlider
         progressThumb.transform.localPosition = pos;
 	}
 
+    /// <summary>
+    /// Length of the foreground along the bar's direction.
+    /// </summary>
+    private float foregroundSize
+    {
+        get { return direction == Direction.Horizontal ? fullSize.x : fullSize.y; }
+    }
+
+    /// <summary>
+    /// Part of the foreground that a thumb drawn inside it takes; the fill stops that much short.
+    /// </summary>
+    private float progressOffset
+    {
+        get { return (filledThumb != null && !SliderMode) ? filledThumb.fillAmount : 0f; }
+    }
+
+    private void setFillAmount(float fillAmount)
+    {
+        // Rounded so the fill ends on a whole pixel of the foreground.
+        mFGFilled.fillAmount = Mathf.Clamp01(Mathf.Round(fillAmount * foregroundSize) / foregroundSize);
+    }
+
+    private bool bThumbPressed = false;
+    private float thumbDragInput;
+
+    /// <summary>
+    /// A press on the thumb button starts a drag from the current value.
+    /// </summary>
+    private void OnPressThumb(GameObject go, bool bPressed)
+    {
+        bThumbPressed = bPressed && !buttonThumb.Disabled && buttonThumb.Clickable;
+        if (bThumbPressed)
+        {
+            float range = MaxValue - MinValue;
+            thumbDragInput = range == 0f ? 0f : (Value - MinValue) / range;
+        }
+    }
+
+    /// <summary>
+    /// Dragging the thumb moves the value by the dragged part of the bar's usable length.
+    /// </summary>
+    private void OnDragThumb(GameObject go, Vector2 delta)
+    {
+        if (!bThumbPressed)
+            return;
+
+        float length = foregroundSize * (1 - InitialThumbFillAmount) * (Width > 0 ? Width / MaxWidth : 1f);
+        if (length <= 0f)
+            return;
+
+        float uiDelta = (direction == Direction.Horizontal ? delta.x : delta.y) * UITools.ScreenToUIMultiplier;
+        thumbDragInput = Mathf.Clamp01(thumbDragInput + uiDelta / length);
+        updateSlider(thumbDragInput);
+    }
+
     private void setThumbFillAmount(float fillAmount)
     {
         float realLeft = fillAmount * foregroundSize;

@@ -25,10 +25,6 @@ public class UIEquipmentButton : UICheckedImageButton
 
     #region Public constants
 
-    /// <summary>
-    /// Hide and Show swap sprites with this name to blank the icon and overlay.
-    /// </summary>
-    public const string DummySpriteName = "dummy";
     public const string DefaultIconSpriteName = "noIcon";
 
     public const int NameLabelIndex = 0;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System;
 using Items;
 using System.Linq;
-using Fleet;
 
 public class UIEquipmentPanel : UIFeaturesPanel
 {

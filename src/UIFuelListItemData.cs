@@ -1,6 +1,4 @@
-using Brunet;
 using Disconnect.Skilltree;
-using I2.Loc;
 using Items;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +21,7 @@ public class UIFuelListItemData : UIFittingListItemData
 		var _button = (UIEquipmentButton)button;
 		equipmentPanel = _button.EquipmentPanel;
 
-		equipmentPanel.Mode = bInventoryItem ? FittingModeControler.FittingModes.INVENTORY_MODULES : FittingModeControler.FittingModes.MARKET_MODULES;
+		equipmentPanel.Mode = bInventoryItem ? FittingModeControler.FittingModes.FUEL_INVENTORY : FittingModeControler.FittingModes.FUEL_STORE;
 
 		equipmentPanel.PrefabOverride = "Prefabs/UI/Fitting/FittingEquipmentFeature";
 		equipmentPanel.QuestBackground.Visible = false;

@@ -6,7 +6,6 @@ using Conditions;
 using Data;
 using Items;
 using Rewards;
-using Transitions;
 
 public static class UIGlobal
 {

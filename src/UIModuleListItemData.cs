@@ -1,6 +1,5 @@
 using UnityEngine;
 using Disconnect.Skilltree;
-using I2.Loc;
 
 /// <summary>
 /// Отображает 1 объект типа UIModuleButton

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using RalvoTor;
-using I2.Loc;
 
 /// <summary>
 /// List row for one news entry; it has no click or refresh behaviour.

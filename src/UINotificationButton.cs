@@ -1,7 +1,7 @@
 /// <summary>
 /// Button with a count badge and a status icon. Both are optional.
 /// </summary>
-public class UINotificationButton : UIComplexImageButton {
+public class UINotificationButton : UICheckedImageButton {
     public const int TopIndicatorLabelIndex = 2;
     public UISprite IndicatorIcon;
     public UISprite StatusIcon;

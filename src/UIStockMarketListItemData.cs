@@ -124,6 +124,6 @@ public class UIStockMarketListItemData : UIVirtualListItemData
 			return false;
 
 		return (!TutorialController.TutorialMode && !PlayerContext.S.TutorialInterfaceState.IsInterfaceLocked)
-			|| (TutorialController.TutorialMode && GetTutorialButtonsList().Contains(button));
+			|| (TutorialController.TutorialMode && UIComplexImageButton.GetTutorialButtonsList().Contains(button));
 	}
 }

@@ -22,10 +22,28 @@ public class UITrackedTaskButton : UIComplexImageButton
     /// <summary>
     /// Типы фонов
     /// </summary>
-    public enum BackgroundTypes
+    public enum BackgroundStates
+    {
+        QUEST,
+        CONTRACT
+    }
+
+    /// <summary>
+    /// Phases of ShowInfoButton.
+    /// </summary>
+    public enum InfoButtonStates
     {
         DEFAULT,
-        SPECIAL
+        THANKSGIVINGDAY
+    }
+
+    /// <summary>
+    /// Phases of ShowButton; it is hidden once the task is completed.
+    /// </summary>
+    public enum ShowButtonStates
+    {
+        DEFAULT,
+        INVISIBLE
     }
 
 

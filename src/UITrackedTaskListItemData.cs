@@ -1,11 +1,9 @@
 using System;
 using System.Linq;
 using UnityEngine;
-using Services;
 using Events;
 using Data;
 using Newtonsoft.Json.Linq;
-using AsyncExecutionSystem;
 
 /// <summary>
 /// UITrackedTaskListItemData contains information to fill the UIComplexImageButton,

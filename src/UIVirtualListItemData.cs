@@ -93,6 +93,14 @@ public abstract class UIVirtualListItemData
     }
 
     /// <summary>
+    /// This row as its concrete data type; a wrong type throws InvalidCastException.
+    /// </summary>
+    public T As<T>() where T : UIVirtualListItemData
+    {
+        return (T)this;
+    }
+
+    /// <summary>
     /// Animations play one at a time in arrival order. The new one starts at once only if nothing
     /// is playing; otherwise a later UpdateAnimations call picks it up.
     /// </summary>

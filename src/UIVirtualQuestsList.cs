@@ -1,6 +1,5 @@
 using Events;
 using UnityEngine;
-using Logic;
 
 /// <summary>
 /// Quest list whose background height, header and collider follow the number of rows.

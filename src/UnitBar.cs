@@ -30,7 +30,7 @@ public class UnitBar : MonoBehaviour
 	void LateUpdate()
 	{
 		// The bar is not positioned until the battle leaves the Initializing phase.
-		if (BattleInstance.S.CurrentPhase == BattlePhase.Initializing)
+		if (BattleInstance.S.CurrentPhase == BattleInstance.Phase.BattleStart)
 			return;
 				
 		// Set HUD pos

@@ -1,4 +1,3 @@
-using Metaphrase;
 
 /// <summary>
 /// Values follow declaration order, so inserting a member shifts every later one, including

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using JetBrains.Annotations;
 using UnityEngine;
 using Action = Actions.Action;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using MonoSourceUtils;
 using Newtonsoft.Json.Linq;
 
 namespace Actions

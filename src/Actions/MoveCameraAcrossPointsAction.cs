@@ -1,6 +1,5 @@
 using Events;
 using System.Linq;
-using ActionScreenDynamics;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using ActionScreenDynamics;
 using Newtonsoft.Json.Linq;
 
 namespace Actions

@@ -1,4 +1,3 @@
-using ActionScreenDynamics;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using ActionScreenDynamics;
 using Newtonsoft.Json.Linq;
 
 namespace Actions

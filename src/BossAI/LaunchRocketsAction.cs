@@ -1,6 +1,5 @@
 using System.Linq;
 using UnityEngine;
-using GameActors;
 using BossAI.Actions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -38,7 +38,7 @@ namespace Conditions
 				case WindowTypes.ShipHoldWindow:
 					return WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.RequestedMode == FittingModeControler.FittingModes.INVENTORY && !UITransitionManager.IsAnimationInProgress;
 				case WindowTypes.ShipEquipmentWindow:
-					return WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.RequestedMode == FittingModeControler.FittingModes.EQUIP && !UITransitionManager.IsAnimationInProgress;
+					return WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.RequestedMode == FittingModeControler.FittingModes.EQUIPMENT && !UITransitionManager.IsAnimationInProgress;
 				case WindowTypes.ShipConsoleWindow:
 					return WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.RequestedMode == FittingModeControler.FittingModes.BELT && !UITransitionManager.IsAnimationInProgress;
 				case WindowTypes.HangarWindow:

@@ -6,13 +6,11 @@ using System.Security.Cryptography;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Converters;
-using MiniJSON;
 using Actions;
 using BossAI;
 using Events;
 using UnityEngine;
 using System.Collections.Generic;
-using ContractSystem;
 using System.Diagnostics;
 
 namespace Data
@@ -157,7 +155,13 @@ namespace Data
 
             if (bParseAllData)
                 ParseData();
+            isReady = true;
         }
+
+        /// <summary>
+        /// Set once init has parsed everything it was asked to; S is published before that.
+        /// </summary>
+        public bool isReady { get; private set; }
 
         void CheckDataFiles()
         {

@@ -6,7 +6,7 @@ namespace Events
     public class DialoguePhrase
     {
         public int NPCID;
-        public Events.DialogueSide Side;
+        public DialogueSide Side;
         public string Header;
         public string Text;
         public int Money;

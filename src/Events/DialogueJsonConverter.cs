@@ -28,7 +28,7 @@ namespace Events
                 }
                 // The side is parsed through the serializer so its enum converters apply; element
                 // 2 is the text and element 1 the NPC id.
-                var side = serializer.Deserialize<Events.DialogueSide>(phraseArr[0].CreateReader());
+                var side = serializer.Deserialize<DialogueSide>(phraseArr[0].CreateReader());
                 value.Phrases.Add(new DialoguePhrase
                     {
                         Side = side,

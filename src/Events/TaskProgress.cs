@@ -1,5 +1,4 @@
 using System;
-using Json;
 using Newtonsoft.Json;
 using UnityEngine;
 

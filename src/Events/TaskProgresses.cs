@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Json;
 
 using Newtonsoft.Json;
 using UnityEngine;

@@ -2,7 +2,6 @@ using System;
 
 using UnityEngine;
 
-using Json;
 
 using MonoSource.Linq;
 

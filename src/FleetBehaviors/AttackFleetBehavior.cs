@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using AIFreeSpace.Navigators;
 using BattleActions;
 using Data;
-using Data.Parser;
-using GameTimeBuffs;
 using Items;
 using MonoSource.Linq;
 using Navigators;

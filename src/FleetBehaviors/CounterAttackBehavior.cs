@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using AIFreeSpace.Navigators;
 using BattleActions;
 using Data;
-using Data.Parser;
 using Items;
 using MonoSource.Linq;
 using Navigators;
 using Newtonsoft.Json;
-using SquadLib;
 using UnityEngine;
 using Random = UnityEngine.Random;
 

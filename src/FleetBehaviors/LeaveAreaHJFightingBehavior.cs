@@ -1,6 +1,5 @@
 using AIFreeSpace.Navigators;
 using Data;
-using JetBrains.Annotations;
 using Navigators;
 using Newtonsoft.Json;
 using System;

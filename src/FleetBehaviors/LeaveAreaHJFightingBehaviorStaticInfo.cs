@@ -1,5 +1,4 @@
 using Data;
-using JetBrains.Annotations;
 using Newtonsoft.Json;
 using System;
 using UnityEngine;

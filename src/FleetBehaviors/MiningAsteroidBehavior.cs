@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using MonoSource.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
-using JetBrains.Annotations;
 using Data;
 using Navigators;
 using AIFreeSpace.Navigators;

@@ -3,7 +3,6 @@ using MonoSource;
 using MonoSource.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
-using JetBrains.Annotations;
 using Data;
 using UnityEngine.Assertions;
 

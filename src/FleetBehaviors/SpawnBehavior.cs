@@ -1,7 +1,6 @@
 using MonoSource;
 using UnityEngine;
 using Newtonsoft.Json;
-using JetBrains.Annotations;
 using Data;
 
 namespace FleetBehaviors

@@ -1,5 +1,5 @@
 using System.Linq;
-using BeltInventory;
+using static BeltInventory;
 using Newtonsoft.Json.Linq;
 using Items;
 

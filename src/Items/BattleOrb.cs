@@ -2,8 +2,6 @@ using Items;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Converters;
-using MyJsonConverters;
-using Op = Conditions.ConditionOperator;
 using Conditions;
 using Newtonsoft.Json.Linq;
 

@@ -1,5 +1,5 @@
 using System;
-using BeltInventory;
+using static BeltInventory;
 using Newtonsoft.Json.Linq;
 using Items;
 

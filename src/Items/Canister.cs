@@ -1,4 +1,4 @@
-using BeltInventory;
+using static BeltInventory;
 using Items;
 using Newtonsoft.Json.Linq;
 

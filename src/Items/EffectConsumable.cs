@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BeltInventory;
+using static BeltInventory;
 using Items;
 using Newtonsoft.Json.Linq;
 

@@ -1,4 +1,3 @@
-using Json;
 using MonoSource;
 using UnityEngine;
 

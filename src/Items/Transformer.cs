@@ -12,10 +12,7 @@ using System;
 
 namespace Items
 {
-	using Debuffs;
-	using Weapons;
 	using Events;
-	using Properties;
 	using UnityEngine;
 	internal class Transformer: Item, IUsable, IHasTrait<Usable>
 	{

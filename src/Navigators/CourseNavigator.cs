@@ -6,6 +6,89 @@ using Random = UnityEngine.Random;
 namespace Navigators
 {
     /// <summary>
+    /// Base of the navigators that steer by course: a subclass sets neededCourse, neededSpeed,
+    /// linearAcc and angularAcc, and base.Move turns nav.Course toward neededCourse and brings
+    /// nav.SpeedMagnitude to neededSpeed, then moves the ship along its course.
+    /// angularAcc is a lateral acceleration (v²/r), so at speed v the course turns at most
+    /// angularAcc / v radians per second; at rest the ship turns in place.
+    /// </summary>
+    public abstract class CourseNavigator : INavigator
+    {
+        protected NavigationBase nav;
+        protected Vector2 neededCourse;
+        protected float neededSpeed;
+        protected float linearAcc;
+        protected float angularAcc;
+
+        private bool isActive;
+        private float roll = 0.5f;
+
+        protected CourseNavigator(NavigationBase nav, int priority)
+        {
+            this.nav = nav;
+            Priority = priority;
+        }
+
+        public virtual bool IsActive
+        {
+            get { return isActive; }
+            set { isActive = value; }
+        }
+
+        public int Priority { get; set; }
+
+        /// <summary>
+        /// Roll this navigator steers toward: 0.5 is level, 1 a full bank to the right, 0 to the left.
+        /// </summary>
+        public float Roll { get { return roll; } }
+
+        public virtual void Move(float dt)
+        {
+            nav.LastStepPosition = nav.Position;
+
+            nav.SpeedMagnitude = Mathf.MoveTowards(nav.SpeedMagnitude, neededSpeed, linearAcc * dt);
+
+            float turn = 0;
+            if (neededCourse.sqrMagnitude > 0)
+            {
+                Vector2 target = neededCourse.normalized;
+                if (nav.Course.sqrMagnitude == 0)
+                {
+                    nav.Course = target;
+                }
+                else
+                {
+                    Vector2 course = nav.Course.normalized;
+                    // Signed angle from the course to the target, positive counterclockwise.
+                    float angle = Mathf.Atan2(course.x * target.y - course.y * target.x, Vector2.Dot(course, target));
+                    float maxTurn = nav.SpeedMagnitude > 0 ? angularAcc / nav.SpeedMagnitude * dt : Mathf.Abs(angle);
+                    turn = Mathf.Clamp(angle, -maxTurn, maxTurn);
+                    float cos = Mathf.Cos(turn);
+                    float sin = Mathf.Sin(turn);
+                    nav.Course = new Vector2(course.x * cos - course.y * sin, course.x * sin + course.y * cos);
+                    // A turn at the full rate banks fully; clockwise (seen from above) banks right.
+                    // Turning in place at rest does not bank.
+                    roll = maxTurn > 0 && nav.SpeedMagnitude > 0 ? 0.5f - 0.5f * turn / maxTurn : 0.5f;
+                }
+            }
+            if (turn == 0)
+            {
+                roll = 0.5f;
+            }
+            nav.Roll = Mathf.MoveTowards(nav.Roll, roll, nav.RollSpeed * dt);
+
+            nav.Position += nav.Course * (nav.SpeedMagnitude * dt);
+
+            if (nav.Course.sqrMagnitude > 0)
+            {
+                nav.RotationWithoutRoll = Quaternion.LookRotation(new Vector3(nav.Course.x, 0, nav.Course.y));
+                nav.Transform.rotation = nav.RotationWithoutRoll *
+                    Quaternion.AngleAxis((0.5f - nav.Roll) * 2 * nav.RollMaxAngle, Vector3.forward);
+            }
+        }
+    }
+
+    /// <summary>
     /// Смотрит на цель и едет круговое.
     /// </summary>
     class OrbitObjectNavigator : CourseNavigator

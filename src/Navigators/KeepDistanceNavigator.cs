@@ -1,4 +1,3 @@
-using Data.Shared;
 using UnityEngine;
 
 namespace Navigators

@@ -1,5 +1,4 @@
 using System;
-using Assets.Scripts.Models;
 using UnityEngine;
 
 namespace Visuals

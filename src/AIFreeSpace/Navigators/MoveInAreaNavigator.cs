@@ -1,4 +1,3 @@
-using Core;
 using FleetBehaviors;
 using Navigators;
 using UnityEngine;
@@ -31,7 +30,7 @@ namespace AIFreeSpace.Navigators
             ChooseAnotherPoint();
         }
 
-        public MoveInAreaNavigator(NavigationBase nav, int priority, float minDist, float maxDist, float? speed)
+        public MoveInAreaNavigator(NavigationBase nav, int priority, float minDist, float maxDist, float? speed = null)
             : base(nav, priority)
         {
             this.minDist = minDist;

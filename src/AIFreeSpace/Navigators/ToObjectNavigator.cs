@@ -9,7 +9,7 @@ namespace AIFreeSpace.Navigators
     {
         private float? overrideSpeed, overrideAngularAcc, overrideLinearAcc;
         
-        public ToObjectNavigator(NavigationBase nav, int priority,
+        public ToObjectNavigator(NavigationBase nav, int priority = 0,
             float? speed = null, float? angularAcc = null, float? linearAcc = null)
             : base(nav, priority)
         {

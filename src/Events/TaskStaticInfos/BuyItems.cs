@@ -1,5 +1,4 @@
 using Data;
-using MonoSource.Linq;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Linq;

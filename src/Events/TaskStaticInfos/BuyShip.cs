@@ -1,7 +1,5 @@
 using Conditions;
 using Data;
-using FreeSpaceLevelObjects;
-using MonoSource.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

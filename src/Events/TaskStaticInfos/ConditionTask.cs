@@ -1,6 +1,5 @@
 using Conditions;
 using Data;
-using FreeSpaceLevelObjects;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -38,18 +38,18 @@ namespace Events.TaskStaticInfos
                 // kind choose it, common equipment when no quality matches.
                 if (dialog != null)
                     return QuestWindowTask.IconBackgroundState.QUEST;
-                Data.Item item = Data.ItemUtility.ItemReferences[items.ItemTemplateID];
+                Item item = ItemUtility.ItemReferences[items.ItemTemplateID];
                 var setState = QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON;
                 switch (item.Quality)
                 {
-                    case Data.ItemQuality.Advanced:
-                        setState = item.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED : QuestWindowTask.IconBackgroundState.RESOURCE_ADVANCED;
+                    case ItemQuality.Advanced:
+                        setState = item.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED : QuestWindowTask.IconBackgroundState.CONSUMABLE_ADVANCED;
                         break;
-                    case Data.ItemQuality.Common:
-                        setState = item.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON : QuestWindowTask.IconBackgroundState.RESOURCE_COMMON;
+                    case ItemQuality.Common:
+                        setState = item.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON : QuestWindowTask.IconBackgroundState.CONSUMABLE_COMMON;
                         break;
-                    case Data.ItemQuality.Rare:
-                        setState = item.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE : QuestWindowTask.IconBackgroundState.RESOURCE_RARE;
+                    case ItemQuality.Rare:
+                        setState = item.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE : QuestWindowTask.IconBackgroundState.CONSUMABLE_RARE;
                         break;
                 }
                 return setState;
@@ -66,9 +66,9 @@ namespace Events.TaskStaticInfos
                 {
                     if (dialog != null)
                         return Data.EditorParsedData.S.NPCs[dialog.NPCID].Icon;
-                    return ObjectToGo.Object.Type == Data.ObjectTypes.NPC ?
+                    return ObjectToGo.Object.Type == ObjectTypes.NPC ?
                      Data.EditorParsedData.S.NPCs[ObjectToGo.Object.TemplateID].Icon :
-                     Data.ItemUtility.ItemReferences[items.ItemTemplateID].Icon;
+                     ItemUtility.ItemReferences[items.ItemTemplateID].Icon;
                 }
                 catch (Exception)
                 {
@@ -99,7 +99,7 @@ namespace Events.TaskStaticInfos
         public override bool HasShowButton(TaskProgress pr)
         {
             // Counts items anywhere on board, while the progress text counts only the inventory.
-            bool hasNeededItems = Data.ItemUtility.CountItems(items.ItemTemplateID, Data.ItemUtility.CountItemsLocation.AllOnBoard) >= (int)items.Amount;
+            bool hasNeededItems = ItemUtility.CountItems(items.ItemTemplateID, ItemUtility.CountItemsLocation.AllOnBoard) >= (int)items.Amount;
             return hasNeededItems;
         }
 
@@ -135,7 +135,7 @@ namespace Events.TaskStaticInfos
                 // Shown count is capped at the required amount, e.g. 7 held of 5 shows "5 / 5";
                 // null hides the text.
                 return shouldShowProgress 
-                    ? Math.Min(Data.ItemUtility.CountItems(items.ItemTemplateID, Data.ItemUtility.CountItemsLocation.Inventory), 
+                    ? Math.Min(ItemUtility.CountItems(items.ItemTemplateID, ItemUtility.CountItemsLocation.Inventory), 
                         items.Amount) + " / " + items.Amount 
                         : null;
             }

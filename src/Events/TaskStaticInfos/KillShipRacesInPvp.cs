@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Vectrosity;
 
 namespace Events.TaskStaticInfos
 {

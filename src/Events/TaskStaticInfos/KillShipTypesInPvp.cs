@@ -1,7 +1,6 @@
 using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Vectrosity;
 
 namespace Events.TaskStaticInfos
 {

@@ -1,5 +1,4 @@
 using System;
-using Events.Dialogues;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
