@@ -37,7 +37,7 @@ public class AbilityInfoWindow : MonoBehaviour
             FittingModeControler.Instance.ShipView.Pause();
 
         Instance = WindowManager.PushWindow<AbilityInfoWindow>("Prefabs/UI/Common/AbilityInfoWindow",
-            WindowManager.ShowFlags.BlockPrevWindow | WindowManager.ShowFlags.CustomBackQueue);
+            WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

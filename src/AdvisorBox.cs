@@ -42,7 +42,7 @@ public class AdvisorBox : MonoBehaviour
         if (Instance != null)
             return;
 
-        Instance = WindowManager.PushWindow<AdvisorBox>("Prefabs/UI/Common/AdvisorBox", WindowManager.ShowFlags.Modal | WindowManager.ShowFlags.FadeIn);
+        Instance = WindowManager.PushWindow<AdvisorBox>("Prefabs/UI/Common/AdvisorBox", WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

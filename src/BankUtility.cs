@@ -134,7 +134,7 @@ public static class BankUtility
         // below.
         t.diamonds = t.diamonds_x = reward.GetCrystals();
         
-        reward.Claim(action, isInstant: true, showNotification: false, isInterfaceBlocked: true, checkAvailability: false);
+        reward.Claim(action, isTextAnimated: false, ignoreMaxCount: true);
         
         SaleActionsManager.S.CompleteActionOrComplexEvent(action.ID);
 
@@ -149,7 +149,7 @@ public static class BankUtility
         {
             var box = entry.Bonus as BankEntryInfo.BoxBonus;
             var multipleRewards = new MultipleRewards(new List<Reward>(box.FixedReward.Select(ida => new ItemReward(ida.ID, ida.Amount)))){Source = "bank_bonus"};
-            multipleRewards.Claim(entry, isInstant: true, showNotification: false, isInterfaceBlocked: true, checkAvailability: false);
+            multipleRewards.Claim(entry, isTextAnimated: false, ignoreMaxCount: true);
         
             SocialStats.S.LastBoxBonusActionID = null;
 

@@ -1131,7 +1131,7 @@ public class BattleModeController : MonoBehaviour
                 {
                     abilityButton.SetText(ability.I.EnergyCostOnUse.ToString());
                 }
-                if (result.Type == CanUseStatus.SType.OK)
+                if (result.Type == CanUseStatus.SType.CanUse)
                 {
                     abilityButton.FillAmount = 0f;
                 }

@@ -463,7 +463,7 @@ public class BattleShip : NavigationBase, ICameraTrackObject, IHasInteraction
 		// First() throws if no combo matches, or if the context lacks an ability for a step.
 		AbilityStaticInfo comboAbility = EditorParsedData.S.Abilities.Values.First((AbilityStaticInfo a) => a.Group == AbilityGroups.Combos && firstAbility.Type.ToString().ToLower().StartsWith(a.ComboOrder.First<string>().ToLower()));
 		this.CurrentCombo = (from s in comboAbility.ComboOrder
-		                     select this.Context.Abilities.First((Ability a) => a.I.Group == AbilityGroups.SpaceCombat && a.I.Type.ToString().ToLower().StartsWith(s.ToLower())).I.Type).ToList<AbilityTypes>();
+		                     select this.Context.Abilities.First((Ability a) => a.I.Group == AbilityGroups.Attack && a.I.Type.ToString().ToLower().StartsWith(s.ToLower())).I.Type).ToList<AbilityTypes>();
 		// Progress starts at 1 because the ability that triggered the combo already counts as its
 		// first step.
 		this.ComboProgress = 1;

@@ -176,7 +176,7 @@ public abstract class Ability
                 || a.ApplicableGunsClasses.Contains(Context.Ship.ItemsInSlots.Turret.Class)).First();
             int durationBonus = 0;
             float chanceBonus = 0;
-            if (staticInfo.Group == BuffGroups.DamageOverTime) {
+            if (staticInfo.Group == BuffGroups.Dot) {
                 chanceBonus = Context.Ship.DotProbabilityBonus;
                 durationBonus = Context.Ship.DotDurationBonus;
             } else if (staticInfo.Group == BuffGroups.Debuff) {
@@ -193,7 +193,7 @@ public abstract class Ability
 
         var winningEntry = possibleBuffsWithChances.WeightedRandom(a => a.Chance);
 
-        Buff debuff = Buff.Parse(debuffTarget.Context, Context, this, winningEntry.Buff);
+        Buff debuff = Buff.Parse(debuffTarget.Context, Context, this, winningEntry.BuffInfo);
         ((DurationBuff)debuff).AddTurns(winningEntry.DurationBonus);
 
         if (BattleInstance.S != null && BattleInstance.S.IsPvpBattle) {

@@ -41,7 +41,7 @@ public class CheaterNoticeWindow : MonoBehaviour
 		ProgressResetRequest = false;
 		Instance = WindowManager.PushWindow<CheaterNoticeWindow>(
 			"Prefabs/UI/Common/CheaterNoticeWindow",
-			WindowManager.ShowFlags.Modal | WindowManager.ShowFlags.NeedsHigherPriority | WindowManager.ShowFlags.BeingShownOnRestart,
+			WindowManager.ShowFlags.Modal,
 			null);
 	}
 	public static void RemoveFromScene()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 
@@ -64,7 +65,36 @@ public class ChronicleInfo
     }
 
     /// <summary>
-    /// Not set from JSON; stays null unless filled elsewhere.
+    /// Not set from JSON; filled by InitLists.
     /// </summary>
     public List<int> OrderedQuestList { get; private set; }
+
+    /// <summary>
+    /// Builds, once chronicles and event launch infos are loaded, each race's story chronicles in
+    /// "sort" order (adventure chronicles stay out; every race gets a list, maybe empty) and each
+    /// chronicle's quests in the order their "parent" links chain them, starting from the quest
+    /// whose parent lies outside the chronicle.
+    /// </summary>
+    public static void InitLists()
+    {
+        var chronicles = Data.EditorParsedData.S.Chronicles.Values;
+        ChroniclesOrdered = new Dictionary<Races, List<int>>();
+        foreach (Races race in Enum.GetValues(typeof(Races)))
+        {
+            ChroniclesOrdered[race] = chronicles.Where(a => a.Race == race && !a.IsAdventure).OrderBy(a => a.Order).Select(a => a.ID).ToList();
+        }
+
+        foreach (var chronicle in chronicles)
+        {
+            var quests = Data.EditorParsedData.S.GameEventLaunchInfos.Values.Where(a => a.ChronicleID == chronicle.ID).ToList();
+            chronicle.OrderedQuestList = new List<int>();
+            var next = quests.FirstOrDefault(a => a.PreviousEventID == null || !quests.Any(b => b.ID == a.PreviousEventID));
+            while (next != null)
+            {
+                chronicle.OrderedQuestList.Add(next.ID);
+                var current = next.ID;
+                next = quests.FirstOrDefault(a => a.PreviousEventID == current && !chronicle.OrderedQuestList.Contains(a.ID));
+            }
+        }
+    }
 }

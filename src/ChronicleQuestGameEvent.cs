@@ -8,7 +8,8 @@ public class ChronicleQuestGameEvent : GameEvent
     public enum Stages
     {
         Dialog,
-        Tasks
+        Tasks,
+        Unavailable
     }
 
     [JsonProperty, JsonConverter(typeof(StringEnumConverter))]

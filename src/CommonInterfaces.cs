@@ -32,6 +32,7 @@ public interface IGalaxyObject
     IGalaxyObject Parent { get; }
     string Title { get; }
     Vector3 Position { get; }
+    GameObject gameObject { get; }
 }
 
 /// <summary>

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Conditions;
-using Constructor.People.States;
-using Constructor.Satellites;
 using Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
@@ -87,14 +85,14 @@ public class ComplexEventManager
                                                        EditorParsedData.S.ComplexEvents[b].UniqueGroupID ==
                                                        a.UniqueGroupID &&
                                                        (EditorParsedData.S.ComplexEvents[b].TimeLine.Type ==
-                                                        BonusAndSaleTimeLine.Types.None ||
+                                                        BonusAndSaleTimeLine.Types.Simple ||
                                                         EditorParsedData.S.ComplexEvents[b].TimeLine.Type ==
                                                         BonusAndSaleTimeLine.Types.Single)))))
             {
                 // One-shot timelines record their first launch time once and never overwrite it,
                 // which keeps later templates of the same group blocked.
                 if (e.TimeLine.Type == BonusAndSaleTimeLine.Types.Single ||
-                    e.TimeLine.Type == BonusAndSaleTimeLine.Types.None)
+                    e.TimeLine.Type == BonusAndSaleTimeLine.Types.Simple)
                 {
                     if (!SaleActionsManager.S.SingleStartActionsLaunchTimes.ContainsKey(e.ID))
                         SaleActionsManager.S.SingleStartActionsLaunchTimes[e.ID] = DateTime.UtcNow;

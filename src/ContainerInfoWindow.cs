@@ -46,7 +46,7 @@ public class ContainerInfoWindow : MonoBehaviour
             return;
         }
 
-        Instance = WindowManager.PushWindow<ContainerInfoWindow>(@"Prefabs/UI/Common/ContainerInfoWindow", WindowManager.ShowFlags.Modal | WindowManager.ShowFlags.NotInteractive);
+        Instance = WindowManager.PushWindow<ContainerInfoWindow>(@"Prefabs/UI/Common/ContainerInfoWindow", WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

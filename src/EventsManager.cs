@@ -1136,7 +1136,7 @@ public class EventsManager
 				var type = tt.Type;
 				//Specifics
 				if ((info == null && genInfo != null && genInfo.Type == type) ||
-					(type == ContractType.Any && tt.EventID == default(int)) ||
+					(type == ContractType.All && tt.EventID == default(int)) ||
 					(info != null && genInfo == null && !info.IsAdventureContract && tt.EventID == info.ID))
 				{
 					((Events.CountTaskProgress)task).Increase(1);

@@ -76,7 +76,9 @@ public enum ObjectTypes
     Container,
     Fleet,
     NPC,
-    Area
+    Area,
+    Null,
+    Unknown
 }
 
 /// <summary>

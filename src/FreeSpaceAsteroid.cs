@@ -5,7 +5,6 @@ using Data;
 using UnityEngine;
 using Rewards;
 using Conditions;
-using Core.Library;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 

@@ -1,7 +1,6 @@
 using MonoSource.Linq;
 using UnityEngine;
 using System;
-using Core.Library;
 using Data;
 using Newtonsoft.Json.Linq;
 using Rewards;

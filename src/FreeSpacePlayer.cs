@@ -1025,7 +1025,7 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
                 UIPlayersInformation.Instance.Target.Type =
                     fleet.FleetType == FleetTypes.Friendly ? TargetPhaseType.FRIENDLY : TargetPhaseType.HOSTILE;
                 UIPlayersInformation.Instance.Target.UpdateInfoFleet(fleet);
-                if (fleet.FleetType == FleetTypes.Hostile)
+                if (fleet.FleetType == FleetTypes.Enemy)
                 {
                     button.Type = UIActionButton.ActionType.ATTACK;
                     button.SetText(Localization.Instance.Get("FreeSpace.Action.Attack"));

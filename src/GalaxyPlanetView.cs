@@ -138,7 +138,7 @@ public class GalaxyPlanetView : MonoBehaviour, IGalaxyObject
 				// Complex events are skipped. Quest lines use the task icon, others use the NPC
 				// icon, and duplicates are removed.
 				questIconsList.AddRange(tasks.Where(a => a.Event.I.Type != GameEventType.ComplexEvent)
-				                             .Select(a => a.Event.I.Type == GameEventType.QuestLine ? a.I.IconName : a.Event.I.QuestNPC.Icon)
+				                             .Select(a => a.Event.I.Type == GameEventType.Quest ? a.I.IconName : a.Event.I.QuestNPC.Icon)
 				                             .Distinct());
 
 				// The label is created once and only when the area data exists. Later activations

@@ -39,7 +39,7 @@ public class ItemConfirmationWindow : MonoBehaviour
         // The ship preview is paused while the modal is shown and resumed on removal, only if
         // visible at that moment.
         if (FittingModeControler.Instance.IsShipVisible) FittingModeControler.Instance.ShipView.Pause();
-        Instance = WindowManager.PushWindow<ItemConfirmationWindow>("Prefabs/UI/Common/ItemConfirmationWindow", WindowManager.ShowFlags.BlockInput | WindowManager.ShowFlags.KeepModeServices);
+        Instance = WindowManager.PushWindow<ItemConfirmationWindow>("Prefabs/UI/Common/ItemConfirmationWindow", WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

@@ -96,7 +96,7 @@ internal static class ItemUtility
 	/// <summary>
 	/// Factory method for player's item references which have to be stored with bagIds in a save file.
 	/// </summary>
-	public static IItemStack CreateItemsForPlayer(int jsonId, int amount, int? bagUid = null)
+	public static IItemStack CreateItemsForPlayer(int jsonId, int amount = 1, int? bagUid = null)
 	{
 		// A null bagUid makes the stack take the next id from PlayerContext.S.ItemNextBagID and
 		// advance that counter.
@@ -218,6 +218,8 @@ internal static class ItemUtility
 		Storage = 1 << 2,
 		AttackBelt = 1 << 3,
 		DefenceBelt = 1 << 4,
+		BELT = AttackBelt | DefenceBelt,
+		BELT_AND_STORAGE = BELT | Storage,
 	}
 	
 	public static bool IsItemInPlayersPossession(Item item)
@@ -386,7 +388,7 @@ internal static class ItemUtility
 		return (int)Math.Ceiling(valueInCredits * Data.EditorParsedData.S.DefaultShopSettings.SalePercent / item.StoreStack * 0.01);
 	}
 
-	public static int CountItems(Int32 templateId, CountItemsLocation loc)
+	public static int CountItems(Int32 templateId, CountItemsLocation loc = CountItemsLocation.AllOnBoard)
 	{
 		var result = 0;
 		if ((loc & CountItemsLocation.AttackBelt) == CountItemsLocation.AttackBelt)
@@ -611,12 +613,12 @@ internal static class ItemUtility
 		// whole requested amount.
 		if (freeSpace == 0)
 		{
-			return thisItemReference != null && thisItemReference.Amount >= item.Amount ? CantAddConsumableType.Installed : CantAddConsumableType.NoFreeReferences;
+			return thisItemReference != null && thisItemReference.Amount >= item.Amount ? CantAddConsumableType.Installed : CantAddConsumableType.CantInstallNoSpace;
 		}
 
 		if (thisItemReference == null)
 		{
-			return firstEmptyReference ? CantAddConsumableType.CanAdd : CantAddConsumableType.NoFreeReferences;
+			return firstEmptyReference ? CantAddConsumableType.CanAdd : CantAddConsumableType.CantInstallNoSpace;
 		}
 
 		return thisItemReference.Amount >= item.Amount ? CantAddConsumableType.Installed : CantAddConsumableType.CanAdd;

@@ -24,7 +24,7 @@ public static class JsonExtensions {
 	/// For int and float a stored zero counts as missing, e.g. 0 with def 5 returns 5; other types
 	/// only fall back on a missing token.
 	/// </summary>
-	public static T ValueDefaultIfNullOrZero<T>(this JToken t, T def) {
+	public static T ValueDefaultIfNullOrZero<T>(this JToken t, T def = default(T)) {
 		if (t == null) {
 			return def;
 		}

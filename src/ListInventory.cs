@@ -91,7 +91,7 @@ public class ListInventory: IInventory, IFastSaveLoad
 
             // Only the matching bag with the highest UID is topped up, and newer bags are always
             // added later, so it is the one most likely to hold free room.
-            IItemStack bagToInsert = Bags
+            IItemStack bagToInsert = (IItemStack)Bags
                 .Where(a => a.BaseItem.TemplateID == bag.BaseItem.TemplateID)
                 .MaxBy(a => a.UID);
 

@@ -3,8 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 
 /// <summary>
-/// The game's log. Every line goes to UnityEngine.Debug and, unless the caller says otherwise, to
-/// this session's log file under GetLogPath(). Files are named by their start time
+/// The game's log. Every line goes to UnityEngine.Debug and, unless the caller says otherwise
+/// (toFile), to this session's log file under GetLogPath(), followed by the stack trace when
+/// stackPrint is set. Files are named by their start time
 /// (yyyy_MM_dd_HH_mm_ss.txt), so the newest, still open one sorts last; WServerThread.DoSendLogs
 /// relies on that.
 /// </summary>
@@ -121,8 +122,6 @@ public static class Log
     private static void Write(LogLevel level, Subsystems subsystem, object msg, bool stackPrint, bool toFile)
     {
         string text = "[" + level + "][" + subsystem + "] " + (msg == null ? "null" : msg.ToString());
-        if (stackPrint)
-            text += "\n" + Environment.StackTrace;
 
         switch (level)
         {
@@ -138,8 +137,9 @@ public static class Log
                 break;
         }
 
+        // The engine keeps its own stack trace of Debug messages; the file gets one on request.
         if (toFile)
-            WriteToFile(DateTime.Now.ToString("HH:mm:ss.fff") + " " + text);
+            WriteToFile(DateTime.Now.ToString("HH:mm:ss.fff") + " " + text + (stackPrint ? "\n" + Environment.StackTrace : string.Empty));
     }
 
     private static void WriteToFile(string line)

@@ -1,4 +1,3 @@
-using Data.Battle.Objects;
 using Navigators;
 using Newtonsoft.Json;
 using System.Collections.Generic;

@@ -507,7 +507,7 @@ public abstract class NetClientBase
         byte[] inBuffer = new byte[BufferSize];
         byte[] outBuffer = new byte[BufferSize];
 
-        int packetHeaderSize = netshared.PacketHeader.Size;
+        int packetHeaderSize = netshared.PacketHeader.PACKET_HEADER_SIZE;
 
         int inStreamSize = packetHeaderSize;
         int remainPacketSize = packetHeaderSize;

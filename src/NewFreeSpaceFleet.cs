@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Spaceport.UI.Tweeners;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Battles.Abilities;
 using Events;
 using Events.TaskStaticInfos;
 using UnityEngine;
@@ -407,7 +405,7 @@ public class NewFreeSpaceFleet : FreeSpaceObject
 		Context.Ship.LoadFromEditorData(Data.EditorParsedData.S.Ships[leaderShip.ShipTemplateID.ToString()]);
 		Context.Ship.ModifyByFleetShipInfo(leaderShip);
 		Context.Ship.GiveWeaponAbilitiesToNPC(I.IsUsingPvpAI);
-        Context.Ship.ItemsInSlots.SaveInventory();
+        ((NPCShipSlotInventory)Context.Ship.ItemsInSlots).SaveInventory();
         Context.AddAbilitiesNPC();
 		RecreateVisualShip();
 
@@ -441,7 +439,7 @@ public class NewFreeSpaceFleet : FreeSpaceObject
 			wingmanContext.Ship = ship;
 			wingmanContext.Ship.ModifyByFleetShipInfo(fleetShipInfo);
 			wingmanContext.Ship.GiveWeaponAbilitiesToNPC(I.IsUsingPvpAI);
-            wingmanContext.Ship.ItemsInSlots.SaveInventory();
+            ((NPCShipSlotInventory)wingmanContext.Ship.ItemsInSlots).SaveInventory();
 			wingmanContext.AddAbilitiesNPC();
 
 			wingmanContext.VisualShip = wingman.gameObject.AddComponent<VisualShip>();
@@ -543,10 +541,10 @@ public class NewFreeSpaceFleet : FreeSpaceObject
 					FreeSpaceSpawnsManager.S.ObjectSpawns.Remove(spawn);
 					FreeSpaceSpawnsManager.S.ObjectSpawnsMapping.Remove(spawn);
 
-					// First throws unless the set has a WaitNotInSpace or LocatedAtStation
+					// First throws unless the set has a LocatedOutOfArea or LocatedAtStation
 					// after-death behaviour.
 					var newBehType = behaviorSet.AfterDeathBehaviors.Select(a => a.Type)
-						.First(a => a == BehaviorTypes.WaitNotInSpace || a == BehaviorTypes.LocatedAtStation);
+						.First(a => a == BehaviorTypes.LocatedOutOfArea || a == BehaviorTypes.LocatedAtStation);
 
 					ForceSetBehavior(new FleetBehaviors.WaitNotInSpaceBehaviorStaticInfo(newBehType, spawningSeconds,
 						spawningSeconds));

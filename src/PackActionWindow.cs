@@ -271,7 +271,7 @@ public class PackActionWindow : MonoBehaviour
                 PlayerContext.S.AddShipToHangar(ActionInfo.ShipID, true);
                 PlayerContext.S.LoadShip(ActionInfo.ShipID, true);
             }
-            ActionInfo.Reward.Claim (showFloatText: false);
+            ActionInfo.Reward.Claim (null, isTextAnimated: false);
             SaleActionsManager.S.CompleteActionOrComplexEvent(ActionInfo.ID);
             (new Async()).Wait(() => !UIGlobal.IsTopMostWindowOpened).Do(() =>
             {

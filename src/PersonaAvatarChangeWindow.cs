@@ -34,7 +34,7 @@ public class PersonaAvatarChangeWindow : MonoBehaviour
         if (Instance != null)
             return;
 
-        Instance = WindowManager.PushWindow<PersonaAvatarChangeWindow>("Prefabs/UI/Persona/PersonaAvatarChangeWindow", WindowManager.ShowFlags.DenyMultipleInstances | WindowManager.ShowFlags.Modal);
+        Instance = WindowManager.PushWindow<PersonaAvatarChangeWindow>("Prefabs/UI/Persona/PersonaAvatarChangeWindow", WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

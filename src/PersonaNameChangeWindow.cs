@@ -47,7 +47,7 @@ public class PersonaNameChangeWindow : MonoBehaviour
         if (Instance != null)
             return;
 
-        Instance = WindowManager.PushWindow<PersonaNameChangeWindow>("Prefabs/UI/Persona/PersonaNameChangeWindow", WindowManager.ShowFlags.DenyMultipleInstances | WindowManager.ShowFlags.Modal);
+        Instance = WindowManager.PushWindow<PersonaNameChangeWindow>("Prefabs/UI/Persona/PersonaNameChangeWindow", WindowManager.ShowFlags.Modal);
         UIGlobal.OnWindowOpened(Instance);
     }
 

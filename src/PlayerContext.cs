@@ -2085,7 +2085,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 	public void CheckReceiveAbilitiesByCondition()
 	{
 		var abilitiesByCondition = Data.EditorParsedData.S.Abilities.Values.Where(
-			a => a.Group != AbilityGroups.None && 
+			a => a.Group != AbilityGroups.Attack && 
 			a.Group != AbilityGroups.Combos && 
 			 ! Abilities.Any( b => b.I.Type == a.Type && b.I.SubLevel == a.SubLevel) &&
 			 ! ExplicitlyUnlockedAbilities.Contains(new AbilityTypeAndSubLevel(a.Type, a.SubLevel)) &&

@@ -4,7 +4,6 @@ using System;
 using Data;
 using Newtonsoft.Json;
 using netshared;
-using ClientServices.FreeSpace.Simplified;
 using System.Text;
 using System.IO;
 using Pvp;

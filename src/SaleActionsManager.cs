@@ -128,7 +128,7 @@ public class SaleActionsManager
                 if (!string.IsNullOrEmpty(act.UniqueGroupID) && this.activeActions.Any(id => EditorParsedData.S.SaleActions[id].UniqueGroupID == act.UniqueGroupID))
                     continue;
 
-                if (act.TimeLine.Type == BonusAndSaleTimeLine.Types.Single || act.TimeLine.Type == BonusAndSaleTimeLine.Types.None)
+                if (act.TimeLine.Type == BonusAndSaleTimeLine.Types.Single || act.TimeLine.Type == BonusAndSaleTimeLine.Types.Simple)
                 {
                     // Single and None keep their first launch time forever, so completing them
                     // cannot restart the clock.
@@ -401,7 +401,7 @@ public class SaleActionsManager
 
         // MinValue launch time keeps the key present, so Update never relaunches; Calendar is
         // blocked forever.
-        if (timeLine.Type == BonusAndSaleTimeLine.Types.None || timeLine.Type == BonusAndSaleTimeLine.Types.Single)
+        if (timeLine.Type == BonusAndSaleTimeLine.Types.Simple || timeLine.Type == BonusAndSaleTimeLine.Types.Single)
             this.SingleStartActionsLaunchTimes[id] = DateTime.MinValue;
         else if (timeLine.Type == BonusAndSaleTimeLine.Types.Calendar)
             this.ActionsBlockedTillTimes[id] = DateTime.MaxValue;

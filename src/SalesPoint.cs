@@ -78,13 +78,13 @@ public class SalesPoint {
 
 		if(isSpecialSalesPoint) {
 			// Order equip to buy
-			var playerItemsIds = PlayerContext.S.Inventory.Items.Where(b => b.Price[0].Currency == Currency.Coins && b.IsEquipment).Select(a => a.TemplateID).Distinct().ToArray().Shuffle().Take(TradeSettings.S.SpecialSalesPointPlayerDemand);
+			var playerItemsIds = PlayerContext.S.Inventory.Items.Where(b => b.Price[0].Currency == Currency.Credits && b.IsEquipment).Select(a => a.TemplateID).Distinct().ToArray().Shuffle().Take(TradeSettings.S.SpecialSalesPointPlayerDemand);
 			// When the inventory holds too few distinct coin-priced equipment templates, the rest
 			// come from station storage and ship slots, without repeating a template.
 			if(playerItemsIds.Count() < TradeSettings.S.SpecialSalesPointPlayerDemand) {
 				var more = TradeSettings.S.SpecialSalesPointPlayerDemand - playerItemsIds.Count();
 				
-				var items = PlayerContext.S.StationStorage.Items.Concat(PlayerContext.S.ShipSlots.Items).Where(b => b.Price[0].Currency == Currency.Coins && b.IsEquipment && !playerItemsIds.Contains(b.TemplateID)).Select(a => a.TemplateID).Distinct();
+				var items = PlayerContext.S.StationStorage.Items.Concat(PlayerContext.S.ShipSlots.Items).Where(b => b.Price[0].Currency == Currency.Credits && b.IsEquipment && !playerItemsIds.Contains(b.TemplateID)).Select(a => a.TemplateID).Distinct();
 
 				playerItemsIds = playerItemsIds.Concat(items.ToArray().Shuffle().Take(more));
 			}
@@ -93,7 +93,7 @@ public class SalesPoint {
 
 			// Adds galaxy-wide demand from the main shop's coin-priced equipment, leaving out
 			// templates already chosen from the player's gear.
-			var galacticItems = TradeManager.S.MainShop.Entries.Select(b => ItemUtility.ItemReferences[b.Value.TemplateID]).Where(b => b.Price[0].Currency == Currency.Coins && b.IsEquipment && !playerItemsIds.Contains(b.TemplateID)).ToArray().Shuffle().Take(TradeSettings.S.SpecialSalesPointGalacticDemand);
+			var galacticItems = TradeManager.S.MainShop.Entries.Select(b => ItemUtility.ItemReferences[b.Value.TemplateID]).Where(b => b.Price[0].Currency == Currency.Credits && b.IsEquipment && !playerItemsIds.Contains(b.TemplateID)).ToArray().Shuffle().Take(TradeSettings.S.SpecialSalesPointGalacticDemand);
 
 			Demand.AddRange(playerItems.Concat(galacticItems).Select(a => (ICommodityParams) new EquipCommodityParams(a.TemplateID)));
 		}

@@ -56,7 +56,7 @@ public class ScreenShotWindow : MonoBehaviour
 		}
 
 		Instance = WindowManager.PushWindow<ScreenShotWindow>(
-				"Prefabs/UI/Common/ScreenShotWindow", WindowManager.ShowFlags.Modal | WindowManager.ShowFlags.NewPriority);
+				"Prefabs/UI/Common/ScreenShotWindow", WindowManager.ShowFlags.Modal);
 	}
 
 	public static void RemoveFromScene()

@@ -88,7 +88,7 @@ public class SettingsWindow : MonoBehaviour
 				
 				UIGlobal.OnWindowOpened(Instance);
 				
-				WindowManager.PushWindow<SettingsWindow>("Prefabs/UI/Settings/SettingsWindow", WindowManager.ShowFlags.DEFAULT | WindowManager.ShowFlags.PROTOTYPE, Instance);
+				WindowManager.PushWindow<SettingsWindow>("Prefabs/UI/Settings/SettingsWindow", WindowManager.ShowFlags.Modal, Instance);
 				
 				// Brings the children back on screen; this relies on the preload Awake having
 				// already shifted them away.
@@ -106,7 +106,7 @@ public class SettingsWindow : MonoBehaviour
 					FittingModeControler.Instance.ShipView.Pause();
 				}
 				
-				Instance = WindowManager.PushWindow<SettingsWindow>("Prefabs/UI/Settings/SettingsWindow", WindowManager.ShowFlags.DEFAULT | WindowManager.ShowFlags.PROTOTYPE, null);
+				Instance = WindowManager.PushWindow<SettingsWindow>("Prefabs/UI/Settings/SettingsWindow", WindowManager.ShowFlags.Modal, null);
 				
 				UIGlobal.OnWindowOpened(Instance);
 			}

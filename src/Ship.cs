@@ -204,7 +204,7 @@ public partial class Ship : ICanBeLoadedFromEditorData, IHasShipSlotInfo, IFastS
 
         // Absolute mode replaces the base stats; a zero or negative field leaves the template
         // value unchanged.
-        if (info.Type == FleetShipInfoTypes.NpcShipAbsolute)
+        if (info.Type == FleetShipInfoTypes.NpcShip)
         {
             if (info.HP > 0) BaseHP = info.HP;
             if (info.AttackPower > 0) BaseAttackPower = info.AttackPower;

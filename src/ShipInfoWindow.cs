@@ -195,7 +195,7 @@ public class ShipInfoWindow : MonoBehaviour
 			FittingModeControler.Instance.ShipView.Pause();
         }
 
-        Instance = WindowManager.PushWindow<ShipInfoWindow>("Prefabs/UI/Common/ShipInfoWindow", WindowManager.ShowFlags.DEFAULT | WindowManager.ShowFlags.PROTOTYPE);
+        Instance = WindowManager.PushWindow<ShipInfoWindow>("Prefabs/UI/Common/ShipInfoWindow", WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

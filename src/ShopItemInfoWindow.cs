@@ -101,7 +101,7 @@ public class ShopItemInfoWindow : MonoBehaviour
             return;
         }
 
-        Instance = WindowManager.PushWindow<ShopItemInfoWindow>("Prefabs/UI/Common/ShopItemInfoWindow", WindowManager.ShowFlags.DEFAULT | WindowManager.ShowFlags.PROTOTYPE);
+        Instance = WindowManager.PushWindow<ShopItemInfoWindow>("Prefabs/UI/Common/ShopItemInfoWindow", WindowManager.ShowFlags.Modal);
     }
 
     public static void RemoveFromScene()

@@ -1,4 +1,3 @@
-using Assets.Scripts.Common.GameContext;
 using UnityEngine;
 
 public class TradeDealWindow : BaseDealWindow, IDragAndDropController
@@ -72,12 +71,12 @@ public class TradeDealWindow : BaseDealWindow, IDragAndDropController
 
 	protected override void openWindow()
 	{
-		UITransitionManager.Instance.StartTransition<TradeDealWindow>(t: true);
+		UITransitionManager.Instance.StartTransition<TradeDealWindow>(true);
 	}
 
 	protected override void closeWindow()
 	{
-		UITransitionManager.Instance.StartTransition<TradeDealWindow>(t: false);
+		UITransitionManager.Instance.StartTransition<TradeDealWindow>(false);
 	}
 
 	private void OnDestroy()

@@ -245,7 +245,7 @@ public class TradeManager
 	public SalesPoint GetNearestPlaceToBuyOrSell(int commId, int amount, bool sell)
 	{
 		return SalesPoints.Where(a => (sell ? a.Demand.OfType<SalesPoint.CommonCommodityParams>() : a.Supply).Any(b => b.CommodityID == commId && b.Amount >= amount)
-				&& (a.I.Object.Type != SpaceAvailableObjectType.Station || Conditions.Condition.ParseArrayDefaultsToAnd(EditorParsedData.S.Stations[a.I.Object.TemplateID.ToString()]["condActivation"].ValueDefaultIfNull<JArray>(), true)))
+				&& (a.I.Object.Type != ObjectTypes.Station || Conditions.Condition.ParseArrayDefaultsToAnd(EditorParsedData.S.Stations[a.I.Object.TemplateID.ToString()]["condActivation"].ValueDefaultIfNull<JArray>(), true)))
 				.OrderBy(a => Useful.DistanceBetween(PlayerContext.S.CurrentFreeSpaceID, Useful.GetFreeSpaceIdsForObject(a.I.Object.Type, a.I.Object.TemplateID)[0])).FirstOrDefault();
 	}
 }

@@ -530,7 +530,7 @@ public class TradingWindow : MonoBehaviour
 					throw new System.Exception("SEVERE GAME LOGIC ERROR!!! INVALID UI USE! ABORTING.");
 				}
 
-				WindowManager.PushWindow<TradingWindow>("Prefabs/UI/Trading/TradingWindowUI", WindowManager.ShowFlags.SAFE_LIST | WindowManager.ShowFlags.DONT_INIT, Instance);
+				WindowManager.PushWindow<TradingWindow>("Prefabs/UI/Trading/TradingWindowUI", WindowManager.ShowFlags.Modal, Instance);
 				Instance.switchVisibility();
 				if (AllowBackgroundImageAnimation)
 				{
@@ -547,7 +547,7 @@ public class TradingWindow : MonoBehaviour
 		{
 			if (Instance == null)
 			{
-				Instance = WindowManager.PushWindow<TradingWindow>("Prefabs/UI/Trading/TradingWindowUI", WindowManager.ShowFlags.SAFE_LIST | WindowManager.ShowFlags.DONT_INIT);
+				Instance = WindowManager.PushWindow<TradingWindow>("Prefabs/UI/Trading/TradingWindowUI", WindowManager.ShowFlags.Modal);
 				Instance.updateStationData(true);
 			}
 		}

@@ -64,7 +64,7 @@ public class Tuple<T1, T2> : IStructuralEquatable, IStructuralComparable, ICompa
 
     int IStructuralEquatable.GetHashCode(IEqualityComparer comparer)
     {
-        return Tuple.CombineHashCodes(comparer.GetHashCode(m_Item1), comparer.GetHashCode(m_Item2));
+        return HashCode.Combine(comparer.GetHashCode(m_Item1), comparer.GetHashCode(m_Item2));
     }
 
     int ITuple.GetHashCode(IEqualityComparer comparer)

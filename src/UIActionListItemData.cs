@@ -63,10 +63,10 @@ public class UIActionListItemData : UIVirtualListItemData
 
     // For non-default icon types, layer 2 gets a placeholder sprite name and the icon is loaded as
     // a texture instead.
-    string hiddenBackgroundImageName = iconType == SaleActionIconTypes.Default ? icon : "dummy";
+    string hiddenBackgroundImageName = iconType == SaleActionIconTypes.Action ? icon : "dummy";
     this.actionButton.SetAllLayersSprite(2, hiddenBackgroundImageName);
 
-    if (iconType != SaleActionIconTypes.Default)
+    if (iconType != SaleActionIconTypes.Action)
     {
       string folder = iconType == SaleActionIconTypes.Persona ? "Personas" : "Levels";
       // Persona icons fall back to a different missing-icon texture than level icons.
@@ -80,7 +80,7 @@ public class UIActionListItemData : UIVirtualListItemData
     }
 
     // The texture image is shown only when a non-default icon actually loaded a texture.
-    this.actionButton.Image.Visible = iconType != SaleActionIconTypes.Default && this.actionButton.Image.mainTexture != null;
+    this.actionButton.Image.Visible = iconType != SaleActionIconTypes.Action && this.actionButton.Image.mainTexture != null;
     this.actionButton.CompletionIcon.Visible = IsCompleted;
 
     this.updateTime();

@@ -1,4 +1,3 @@
-using Disconnect.Skilltree;
 using Items;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Disconnect.Skilltree;
 
 /// <summary>
 /// Отображает 1 объект типа UIModuleButton

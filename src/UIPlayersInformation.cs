@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Architecture.Command;
 
 /// <summary>
 /// Manages displaying bars of player, partner and target ships.

@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Architecture.Command;
 
 /// <summary>
 /// Manages quest list and its battle panel background and animated visibility.

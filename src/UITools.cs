@@ -294,15 +294,18 @@ public static class UITools
 	/// <summary>
 	/// Lays out "label, icon, value label" in a line, keeping the gaps measured at start
 	/// (iconXOffset after the label text, valueLabelXOffset from the icon to the value label), and
-	/// centres the line over the progress bar background (left pivot, width = x scale).
+	/// centres the line over the progress bar background. The labels and the icon are placed by
+	/// their left edge, as the offsets were measured.
 	/// </summary>
 	public static void RepositionWeightGroup(UILabel label, UILabel valueLabel, UISprite icon, Transform progressBar, UISprite background, float iconXOffset, float valueLabelXOffset)
 	{
 		float labelWidth = getLabelWidth(label);
 		float groupWidth = labelWidth + iconXOffset + valueLabelXOffset + getLabelWidth(valueLabel);
 
+		// The background lies in the progress bar's space; its centre is taken from its pivot.
 		Transform backgroundTransform = background.cachedTransform;
-		float center = progressBar.localPosition.x + backgroundTransform.localPosition.x * progressBar.localScale.x + backgroundTransform.localScale.x * progressBar.localScale.x * 0.5f;
+		float backgroundCenter = backgroundTransform.localPosition.x + (background.pivotOffset.x + 0.5f) * backgroundTransform.localScale.x;
+		float center = progressBar.localPosition.x + backgroundCenter * progressBar.localScale.x;
 
 		float x = Mathf.Round(center - groupWidth * 0.5f);
 		RepositionX(label.cachedTransform, x, true);

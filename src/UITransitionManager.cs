@@ -294,7 +294,7 @@ public class UITransitionManager : MonoBehaviour
 	}
 
 	// Start window transition animation
-	public void StartTransition<T>(bool bOpenWindow, object wParam = null, object lParam = null) where T : Component
+	public void StartTransition<T>(bool bOpenWindow = true, object wParam = null, object lParam = null) where T : Component
 	{
 		StartTransition(typeof(T), bOpenWindow, wParam, lParam);
 	}

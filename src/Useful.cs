@@ -409,12 +409,12 @@ public static class Useful
     }
 
     /// <summary>
-    /// Writing the project's hidden encoding is not done here either: this always fails with an
-    /// IOException.
+    /// Writing the project's hidden encoding is not done here either: the file is not written
+    /// (this is logged), so readers find no local copy and use the plain bundled one.
     /// </summary>
     public static void WriteEncodedFile(string path, string text)
     {
-        throw new IOException("Encoded data files can't be written here: " + path);
+        Log.PrintWarning("Encoded data files are not written here: " + path);
     }
 
     #endregion
@@ -472,7 +472,7 @@ public static class Useful
     /// <summary>
     /// v turned counter-clockwise by angle radians.
     /// </summary>
-    public static Vector2 RotateBy(Vector2 v, float angle)
+    public static Vector2 RotateBy(this Vector2 v, float angle)
     {
         float c = Mathf.Cos(angle), s = Mathf.Sin(angle);
         return new Vector2(v.x * c - v.y * s, v.x * s + v.y * c);
@@ -490,7 +490,7 @@ public static class Useful
     /// <summary>
     /// The rectangle shrunk by amount on every side.
     /// </summary>
-    public static Rect Squeeze(Rect rect, float amount)
+    public static Rect Squeeze(this Rect rect, float amount)
     {
         return new Rect(rect.xMin + amount, rect.yMin + amount, rect.width - 2f * amount, rect.height - 2f * amount);
     }
@@ -992,7 +992,7 @@ public static class Useful
     public static string GetStationNameForFreeSpace(int areaId, bool singleLine)
     {
         var station = EditorParsedData.S.Stations.PropertyValues()
-            .FirstOrDefault(a => a["area"] != null && a["area"].Type == JTokenType.Integer && a["area"].Value<int>() == areaId);
+            .FirstOrDefault(a => JsonExtensions.ValueDefaultIfNull<int>(a["area"]) == areaId);
         if (station == null)
             return string.Empty;
         string title = station["title"].Value<string>();

@@ -33,7 +33,7 @@ public class WaitWindow : MonoBehaviour
 	{
 		// The wait window is pushed over the current one and the assignment replaces any earlier
 		// instance reference.
-		Instance = WindowManager.PushWindow<WaitWindow>("Prefabs/UI/Common/WaitWindow", WindowManager.ShowFlags.BACK | WindowManager.ShowFlags.DONT_CLEAR_RENDERER);
+		Instance = WindowManager.PushWindow<WaitWindow>("Prefabs/UI/Common/WaitWindow", WindowManager.ShowFlags.Modal);
 	}
 	
 	public static void RemoveFromScene()

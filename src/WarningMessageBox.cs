@@ -80,7 +80,7 @@ public class WarningMessageBox : MonoBehaviour
 			return;
 		
 		
-		Instance = WindowManager.PushWindow<WarningMessageBox>("Prefabs/UI/Common/WarningMessageBox", WindowManager.ShowFlags.BACK | WindowManager.ShowFlags.DONT_CLEAR_RENDERER);
+		Instance = WindowManager.PushWindow<WarningMessageBox>("Prefabs/UI/Common/WarningMessageBox", WindowManager.ShowFlags.Modal);
 	}
 	
 	public static void RemoveFromScene()

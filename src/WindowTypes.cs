@@ -26,5 +26,19 @@ public enum WindowTypes
     MessagesWindow,
     ArtifactsWindow,
     NoTopMostWindows,
-    NoWindows
+    NoWindows,
+    InventoryWindow,
+    CargoHoldWindow,
+    ItemWindow,
+    Wiki,
+    WindowsList,
+    ReputationWindow,
+    TradingLimits,
+    PlayerStatsWindow,
+    TradingStats,
+    ModuleTuningItemInfoWindow,
+    Workshop,
+    Quests,
+    Lottery,
+    Promo
 }

@@ -13,7 +13,7 @@ namespace Actions
         private bool removeFromQList;
         private float delay;
 
-        public FinishEventAction(JToken t, bool removeFromQList)
+        public FinishEventAction(JToken t, bool removeFromQList = false)
         {
             this.removeFromQList = removeFromQList;
             delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();

@@ -9,12 +9,12 @@ namespace Actions
     {
         public MoveCameraAcrossPointsAction(JToken t)
         {
-            delay = t["input.number.delay.1"].ValueDefaultIfNull();
+            delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();
             // The speed scale is entered as a percentage, so 50 becomes 0.5.
-            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull() * 0.01f;
+            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull<float>() * 0.01f;
             // A missing or zero speed falls back to 10000.
             maxSpeed = t["input.number.speed.1"].ValueDefaultIfNullOrZero(10000f);
-            switchDistance = t["input.number.dist.1"].ValueDefaultIfNull();
+            switchDistance = t["input.number.dist.1"].ValueDefaultIfNull<float>();
             // Every point needs both x and y; a missing value makes the cast throw while the
             // action is being built.
             points = ((JArray)t["arr.special.1"]).Select(a => new Vector2((float)a["input.number.x.1"], (float)a["input.number.y.1"])).ToArray();

@@ -10,9 +10,9 @@ namespace Actions
         {
             FleetID = t["window.npcFleet.number.1"]["id"].Value<int>();
 
-            delay = t["input.number.delay.1"].ValueDefaultIfNull();
+            delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();
             // The speed scale is a percentage, so 25 becomes 0.25.
-            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull() * 0.01f;
+            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull<float>() * 0.01f;
             // A missing or zero speed falls back to 10000.
             maxSpeed = t["input.number.speed.1"].ValueDefaultIfNullOrZero(10000f);
         }

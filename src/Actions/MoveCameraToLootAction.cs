@@ -7,10 +7,10 @@ namespace Actions
     {
         public MoveCameraToLootAction(JToken t)
         {
-            this.delay = t["input.number.delay.1"].ValueDefaultIfNull();
+            this.delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();
             // The speed scale is a percentage; it is parsed but never passed on, since
             // OnTargetSwitch is called without it.
-            this.speedScale = t["input.number.speedscale.1"].ValueDefaultIfNull() * 0.01f;
+            this.speedScale = t["input.number.speedscale.1"].ValueDefaultIfNull<float>() * 0.01f;
         }
 
         private float delay;

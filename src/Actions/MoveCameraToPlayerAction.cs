@@ -7,15 +7,15 @@ namespace Actions
     {
         public MoveCameraToPlayerAction(JToken t)
         {
-            delay = t["input.number.delay.1"].ValueDefaultIfNull();
-            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull() * 0.01f;
+            delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();
+            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull<float>() * 0.01f;
             maxSpeed = t["input.number.speed.1"].ValueDefaultIfNullOrZero(10000f);
             // A distance of zero means follow the player; any other value means a fixed point
             // ahead of the player.
-            forwardDist = t["input.number.distance.1"].ValueDefaultIfNull();
+            forwardDist = t["input.number.distance.1"].ValueDefaultIfNull<float>();
             // The angle is in degrees and is turned relative to the course; it is converted to
             // radians below.
-            forwardDirAngle = t["input.number.angle.1"].ValueDefaultIfNull();
+            forwardDirAngle = t["input.number.angle.1"].ValueDefaultIfNull<float>();
         }
 
         private float delay;

@@ -7,8 +7,8 @@ namespace Actions
     {
         public MoveCameraToPointAction(JToken t)
         {
-            delay = t["input.number.delay.1"].ValueDefaultIfNull();
-            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull() * 0.01f;
+            delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();
+            accScale = t["input.number.speedscale.1"].ValueDefaultIfNull<float>() * 0.01f;
             maxSpeed = t["input.number.speed.1"].ValueDefaultIfNullOrZero(10000f);
 
             // Both posx and posy are required; a missing value makes the cast throw while the

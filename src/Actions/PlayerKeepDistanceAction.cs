@@ -8,7 +8,7 @@ namespace Actions
         public PlayerKeepDistanceAction(JToken t)
         {
             MinDistance = t["input.number.min.1"].Value<float>();
-            MaxDistance = t["input.number.max.1"].ValueDefaultIfNull();
+            MaxDistance = t["input.number.max.1"].ValueDefaultIfNull<float>();
             // A missing or zero maximum defaults to 10% above the minimum, so 200 gives 220.
             if (MaxDistance == 0)
             {

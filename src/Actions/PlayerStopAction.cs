@@ -6,7 +6,7 @@ namespace Actions
     {
         public PlayerStopAction(JToken t)
         {
-            delay = t["input.number.delay.1"].ValueDefaultIfNull();
+            delay = t["input.number.delay.1"].ValueDefaultIfNull<float>();
         }
 
         private float delay;

@@ -7,7 +7,7 @@ namespace Actions
         public SaveGameAction(JToken t)
         {
             // Immediate saves skip waiting for a quiet moment in free space.
-            isImmediate = t["input.bool.1"].ValueDefaultIfNull();
+            isImmediate = t["input.bool.1"].ValueDefaultIfNull<bool>();
         }
 
         private bool isImmediate;

@@ -19,7 +19,7 @@ namespace Conditions
 		{
 			// The screen check comes first so the battle instance is read only on the battle
 			// screen.
-			return PlayerContext.S.CurrentScreen == GameScreen.Battle && BattleInstance.S.BattlingFleet.TemplateID == fleetTemplateId && BattleInstance.S.CurrentPhase != BattleInstance.Phase.Init && BattleInstance.S.CurrentPhase != BattleInstance.Phase.BattleEnd;
+			return PlayerContext.S.CurrentScreen == GameScreen.Battle && BattleInstance.S.BattlingFleet.TemplateID == fleetTemplateId && BattleInstance.S.CurrentPhase != BattleInstance.Phase.BattleStart && BattleInstance.S.CurrentPhase != BattleInstance.Phase.BattleEnd;
 		}
 	}
 }

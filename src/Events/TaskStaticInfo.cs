@@ -168,7 +168,7 @@ namespace Events
 
 				if (target != null)
 				{
-					if (target.Type == ObjectTypes.SpecialStation || target.Type == ObjectTypes.Planet)
+					if (target.Type == ObjectTypes.Station || target.Type == ObjectTypes.Planet)
 					{
 						// we show dock button
 						ArrowController.ShowArrow(FreeSpaceModeController.Instance.DockingButton.gameObject, TutorialArrowDirections.Top, 0);

@@ -223,16 +223,16 @@ namespace FleetBehaviors
 						var ability = Fleet.Context.Ship.NPCAbilities.Random().Ability;
 						AbilityStaticInfo abilityInfo = EditorParsedData.S.Abilities.Values.First(a => a.Type == ability);
 
-						// Abilities in a non-battle group are skipped, so that cycle fires
-						// nothing.
-						if (abilityInfo.Group != NonBattleAbilityGroup.None)
+						// Only attack abilities are fired here; one of another group skips
+						// that cycle.
+						if (abilityInfo.Group != AbilityGroups.Attack)
 						{
 							return;
 						}
 
 						// Volley abilities fire all their shots at once, with no gap between
 						// volleys.
-						float volleyIntervalTmp = (abilityInfo.Type == AbilityTypes.Volley) ||
+						float volleyIntervalTmp = (abilityInfo.Type == AbilityTypes.VolleyRed) ||
 						                          (abilityInfo.Type == AbilityTypes.VolleyGreen) ||
 						                          (abilityInfo.Type == AbilityTypes.VolleyBlue)
 							? 0f

@@ -125,13 +125,13 @@ namespace FleetBehaviors
 						var ability = Fleet.Context.Ship.NPCAbilities.Random().Ability;
 						AbilityStaticInfo abilityInfo = EditorParsedData.S.Abilities.Values.First(a => a.Type == ability);
 
-						if (abilityInfo.Group != NonBattleAbilityGroup.None)
+						if (abilityInfo.Group != AbilityGroups.Attack)
 						{
 							return;
 						}
 
 
-						float volleyIntervalTmp = (abilityInfo.Type == AbilityTypes.Volley) ||
+						float volleyIntervalTmp = (abilityInfo.Type == AbilityTypes.VolleyRed) ||
 						                          (abilityInfo.Type == AbilityTypes.VolleyGreen) ||
 						                          (abilityInfo.Type == AbilityTypes.VolleyBlue)
 							? 0f

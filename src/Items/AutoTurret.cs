@@ -1,7 +1,6 @@
 using Items;
 using System;
 using UnityEngine;
-using Assets.Scripts.UI.BattleMenu;
 using MonoSource.Linq;
 using Newtonsoft.Json.Linq;
 

@@ -1,5 +1,4 @@
 using Items;
-using Assets.Scripts.UI.BattleMenu;
 using UnityEngine;
 
 namespace Items

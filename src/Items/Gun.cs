@@ -50,7 +50,7 @@ namespace Items {
 			// Simple, blue, green and tutorial volleys fire their shots with no volley gap; other
 			// abilities use this gun's VolleyInterval unless the ability overrides both intervals
 			// below.
-			float volleyInterval = (ability.I.Type == AbilityTypes.Simple || ability.I.Type == AbilityTypes.VolleyGreen || ability.I.Type == AbilityTypes.VolleyBlue || ability.I.Type == AbilityTypes.VolleyTutorial) ? 0 : VolleyInterval;
+			float volleyInterval = (ability.I.Type == AbilityTypes.VolleyRed || ability.I.Type == AbilityTypes.VolleyGreen || ability.I.Type == AbilityTypes.VolleyBlue || ability.I.Type == AbilityTypes.VolleyTutorial) ? 0 : VolleyInterval;
 
 			float shootInterval = ShootInterval;
 			if (ability.I.OverridesIntervals) {
@@ -77,7 +77,7 @@ namespace Items {
 
 			float attackPowerMultiplier = ourShip.AttackPowerMultiplier;
 			// Drones never get the target's volley multiplier, even for volley-type abilities.
-			if (!isDrone && (ability.I.Type == AbilityTypes.VolleyBlue || ability.I.Type == AbilityTypes.VolleyGreen || ability.I.Type == AbilityTypes.Simple || ability.I.Type == AbilityTypes.VolleyTutorial)) {
+			if (!isDrone && (ability.I.Type == AbilityTypes.VolleyBlue || ability.I.Type == AbilityTypes.VolleyGreen || ability.I.Type == AbilityTypes.VolleyRed || ability.I.Type == AbilityTypes.VolleyTutorial)) {
 				attackPowerMultiplier *= target.Ship.VolleyedAttackPowerMultiplier;
 			}
 

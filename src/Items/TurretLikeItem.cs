@@ -8,7 +8,6 @@ using Newtonsoft.Json.Linq;
 
 namespace Items
 {
-	using Weapons.Subs;
 
 	public abstract class TurretLikeItem: Item
 	{

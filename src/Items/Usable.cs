@@ -16,7 +16,7 @@ namespace Items
 		private bool isForMining;
 		private Item item;
 		//--Constructor--
-	    public Usable(Item item, int ecost, bool isConsumed, bool isForMining = false)
+	    public Usable(Item item, int ecost = 0, bool isConsumed = true, bool isForMining = false)
 		{
 			this.isForMining = isForMining;
 			this.item = item;

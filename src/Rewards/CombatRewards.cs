@@ -373,7 +373,7 @@ namespace Rewards
 
         public List<Reward> Rewards { get { return rewards; } }
 
-        public override void Claim(object source, bool isTextAnimated, bool itemRewardShouldGoIntoStorage = false, bool ignoreMaxCount = false, bool replaceItemsSilently = false)
+        public override void Claim(object source, bool isTextAnimated = true, bool itemRewardShouldGoIntoStorage = false, bool ignoreMaxCount = false, bool replaceItemsSilently = false)
         {
             foreach (var reward in rewards)
             {
@@ -489,7 +489,7 @@ namespace Rewards
             return amount;
         }
 
-        public override void Claim(object source, bool isTextAnimated, bool itemRewardShouldGoIntoStorage = false, bool ignoreMaxCount = false, bool replaceItemsSilently = false)
+        public override void Claim(object source, bool isTextAnimated = true, bool itemRewardShouldGoIntoStorage = false, bool ignoreMaxCount = false, bool replaceItemsSilently = false)
         {
             if (amount > 0)
             {

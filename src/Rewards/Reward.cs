@@ -11,7 +11,7 @@ namespace Rewards {
 
         public string Source { get; set; }
 
-        public abstract void Claim(object source, bool isTextAnimated, bool itemRewardShouldGoIntoStorage=false, bool ignoreMaxCount=false, bool replaceItemsSilently = false);
+        public abstract void Claim(object source, bool isTextAnimated = true, bool itemRewardShouldGoIntoStorage=false, bool ignoreMaxCount=false, bool replaceItemsSilently = false);
 
         public virtual int GetNumericValue() {
             return 0;

@@ -97,9 +97,7 @@ namespace SavedAsyncOps
             multipleReward.Claim(
                                  null,
                                  isTextAnimated: isTextAnimated,
-                                 itemRewardShouldGoIntoStorage: itemRewardShouldGoIntoStorage,
-                                 showEvolvingPopup:false,
-                                 showClaimImmediately: false);
+                                 itemRewardShouldGoIntoStorage: itemRewardShouldGoIntoStorage);
 
             // Removal happens only after Claim returns; if Claim throws, the op remains and runs
             // again on the next load.

@@ -46,6 +46,7 @@ namespace UnityEngine
 
 		public static void RegisterLogCallback(LogCallback handler) { s_log = handler; }
 		public static void RegisterLogCallbackThreaded(LogCallback handler) { s_logThreaded = handler; }
+		internal static bool HasLogCallback { get { return s_log != null || s_logThreaded != null; } }
 		[ThreadStatic] static bool s_inLog;
 		internal static void Log(string condition, string stack, LogType type)
 		{
@@ -65,7 +66,7 @@ namespace UnityEngine
 			Console.WriteLine(type == LogType.Log ? msg : type + ": " + msg);
 			Application.Log(msg, stack, type);
 		}
-		static string Stack() { return new System.Diagnostics.StackTrace(2, true).ToString(); }
+		static string Stack() { return Application.HasLogCallback ? new System.Diagnostics.StackTrace(2, true).ToString() : ""; }
 		public static void Log(object message) { Write(LogType.Log, message == null ? "Null" : message.ToString(), Stack()); }
 		public static void Log(object message, Object context) { Log(message); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message == null ? "Null" : message.ToString(), Stack()); }

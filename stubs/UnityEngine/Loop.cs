@@ -529,13 +529,13 @@ namespace UnityEngine
 				Application.s_loadedLevel = s_sceneOrder.IndexOf(p.name);
 				s_levelLoadTime = Time.time;
 				// As in a player, the scene's objects all exist before the first Awake is sent.
-				int before = s_objects.Count;
+				var existing = new HashSet<GameObject>(s_objects);
 				s_suspend++;
 				try { build(); }
 				catch (Exception e) { Debug.LogException(Unwrap(e)); }
 				finally { s_suspend--; }
-				foreach (var go in s_objects.GetRange(before, s_objects.Count - before))
-					if (!go.m_destroyed && (object)go.m_transform.m_parent == null) Refresh(go);
+				foreach (var go in s_objects.ToArray())
+					if (!go.m_destroyed && !existing.Contains(go)) Refresh(go);
 				p.op.m_done = true;
 				foreach (var mb in Behaviours())
 					if (!mb.m_destroyed && mb.m_gameObject.activeInHierarchy) Call(mb, "OnLevelWasLoaded", Application.s_loadedLevel);

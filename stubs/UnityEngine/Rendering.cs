@@ -401,6 +401,7 @@ namespace UnityEngine
 
 	public static class GL
 	{
+		public const int TRIANGLES = 4, TRIANGLE_STRIP = 5, QUADS = 7, LINES = 1;
 		static readonly Stack<Matrix4x4> s_stack = new Stack<Matrix4x4>();
 		public static Matrix4x4 modelview { get; set; } = Matrix4x4.identity;
 		static Matrix4x4 s_projection = Matrix4x4.identity;
@@ -475,4 +476,35 @@ namespace UnityEngine
 	}
 
 
+
+	public static class GeometryUtility
+	{
+		// The six planes (left, right, bottom, top, near, far) of the camera's view, normals pointing inward.
+		public static Plane[] CalculateFrustumPlanes(Camera camera)
+		{
+			Matrix4x4 m = camera.projectionMatrix * camera.worldToCameraMatrix;
+			Vector4 r0 = m.GetRow(0), r1 = m.GetRow(1), r2 = m.GetRow(2), r3 = m.GetRow(3);
+			Vector4[] rows = { r3 + r0, r3 - r0, r3 + r1, r3 - r1, r3 + r2, r3 - r2 };
+			var planes = new Plane[6];
+			for (int i = 0; i < 6; i++)
+			{
+				var n = new Vector3(rows[i].x, rows[i].y, rows[i].z);
+				float len = n.magnitude;
+				planes[i] = new Plane(n / len, rows[i].w / len);
+			}
+			return planes;
+		}
+
+		public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)
+		{
+			foreach (var plane in planes)
+			{
+				Vector3 n = plane.normal, c = bounds.center, e = bounds.extents;
+				float r = e.x * Mathf.Abs(n.x) + e.y * Mathf.Abs(n.y) + e.z * Mathf.Abs(n.z);
+				if (plane.GetDistanceToPoint(c) + r < 0f)
+					return false;
+			}
+			return true;
+		}
+	}
 }

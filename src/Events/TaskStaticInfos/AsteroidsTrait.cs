@@ -9,7 +9,7 @@ namespace Events.TaskStaticInfos
     /// </summary>
     public class AsteroidsTrait
     {
-        public AsteroidsTrait(int[] asteroidTemplateIDs, bool shouldLoot)
+        public AsteroidsTrait(int[] asteroidTemplateIDs, bool shouldLoot = false)
         {
             this.AsteroidTemplateIDs = asteroidTemplateIDs;
             this.ShouldLoot = shouldLoot;

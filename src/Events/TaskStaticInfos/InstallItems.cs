@@ -38,13 +38,13 @@ namespace Events.TaskStaticInfos
                 switch (eqi.Quality)
                 {
                     case ItemQuality.Advanced:
-                        bgState = eqi.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED : QuestWindowTask.IconBackgroundState.GOODS_ADVANCED;
+                        bgState = eqi.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED : QuestWindowTask.IconBackgroundState.CONSUMABLE_ADVANCED;
                         break;
                     case ItemQuality.Common:
-                        bgState = eqi.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON : QuestWindowTask.IconBackgroundState.GOODS_COMMON;
+                        bgState = eqi.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON : QuestWindowTask.IconBackgroundState.CONSUMABLE_COMMON;
                         break;
                     case ItemQuality.Rare:
-                        bgState = eqi.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE : QuestWindowTask.IconBackgroundState.GOODS_RARE;
+                        bgState = eqi.IsEquipmentIcon ? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE : QuestWindowTask.IconBackgroundState.CONSUMABLE_RARE;
                         break;
                 }
                 return bgState;

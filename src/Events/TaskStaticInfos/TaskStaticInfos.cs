@@ -115,7 +115,7 @@ namespace Events.TaskStaticInfos
 
 	public class FleetsTrait
 	{
-		public FleetsTrait (int[] fleetTemplateIDs, bool shouldntCountKill)
+		public FleetsTrait (int[] fleetTemplateIDs, bool shouldntCountKill = false)
 		{
 			FleetTemplateIDs = fleetTemplateIDs;
 			ShouldntCountKill = shouldntCountKill;
@@ -158,7 +158,7 @@ namespace Events.TaskStaticInfos
 
 	public class GatherItemsTrait
 	{
-		public GatherItemsTrait(int id, int amount, float prob, RandomRange dropAmount, bool shouldDeleteOnTaskCompletion)
+		public GatherItemsTrait(int id, int amount, float prob, RandomRange dropAmount = null, bool shouldDeleteOnTaskCompletion = false)
 		{
 			ItemTemplateID = id;
 			Amount = amount;
@@ -358,17 +358,17 @@ namespace Events.TaskStaticInfos
 				case ItemQuality.Advanced:
 					res = item.IsEquipmentIcon 
 						? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED
-						: QuestWindowTask.IconBackgroundState.ITEM_ADVANCED;
+						: QuestWindowTask.IconBackgroundState.CONSUMABLE_ADVANCED;
 					break;
 				case ItemQuality.Common:
 					res = item.IsEquipmentIcon 
 						? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON
-						: QuestWindowTask.IconBackgroundState.ITEM_COMMON;
+						: QuestWindowTask.IconBackgroundState.CONSUMABLE_COMMON;
 					break;
 				case ItemQuality.Rare:
 					res = item.IsEquipmentIcon 
 						? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE
-						: QuestWindowTask.IconBackgroundState.ITEM_RARE;
+						: QuestWindowTask.IconBackgroundState.CONSUMABLE_RARE;
 					break;
 				}
 				return res;
@@ -526,17 +526,17 @@ namespace Events.TaskStaticInfos
 				case ItemQuality.Advanced:
 					res = item.IsEquipmentIcon 
 						? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED
-							: QuestWindowTask.IconBackgroundState.ITEM_ADVANCED;
+							: QuestWindowTask.IconBackgroundState.CONSUMABLE_ADVANCED;
 					break;
 				case ItemQuality.Common:
 					res = item.IsEquipmentIcon 
 						? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON
-							: QuestWindowTask.IconBackgroundState.ITEM_COMMON;
+							: QuestWindowTask.IconBackgroundState.CONSUMABLE_COMMON;
 					break;
 				case ItemQuality.Rare:
 					res = item.IsEquipmentIcon 
 						? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE
-							: QuestWindowTask.IconBackgroundState.ITEM_RARE;
+							: QuestWindowTask.IconBackgroundState.CONSUMABLE_RARE;
 					break;
 				}
 				return res;

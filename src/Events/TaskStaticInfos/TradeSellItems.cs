@@ -42,17 +42,17 @@ namespace Events.TaskStaticInfos
                     case ItemQuality.Advanced:
                         state = item.IsEquipmentIcon
                                     ? QuestWindowTask.IconBackgroundState.EQUIPMENT_ADVANCED
-                                    : QuestWindowTask.IconBackgroundState.ENHANCEMENT_ADVANCED;
+                                    : QuestWindowTask.IconBackgroundState.CONSUMABLE_ADVANCED;
                         break;
                     case ItemQuality.Common:
                         state = item.IsEquipmentIcon
                                     ? QuestWindowTask.IconBackgroundState.EQUIPMENT_COMMON
-                                    : QuestWindowTask.IconBackgroundState.ENHANCEMENT_COMMON;
+                                    : QuestWindowTask.IconBackgroundState.CONSUMABLE_COMMON;
                         break;
                     case ItemQuality.Rare:
                         state = item.IsEquipmentIcon
                                     ? QuestWindowTask.IconBackgroundState.EQUIPMENT_RARE
-                                    : QuestWindowTask.IconBackgroundState.ENHANCEMENT_RARE;
+                                    : QuestWindowTask.IconBackgroundState.CONSUMABLE_RARE;
                         break;
                 }
 

@@ -136,7 +136,7 @@ namespace FleetBehaviors.Cinematics
 						var ability = ctx.Ship.NPCAbilities.Random().Ability;
 						AbilityStaticInfo abilityInfo = EditorParsedData.S.Abilities.Values.First(a => a.Type == ability);
 
-						float volleyIntervalTmp = (abilityInfo.Type == AbilityTypes.Volley) ||
+						float volleyIntervalTmp = (abilityInfo.Type == AbilityTypes.VolleyRed) ||
 						                          (abilityInfo.Type == AbilityTypes.VolleyGreen) ||
 						                          (abilityInfo.Type == AbilityTypes.VolleyBlue)
 							? 0f
