@@ -525,7 +525,7 @@ public class BattleConsoleWindow : MonoBehaviour {
 					tooltip.EquipmentPanel.ActionButton.Phase = 3;
 
 					//add feature box
-					ItemGroup group = bConsumable ? ItemGroup.IQ_Team_Fight_Bulk : ItemGroup.IQ_Team_Fight_Ammunition;
+					ItemGroup group = bConsumable ? ItemGroup.Equipment : ItemGroup.Ammunition;
 					string slotDescription = Data.EditorParsedData.S.ItemGroups[group].SlotDescription;
 
 					if (SelectedBeltButton.Disabled) {

@@ -532,7 +532,7 @@ public class BattleInstance : MonoBehaviour
         ctx.VisualShip.NavigationObject = bs;
 
         if (FrameManager.Enable)
-            FrameManager.Instance.Track(bs.InteractionEntry, isEnemy ? FrameManager.FrameManagerType.Enemy : FrameManager.FrameManagerType.Player, ctx.VisualShip);
+            FrameManager.Instance.Track(bs.InteractionEntry, isEnemy ? FrameManager.FrameManagerType.Enemy : FrameManager.FrameManagerType.Frendly, ctx.VisualShip);
     }
 
     private void OnDestroy()
@@ -1136,7 +1136,7 @@ public class BattleInstance : MonoBehaviour
         // The set is copied, because detonating a rocket may remove it from RocketsInSpace.
         foreach (var rocket in S.RocketsInSpace.ToArray())
         {
-            rocket.Detonate(false);
+            rocket.Detonate(false, Vector3.zero);
         }
 
         Item item = PlayerContext.S.ShipSlots.AuxEquipmentInSlots.FirstOrDefault(a => a != null && a.JediEnergyMax > 0);

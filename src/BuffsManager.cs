@@ -79,7 +79,7 @@ public class BuffsManager
         }
 
         if (recalcStats)
-            context.Ship.RecalcMainParameters(calcEffects: true);
+            context.Ship.RecalcMainParameters();
     }
 
     public void ApplyBuff(Buff buff)
@@ -153,7 +153,7 @@ public class BuffsManager
         }
 
         // Runs even when the buff was rejected.
-        context.Ship.RecalcMainParameters(calcEffects: true);
+        context.Ship.RecalcMainParameters();
     }
 
     private int getBuffsCount(BuffGroups groups)

@@ -270,7 +270,7 @@ public class ContractsManager
 						var evnt = (ContractGameEvent)EventsManager.S.LaunchEvent(eventInfo.ID);
 					}
 
-					if (WindowManager.IsOnTop<ContractsController>() && !UITransitionManager.IsAnimationInProgress && ContractsController.Instance.Mode == ContractsController.EMode.List)
+					if (WindowManager.IsOnTop<ContractsController>() && !UITransitionManager.IsAnimationInProgress && ContractsController.Instance.Mode == ContractsController.Modes.CONTRACTS)
 					{
 						ContractsController.Instance.updateList(false);
 					}
@@ -441,7 +441,7 @@ public class ContractsManager
 			{
 				RefreshGeneratedContracts();
 
-				if (WindowManager.IsOnTop<ContractsController>() && ContractsController.Instance.Mode == ContractsController.EMode.List)
+				if (WindowManager.IsOnTop<ContractsController>() && ContractsController.Instance.Mode == ContractsController.Modes.CONTRACTS)
 				{
 					ContractsController.Instance.updateList(false);
 					ContractsController.Instance.UpdateCounts();

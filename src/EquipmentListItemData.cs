@@ -15,7 +15,7 @@ public class EquipmentListItemData : ListItemData
 		equipButton.EquipmentItem = EquipmentItem;
 		// The button is only clickable while ObsoleteUI is set.
 		equipButton.Clickable = this.ObsoleteUI;
-		equipButton.Type = EquipmentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.ITEM;
+		equipButton.Type = EquipmentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.CONSUMABLE;
 		
 		string iconName = EquipmentItem.Icon;
 		// A missing icon, an empty icon, or the placeholder marker all fall back to "noIcon".

@@ -1313,7 +1313,7 @@ public class EventsManager
 			!WindowManager.IsOnTop<BonusWindow>();
 	}
 
-	public void PlayDialogForEvent(int eventId, Events.Dialogue dialogue, Action<int> callback, bool waitForTasksWindowOrFreeSpaceOrStation, FreeSpaceObject source = null, List<Async> asyncOperations = null)
+	public void PlayDialogForEvent(int eventId, Events.Dialogue dialogue, Action<int> callback, bool waitForTasksWindowOrFreeSpaceOrStation = false, FreeSpaceObject source = null, List<Async> asyncOperations = null)
 	{
 		if (PlayerContext.S.IsPerformingHyperSteps)
 			//It could get out of freespace screen when camera fly is interrupted

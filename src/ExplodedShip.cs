@@ -155,7 +155,7 @@ public class ExplodedShip : MonoBehaviour
         }
     }
 
-    public void Play(VisualShip visualShip, float rollSpeed, Vector3 velocity, AudioClip sound)
+    public void Play(VisualShip visualShip, float rollSpeed, Vector3 velocity, AudioClip sound = null)
     {
         // Kept above zero so Update can tell a started explosion from the -1 idle state.
         _delayTimer = System.Math.Max(0.01f, ExplosionDelay);

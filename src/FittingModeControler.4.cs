@@ -339,7 +339,7 @@ public partial class FittingModeControler : ItemsController
 					tooltip.Visible = false;
 					tooltip.skipAnimation();
 				}
-				else if (tooltip.EquipmentPanel.ActionButton.Phase == UIComplexImageButton.ButtonEventStates.ANIMATING_CLICK)
+				else if (tooltip.EquipmentPanel.ActionButton.Phase == 3)
 				{
 					tooltip.Visible = false;
 					tooltip.skipAnimation();

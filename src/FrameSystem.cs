@@ -139,7 +139,7 @@ public class FrameSystem : MonoBehaviour {
 	/// Returns the ObjectFrame, or null if the object is not tracked, in which case nothing is
 	/// selected.
 	/// </summary>
-	public ObjectFrame Select(GameObject trackedObject, bool vis) {
+	public ObjectFrame Select(GameObject trackedObject, bool vis = true) {
 		ObjectFrame objFrame = null;
 		if (dicTrackedToFrame.TryGetValue(trackedObject, out objFrame)) {
 			objFrame.Select(vis);

@@ -10,7 +10,7 @@ public class FreeSpaceArrowed {
 	//информация о текущем состоянии объекта
 	public bool Enable { get; private set; }
 	public GameObject Owner { get; private set; }
-	ArrowType arrowType = ArrowType.Player;
+	ArrowType arrowType;
 	public string ShipIconName { get; private set; }
 	public bool IsVisibleArrow { get; private set; }
 	public bool QuestArrow { get; set; }
@@ -72,7 +72,7 @@ public class FreeSpaceArrowed {
         else if (render != null && !render.isVisible && IsVisibleArrow)
         {
             // Quest objects always show the quest arrow in place of their own type.
-            ArrowType type = (ArrowType)(QuestArrow ? ArrowType.Quest : arrowType);
+            ArrowType type = (ArrowType)(QuestArrow ? ArrowType.QUEST : arrowType);
             UIArrows.Instance.Track(Owner, type, ShipIconName, false, false, bElite, true);
             UIArrows.Instance.SetArrowButtonCallbacks(Owner, clickArrow, doubleClickArrow);
         }
@@ -83,7 +83,7 @@ public class FreeSpaceArrowed {
         // Only re-creates an arrow already tracked; an untracked object is left alone.
         if (UIArrows.Instance.IsTracking(Owner))
         {
-            ArrowType type2 = (ArrowType)(QuestArrow ? ArrowType.Quest : type);
+            ArrowType type2 = (ArrowType)(QuestArrow ? ArrowType.QUEST : type);
             UIArrows.Instance.StopTracking(Owner, false);
             UIArrows.Instance.Track(Owner, type2, ShipIconName, false, false, bElite, true);
         }
@@ -104,7 +104,7 @@ public class FreeSpaceArrowed {
 				IsVisibleArrow = true;
 				if (Enable)
 				{
-					ArrowType type = (ArrowType)(QuestArrow ? ArrowType.Quest : arrowType);
+					ArrowType type = (ArrowType)(QuestArrow ? ArrowType.QUEST : arrowType);
 					UIArrows.Instance.Track(Owner, type, ShipIconName, false, false, bElite, false);
 					UIArrows.Instance.SetArrowButtonCallbacks(Owner, clickArrow, doubleClickArrow);
 				}

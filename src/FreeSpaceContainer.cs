@@ -341,12 +341,12 @@ public class FreeSpaceContainer : FreeSpaceObject, ICanBeLoadedFromEditorData, I
 
         foreach (var t in EventsManager.S.GetQuestItemsRelatedTasks)
         {
-            var ct = t.I as IHasTrait<TaskStaticInfos.ContainersTrait>;
+            var ct = t.I as IHasTrait<Events.TaskStaticInfos.ContainersTrait>;
 
             if (ct == null || !ct.Trait.ContainerTemplateIDs.Contains(this.TemplateID))
                 continue;
 
-            var taskGaIt = ((IHasTrait<TaskStaticInfos.GatherItemsTrait>)t.I).Trait;
+            var taskGaIt = ((IHasTrait<Events.TaskStaticInfos.GatherItemsTrait>)t.I).Trait;
 
             int inInventoryCount = ItemUtility.CountItems(taskGaIt.ItemTemplateID, ItemUtility.CountItemsLocation.AllOnBoard);
             // Items already on board or lying in open loot containers count toward the goal. Goal
@@ -355,7 +355,7 @@ public class FreeSpaceContainer : FreeSpaceObject, ICanBeLoadedFromEditorData, I
 
             // The drop is capped at what is still needed; when nothing is needed the amount is
             // zero or negative and no drop is added.
-            int dropAmount = Math.Min(taskGaIt.DropAmount.Value.RoundToInt(), itemsNeeded);
+            int dropAmount = Math.Min(Mathf.RoundToInt(taskGaIt.DropAmount.Value), itemsNeeded);
 
             if (dropAmount > 0 && UnityEngine.Random.value < taskGaIt.DropProbability)
             {

@@ -538,7 +538,7 @@ public class FreeSpaceModeController : UIVisiblePanel
     /// Called by the window manager before it hides the screen under a window: the notice panel
     /// is left to this controller, and whether the tracked tasks list stays visible is noted.
     /// </summary>
-    public void RegisterIgnoredItems(List<Transform> ignoreItems)
+    public void RegisterIgnoredItems(BetterList<Transform> ignoreItems)
     {
         isTrackedTasksListKeptUnderWindows = ignoreItems.Contains(TrackedTasksList.transform.parent.transform);
         if (TrackedTasksIndicator != null && !ignoreItems.Contains(TrackedTasksIndicator.transform))

@@ -1023,7 +1023,7 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
                 var obj = (FreeSpaceObject) s;
                 type = obj.UIArrowType;
                 UIPlayersInformation.Instance.Target.Type =
-                    fleet.FleetType == FleetTypes.Friendly ? TargetPhaseType.FRIENDLY : TargetPhaseType.HOSTILE;
+                    fleet.FleetType == FleetTypes.Friendly ? TargetPhaseType.FLEET_FRIENDLY : TargetPhaseType.FLEET_ENEMY;
                 UIPlayersInformation.Instance.Target.UpdateInfoFleet(fleet);
                 if (fleet.FleetType == FleetTypes.Enemy)
                 {

@@ -228,7 +228,7 @@ public class FuelWindow : MonoBehaviour
 		CloseButton.onClick = new UIComplexImageButton.ClickDelegate(onCloseButtonClick);
 		OkButton.onClick = new UIComplexImageButton.ClickDelegate(onOkButtonClick);
 
-		ItemsList.Initialize(listItemPrefab);
+		ItemsList.Initialize(listItemPrefab, 6);
 
 		// List buttons are moved to the overlay panel's layer so the overlay camera renders them
 		// and receives their input.
@@ -895,7 +895,7 @@ public class FuelWindow : MonoBehaviour
 
 			// The store opens on the group that matches this mode: repairs, the mini store's own
 			// group, or canisters for every other mode.
-			ItemGroup requestedItemGroup = Mode == Modes.REPAIR ? ItemGroup.Ременты : Mode == Modes.MINI_STORE ? MiniStoreItemGroup : ItemGroup.Канистры;
+			ItemGroup requestedItemGroup = Mode == Modes.REPAIR ? ItemGroup.Equipment : Mode == Modes.MINI_STORE ? MiniStoreItemGroup : ItemGroup.HyperFuel;
 			
 			FittingModeControler.Instance.RequestedSelectedFilter = f => f.Cast<ItemFilter>().FirstOrDefault(a => a.Group == requestedItemGroup);
 			UITransitionManager.Instance.StartTransition<FittingModeControler>(true, FittingModeControler.FittingModes.STORE);

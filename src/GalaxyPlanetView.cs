@@ -109,11 +109,11 @@ public class GalaxyPlanetView : MonoBehaviour, IGalaxyObject
 					FrameManager.FrameManagerType trackingType;
 					if (GalaxyView.S.IsLocationBeingDevoured(LocationID))
 					{
-						trackingType = FrameManager.FrameManagerType.GalaxyPlanetDevoured;
+						trackingType = FrameManager.FrameManagerType.GalaxyHostile;
 					}
 					else
 					{
-						trackingType = FrameManager.FrameManagerType.GalaxyPlanet;
+						trackingType = FrameManager.FrameManagerType.GalaxyFrendly;
 					}
 					FrameManager.Instance.Track(Interaction, trackingType, null, FrameManager.VisFlags.Galaxy);
 				}

@@ -374,7 +374,7 @@ public class GameEventStaticInfo
     /// <summary>
     /// Rolls a fixed item reward from the drop tables, if any, using the event ID and isNew.
     /// </summary>
-    public void FixRewardForContract(bool isNew)
+    public void FixRewardForContract(bool isNew = false)
     {
         if (ContractDropTableRewards != null && ContractDropTableRewards.Length > 0)
         {

@@ -194,7 +194,7 @@ public abstract class GameEventWindow : MonoBehaviour
 		itemButton.Visible = true;
 		itemButton.EquipmentItem = item;
 		itemButton.ShowPlate = bShowPlate;
-        itemButton.Type = item.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.SimpleIcon : UIEquipmentButton.EquipmentType.Capsule;
+        itemButton.Type = item.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.CONSUMABLE;
 		string icon = item.Icon;
 		// Empty, null or placeholder icon names fall back to "noIcon".
 		if (icon == null || icon == "-= Placeholder =-" || icon == string.Empty)

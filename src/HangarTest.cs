@@ -37,6 +37,6 @@ public class HangarTest : MonoBehaviour
         ShipInteractionCollision.Disabled = false;
 
         // Starts the view with no ship.
-        ShipView.SetShip(null);
+        ShipView.SetShip(null, false);
     }
 }

@@ -42,7 +42,7 @@ public class InfoWindow : MonoBehaviour
         // open.
         if (WindowManager.IsOnTop<InfoWindow>())
         {
-            WindowManager.PopWindow<InfoWindow>(bAnimate: true);
+            WindowManager.PopWindow<InfoWindow>(true);
             return;
         }
     }

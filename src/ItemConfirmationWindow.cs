@@ -85,7 +85,7 @@ public class ItemConfirmationWindow : MonoBehaviour
         ActionButton.SetText(ActionButtonText);
 
         var isShip = CurrentItem.Type == ItemType.Ship;
-        Equipment.Type = CurrentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.ModEquipmet : UIEquipmentButton.EquipmentType.Item;
+        Equipment.Type = CurrentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.CONSUMABLE;
         Equipment.Quality = CurrentItem.Quality;
         // Ships use a full texture instead of a sprite icon, loaded from the quality-specific ship
         // icon path with "noIcon" as the fallback.

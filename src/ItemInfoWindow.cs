@@ -226,8 +226,8 @@ public class ItemInfoWindow : MonoBehaviour
         bool bPetMode  = false;
 
         Equipment.Type  = (CurrentItem != null && CurrentItem.IsEquipmentIcon)
-                        ? UIEquipmentButton.EquipmentType.Equipment
-                        : UIEquipmentButton.EquipmentType.Artifact;
+                        ? UIEquipmentButton.EquipmentType.EQUIPMENT
+                        : UIEquipmentButton.EquipmentType.CONSUMABLE;
 
         Equipment.Quality = CurrentItem != null ? CurrentItem.Quality : ItemQuality.Common;
 

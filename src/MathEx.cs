@@ -12,6 +12,14 @@ public static class MathEx
     }
 
     /// <summary>
+    /// The nearest int, halves to even as Mathf.RoundToInt does.
+    /// </summary>
+    public static int RoundToInt(this float value)
+    {
+        return Mathf.RoundToInt(value);
+    }
+
+    /// <summary>
     /// a at k = 0, b at k = 1; k is not clamped.
     /// </summary>
     public static Vector2 Lerp(float k, Vector2 a, Vector2 b)

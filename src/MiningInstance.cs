@@ -84,7 +84,7 @@ public class MiningInstance : MonoBehaviour
 		MiningShip minigShip = shipGameObject.AddShimComponent<MiningShip>();
 		PlayerContext.S.MiningShip = minigShip;
 		minigShip.Init(PlayerContext.S, PlayerContext.S.FreeSpacePlayer, newAsteroid);
-		PlayerContext.S.RecreateVisualShip(minigShip, keepWeaponsAndDefences: true);
+		PlayerContext.S.RecreateVisualShip(minigShip, isMining: true);
 		PlayerShip = minigShip;
 		
 		ActionScreenCamera.S.Target = newAsteroid;

@@ -916,7 +916,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 
 		Function.DeclareStructs();
 		SaveManager.S.ExperimentalPlayerContextLoad();
-        yield return new Async().Wait(null, () => SetFileSystemLoadingMarker());
+        SetFileSystemLoadingMarker();
 
 		// A negative ID is replaced by the default preset's ID.
 		if (PlayerInfoID < 0)
@@ -1097,7 +1097,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 	/// Flies into the freespace
 	/// </summary>
 	/// <param name="freeSpaceID">ID of the target freespace</param>
-	public void FlyIntoFreeSpace( int freeSpaceID, bool spawn, float fuelCost )
+	public void FlyIntoFreeSpace( int freeSpaceID, bool spawn = true, float fuelCost = 0 )
 	{
 		// Set at once so callers can see a jump is pending while the steps below wait on windows,
 		// transitions and undocking.

@@ -160,7 +160,7 @@ public class PlayerShipSlotInventory : ShipSlotInventory, IFastSaveLoad
         slots[slotId] = null;
 
         stack.BaseItem.OnPostUnequip();
-        Ship.RecalcMainParameters(dontApplyEquipSet: true);
+        Ship.RecalcMainParameters();
         return stack;
     }
     
@@ -179,7 +179,7 @@ public class PlayerShipSlotInventory : ShipSlotInventory, IFastSaveLoad
 
         PlayerContext.S.Inventory.CleanEmptyBags();
 
-        Ship.RecalcMainParameters(dontApplyEquipSet: true);
+        Ship.RecalcMainParameters();
     }
 
     /// <summary>
@@ -247,7 +247,7 @@ public class PlayerShipSlotInventory : ShipSlotInventory, IFastSaveLoad
         {
             // Fills the first available, empty slot that accepts the item. An item with no free
             // slot is silently dropped.
-            var stack = ItemUtility.CreateItems(null, itemId, 1, seed: 0);
+            var stack = ItemUtility.CreateItems(null, itemId, 1, bagUid: 0);
 
             var slotIds = ItemUtility.GetEquipmentInvIds(stack.BaseItem);
             foreach (var slotId in slotIds)

@@ -148,11 +148,11 @@ public class QuestGameEvent : GameEvent
 				
 				UIVirtualQuestsList.QuestItemStates state = UIVirtualQuestsList.QuestItemStates.NEW_QUEST;
 				if (this.I.IsMainQuest)
-					state = this.IsAllTasksCompleted ? UIVirtualQuestsList.QuestItemStates.COMPLETED_MAIN : 
-							this.HasNewIcon ? UIVirtualQuestsList.QuestItemStates.NEW_MAIN : UIVirtualQuestsList.QuestItemStates.MAIN;
+					state = this.IsAllTasksCompleted ? UIVirtualQuestsList.QuestItemStates.COMPLETED_MAIN_QUEST : 
+							this.HasNewIcon ? UIVirtualQuestsList.QuestItemStates.NEW_MAIN_QUEST : UIVirtualQuestsList.QuestItemStates.NORMAL_MAIN_QUEST;
 				else
-					state = this.IsAllTasksCompleted ? UIVirtualQuestsList.QuestItemStates.COMPLETED : 
-							this.HasNewIcon ? UIVirtualQuestsList.QuestItemStates.NEW_QUEST : UIVirtualQuestsList.QuestItemStates.QUEST;
+					state = this.IsAllTasksCompleted ? UIVirtualQuestsList.QuestItemStates.COMPLETED_QUEST : 
+							this.HasNewIcon ? UIVirtualQuestsList.QuestItemStates.NEW_QUEST : UIVirtualQuestsList.QuestItemStates.NORMAL_QUEST;
 
 				UIQuestsListItemData data = new UIQuestsListItemData()
 				{

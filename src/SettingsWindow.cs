@@ -369,7 +369,7 @@ public class SettingsWindow : MonoBehaviour
 
 	private void onSupportButtonClick(UIComplexImageButton button) {
 		// Throws if the "support" entry is missing or is not a JValue.
-		Application.OpenURL(((Json.JValue)Data.EditorParsedData.S.Settings["support"]).Value<string>());
+		Application.OpenURL((string)(Json.JValue)Data.EditorParsedData.S.Settings["support"]);
 	}
 
     private void onPrivacyPolicyCollisionClick()
@@ -389,7 +389,7 @@ public class SettingsWindow : MonoBehaviour
     {
         UITransitionManager.Instance.AnimationEndAction = () =>
         {
-            LegalWindow.RequestedMode = bPrivacyPolicy ? LegalWindow.Modes.PrivacyPolicy : LegalWindow.Modes.TermsOfService;
+            LegalWindow.RequestedMode = bPrivacyPolicy ? LegalWindow.Modes.PRIVACY_POLICY : LegalWindow.Modes.TERMS_OF_USE;
 
             UITransitionManager.Instance.StartTransition<LegalWindow>(true);
         };

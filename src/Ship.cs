@@ -250,7 +250,7 @@ public partial class Ship : ICanBeLoadedFromEditorData, IHasShipSlotInfo, IFastS
         RecalcMainParameters();
     }
 
-    public void ModifyByPvpShipInfo(PvpShipInfo pvpShipInfo, bool shouldBeStrong, int level)
+    public void ModifyByPvpShipInfo(PvpShipInfo pvpShipInfo, bool shouldBeStrong = false, int level = 0)
     {
         var inventory = (NPCShipSlotInventory)ItemsInSlots;
         inventory.Clear();

@@ -115,7 +115,7 @@ public class ShipInfoWindow : MonoBehaviour
         var isShip = CurrentItem != null && CurrentItem.Type == ItemType.Ship;
 		var isModule = false;
 
-        Equipment.Type = CurrentItem != null && CurrentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.SMALL : UIEquipmentButton.EquipmentType.LARGE;
+        Equipment.Type = CurrentItem != null && CurrentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.CONSUMABLE;
         Equipment.Quality = CurrentItem != null ? CurrentItem.Quality : ItemQuality.Common;
         // Ships and ranks use the large Image texture, so the equipment icon is set to a
         // placeholder; with no item, CustomIconName is used.
@@ -279,7 +279,7 @@ public class ShipInfoWindow : MonoBehaviour
             {
                 Items.ItemStatAndValue currentStat = currentShip.AllStats.Single(a => (a.Stat.Code == statCode));
                 Items.ItemStatAndValue defaultStat = defaultShip.AllStats.Single(a => (a.Stat.Code == statCode));
-                AddHangarCharacteristic(currentStat.Value, defaultStat.Value, currentStat.Stat.TooltipName, "hardness_icon");
+                AddHangarCharacteristic(System.Convert.ToSingle(currentStat.Value), System.Convert.ToSingle(defaultStat.Value), currentStat.Stat.TooltipName, "hardness_icon");
             }
 
             ShipInfoTable.Reposition();

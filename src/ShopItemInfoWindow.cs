@@ -77,7 +77,7 @@ public class ShopItemInfoWindow : MonoBehaviour
             LockLabel.text = status.Message;
         }
 
-        Equipment.Type = CurrentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.SMALL : UIEquipmentButton.EquipmentType.LARGE;
+        Equipment.Type = CurrentItem.IsEquipmentIcon ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.CONSUMABLE;
         Equipment.Quality = CurrentItem.Quality;
         Equipment.SpriteName = CurrentItem.Icon;
         Equipment.MakeIconPixelPerfect();

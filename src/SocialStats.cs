@@ -693,10 +693,10 @@ public class SocialStats
 
 			
 					new Async()
-						.Repeat (() => new Async().Wait (0.1f), () => TwitterPlugin.S.PostState == TwitterPlugin.sPostProgress)
+						.Repeat (() => new Async().Wait (0.1f), () => TwitterPlugin.S.PostState == 0)
 						.Do (() =>
 						{
-							if (TwitterPlugin.S.PostState == TwitterPlugin.sPostSucceed)
+							if (TwitterPlugin.S.PostState == TwitterPlugin.LOGIN_OK)
 							{
 								TwLastPost = DateTime.UtcNow;
 								TwPostCount ++;
@@ -726,10 +726,10 @@ public class SocialStats
 							TwitterPlugin.S.Tweet(message, screenshot);
 							
 							new Async()
-								.Repeat (() => new Async().Wait (0.1f), () => TwitterPlugin.S.PostState == TwitterPlugin.sPostProgress)
+								.Repeat (() => new Async().Wait (0.1f), () => TwitterPlugin.S.PostState == 0)
 									.Do (() =>
 									{
-										if (TwitterPlugin.S.PostState == TwitterPlugin.sPostSucceed)
+										if (TwitterPlugin.S.PostState == TwitterPlugin.LOGIN_OK)
 										{
 											TwLastPost = DateTime.UtcNow;
 											TwShotCount ++;
@@ -762,10 +762,10 @@ public class SocialStats
             TwitterPlugin.S.Login();
 			
 			new Async()
-				.Repeat (() => new Async().Wait (0.1f), () => TwitterPlugin.S.LoginState == TwitterPlugin.sLoginProgress)
+				.Repeat (() => new Async().Wait (0.1f), () => TwitterPlugin.S.LoginState == 0)
 				.Do (() =>
 				{
-					if (TwitterPlugin.S.LoginState == TwitterPlugin.sLoginSucceed)
+					if (TwitterPlugin.S.LoginState == TwitterPlugin.LOGIN_OK)
 					{
 						TwTakeReward();
 						string msg = Localization.Instance.Get ("Twitter.Message.StartGame") + TW_TAGS;

@@ -310,7 +310,7 @@ public class UIEquipmentPanel : UIFeaturesPanel
 						
 						bool bCredits = (price.Currency == Currency.Credits);
 						
-						phase = bCredits ? UIEquipmentActionButton.ActionButtonType.PURCHASE_CREDITS : UIEquipmentActionButton.ActionButtonType.PURCHASE_ORIONS;
+						phase = bCredits ? UIEquipmentActionButton.ActionButtonType.PURCHASE_CREDITS : UIEquipmentActionButton.ActionButtonType.PURCHASE_CRYSTALS;
 					}
 
 					ActionButton.Phase = (int)phase;
@@ -323,7 +323,7 @@ public class UIEquipmentPanel : UIFeaturesPanel
 				if (this.SpecialMode == FittingModeControler.SpecialTabs.Store)
 				{
                 	activation = (this.AwesomenessType == ModificationTypeEnum.INCREASED 
-						? UIEquipmentActionButton.ActionButtonType.INCREASED 
+						? UIEquipmentActionButton.ActionButtonType.SPECIAL 
 						: UIEquipmentActionButton.ActionButtonType.NORMAL);
 				}
 
@@ -484,7 +484,7 @@ public class UIEquipmentPanel : UIFeaturesPanel
 					}
 					else
 					{
-						var add2 = CurrentItem == null ? CantAddConsumableType.Installed : UIBattleConsoleListItemData.CanAddConsumable(CurrentItem, true);
+						var add2 = CurrentItem == null ? CantAddConsumableType.Installed : ItemUtility.CanAddConsumable(this.CurrentAggregatedItem);
 						ActionButton.SetLayerSprite (1, "signY_ConsoleInstall", "signY_ConsoleInstall", "signY_ConsoleInstall");
 						messageIndex = (add2 == CantAddConsumableType.Installed ? Localization.Instance.Get("Fitting.Remove") : Localization.Instance.Get("Fitting.Install"));
 					}
@@ -495,7 +495,7 @@ public class UIEquipmentPanel : UIFeaturesPanel
 				case FittingModeControler.FittingModes.EQUIPMENT:
 					// Reads the phase set above, so the green sprite appears only for a store
 					// upgrade marked INCREASED.
-					bool increased = ActionButton.Phase == (int)UIEquipmentActionButton.ActionButtonType.INCREASED;
+					bool increased = ActionButton.Phase == (int)UIEquipmentActionButton.ActionButtonType.SPECIAL;
 
 				    ActionButton.SetLayerSprite (1, increased ? "signG_EquipmentInstall" : "signY_EquipmentInstall", increased ? "signG_EquipmentInstall" : "signY_EquipmentInstall", increased ? "signG_EquipmentInstall" : "signY_EquipmentInstall");				    
 				    messageIndex = CurrentItem == null ? string.Empty : CurrentItem.Bag.Inventory == PlayerContext.S.ShipSlots ? Localization.Instance.Get("Fitting.Remove") : Localization.Instance.Get("Fitting.Install");
@@ -1045,7 +1045,7 @@ public class UIEquipmentPanel : UIFeaturesPanel
 		updateQuantity();
 		updateInfoLabels();
 
-		EquipmentButton.Type = (bEquipment ? UIEquipmentButton.EquipmentType.NORMAL : UIEquipmentButton.EquipmentType.TALL);
+		EquipmentButton.Type = (bEquipment ? UIEquipmentButton.EquipmentType.EQUIPMENT : UIEquipmentButton.EquipmentType.CONSUMABLE);
 		
 		EquipmentButton.Show(true, IconTexture != null && bShip ? "dummy" : CurrentItem.Icon);
 		

@@ -131,8 +131,8 @@ public static class UIEvents
 				OnClick = clickLogic,
 				ExpirationDate = contract.ContractFinishTime,
 				Finished = onFinished,
-				State = (contract.IsAllTasksCompleted ? UIVirtualQuestsList.QuestItemStates.Ready :
-                                                        UIVirtualQuestsList.QuestItemStates.Start),
+				State = (contract.IsAllTasksCompleted ? UIVirtualQuestsList.QuestItemStates.COMPLETED_QUEST :
+                                                        UIVirtualQuestsList.QuestItemStates.NORMAL_QUEST),
             };
 		}
 		else

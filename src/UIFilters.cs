@@ -97,12 +97,12 @@ public class UIFilters
     FiltersList.Unlock();
   }
 
-  public void SelectFilter(object type, bool bSkipAnimation)
+  public void SelectFilter(object type, bool bSkipAnimation = true)
   {
     this.selectItem(this.FiltersList.GetItem(type) as UIFiltersListItemData, bSkipAnimation);
   }
 
-  public void SelectFirstFilter(bool bSkipAnimation)
+  public void SelectFirstFilter(bool bSkipAnimation = true)
   {
     this.selectItem(this.FiltersList.GetItemByIndex(0) as UIFiltersListItemData, bSkipAnimation);
   }

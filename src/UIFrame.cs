@@ -21,7 +21,7 @@ public class UIFrame : MonoBehaviour
 	/// </summary>
 	public void playAnim (string anim) {
 		this.animation.Stop();
-		StartCoroutine (this.animation.Play (anim));
+		this.animation.Play (anim);
 	}
 
 	#endregion //MonoBehaviour functions

@@ -477,7 +477,7 @@ public static class UIGlobal
     /// run in order: a hyperdrive is installed, a fuel tank is installed, the hyper level is high
     /// enough for the target system and then for the current one, and there is enough fuel.
     /// </summary>
-    public static void SuggestFlyToShop<T>(int ShopFreeSpaceID, int itemId, int? beltIndex) where T : Component
+    public static void SuggestFlyToShop<T>(int ShopFreeSpaceID, int itemId, int? beltIndex = null) where T : Component
     {
         if (PlayerContext.S.CurrentFreeSpaceID == ShopFreeSpaceID)
         {

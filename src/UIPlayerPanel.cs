@@ -384,8 +384,8 @@ public class UIPlayerPanel : UIBasePanel
 
 	public void UpdateInfoBattleShip(BattleShip target, bool isPlayer = false)
 	{
-		// Friendly drones use the space object phase, every other battle ship the ship phase.
-		Type = (target != null && target.IsDrone && !target.IsEnemy ? TargetPhaseType.SPACE_OBJECT : TargetPhaseType.SHIP);
+		// Friendly drones use the space object phase, every other battle ship the enemy fleet phase.
+		Type = (target != null && target.IsDrone && !target.IsEnemy ? TargetPhaseType.SPACE_OBJECT : TargetPhaseType.FLEET_ENEMY);
 
 		UIIngameObjectsController.UpdateShipInfo(target == null ? null : target.Ship, Health);
 

@@ -74,7 +74,7 @@ public class UISpaceLabel : UIComplexImageButton
 		// width.
 		size = !string.IsNullOrEmpty(labelData.label.processedText)
 				? labelData.label.font.CalculatePrintedSize(labelData.label.processedText, labelData.label.supportEncoding,
-																										 UIFont.SymbolStyle.None, ref height, ref heightPadding)
+																										 UIFont.SymbolStyle.None, out height, out heightPadding)
 				: Vector2.one;
 
 		// Prepare size

@@ -267,7 +267,7 @@ public class UIStatusBar : MonoBehaviour
 	{
 		if (button.Checked == true && bUserInput)
 		{
-			Data.EditorParsedData.ItemTypeData itemData = Data.EditorParsedData.S.ItemTypes[ItemType.Canister];
+			ItemTypeInfo itemData = Data.EditorParsedData.S.ItemTypes[ItemType.Canister];
 			Conditions.Condition canUseFuel = itemData.ItemGainCondition;
 			// A null condition means refuelling is always allowed; otherwise the condition's bool
 			// conversion decides.

@@ -117,7 +117,7 @@ public class UITargetPanel : UIPlayerPanel {
 		base.onPhaseChange(Phase);
 
         // changing diferent panels to their phase, based on the target type
-        int phase = (Phase == TargetPhaseType.NO_TARGET) ? 0 : 1;
+        int phase = (Phase == TargetPhaseType.FLEET_ENEMY) ? 0 : 1;
 		Background.Phase = phase;
 		MainShipButton.Phase = phase;
 		Name.Phase = phase;

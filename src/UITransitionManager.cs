@@ -1060,7 +1060,7 @@ public class UITransitionManager : MonoBehaviour
 				FittingModeControler.Instance.ShipView.Resume();
 			}
 
-			if (!bWindowClose && CurrentWindowType == typeof(TradingWindow) && TradingWindow.Instance.RequestedMode != TradingWindow.StationModes.OVERVIEW)
+			if (!bWindowClose && CurrentWindowType == typeof(TradingWindow) && TradingWindow.Instance.RequestedMode != TradingWindow.StationModes.STATION)
 			{
 				TradingWindow.Instance.SetTrackedTasksListsVisibility(false);
 			}

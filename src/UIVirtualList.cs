@@ -834,7 +834,7 @@ public class UIVirtualList : MonoBehaviour {
         return (data != null && visibleItemsList.Contains(data));
     }
 
-    public void RefreshItems(bool bFull) {
+    public void RefreshItems(bool bFull = true) {
         for (int i = 0; i < visibleItemsList.size; ++i) {
             visibleItemsList.buffer[i].onRefresh(bFull);
         }
@@ -1359,7 +1359,7 @@ public class UIVirtualList : MonoBehaviour {
         }
     }
 
-    public bool ScrollToItem(UIVirtualListItemData item, bool bAnimated, bool bMakeCentral = false) {
+    public bool ScrollToItem(UIVirtualListItemData item, bool bAnimated = false, bool bMakeCentral = false) {
         for (int i = 0; i < itemsList.size; ++i) {
             UIVirtualListItemData data = itemsList.buffer[i];
 

@@ -139,12 +139,12 @@ public class UIVirtualQuestsList : UIAnimatedVirtualList
     {
         base.processAnimationFinish(data);
 
-        // Skipped animations never reach onItemAnimationEnd. Default animations are reported only
+        // Skipped animations never reach onItemAnimationEnd. State-change animations are reported only
         // when no scroll is running and the button is in the normal or pressed phase.
         if (!data.SkippedAnimation && onItemAnimationEnd != null)
         {
             if (data.cachedButton.CurAnimationType == AnimationType.VANISHING ||
-                data.cachedButton.CurAnimationType == AnimationType.DEFAULT && !IsScrollingInProgress && 
+                data.cachedButton.CurAnimationType == AnimationType.STATE_CHANGE && !IsScrollingInProgress && 
                 (data.cachedButton.Phase == (int)ButtonPhases.NORMAL || data.cachedButton.Phase == (int)ButtonPhases.PRESSED))
             {                
                 // The flag is true only for APPEARANCE, which the condition above never lets

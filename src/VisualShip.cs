@@ -82,7 +82,7 @@ public class VisualShip : MonoBehaviour, UIFrameIndicator.IDataProvider
     /// <summary>
     /// Создание графических эффектов корабля
     /// </summary>
-    public void Init (CommonContext context, NavigationBase nav, bool isMining)
+    public void Init (CommonContext context, NavigationBase nav, bool isMining = false)
     {
         this.context = context;
         NavigationObject = nav;
@@ -787,7 +787,7 @@ public class VisualShip : MonoBehaviour, UIFrameIndicator.IDataProvider
     }
 
 	public static bool Explode(VisualShip vs, out GameObject explModel, Vector3 velocity, 
-                               AudioClip sound)
+                               AudioClip sound = null)
     {
         explModel = null;
         //ищем начало эксплоуда

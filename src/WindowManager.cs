@@ -111,7 +111,7 @@ public static class WindowManager
     /// top entry is reused, so the stack, the pause state and the culling masks are left untouched.
     /// Returns null if the prefab cannot be loaded.
     /// </summary>
-    public static T PushWindow<T>(string prefabName, ShowFlags showFlags, T preloadedInstance = null) where T : Component
+    public static T PushWindow<T>(string prefabName, ShowFlags showFlags = ShowFlags.Modal, T preloadedInstance = null) where T : Component
     {
         if (SoundManager.instance != null)
         {

@@ -23,7 +23,7 @@ namespace Actions
             // Nothing is selected if no object matches.
             if (fsObj != null)
             {
-                PlayerContext.S.FreeSpacePlayer.SelectTarget(fsObj.gameObject, aiOrder: false);
+                PlayerContext.S.FreeSpacePlayer.SelectTarget(fsObj.gameObject, false);
             }
         }
     }

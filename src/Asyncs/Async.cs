@@ -92,6 +92,14 @@ public class Async : IDisposable
 		return next;
 	}
 
+	/// <summary>
+	/// Repeats without end, until the chain is disposed.
+	/// </summary>
+	public Async Repeat(Func<Async> async)
+	{
+		return Repeat(async, () => true);
+	}
+
 	public Async Repeat(Func<Async> async, Func<bool> @while)
 	{
 		CheckRun();

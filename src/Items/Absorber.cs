@@ -16,7 +16,7 @@ namespace Items
 
 		public Absorber() { }
 
-		public void Use(InventoryBagReference bref)
+		public void Use(InventoryBagReference bref = null)
 		{
 			if (bref != null)
 			{

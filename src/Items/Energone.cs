@@ -53,7 +53,7 @@ namespace Items
 
 		public Energone() { }
 
-		public void Use(InventoryBagReference bref)
+		public void Use(InventoryBagReference bref = null)
 		{
 			if (bref != null)
 			{

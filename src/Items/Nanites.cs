@@ -25,7 +25,7 @@ namespace Items {
 		} }
 		Usable usable;
 		Usable IHasTrait<Usable>.Trait { get { return usable; } }
-		public void Use(BeltInventory.InventoryBagReference bref) {
+		public void Use(BeltInventory.InventoryBagReference bref = null) {
 			// One item is taken from the belt stack when a bag reference is given.
 			if (bref != null) bref.Amount--;
 			usable.Use();

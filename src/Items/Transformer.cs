@@ -30,7 +30,7 @@ namespace Items
 		{
 		}
 
-		public new void Use(BeltInventory.InventoryBagReference bref)
+		public new void Use(BeltInventory.InventoryBagReference bref = null)
 		{
 			if(bref != null)
 			{

@@ -20,7 +20,7 @@ namespace Rewards {
         /// Claim flags are ignored; the ship always goes to the hangar with logging and no popup.
         /// </summary>
         public override void Claim(object source, bool isTextAnimated, bool itemRewardShouldGoIntoStorage, bool ignoreMaxCount, bool replaceItemsSilently = false) {
-            PlayerContext.S.AddShipToHangar(ShipTemplateID, writeToLogs: true, showPopup: false);
+            PlayerContext.S.AddShipToHangar(ShipTemplateID, report: true);
         }
 
         public PackagedShip GetPackagedShip() {

@@ -42,8 +42,10 @@ namespace UnityEngine
 		{
 			if (path == null) return null;
 			string text = FindFile(path, s_textExt), image = FindFile(path, s_imageExt), audio = FindFile(path, s_audioExt);
+			// The project's Data folder holds text: a missing file there is a missing TextAsset (null), elsewhere a prefab placeholder.
+			bool dataPath = path.StartsWith("Data/", StringComparison.OrdinalIgnoreCase);
 			if (type == null || type == typeof(Object))
-				type = text != null ? typeof(TextAsset) : image != null ? typeof(Texture2D) : audio != null ? typeof(AudioClip) : typeof(GameObject);
+				type = text != null || dataPath ? typeof(TextAsset) : image != null ? typeof(Texture2D) : audio != null ? typeof(AudioClip) : typeof(GameObject);
 			if (type == typeof(TextAsset) && text == null) return null;
 			if (type == typeof(Texture)) type = typeof(Texture2D);
 			if (type == typeof(Renderer)) type = typeof(MeshRenderer);

@@ -37,7 +37,7 @@ namespace Events.TaskStaticInfos
                     AsteroidTemplateIDs
                         .Select(aid => new {aid, ast = data.Asteroids[aid.ToString()]})
                         .SelectMany(a => ((JObject) a.ast["area"]).PropertyValues(),
-                                    (a, area) => new {a, area})
+                                    (a, area) => new {a.aid, a.ast, area})
                         .Select(a => new
                             {
                                 a,

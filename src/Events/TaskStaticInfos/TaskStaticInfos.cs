@@ -40,7 +40,8 @@ namespace Events.TaskStaticInfos
 						((JObject)a.cont ["area"])
 						.PropertyValues (),
 						(a, area) => new {
-						a,
+						a.cid,
+						a.cont,
 						area,
 					})
 					.Select (a => new {
