@@ -25,11 +25,12 @@ public class ConditionJsonConverter : JsonConverter {
 
 	public override object ReadJson(JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer) {
 		JToken t = JToken.Load(reader);
-		// A single rule object is parsed on its own; a list or null goes through the And rules.
+		// A single rule object is parsed on its own; a list or null goes through the And rules, and
+		// any other value is not a condition and throws.
 		if (t.Type == JTokenType.Object) {
 			return Conditions.Condition.Parse(t);
 		}
-		return Conditions.Condition.ParseArrayDefaultsToAnd(t as JArray, trueIfNull);
+		return Conditions.Condition.ParseArrayDefaultsToAnd(t.Type == JTokenType.Null ? null : (JArray)t, trueIfNull);
 	}
 
 	public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {

@@ -304,8 +304,9 @@ public class GameEventStaticInfo
         }
 
         // Contracts with an answer task link it to the dialogue. Dialogue must be non-null here,
-        // and SingleOrDefault throws if there is more than one such task.
-        if (Type == GameEventType.Contract || Type == GameEventType.DialogContract)
+        // and SingleOrDefault throws if there is more than one such task. A generated contract is
+        // initialised before its tasks are made.
+        if ((Type == GameEventType.Contract || Type == GameEventType.DialogContract) && Tasks != null)
         {
             var ntia = Tasks.OfType<Events.TaskStaticInfos.AnswerQuestionNew>().SingleOrDefault();
             if (ntia != null)

@@ -16,7 +16,8 @@ public class MonoBehaviorShim : MonoBehaviour
         set
         {
             shimValue = value;
-            if (value != null)
+            // (object): the shim's own == counts a value with no component yet as null.
+            if ((object)value != null)
             {
                 value.ShimMonoBehavior = this;
                 value.Awake();

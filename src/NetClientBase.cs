@@ -653,13 +653,13 @@ public abstract class NetClientBase
                                 // A compressed body starts with the 4-byte uncompressed size. The
                                 // receiver checks against it after decompressing.
                                 compressStream.Write(BitConverter.GetBytes(outHeader.Size), 0, 4);
-                                int compressedSize = lzfCodec.Compress(new netshared.NetStream(outBuffer, packetHeaderSize, (int)writer.BaseStream.Length), new netshared.NetStream(outBufferCompress, packetHeaderSize + 4, outBufferCompress.Length));
+                                int compressedSize = lzfCodec.Compress(new netshared.NetStream(outBuffer, packetHeaderSize, outHeader.Size), new netshared.NetStream(outBufferCompress, packetHeaderSize + 4, outBufferCompress.Length - packetHeaderSize - 4));
                                 if (compressedSize <= 0)
                                 {
                                     throw new Exception(netshared.StringExt.Fmt("packet compression error: packet {0} size {1}", new object[] { packetToSend.Id, outHeader.Size }));
                                 }
 
-                                outHeader.Size = compressedSize;
+                                outHeader.Size = compressedSize + 4;
                                 outHeader.Flags = outHeader.Flags | netshared.PacketHeaderFlag.Compressed;
 
                                 // The compressed buffer becomes outBuffer for this frame and all
@@ -742,13 +742,13 @@ public abstract class NetClientBase
     }
 
     /// <summary>
-    /// Drops queue entries up to and including _lastAckedPacketNum. The head number is derived from
-    /// the counter minus the queue length.
+    /// Drops queue entries up to and including _lastAckedPacketNum. The counter minus the queue
+    /// length is the number just before the queue's head.
     /// </summary>
     void RemoveAckedPackets()
     {          
         int currentQueueHeadNum = _lastNotAckedPacketNum - _nonAckPackets.Count;
-        int ackedPacketCount = _lastAckedPacketNum - currentQueueHeadNum + 1;
+        int ackedPacketCount = _lastAckedPacketNum - currentQueueHeadNum;
         while (--ackedPacketCount >= 0 && _nonAckPackets.Count > 0)
         {
             _nonAckPackets.Dequeue();
@@ -898,7 +898,7 @@ public abstract class NetClientBase
                 inBuffer = outBuffer;
         }
 
-        using (var reader = new netshared.NetReader(new MemoryStream(inBuffer, 0, header.Size, false)))
+        using (var reader = new netshared.NetReader(new MemoryStream(inBuffer ?? new byte[0], 0, header.Size, false)))
         {
             // A packet without a body keeps the default field values from the factory.
             if (inBuffer != null)

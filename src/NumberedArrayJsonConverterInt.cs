@@ -26,7 +26,8 @@ public class NumberedArrayJsonConverterInt : JsonConverter {
 				items.Add(obj[i.ToString()]);
 			}
 		} else {
-			items.AddRange(t.Children());
+			// Any value other than an object or an array is not an id list and throws.
+			items.AddRange((JArray)t);
 		}
 		int[] res = new int[items.Count];
 		for (int i = 0; i < res.Length; ++i) {

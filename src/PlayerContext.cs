@@ -650,7 +650,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
     public string NextSceneDescription { get; private set; }
     public string NextSceneImagePath { get; private set; }
 
-    public string DataVersion { get; private set; }
+    public string DataVersion { get; private set; } = string.Empty;
     public static long FrameNumber = 0;
 
     public bool IsConnectedToStatsServer
@@ -989,7 +989,9 @@ public class PlayerContext : CommonContext, IFastSaveLoad
         {
             // Updating the data
             bool update = true;
-            var fileList = ( (TextAsset)Resources.Load( "Data/Json/" + NativePlugin.GetLanguage() + "/fileList" ) ).text;
+            // Without a bundled file list there is nothing to copy: every file is then read from the bundled resources.
+            var fileListAsset = (TextAsset)Resources.Load( "Data/Json/" + NativePlugin.GetLanguage() + "/fileList" );
+            var fileList = fileListAsset != null ? fileListAsset.text : string.Empty;
             var path = NativePlugin.GetDocumentsDirectory() + "jsdata/0/" + NativePlugin.GetLanguage();
 
             // Version 0 is rewritten only when the bundled file list differs from the stored copy.

@@ -270,7 +270,7 @@ public class PlayerShipSlotInventory : ShipSlotInventory, IFastSaveLoad
         writer.WritePropertyName("$type");
         // The type name written here must match what the deserializer resolves. Null slots are
         // kept so that array positions still equal slot indices.
-        writer.WriteValue("PlayerShipSlotInventory, Assembly-CSharp");
+        writer.WriteValue("PlayerShipSlotInventory, " + typeof(PlayerShipSlotInventory).Assembly.GetName().Name);
         writer.WritePropertyName("slots");
         writer.WriteStartArray();
         for (int i = 0; i < slots.Length; i++)

@@ -177,7 +177,7 @@ public class SaveManager
         if(!File.Exists(fileName))
         {
             fileName = SaveFilePathWithoutExt;
-            var saveAsset = (TextAsset)Resources.Load(fileName);
+            var saveAsset = (TextAsset)Resources.Load(fileName, typeof(TextAsset));
 
             if(saveAsset != null)
             {

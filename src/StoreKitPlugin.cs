@@ -26,6 +26,12 @@ public class StoreKitPlugin : UnityEngine.MonoBehaviour
 		/// FinishBuy overwrites the first.
 		/// </summary>
 		static string lastBuy = string.Empty;
+
+		/// <summary>
+		/// Simulated mode has no store to take the money, so a simulated Buy stays unpaid and leaves
+		/// nothing pending unless this is set (only a test sets it).
+		/// </summary>
+		public static bool SimulatedPurchasePaid;
 		
 		public static void _SKStart ()
 		{
@@ -204,7 +210,8 @@ public class StoreKitPlugin : UnityEngine.MonoBehaviour
 		{
             if (!IsIOS() || IsTestBundle())
             {
-                lastBuy = id;
+                if (SimulatedPurchasePaid)
+                    lastBuy = id;
                 return;
             }
 			IntPtr idPtr = Marshal.StringToHGlobalAnsi(id);

@@ -56,6 +56,17 @@ public class UICheckedImageButton : UIComplexImageButton
 			ForEachSprite(Contents, this.changeSpriteDepth);
 			ForEachSprite(OldStates, this.changeSpriteDepth);
 			changeState();
+
+			// The rows of a virtual list form one radio group: checking a row unchecks the others.
+			BetterList<UIComplexImageButton> rows = (bChecked && VirtualListOwner != null && VirtualListOwner.ButtonsList.Contains(this)) ? VirtualListOwner.ButtonsList : null;
+			for(int i = 0; rows != null && i < rows.size; i++)
+			{
+				UICheckedImageButton row = rows.buffer[i] as UICheckedImageButton;
+				if(row != null && row != this && row.Checked)
+				{
+					row.Checked = false;
+				}
+			}
 		}
 		else if(ForceCallbacks == false)
 		{

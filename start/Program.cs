@@ -1,7 +1,8 @@
 // The program's start. Unity is the host of this code; here a console program plays the player's part:
-// it registers a builder for each scene that the code loads, loads "start" and runs the frame loop for the
-// number of frames given on the command line. Each builder creates the scene's GameObjects with the
-// project's own MonoBehaviours; a class that is not in the build yet is named in the log and skipped.
+// it registers a builder for each scene that the code loads, loads "start" (or the scene named by the second
+// argument) and runs the frame loop for the number of frames given by the first. Each builder creates the
+// scene's GameObjects with the project's own MonoBehaviours; a class that is not in the build yet is named in
+// the log and skipped.
 using System;
 using System.IO;
 using UnityEngine;
@@ -13,9 +14,9 @@ public static class Program
     {
         new[] { "start", "StartGame: StartGame" },
         new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
-        new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext", "Sound: SoundManager", "Server: WSrvClient" },
+        new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
-        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams" },
+        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
         new[] { "battle", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
         new[] { "arena", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
         new[] { "mining", "Mining: MiningInstance", "Main Camera: Camera" },
@@ -32,7 +33,7 @@ public static class Program
             var objects = scene;
             EngineHost.RegisterScene(scene[0], () => Build(objects));
         }
-        Application.LoadLevel("start");
+        Application.LoadLevel(args.Length > 1 ? args[1] : "start");
         EngineHost.RunFrames(frames);
         Debug.Log("ran " + Time.frameCount + " frames; level: " + Application.loadedLevelName);
         return 0;
@@ -40,6 +41,7 @@ public static class Program
 
     static void Build(string[] scene)
     {
+        Debug.Log("level " + scene[0]);
         for (int i = 1; i < scene.Length; i++)
         {
             GameObject parent = null;

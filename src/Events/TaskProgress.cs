@@ -19,7 +19,9 @@ namespace Events
 			Hash = info.Hash;
 		}
 
+		[JsonIgnore]
 		public GameEvent Event { get; set; }
+		[JsonIgnore]
 		public TaskStaticInfo I { get; private set; }
 
 		[JsonProperty]
