@@ -80,6 +80,62 @@ public class FreeSpaceLevel : MonoBehaviour
             }
     }
 
+    /// <summary>
+    /// Loads the level one part a frame, stepping the loading bar after each: grid, scenery and
+    /// effects, then the area's stations, planets and objects, then the UI, then the player ship.
+    /// The ship's Init ends IsLoading; StopLoading ends the pause once the UI is up. Without a
+    /// player context the scene was opened on its own and becomes the grid editor.
+    /// </summary>
+    IEnumerator Start()
+    {
+        if (PlayerContext.S == null)
+        {
+            LoadEditor();
+            yield break;
+        }
+
+        Stopwatch sw = Stopwatch.StartNew();
+        PlayerContext.S.CurrentScreenChanged += onCurrentScreenChange;
+
+        Fleets = new List<NewFreeSpaceFleet>();
+        SpaceObjects = new List<FreeSpaceStaticObject>();
+        Asteroids = new List<FreeSpaceAsteroid>();
+        Containers = new List<FreeSpaceContainer>();
+        Loot = new List<FreeSpaceBattleLoot>();
+        AllFreeSpaceObjects = new List<FreeSpaceObject>();
+        GamePlane = new Plane(Vector3.up, Vector3.zero);
+
+        LoadEditorFile();
+        LoadVisualSoundPart();
+        PreloadResources();
+        PlayerContext.S.IncStatusLoad();
+        yield return null;
+
+        SetupNewObjects(EditorParsedData.S.Stations, FreeSpaceStaticObject.SpaceObjectType.Station);
+        SetupNewObjects(EditorParsedData.S.Planets, FreeSpaceStaticObject.SpaceObjectType.Planet);
+        SetupNewObjects(EditorParsedData.S.SpaceObjects, FreeSpaceStaticObject.SpaceObjectType.SpaceObject);
+        DockingObject = SpaceObjects.FirstOrDefault(a => a.ObjectType == FreeSpaceStaticObject.SpaceObjectType.Station);
+        StationNPCs = EditorParsedData.S.NPCs.Values.Where(a => DockingObject != null &&
+            a.Locations.Any(b => b.Type == ObjectTypes.Station && b.TemplateIDs.Contains(DockingObject.TemplateID))).ToArray();
+        PlayerContext.S.IncStatusLoad();
+        yield return null;
+
+        LoadUI(sw);
+        PlayerContext.S.IncStatusLoad();
+        yield return null;
+
+        // A spawn jump has deleted the saved ship, so it starts at the level's spawn point.
+        FreeSpacePlayer player = new GameObject("FreeSpacePlayer").AddShimComponent<FreeSpacePlayer>();
+        player.transform.parent = freeSpaceObjects.transform;
+        PlayerContext.S.FreeSpacePlayer = player;
+        if (!SaveManager.S.Load("freespaceplayer", player))
+            player.Position = PlayerSpawnPoint;
+        player.Init(PlayerContext.S.bSpawn);
+
+        Log.Print("FreeSpaceLevel loaded in " + sw.ElapsedMilliseconds + " ms");
+        PlayerContext.S.StopLoading();
+    }
+
     void PreloadResources()
     {
         FlyingNumbers.Instance.Preload();
