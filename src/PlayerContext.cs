@@ -216,6 +216,9 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		}
 		set
 		{
+			// The level table's cumulative "exp" in level order, built on the first change.
+			if( expForLevel == null )
+				expForLevel = Data.EditorParsedData.S.Levels.Properties().OrderBy( a => int.Parse( a.Name ) ).Select( a => a.Value[ "exp" ].Value<int>() ).ToList();
 			experience = value;
 			var realLimit = 0;
 

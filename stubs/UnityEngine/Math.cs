@@ -621,8 +621,8 @@ namespace UnityEngine
 	public static class Random
 	{
 		static System.Random rng = new System.Random();
-		static int s_seed;
-		public static int seed { get { return s_seed; } set { s_seed = value; rng = new System.Random(value); } }
+		// Reading the seed gives the current state: the generator goes on from it, and setting it back later resumes there.
+		public static int seed { get { int s = rng.Next(); rng = new System.Random(s); return s; } set { rng = new System.Random(value); } }
 		public static float value { get { return (float)rng.NextDouble(); } }
 		public static float Range(float min, float max) { return min + (max - min) * (float)rng.NextDouble(); }
 		public static int Range(int min, int max) { return max <= min ? min : rng.Next(min, max); }

@@ -28,6 +28,7 @@ namespace Game.Tests.Flight
         {
             var pc = Track(new GameObject("context")).AddComponent<PlayerContext>();
             pc.enabled = false; // Awake made it PlayerContext.S; its loading Start must not run
+            SpaceTime.isPaused = false; // a pause left by a window or a level load elsewhere would hold the ships
         }
 
         public void Dispose()
