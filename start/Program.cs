@@ -1,67 +1,217 @@
 // The program's start. Unity is the host of this code; here a console program plays the player's part:
-// it registers a builder for each scene that the code loads, loads "start" (or the scene named by the second
-// argument) and runs the frame loop for the number of frames given by the first. Each builder creates the
-// scene's GameObjects with the project's own MonoBehaviours; a class that is not in the build yet is named in
-// the log and skipped.
+// it registers a builder for each scene that the code loads and for each prefab that the code loads on a job's
+// path, loads "start" (or the scene named by the second argument) and runs the frame loop for the number of
+// frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
+// player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:click:NAME" taps the UI object of that name.
+// Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
-public static class Program
+public static partial class Program
 {
-    // scene name -> its objects: "object name: Component, Component; child name: Component"
-    static readonly string[][] Scenes =
-    {
-        new[] { "start", "StartGame: StartGame" },
-        new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
-        new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
-        new[] { "loading", "Loader: FreeSpaceLoader" },
-        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
-        new[] { "battle", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
-        new[] { "arena", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
-        new[] { "mining", "Mining: MiningInstance", "Main Camera: Camera" },
-    };
-
     public static int Main(string[] args)
     {
         int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
         var resources = Path.Combine(AppContext.BaseDirectory, "Resources");
         if (Directory.Exists(resources))
             EngineHost.ResourcesPath = resources;
-        foreach (var scene in Scenes)
-        {
-            var objects = scene;
-            EngineHost.RegisterScene(scene[0], () => Build(objects));
-        }
+        Register();
+        var steps = new List<string[]>();
+        for (int i = 2; i < args.Length; i++)
+            steps.Add(args[i].Split(new[] { ':' }, 3));
         Application.LoadLevel(args.Length > 1 ? args[1] : "start");
-        EngineHost.RunFrames(frames);
+        var clock = Stopwatch.StartNew();
+        for (int frame = 1; frame <= frames; frame++)
+        {
+            foreach (var step in steps)
+                if (int.Parse(step[0]) == frame)
+                    Step(step[1], step[2]);
+            EngineHost.RunFrames(1);
+            var ahead = TimeSpan.FromSeconds(frame / 30.0) - clock.Elapsed;
+            if (ahead > TimeSpan.Zero)
+                Thread.Sleep(ahead);
+        }
         Debug.Log("ran " + Time.frameCount + " frames; level: " + Application.loadedLevelName);
         return 0;
     }
 
-    static void Build(string[] scene)
+    static void Step(string verb, string arg)
     {
-        Debug.Log("level " + scene[0]);
-        for (int i = 1; i < scene.Length; i++)
+        Debug.Log("player: " + verb + " " + arg);
+        if (verb == "tap")
         {
-            GameObject parent = null;
-            foreach (var part in scene[i].Split(';'))
-            {
-                var nameAndTypes = part.Split(':');
-                var go = new GameObject(nameAndTypes[0].Trim());
-                if (parent != null)
-                    go.transform.parent = parent.transform;
-                else
-                    parent = go;
-                foreach (var typeName in nameAndTypes[1].Split(','))
+            var xy = arg.Split(',');
+            EngineHost.Tap(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+        }
+        else if (verb == "click")
+        {
+            var go = GameObject.Find(arg);
+            if (go == null)
+                Debug.Log("player: no " + arg + " to tap");
+            else
+                UICamera.Click(go);
+        }
+    }
+
+    // Registers every scene and prefab table of Tables.cs and its sibling files: each static string[][] field whose name
+    // ends in "Scenes" is a list of scenes (name first, then one line an object; the lines of one scene name in several
+    // tables make one scene), each string[] ending in "Prefabs" a list of prefabs (one line each, the root's name being
+    // the prefab's path).
+    public static void Register()
+    {
+        var scenes = new Dictionary<string, List<string>>();
+        foreach (var field in typeof(Program).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
+        {
+            if (field.Name.EndsWith("Scenes") && field.FieldType == typeof(string[][]))
+                foreach (var scene in (string[][])field.GetValue(null))
                 {
-                    var type = Type.GetType(typeName.Trim() + ", Game") ?? Type.GetType("UnityEngine." + typeName.Trim() + ", UnityEngine");
-                    if (type == null)
-                        Debug.Log("scene " + scene[0] + ": " + typeName.Trim() + " is not in the build yet");
-                    else
-                        go.AddComponent(type);
+                    List<string> lines;
+                    if (!scenes.TryGetValue(scene[0], out lines))
+                    {
+                        scenes[scene[0]] = lines = new List<string>();
+                        EngineHost.RegisterScene(scene[0], () => BuildScene(scene[0], lines));
+                    }
+                    lines.AddRange(scene.Skip(1));
                 }
+            if (field.Name.EndsWith("Prefabs") && field.FieldType == typeof(string[]))
+                foreach (var line in (string[])field.GetValue(null))
+                {
+                    var text = line;
+                    EngineHost.RegisterPrefab(line.Substring(0, line.IndexOf(':')).Trim(), () => Build(text, true));
+                }
+        }
+    }
+
+    static void BuildScene(string name, List<string> lines)
+    {
+        Debug.Log("level " + name);
+        var roots = new List<GameObject>();
+        foreach (var line in lines)
+            roots.Add(Build(line, false));
+        // As in a loaded scene, every object is there before the first Awake.
+        foreach (var root in roots)
+            root.SetActive(true);
+    }
+
+    // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
+    // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
+    // root component marked with '*' gets a blank child for each of its other unset reference fields.
+    static GameObject Build(string line, bool prefab)
+    {
+        GameObject root = null;
+        var filled = new List<Component>();
+        foreach (var part in line.Split(';'))
+        {
+            var nameAndTypes = part.Split(':');
+            var path = nameAndTypes[0].Trim();
+            GameObject go;
+            if (root == null)
+            {
+                go = root = prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path);
+                if (!prefab)
+                    go.SetActive(false);
             }
+            else
+            {
+                var parent = path.Contains("/") ? root.transform.Find(path.Substring(0, path.LastIndexOf('/'))) : root.transform;
+                go = new GameObject(Path.GetFileName(path));
+                go.transform.parent = parent;
+            }
+            foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
+            {
+                var typeName = entry.Trim().TrimEnd('*');
+                if (typeName.Length == 0)
+                    continue;
+                var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
+                if (type == null)
+                {
+                    Debug.Log(path + ": " + typeName + " is not in the build");
+                    continue;
+                }
+                var component = go.GetComponent(type) ?? go.AddComponent(type);
+                if (go == root && entry.Trim().EndsWith("*"))
+                    filled.Add(component);
+            }
+            if (go != root)
+                Wire(root, go);
+        }
+        foreach (var component in filled)
+            Fill(component);
+        return root;
+    }
+
+    static IEnumerable<FieldInfo> ReferenceFields(Type type)
+    {
+        for (var t = type; t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
+            foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (!f.IsInitOnly && (f.IsPublic || f.IsDefined(typeof(SerializeField), true)) && !f.IsDefined(typeof(NonSerializedAttribute), true))
+                    yield return f;
+    }
+
+    static Type ElementType(Type t)
+    {
+        if (t.IsArray)
+            return t.GetElementType();
+        if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
+            return t.GetGenericArguments()[0];
+        return t;
+    }
+
+    static object Part(GameObject go, Type type)
+    {
+        return type == typeof(GameObject) ? go : typeof(Component).IsAssignableFrom(type) ? (object)go.GetComponent(type) : null;
+    }
+
+    static void Wire(GameObject root, GameObject child)
+    {
+        foreach (var component in root.GetComponents<MonoBehaviour>())
+            foreach (var f in ReferenceFields(component.GetType()))
+            {
+                if (!string.Equals(f.Name, child.name, StringComparison.OrdinalIgnoreCase))
+                    continue;
+                var value = Part(child, ElementType(f.FieldType));
+                if (value == null)
+                    continue;
+                if (f.FieldType.IsArray)
+                {
+                    var old = (Array)f.GetValue(component) ?? Array.CreateInstance(f.FieldType.GetElementType(), 0);
+                    var grown = Array.CreateInstance(f.FieldType.GetElementType(), old.Length + 1);
+                    old.CopyTo(grown, 0);
+                    grown.SetValue(value, old.Length);
+                    f.SetValue(component, grown);
+                }
+                else if (f.FieldType != ElementType(f.FieldType))
+                {
+                    var list = (IList)f.GetValue(component) ?? (IList)Activator.CreateInstance(f.FieldType);
+                    list.Add(value);
+                    f.SetValue(component, list);
+                }
+                else
+                    f.SetValue(component, value);
+            }
+    }
+
+    static void Fill(Component component)
+    {
+        foreach (var f in ReferenceFields(component.GetType()))
+        {
+            var type = f.FieldType;
+            bool reference = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform));
+            var current = f.GetValue(component) as UnityEngine.Object;
+            if (!reference || current != null)
+                continue;
+            var go = new GameObject(f.Name);
+            go.transform.parent = component.transform;
+            f.SetValue(component, type == typeof(GameObject) ? (object)go : go.AddComponent(type));
         }
     }
 }

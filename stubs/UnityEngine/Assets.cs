@@ -54,7 +54,14 @@ namespace UnityEngine
 			Object o;
 			if (s_cache.TryGetValue(key, out o) && !o.m_destroyed) return o;
 			string name = Path.GetFileName(path);
+			Func<GameObject> prefab;
 			if (type == typeof(TextAsset)) o = new TextAsset(File.ReadAllBytes(text));
+			else if ((type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type)) && EngineHost.s_prefabs.TryGetValue(path, out prefab))
+			{
+				var root = prefab();
+				o = type == typeof(GameObject) ? (Object)root : root.GetComponent(type);
+				if ((object)o == null) return null;
+			}
 			else if (type == typeof(GameObject)) o = new GameObject(name, true);
 			else if (typeof(Component).IsAssignableFrom(type))
 			{

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine: input. No touch, key, button or mouse press is ever reported.
+// Stand-in for the Unity engine: input. The touch screen is a device: it reports the taps that the host feeds
+// (EngineHost.Tap) as one touch, and as the mouse's left button; no key is ever pressed.
 using System;
 
 namespace UnityEngine
@@ -20,10 +21,26 @@ namespace UnityEngine
 	public static class Input
 	{
 		public static bool multiTouchEnabled { get; set; } = true;
-		public static Touch[] touches { get { return new Touch[0]; } }
-		public static int touchCount { get { return 0; } }
-		public static Touch GetTouch(int index) { throw new ArgumentException("Index out of bounds."); }
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		static readonly System.Collections.Generic.Queue<Vector2> s_taps = new System.Collections.Generic.Queue<Vector2>();
+		static Touch[] s_touches = new Touch[0];
+		static Vector2 s_position;
+		internal static void Feed(Vector2 position) { s_taps.Enqueue(position); }
+		// Called at the start of each frame: a touch that began last frame ends now; the next fed tap begins.
+		internal static void NextFrame()
+		{
+			if (s_touches.Length > 0 && s_touches[0].phase == TouchPhase.Began)
+				s_touches = new[] { new Touch { position = s_position, phase = TouchPhase.Ended, tapCount = 1, deltaTime = Time.deltaTime } };
+			else if (s_taps.Count > 0)
+			{
+				s_position = s_taps.Dequeue();
+				s_touches = new[] { new Touch { position = s_position, phase = TouchPhase.Began, tapCount = 1, deltaTime = Time.deltaTime } };
+			}
+			else s_touches = new Touch[0];
+		}
+		public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
+		public static int touchCount { get { return s_touches.Length; } }
+		public static Touch GetTouch(int index) { if (index < 0 || index >= s_touches.Length) throw new ArgumentException("Index out of bounds."); return s_touches[index]; }
+		public static Vector3 mousePosition { get { return s_position; } }
 		public static Vector3 acceleration { get { return Vector3.zero; } }
 		public static DeviceOrientation deviceOrientation { get { return DeviceOrientation.Unknown; } }
 		public static bool anyKey { get { return false; } }
@@ -38,9 +55,9 @@ namespace UnityEngine
 		public static bool GetKeyDown(string name) { return false; }
 		public static bool GetKeyUp(KeyCode key) { return false; }
 		public static bool GetKeyUp(string name) { return false; }
-		public static bool GetMouseButton(int button) { return false; }
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
+		public static bool GetMouseButton(int button) { return button == 0 && s_touches.Length > 0 && s_touches[0].phase == TouchPhase.Began; }
+		public static bool GetMouseButtonDown(int button) { return GetMouseButton(button); }
+		public static bool GetMouseButtonUp(int button) { return button == 0 && s_touches.Length > 0 && s_touches[0].phase == TouchPhase.Ended; }
 		public static bool GetButton(string name) { return false; }
 		public static bool GetButtonDown(string name) { return false; }
 		public static bool GetButtonUp(string name) { return false; }

@@ -24,6 +24,13 @@ namespace UnityEngine
 		{
 			for (int i = 0; i < frames && !StandInLoop.s_quit; i++) StandInLoop.Frame();
 		}
+		// The prefabs that the scenes' assets hold: Resources.Load asks here before it hands out a blank placeholder.
+		internal static readonly Dictionary<string, Func<GameObject>> s_prefabs = new Dictionary<string, Func<GameObject>>(StringComparer.OrdinalIgnoreCase);
+		public static void RegisterPrefab(string path, Func<GameObject> build) { s_prefabs[path] = build; }
+		// A prefab's root: an asset, not in the scene; its children and components stay asleep until it is instantiated.
+		public static GameObject NewPrefab(string name) { return new GameObject(name, true); }
+		// A tap on the touch screen at a screen point: pressed in the next frame, released in the one after.
+		public static void Tap(Vector2 position) { Input.Feed(position); }
 	}
 
 	public static class Time
@@ -84,6 +91,7 @@ namespace UnityEngine
 		internal static void Frame()
 		{
 			DoLoads();
+			Input.NextFrame();
 			Time.frameCount++;
 			float dt = Time.FrameStep;
 			Time.unscaledDeltaTime = dt; Time.unscaledTime += dt; Time.realtimeSinceStartup += dt;

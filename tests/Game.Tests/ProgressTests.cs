@@ -36,7 +36,7 @@ namespace Game.Tests.Progress
 		}
 
 		// Loads a player save through the game's own path (Start: LoadFromAsset, ExperimentalPlayerContextLoad).
-		const string Player = "{'gameMoney':500,'realMoney':7,'level':1,'experience':1234,'PlayerName':'Ann','StationStorage':{'Bags':[]},'Inventory':{'Bags':[]},'Reputation':{},'Events':{},'ArtifactBuffs':{},'SavedAsyncOps':{},'Ship':{'TemplateID':9,'ItemsInSlots':{'$type':'PlayerShipSlotInventory, Game','slots':[null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null]}}}";
+		const string Player = "{'gameMoney':500,'realMoney':7,'level':1,'experience':1234,'PlayerName':'Ann','StationStorage':{'Bags':[]},'Inventory':{'Bags':[]},'Reputation':{},'Events':{},'ArtifactBuffs':{},'SavedAsyncOps':{},'Ship':{'TemplateID':9,'ItemsInSlots':{'$type':'PlayerShipSlotInventory, Assembly-CSharp','slots':[null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null]}}}";
 		void LoadPlayer(string data = "{}", int version = 146)
 		{
 			var save = Newtonsoft.Json.Linq.JObject.Parse(Player);
@@ -159,7 +159,7 @@ namespace Game.Tests.Progress
 			MakeData(new[] { contract(200, 40), contract(201, 41) }, ("npcs", Npc), ("levels", Levels),
 				("eventsLaunchInfo", "{'200':" + contract(200, 40) + ",'201':" + contract(201, 41) + "}"),
 				("contractBase", "{'contractListReloadTime':[[60,1,100]],'contractAtLevels':[[3,1,100]]}"));
-			Func<int, int, string> taken = (id, minutes) => "{'$type':'ContractGameEvent, Game','TemplateID':" + id + ",'WasDialogPlayed':true,'TaskProgress':[],'ContractFinishTime':" + DateTime.UtcNow.AddMinutes(minutes).Ticks + "}";
+			Func<int, int, string> taken = (id, minutes) => "{'$type':'ContractGameEvent, Assembly-CSharp','TemplateID':" + id + ",'WasDialogPlayed':true,'TaskProgress':[],'ContractFinishTime':" + DateTime.UtcNow.AddMinutes(minutes).Ticks + "}";
 			LoadPlayer("{'Stats':{},'Events':{'ActiveEvents':[" + taken(200, -1) + "," + taken(201, 20) + "]}}");
 			EventsManager.S.Init(false);
 			EventsManager.S.Contracts.RefreshGeneratedContracts();
@@ -183,7 +183,7 @@ namespace Game.Tests.Progress
 		public void PendingRewardOpRunsAfterLoad()
 		{
 			MakeData(new string[0]);
-			LoadPlayer("{'SavedAsyncOps':{'Ops':[{'$type':'SavedAsyncOps.GainResource, Game','amount':30,'resType':'Money'}]}}");
+			LoadPlayer("{'SavedAsyncOps':{'Ops':[{'$type':'SavedAsyncOps.GainResource, Assembly-CSharp','amount':30,'resType':'Money'}]}}");
 			Run(0);
 			Assert.Equal(500, pc.GameMoney);
 			pc.IsLoading = false;
