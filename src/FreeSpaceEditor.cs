@@ -160,7 +160,7 @@ public class FreeSpaceEditor : MonoBehaviour
         brushRoot = new GameObject();
         brushRoot.name = "Brush";
         brushRoot.transform.parent = gameObject.transform;
-        pointTexture = (Texture)Resources.Load("Materials/white_circle");
+        pointTexture = (Texture)Resources.Load("Materials/white_circle", typeof(Texture));
     }
 
     void Update()

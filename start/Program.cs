@@ -60,6 +60,42 @@ public static partial class Program
             else
                 UICamera.Click(go);
         }
+        else if (verb == "editor")
+            Editor(arg);
+    }
+
+    // The Unity editor's window of the free-space editor: "level N" picks the level (its grids lie under the project
+    // folder's Assets/Resources, the editor's current folder), "area NAME" adds an area and selects it, "brush N" sizes the brush, "point N" sets the level point N at the next click, "save" saves
+    // when the level has no save error.
+    static void Editor(string arg)
+    {
+        var words = arg.Split(' ');
+        if (words[0] == "level")
+        {
+            var project = Path.Combine(Path.GetTempPath(), "unity-standin", "project");
+            Directory.CreateDirectory(Path.Combine(project, "Assets/Resources/Data/LevelGrids"));
+            Directory.SetCurrentDirectory(project);
+            FreeSpaceEditorsManager.S.SelectedLevelIndex = int.Parse(words[1]);
+        }
+        else if (words[0] == "area")
+        {
+            FreeSpaceEditor.S.AddArea(words[1]);
+            FreeSpaceEditor.S.SelectedAreaIndex = FreeSpaceEditor.S.Areas.Keys.OrderBy(a => a).ToList().IndexOf(words[1]);
+        }
+        else if (words[0] == "brush")
+            FreeSpaceEditor.S.BrushSize = int.Parse(words[1]);
+        else if (words[0] == "point")
+        {
+            FreeSpaceEditor.S.SelectedLevelPointIndex = int.Parse(words[1]);
+            FreeSpaceEditor.S.IsSettingPoint = true;
+        }
+        else if (words[0] == "save")
+        {
+            var error = FreeSpaceEditor.S.SaveError();
+            if (error == null)
+                FreeSpaceEditorsManager.S.Save();
+            Debug.Log("editor: " + (error ?? "saved level " + FreeSpaceEditorsManager.S.Levels[FreeSpaceEditorsManager.S.SelectedLevelIndex].ID));
+        }
     }
 
     // Registers every scene and prefab table of Tables.cs and its sibling files: each static string[][] field whose name

@@ -265,8 +265,9 @@ namespace Data
             var sw = new Stopwatch();
             sw.Start();
             // Must run before any data file is read so that dataFileDescs exists when
-            // CheckDataFileModification is called.
-            CheckDataFiles();
+            // CheckDataFileModification is called. The editor (no player context) reads the bundled data only.
+            if (PlayerContext.S != null)
+                CheckDataFiles();
             sw.Stop();
             Log.Info($"data checked in {sw.Elapsed}");
             ItemTypes = ParseAssetAsDict<ItemType, ItemTypeInfo>("itemTypes"
