@@ -100,7 +100,7 @@ public class LegalWindow : MonoBehaviour
         
         // The text file is chosen per language, for example "PrivacyPolicy_" followed by the
         // language code. A missing file makes textFile null.
-        TextAsset textFile = (TextAsset)Resources.Load("Prefabs/UI/Common/" + prefix + NativePlugin.GetLanguage());
+        TextAsset textFile = (TextAsset)Resources.Load("Prefabs/UI/Common/" + prefix + NativePlugin.GetLanguage(), typeof(TextAsset));
         
         // Every "<*>" marker becomes a coloured bullet in NGUI colour markup.
         string unorderedListItemPrefix = "[" + NGUITools.EncodeColor(UnorderedListItemsColor) + "]*[-] ";

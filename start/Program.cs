@@ -139,12 +139,14 @@ public static partial class Program
     }
 
     // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
-    // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
-    // root component marked with '*' gets a blank child for each of its other unset reference fields.
+    // field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is set into
+    // that field; a component marked with '*' gets a blank child for each of its other unset reference fields, one marked
+    // with '+' an entry in its empty lists (Entries).
     static GameObject Build(string line, bool prefab)
     {
         GameObject root = null;
         var filled = new List<Component>();
+        var listed = new List<Component>();
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
@@ -164,7 +166,7 @@ public static partial class Program
             }
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
-                var typeName = entry.Trim().TrimEnd('*');
+                var typeName = entry.Trim().TrimEnd('*', '+');
                 if (typeName.Length == 0)
                     continue;
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
@@ -174,14 +176,20 @@ public static partial class Program
                     continue;
                 }
                 var component = go.GetComponent(type) ?? go.AddComponent(type);
-                if (go == root && entry.Trim().EndsWith("*"))
+                if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
+                if (entry.Trim().EndsWith("+"))
+                    listed.Add(component);
             }
             if (go != root)
                 Wire(root, go);
+            if (go != root && go.transform.parent != root.transform)
+                Wire(go.transform.parent.gameObject, go);
         }
         foreach (var component in filled)
             Fill(component);
+        foreach (var component in listed)
+            Entries(component);
         return root;
     }
 
@@ -236,11 +244,52 @@ public static partial class Program
             }
     }
 
+    // A component marked with '+' gets one default entry in each of its empty lists of a plain serializable class (a
+    // button's phase), and that entry one in each of its own (the phase's label).
+    static void Entries(object target, Component owner = null)
+    {
+        var fields = target is Component ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+        owner = owner ?? (Component)target;
+        foreach (var f in fields)
+        {
+            // An entry's widget (a phase label's UILabel) is a blank child of the component.
+            if (owner != target && typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(target) == null)
+            {
+                var go = new GameObject(f.Name);
+                go.transform.parent = owner.transform;
+                f.SetValue(target, go.AddComponent(f.FieldType));
+                continue;
+            }
+            var type = ElementType(f.FieldType);
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type))
+                continue;
+            var list = (IList)f.GetValue(target);
+            if (list != null && list.Count > 0)
+                continue;
+            var entry = Activator.CreateInstance(type);
+            Entries(entry, owner);
+            if (f.FieldType.IsArray)
+                list = Array.CreateInstance(type, 1);
+            else
+                list = list ?? (IList)Activator.CreateInstance(f.FieldType);
+            if (f.FieldType.IsArray)
+                list[0] = entry;
+            else
+                list.Add(entry);
+            f.SetValue(target, list);
+        }
+    }
+
     static void Fill(Component component)
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
             var type = f.FieldType;
+            // A widget's material, blank; a list's materials, one for each texture of its items (a few).
+            if (type == typeof(Material) && f.GetValue(component) == null)
+                f.SetValue(component, new Material((Shader)null));
+            if (type == typeof(Material[]) && f.GetValue(component) == null)
+                f.SetValue(component, Enumerable.Range(0, 16).Select(i => new Material((Shader)null)).ToArray());
             bool reference = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform));
             var current = f.GetValue(component) as UnityEngine.Object;
             if (!reference || current != null)
