@@ -144,6 +144,9 @@ public class CurrencyController : MonoBehaviour
 		}
 
 		BankEntryInfo entry = (BankEntryInfo)button.UserData;
+		// The sale under which the entry is bought is remembered until the purchase is credited.
+		SocialStats.S.LastCurrencyMultiplierActionID = SaleActionsManager.S.ActiveActions.OfType<BankSaleAction>().Select(a => (int?)a.ID).FirstOrDefault();
+		SocialStats.S.LastBoxBonusActionID = SaleActionsManager.S.ActiveActions.OfType<BonusBoxAction>().Select(a => (int?)a.ID).FirstOrDefault();
 		SocialStats.S.RequestBuy(entry.AppleID);
 	}
 

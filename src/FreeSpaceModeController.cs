@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -159,6 +160,13 @@ public class FreeSpaceModeController : UIVisiblePanel
         }
 
         OnLocationChange();
+
+        // The fitting window is made once, hidden, and shown through its requested mode.
+        if (FittingModeControler.Instance == null)
+        {
+            FittingModeControler.Preload = true;
+            FittingModeControler.AddToScene();
+        }
 
         // Counts the untracked events once a second for as long as the screen lives.
         updateNotificationsOperation = new Async().Repeat(
@@ -767,6 +775,7 @@ public class FreeSpaceModeController : UIVisiblePanel
             TradingWindow.AddToScene();
         }
         TradingWindow.Instance.Station = station;
+        TradingWindow.Instance.SalesPoint = TradeManager.S.SalesPoints.FirstOrDefault(a => a.I.Object != null && a.I.Object.Type == station.Type && a.I.Object.TemplateID == station.TemplateID);
         UITransitionManager.Instance.StartTransition<TradingWindow>(true, TradingWindow.StationModes.STATION);
     }
 
