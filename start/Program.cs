@@ -65,7 +65,7 @@ public static partial class Program
     // Registers every scene and prefab table of Tables.cs and its sibling files: each static string[][] field whose name
     // ends in "Scenes" is a list of scenes (name first, then one line an object; the lines of one scene name in several
     // tables make one scene), each string[] ending in "Prefabs" a list of prefabs (one line each, the root's name being
-    // the prefab's path).
+    // the prefab's path), each string[] ending in "ExecutionOrder" the script execution order ("Type: order" a line).
     public static void Register()
     {
         var scenes = new Dictionary<string, List<string>>();
@@ -82,6 +82,9 @@ public static partial class Program
                     }
                     lines.AddRange(scene.Skip(1));
                 }
+            if (field.Name.EndsWith("ExecutionOrder") && field.FieldType == typeof(string[]))
+                foreach (var line in (string[])field.GetValue(null))
+                    EngineHost.SetExecutionOrder(line.Split(':')[0].Trim(), int.Parse(line.Split(':')[1]));
             if (field.Name.EndsWith("Prefabs") && field.FieldType == typeof(string[]))
                 foreach (var line in (string[])field.GetValue(null))
                 {
@@ -103,12 +106,14 @@ public static partial class Program
     }
 
     // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
-    // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
-    // root component marked with '*' gets a blank child for each of its other unset reference fields.
+    // field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is set into
+    // that field; a component marked with '*' gets a blank child for each of its other unset reference fields, one marked
+    // with '+' an entry in its empty lists (Entries).
     static GameObject Build(string line, bool prefab)
     {
         GameObject root = null;
         var filled = new List<Component>();
+        var listed = new Dictionary<Component, int>();
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
@@ -128,7 +133,7 @@ public static partial class Program
             }
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
-                var typeName = entry.Trim().TrimEnd('*');
+                var typeName = entry.Split('+')[0].Trim().TrimEnd('*');
                 if (typeName.Length == 0)
                     continue;
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
@@ -138,14 +143,20 @@ public static partial class Program
                     continue;
                 }
                 var component = go.GetComponent(type) ?? go.AddComponent(type);
-                if (go == root && entry.Trim().EndsWith("*"))
+                if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
+                if (entry.Contains("+"))
+                    listed[component] = entry.Trim().EndsWith("+") ? 1 : int.Parse(entry.Substring(entry.IndexOf('+') + 1));
             }
             if (go != root)
                 Wire(root, go);
+            if (go != root && go.transform.parent != root.transform)
+                Wire(go.transform.parent.gameObject, go);
         }
         foreach (var component in filled)
             Fill(component);
+        foreach (var component in listed)
+            Entries(component.Key, component.Key.gameObject, component.Value, true);
         return root;
     }
 
@@ -198,6 +209,41 @@ public static partial class Program
                 else
                     f.SetValue(component, value);
             }
+    }
+
+    // A component marked with '+' gets one default entry in each of its empty lists of a plain serializable class (a
+    // button's phase), and that entry N in each of its own ('+N', one by default: the phase's labels); an entry's
+    // Component fields get blank children of the component's object.
+    static void Entries(object target, GameObject go, int count, bool top)
+    {
+        var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+        foreach (var f in fields)
+        {
+            var type = ElementType(f.FieldType);
+            if (!top && f.FieldType == type && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && f.GetValue(target) == null)
+            {
+                var child = new GameObject(f.Name);
+                child.transform.parent = go.transform;
+                f.SetValue(target, child.AddComponent(type));
+            }
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type))
+                continue;
+            var list = (IList)f.GetValue(target);
+            if (list != null && list.Count > 0)
+                continue;
+            int n = top ? 1 : count;
+            list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                var entry = Activator.CreateInstance(type);
+                Entries(entry, go, count, false);
+                if (f.FieldType.IsArray)
+                    list[i] = entry;
+                else
+                    list.Add(entry);
+            }
+            f.SetValue(target, list);
+        }
     }
 
     static void Fill(Component component)

@@ -11,6 +11,22 @@ public static partial class Program
     // prefab path: its root's components; its children
     static readonly string[] EconomyPrefabs =
     {
-        "Prefabs/UI/Fitting/FittingUI: FittingModeControler*, UIAnchor",
+        "Prefabs/UI/Fitting/FittingUI: FittingModeControler*, UIAnchor; OverlayCamera: Camera, UICamera; Panel: UIPanel; ItemsList: UIVirtualList*, UIPanel, BoxCollider; ItemsList/ScrollBar: UIScrollBar*; ItemsList/ScrollIndicators; ItemsList/ScrollIndicators/Up: UIComplexImageButton+; ItemsList/ScrollIndicators/Down: UIComplexImageButton+; FiltersList: UIVirtualList*, UIPanel, BoxCollider; FiltersList/ScrollIndicators; FiltersList/ScrollIndicators/Up: UIComplexImageButton+; FiltersList/ScrollIndicators/Down: UIComplexImageButton+; BeltQuantity: UIPopUp*; BeltQuantity/Background: UISprite, BoxCollider; WeightProgressBar: UISlicedProgressBar*; ConsumablesProgressBar: UISlicedProgressBar*; AmmoProgressBar: UISlicedProgressBar*; ShipView: UIShipView*; ShipInteractionCollision: UIShipInteraction, BoxCollider; ModuleCell: UIConsumableCell+4, BoxCollider; ModuleCell/Contents; ModuleCell/Contents/Background: UISprite; ModuleCell/Contents/Overlay: UISprite; ModuleCell/Contents/Icon: UISprite; ReturnButton: UIComplexImageButton+, BoxCollider; UndockButton: UIComplexImageButton+, BoxCollider; AutoFitButton: UIComplexImageButton+, BoxCollider; HangarActionButton: UIEquipmentActionButton+, BoxCollider; HangarLeftArrowButton: UIComplexImageButton+, BoxCollider; HangarRightArrowButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/Fitting/CategoryButton: UICheckedImageButton+, BoxCollider",
+        "Prefabs/UI/Fitting/FilterButton: UICheckedImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentPanelItem: UIEquipmentButton+4, CustomBoxCollider; EquipmentPanel: UIEquipmentPanel*; EquipmentPanel/ActionButton: UIEquipmentActionButton+5, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentCell: UIEquipmentCell+4, BoxCollider; CellIcon: UISprite; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Fitting/FittingEquipmentFeature: UIEquipmentFeature*",
+        "Prefabs/UI/Fitting/Consumable: UIConsumableCell+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Fitting/Characteristic: UICharacteristic*",
+        "Prefabs/UI/Fitting/StoreTag: UIStoreTag*",
+        "Prefabs/UI/Fitting/CellTooltip: CellTooltip+4, BoxCollider; EquipmentPanel: UIEquipmentPanel*; EquipmentPanel/ActionButton: UIEquipmentActionButton+5, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentPanelSlot: UIEquipmentButton+4, CustomBoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+    };
+
+    // script type: its execution order (the windows' controllers wake after their parts)
+    static readonly string[] EconomyExecutionOrder =
+    {
+        "FittingModeControler: 100",
     };
 }

@@ -29,6 +29,9 @@ namespace UnityEngine
 		public static void RegisterPrefab(string path, Func<GameObject> build) { s_prefabs[path] = build; }
 		// A prefab's root: an asset, not in the scene; its children and components stay asleep until it is instantiated.
 		public static GameObject NewPrefab(string name) { return new GameObject(name, true); }
+		// The project's script execution order (a setting of the host): in objects that wake together, a type's Awake and
+		// OnEnable run after those of a lower order (0 unless set).
+		public static void SetExecutionOrder(string typeName, int order) { StandInLoop.s_order[typeName] = order; }
 		// A tap on the touch screen at a screen point: pressed in the next frame, released in the one after.
 		public static void Tap(Vector2 position) { Input.Feed(position); }
 	}
@@ -75,6 +78,7 @@ namespace UnityEngine
 		internal static readonly List<GameObject> s_objects = new List<GameObject>();
 		internal static readonly Dictionary<string, Action> s_scenes = new Dictionary<string, Action>();
 		internal static readonly List<string> s_sceneOrder = new List<string>();
+		internal static readonly Dictionary<string, int> s_order = new Dictionary<string, int>();
 		internal static readonly List<Coroutine> s_coroutines = new List<Coroutine>();
 		internal static readonly List<Invocation> s_invokes = new List<Invocation>();
 		static readonly List<KeyValuePair<Object, float>> s_destroyQueue = new List<KeyValuePair<Object, float>>();
@@ -214,8 +218,17 @@ namespace UnityEngine
 		internal static void Refresh(GameObject go)
 		{
 			if (s_suspend > 0 || (object)go == null || go.m_destroyed) return;
-			foreach (var c in go.m_components.ToArray()) { var mb = c as MonoBehaviour; if ((object)mb != null) RefreshOne(mb); }
-			foreach (var t in go.m_transform.m_children.ToArray()) Refresh(t.m_gameObject);
+			var all = new List<MonoBehaviour>();
+			Behaviours(go, all);
+			foreach (var mb in System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(all, Order))) RefreshOne(mb);
+		}
+
+		static int Order(MonoBehaviour mb) { int order; return s_order.TryGetValue(mb.GetType().Name, out order) ? order : 0; }
+
+		static void Behaviours(GameObject go, List<MonoBehaviour> all)
+		{
+			foreach (var c in go.m_components) { var mb = c as MonoBehaviour; if ((object)mb != null) all.Add(mb); }
+			foreach (var t in go.m_transform.m_children) Behaviours(t.m_gameObject, all);
 		}
 
 		internal static void RefreshOne(Behaviour b)
