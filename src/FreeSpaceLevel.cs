@@ -114,6 +114,8 @@ public class FreeSpaceLevel : MonoBehaviour
         SetupNewObjects(EditorParsedData.S.Stations, FreeSpaceStaticObject.SpaceObjectType.Station);
         SetupNewObjects(EditorParsedData.S.Planets, FreeSpaceStaticObject.SpaceObjectType.Planet);
         SetupNewObjects(EditorParsedData.S.SpaceObjects, FreeSpaceStaticObject.SpaceObjectType.SpaceObject);
+        SetupNewObjects<FreeSpaceAsteroid>(EditorParsedData.S.Asteroids, SetupAsteroid);
+        SetupNewObjects<FreeSpaceContainer>(EditorParsedData.S.Containers, SetupContainer);
         DockingObject = SpaceObjects.FirstOrDefault(a => a.ObjectType == FreeSpaceStaticObject.SpaceObjectType.Station);
         StationNPCs = EditorParsedData.S.NPCs.Values.Where(a => DockingObject != null &&
             a.Locations.Any(b => b.Type == ObjectTypes.Station && b.TemplateIDs.Contains(DockingObject.TemplateID))).ToArray();
@@ -131,8 +133,26 @@ public class FreeSpaceLevel : MonoBehaviour
         if (!SaveManager.S.Load("freespaceplayer", player))
             player.Position = PlayerSpawnPoint;
         player.Init(PlayerContext.S.bSpawn);
+        ActionScreenCamera.S.Target = player;
+        ActionScreenCamera.S.Mode = ActionScreenCamera.Modes.TargetObject;
+        ActionScreenCamera.S.Init();
 
-        Log.Print("FreeSpaceLevel loaded in " + sw.ElapsedMilliseconds + " ms");
+        // The area's fleets come after the ship, whose selection their behaviours read.
+        foreach (int id in EditorParsedData.S.Areas[PlayerContext.S.CurrentFreeSpaceID].FleetIDs ?? new int[0])
+            for (int i = 0; i < EditorParsedData.S.NewFleets[id].CountInArea; i++)
+            {
+                NewFreeSpaceFleet fleet = new GameObject().AddShimComponent<NewFreeSpaceFleet>();
+                fleet.transform.parent = freeSpaceObjects.transform;
+                fleet.TemplateID = id;
+                fleet.UIDAmongObjectsOfSameTemplate = i;
+                fleet.CountObjectsOfSameTemplate = EditorParsedData.S.NewFleets[id].CountInArea;
+                if (!fleet.Init())
+                    continue;
+                Fleets.Add(fleet);
+                AllFreeSpaceObjects.Add(fleet);
+            }
+
+        Log.Print("FreeSpaceLevel loaded in " + sw.ElapsedMilliseconds + " ms: " + string.Join(", ", AllFreeSpaceObjects.Select(a => a.name).ToArray()));
         PlayerContext.S.StopLoading();
     }
 
@@ -200,6 +220,24 @@ public class FreeSpaceLevel : MonoBehaviour
             s.UIDAmongObjectsOfSameTemplate = 0;
             s.CountObjectsOfSameTemplate = 1;
         }
+    }
+
+    /// <summary>
+    /// Creates the asteroids or containers of a table that are placed in the current area: each
+    /// value of an entry's "area" is the area id, or [area id, "names of its pathing areas"], and
+    /// the entry's "minCount" copies are made. A new object starts dead; its Update shows it.
+    /// </summary>
+    private void SetupNewObjects<T>(JObject items, Action<T, JToken, string, bool> setup) where T : FreeSpaceObject, new()
+    {
+        foreach (var data in items.Values())
+            foreach (var area in ((JObject)data["area"]).PropertyValues().Where(a => (a.Type == JTokenType.Array ? a[0] : a).Value<int>() == PlayerContext.S.CurrentFreeSpaceID))
+                for (int i = 0; i < data["minCount"].Value<int>(); i++)
+                {
+                    T obj = new GameObject().AddShimComponent<T>();
+                    obj.UIDAmongObjectsOfSameTemplate = i;
+                    obj.CountObjectsOfSameTemplate = data["minCount"].Value<int>();
+                    setup(obj, data, area.Type == JTokenType.Array ? area[1].Value<string>() : null, true);
+                }
     }
 
     private void SetupAsteroid(FreeSpaceAsteroid ast, JToken t, string areas, bool creatingNew)

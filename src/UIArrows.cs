@@ -39,6 +39,7 @@ public class UIArrows : MonoBehaviour
     /// </summary>
     void Awake()
     {
+        Instance = this;
         if (UIRoot.Root.scalingStyle == UIRoot.Scaling.PixelPerfect)
         {
             int width = UIRoot.Root.activeWidth;

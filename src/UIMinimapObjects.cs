@@ -571,6 +571,7 @@ public class UIMinimapObjects : MonoBehaviour
 
     private void Awake()
     {
+        Instance = this;
         minimapButtonPrefab = Resources.Load("Prefabs/UI/Common/MinimapButton", typeof(GameObject)) as GameObject;
 
         if (minimapButtonPrefab == null)

@@ -10,6 +10,11 @@ public class UIPlayersInformation : MonoBehaviour
 
     private bool bExperimentalTargetPanelPos;
 
+    void Awake()
+    {
+        Instance = this;
+    }
+
 	public bool ExperimentalTargetPanelPos {
 		get {
 			return bExperimentalTargetPanelPos;

@@ -102,7 +102,7 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose name is a
     // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
     // root component marked with '*' gets a blank child for each of its other unset reference fields.
     static GameObject Build(string line, bool prefab)
@@ -126,18 +126,24 @@ public static partial class Program
                 go = new GameObject(Path.GetFileName(path));
                 go.transform.parent = parent;
             }
+            Component last = null;
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
                 var typeName = entry.Trim().TrimEnd('*');
                 if (typeName.Length == 0)
                     continue;
+                if (typeName.Contains("="))
+                {
+                    Set(last, typeName);
+                    continue;
+                }
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
                 if (type == null)
                 {
                     Debug.Log(path + ": " + typeName + " is not in the build");
                     continue;
                 }
-                var component = go.GetComponent(type) ?? go.AddComponent(type);
+                var component = last = go.GetComponent(type) ?? go.AddComponent(type);
                 if (go == root && entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }
@@ -147,6 +153,23 @@ public static partial class Program
         foreach (var component in filled)
             Fill(component);
         return root;
+    }
+
+    // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
+    // word, an enum's name or a vector "x y z".
+    static void Set(Component component, string assignment)
+    {
+        var name = assignment.Substring(0, assignment.IndexOf('=')).Trim();
+        var text = assignment.Substring(assignment.IndexOf('=') + 1).Trim();
+        var field = component.GetType().GetField(name);
+        var property = component.GetType().GetProperty(name);
+        var type = field != null ? field.FieldType : property.PropertyType;
+        var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
+        object value = n != null ? new Vector3(n[0], n[1], n[2]) : type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        if (field != null)
+            field.SetValue(component, value);
+        else
+            property.SetValue(component, value);
     }
 
     static IEnumerable<FieldInfo> ReferenceFields(Type type)

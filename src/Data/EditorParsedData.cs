@@ -495,6 +495,9 @@ namespace Data
         public Stream GetResourceStream(string name)
         {
             var path = NativePlugin.GetDocumentsDirectory() + "jsdata/" + PlayerContext.S.DataVersion + "/" + NativePlugin.GetLanguage() + "/" + name + ".txt";
+            // Falls back to the bundled copy when the downloaded file is missing, as GetJsonFromFile does.
+            if (!File.Exists(path))
+                return new MemoryStream(((TextAsset)Resources.Load("Data/Json/" + NativePlugin.GetLanguage() + "/" + name)).bytes);
             // Checked before opening so a change since the startup hash check is recorded.
             CheckDataFileModification(path);
             return File.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
