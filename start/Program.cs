@@ -101,7 +101,7 @@ public static partial class Program
     // Registers every scene and prefab table of Tables.cs and its sibling files: each static string[][] field whose name
     // ends in "Scenes" is a list of scenes (name first, then one line an object; the lines of one scene name in several
     // tables make one scene), each string[] ending in "Prefabs" a list of prefabs (one line each, the root's name being
-    // the prefab's path).
+    // the prefab's path), each string[] ending in "ExecutionOrder" the script execution order ("Type: order" a line).
     public static void Register()
     {
         var scenes = new Dictionary<string, List<string>>();
@@ -118,6 +118,9 @@ public static partial class Program
                     }
                     lines.AddRange(scene.Skip(1));
                 }
+            if (field.Name.EndsWith("ExecutionOrder") && field.FieldType == typeof(string[]))
+                foreach (var line in (string[])field.GetValue(null))
+                    EngineHost.SetExecutionOrder(line.Split(':')[0].Trim(), int.Parse(line.Split(':')[1]));
             if (field.Name.EndsWith("Prefabs") && field.FieldType == typeof(string[]))
                 foreach (var line in (string[])field.GetValue(null))
                 {
@@ -138,15 +141,15 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
-    // field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is set into
-    // that field; a component marked with '*' gets a blank child for each of its other unset reference fields, one marked
-    // with '+' an entry in its empty lists (Entries).
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose
+    // name is a field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is
+    // set into that field; a component marked with '*' gets a blank child for each of its other unset reference fields,
+    // one marked with '+' an entry in its empty lists (Entries).
     static GameObject Build(string line, bool prefab)
     {
         GameObject root = null;
         var filled = new List<Component>();
-        var listed = new List<Component>();
+        var listed = new Dictionary<Component, int>();
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
@@ -164,22 +167,28 @@ public static partial class Program
                 go = new GameObject(Path.GetFileName(path));
                 go.transform.parent = parent;
             }
+            Component last = null;
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
-                var typeName = entry.Trim().TrimEnd('*', '+');
+                var typeName = entry.Split('+')[0].Trim().TrimEnd('*');
                 if (typeName.Length == 0)
                     continue;
+                if (typeName.Contains("="))
+                {
+                    Set(last, typeName);
+                    continue;
+                }
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
                 if (type == null)
                 {
                     Debug.Log(path + ": " + typeName + " is not in the build");
                     continue;
                 }
-                var component = go.GetComponent(type) ?? go.AddComponent(type);
+                var component = last = go.GetComponent(type) ?? go.AddComponent(type);
                 if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
-                if (entry.Trim().EndsWith("+"))
-                    listed.Add(component);
+                if (entry.Contains("+"))
+                    listed[component] = entry.Trim().EndsWith("+") ? 1 : int.Parse(entry.Substring(entry.IndexOf('+') + 1));
             }
             if (go != root)
                 Wire(root, go);
@@ -189,8 +198,25 @@ public static partial class Program
         foreach (var component in filled)
             Fill(component);
         foreach (var component in listed)
-            Entries(component);
+            Entries(component.Key, component.Key.gameObject, component.Value, true);
         return root;
+    }
+
+    // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
+    // word, an enum's name or a vector "x y z".
+    static void Set(Component component, string assignment)
+    {
+        var name = assignment.Substring(0, assignment.IndexOf('=')).Trim();
+        var text = assignment.Substring(assignment.IndexOf('=') + 1).Trim();
+        var field = component.GetType().GetField(name);
+        var property = component.GetType().GetProperty(name);
+        var type = field != null ? field.FieldType : property.PropertyType;
+        var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
+        object value = n != null ? new Vector3(n[0], n[1], n[2]) : type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        if (field != null)
+            field.SetValue(component, value);
+        else
+            property.SetValue(component, value);
     }
 
     static IEnumerable<FieldInfo> ReferenceFields(Type type)
@@ -245,37 +271,36 @@ public static partial class Program
     }
 
     // A component marked with '+' gets one default entry in each of its empty lists of a plain serializable class (a
-    // button's phase), and that entry one in each of its own (the phase's label).
-    static void Entries(object target, Component owner = null)
+    // button's phase), and that entry N in each of its own ('+N', one by default: the phase's labels); an entry's
+    // Component fields get blank children of the component's object.
+    static void Entries(object target, GameObject go, int count, bool top)
     {
-        var fields = target is Component ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
-        owner = owner ?? (Component)target;
+        var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
         foreach (var f in fields)
         {
-            // An entry's widget (a phase label's UILabel) is a blank child of the component.
-            if (owner != target && typeof(Component).IsAssignableFrom(f.FieldType) && !f.FieldType.IsAbstract && f.GetValue(target) == null)
-            {
-                var go = new GameObject(f.Name);
-                go.transform.parent = owner.transform;
-                f.SetValue(target, go.AddComponent(f.FieldType));
-                continue;
-            }
             var type = ElementType(f.FieldType);
+            if (!top && f.FieldType == type && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && f.GetValue(target) == null)
+            {
+                var child = new GameObject(f.Name);
+                child.transform.parent = go.transform;
+                f.SetValue(target, child.AddComponent(type));
+            }
             if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type))
                 continue;
             var list = (IList)f.GetValue(target);
             if (list != null && list.Count > 0)
                 continue;
-            var entry = Activator.CreateInstance(type);
-            Entries(entry, owner);
-            if (f.FieldType.IsArray)
-                list = Array.CreateInstance(type, 1);
-            else
-                list = list ?? (IList)Activator.CreateInstance(f.FieldType);
-            if (f.FieldType.IsArray)
-                list[0] = entry;
-            else
-                list.Add(entry);
+            int n = top ? 1 : count;
+            list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                var entry = Activator.CreateInstance(type);
+                Entries(entry, go, count, false);
+                if (f.FieldType.IsArray)
+                    list[i] = entry;
+                else
+                    list.Add(entry);
+            }
             f.SetValue(target, list);
         }
     }

@@ -1,0 +1,32 @@
+// The economy's windows (fitting and hangar, trading, shop, bank, fuel, sale offers, level and reputation rewards) and
+// the scene objects they read, as the start program's tables (see Program.Build for the form of a line).
+public static partial class Program
+{
+    // scene name, then its objects
+    static readonly string[][] EconomyScenes =
+    {
+        new[] { "init", "UISoundPreset: UISoundPreset, DontDestroyThisOnLoad", "TwitterPlugin: TwitterPlugin, DontDestroyThisOnLoad" },
+    };
+
+    // prefab path: its root's components; its children
+    static readonly string[] EconomyPrefabs =
+    {
+        "Prefabs/UI/Fitting/FittingUI: FittingModeControler*, UIAnchor; OverlayCamera: Camera, UICamera; Panel: UIPanel; ItemsList: UIVirtualList*, UIPanel, BoxCollider; ItemsList/ScrollBar: UIScrollBar*; ItemsList/ScrollIndicators; ItemsList/ScrollIndicators/Up: UIComplexImageButton+; ItemsList/ScrollIndicators/Down: UIComplexImageButton+; FiltersList: UIVirtualList*, UIPanel, BoxCollider; FiltersList/ScrollIndicators; FiltersList/ScrollIndicators/Up: UIComplexImageButton+; FiltersList/ScrollIndicators/Down: UIComplexImageButton+; BeltQuantity: UIPopUp*; BeltQuantity/Background: UISprite, BoxCollider; WeightProgressBar: UISlicedProgressBar*; ConsumablesProgressBar: UISlicedProgressBar*; AmmoProgressBar: UISlicedProgressBar*; ShipView: UIShipView*; ShipInteractionCollision: UIShipInteraction, BoxCollider; ModuleCell: UIConsumableCell+4, BoxCollider; ModuleCell/Contents; ModuleCell/Contents/Background: UISprite; ModuleCell/Contents/Overlay: UISprite; ModuleCell/Contents/Icon: UISprite; ReturnButton: UIComplexImageButton+, BoxCollider; UndockButton: UIComplexImageButton+, BoxCollider; AutoFitButton: UIComplexImageButton+, BoxCollider; HangarActionButton: UIEquipmentActionButton+, BoxCollider; HangarLeftArrowButton: UIComplexImageButton+, BoxCollider; HangarRightArrowButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/Fitting/CategoryButton: UICheckedImageButton+, BoxCollider",
+        "Prefabs/UI/Fitting/FilterButton: UICheckedImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentPanelItem: UIEquipmentButton+4, CustomBoxCollider; EquipmentPanel: UIEquipmentPanel*; EquipmentPanel/ActionButton: UIEquipmentActionButton+5, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentCell: UIEquipmentCell+4, BoxCollider; CellIcon: UISprite; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Fitting/FittingEquipmentFeature: UIEquipmentFeature*",
+        "Prefabs/UI/Fitting/Consumable: UIConsumableCell+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Fitting/Characteristic: UICharacteristic*",
+        "Prefabs/UI/Fitting/StoreTag: UIStoreTag*",
+        "Prefabs/UI/Fitting/CellTooltip: CellTooltip+4, BoxCollider; EquipmentPanel: UIEquipmentPanel*; EquipmentPanel/ActionButton: UIEquipmentActionButton+5, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentPanelSlot: UIEquipmentButton+4, CustomBoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+    };
+
+    // script type: its execution order (the windows' controllers wake after their parts)
+    static readonly string[] EconomyExecutionOrder =
+    {
+        "FittingModeControler: 100",
+    };
+}
