@@ -169,6 +169,7 @@ public class FreeSpaceLevel : MonoBehaviour
             UIGlobal.BlockInput = true;
             GameObject newWindow = Resources.Load("Prefabs/UI/FreeSpace/FreeSpaceUI") as GameObject;
             NGUITools.AddChild(WindowManager.MainUICamera.gameObject, newWindow);
+            BattleModeController.AddToScene();
         }
         else
         {

@@ -11,9 +11,6 @@ public static partial class Program
         new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
         new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
-        new[] { "battle", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
-        new[] { "arena", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
-        new[] { "mining", "Mining: MiningInstance", "Main Camera: Camera" },
     };
 
     // prefab path: its root's components; its children
