@@ -169,7 +169,6 @@ public class FreeSpaceLevel : MonoBehaviour
             UIGlobal.BlockInput = true;
             GameObject newWindow = Resources.Load("Prefabs/UI/FreeSpace/FreeSpaceUI") as GameObject;
             NGUITools.AddChild(WindowManager.MainUICamera.gameObject, newWindow);
-            BattleModeController.AddToScene();
         }
         else
         {

@@ -164,6 +164,8 @@ public class FreeSpaceModeController : UIVisiblePanel
         updateNotificationsOperation = new Async().Repeat(
             () => new Async().Wait(1f).Do(updateTasksButtonNotificationCount), () => true).Run();
 
+        // The battle and mining screen lives beside this one, hidden until a battle or mining starts.
+        BattleModeController.AddToScene();
         IsInitialized = true;
     }
 

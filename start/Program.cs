@@ -94,31 +94,40 @@ public static partial class Program
     static void BuildScene(string name, List<string> lines)
     {
         Debug.Log("level " + name);
-        var roots = new List<GameObject>();
+        // An object named in several lines (of several tables) is one object.
+        var roots = new Dictionary<string, GameObject>();
         foreach (var line in lines)
-            roots.Add(Build(line, false));
+        {
+            GameObject root;
+            roots.TryGetValue(line.Split(':')[0].Trim(), out root);
+            root = Build(line, false, root);
+            roots[root.name] = root;
+        }
         // As in a loaded scene, every object is there before the first Awake.
-        foreach (var root in roots)
+        foreach (var root in roots.Values)
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
-    // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
-    // root component marked with '*' gets a blank child for each of its other unset reference fields.
-    static GameObject Build(string line, bool prefab)
+    // One line: "root: Component, Component; child: Component; child/grandchild: Component" (added to the given root,
+    // when the scene has one of that name already). A child whose name is a
+    // field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is set into
+    // that field; a component marked with '*' gets a blank child for each of its other unset reference fields, and a
+    // clip of the object's Animation for each unset AnimationClip field.
+    static GameObject Build(string line, bool prefab, GameObject root = null)
     {
-        GameObject root = null;
         var filled = new List<Component>();
+        var first = true;
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
             var path = nameAndTypes[0].Trim();
             GameObject go;
-            if (root == null)
+            if (first)
             {
-                go = root = prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path);
+                go = root = root ?? (prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path));
                 if (!prefab)
                     go.SetActive(false);
+                first = false;
             }
             else
             {
@@ -138,11 +147,13 @@ public static partial class Program
                     continue;
                 }
                 var component = go.GetComponent(type) ?? go.AddComponent(type);
-                if (go == root && entry.Trim().EndsWith("*"))
+                if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }
             if (go != root)
                 Wire(root, go);
+            if (go != root && go.transform.parent != root.transform)
+                Wire(go.transform.parent.gameObject, go);
         }
         foreach (var component in filled)
             Fill(component);
@@ -205,6 +216,12 @@ public static partial class Program
         foreach (var f in ReferenceFields(component.GetType()))
         {
             var type = f.FieldType;
+            // A clip of the object's Animation, of the engine's default length.
+            if (type == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
+            {
+                f.SetValue(component, new AnimationClip { name = f.Name });
+                component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
+            }
             bool reference = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform));
             var current = f.GetValue(component) as UnityEngine.Object;
             if (!reference || current != null)

@@ -264,6 +264,9 @@ namespace UnityEngine
 	public sealed class Animation : Behaviour, IEnumerable
 	{
 		[NonSerialized] List<AnimationState> m_states;
+		// The clips added to the component, kept with it as the asset keeps them (an instance has its own states).
+		List<AnimationClip> m_clips = new List<AnimationClip>();
+		List<string> m_clipNames = new List<string>();
 		public AnimationClip clip;
 		public WrapMode wrapMode;
 		public Bounds localBounds;
@@ -271,7 +274,12 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (m_states == null) { m_states = new List<AnimationState>(); if ((object)clip != null) AddClip(clip, clip.name); }
+				if (m_states == null)
+				{
+					m_states = new List<AnimationState>();
+					if ((object)clip != null) m_states.Add(new AnimationState { m_owner = this, name = clip.name, clip = clip, wrapMode = clip.wrapMode });
+					for (int i = 0; i < m_clips.Count; i++) m_states.Add(new AnimationState { m_owner = this, name = m_clipNames[i], clip = m_clips[i], wrapMode = m_clips[i].wrapMode });
+				}
 				return m_states;
 			}
 		}
@@ -306,10 +314,11 @@ namespace UnityEngine
 			if ((object)clip == null) return;
 			RemoveClip(newName);
 			States.Add(new AnimationState { m_owner = this, name = newName, clip = clip, wrapMode = clip.wrapMode });
+			m_clips.Add(clip); m_clipNames.Add(newName);
 		}
 		public void AddClip(AnimationClip clip, string newName, int firstFrame, int lastFrame) { AddClip(clip, newName); }
-		public void RemoveClip(string clipName) { States.RemoveAll(s => s.name == clipName); }
-		public void RemoveClip(AnimationClip clip) { States.RemoveAll(s => (object)s.clip == clip); }
+		public void RemoveClip(string clipName) { States.RemoveAll(s => s.name == clipName); for (int i = m_clipNames.Count - 1; i >= 0; i--) if (m_clipNames[i] == clipName) { m_clips.RemoveAt(i); m_clipNames.RemoveAt(i); } }
+		public void RemoveClip(AnimationClip clip) { States.RemoveAll(s => (object)s.clip == clip); for (int i = m_clips.Count - 1; i >= 0; i--) if ((object)m_clips[i] == clip) { m_clips.RemoveAt(i); m_clipNames.RemoveAt(i); } }
 		public AnimationClip GetClip(string name) { var s = this[name]; return s == null ? null : s.clip; }
 		public int GetClipCount() { return States.Count; }
 		public IEnumerator GetEnumerator() { return States.ToArray().GetEnumerator(); }

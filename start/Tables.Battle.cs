@@ -1,0 +1,21 @@
+// The battle and mining screens' assets (both run inside fsp_base): the battle screen with its widgets, the buttons
+// that it adds for the belt, the abilities and the ships, the low-health effect, the battle console window, and the
+// star field on the main camera.
+public static partial class Program
+{
+    static readonly string[][] BattleScenes =
+    {
+        new[] { "fsp_base", "Main Camera: Starfield" },
+    };
+
+    static readonly string[] BattlePrefabs =
+    {
+        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*",
+        "Prefabs/UI/Battle/Consumable: UICooldownImageButton, BoxCollider",
+        "Prefabs/UI/Battle/ConsumableBackground: UISprite",
+        "Prefabs/UI/Battle/AttackAbility: UIBattleCooldownButton, BoxCollider",
+        "Prefabs/UI/Battle/ConsumableAbility: UIBattleCooldownButton, BoxCollider",
+        "Prefabs/UI/Battle/ShipButton: UIIndicatorButton, BoxCollider; Health: UICellularProgressBar",
+        "Prefabs/FX/Interface/Display/FX_MinHeath: ; Effect: MeshRenderer",
+    };
+}
