@@ -77,6 +77,8 @@ namespace Game.Tests.Level
             Set(data, "Stations", new JObject());
             Set(data, "Planets", new JObject());
             Set(data, "SpaceObjects", new JObject());
+            Set(data, "Asteroids", new JObject());
+            Set(data, "Containers", new JObject());
             Set(data, "NPCs", new Dictionary<int, NPCStaticInfo>());
             Data.EditorParsedData.S = data;
             Set(new SaveManager(), "SavedState", new JObject()); // no saved ship: it starts at the spawn point
