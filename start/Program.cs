@@ -133,33 +133,41 @@ public static partial class Program
     static void BuildScene(string name, List<string> lines)
     {
         Debug.Log("level " + name);
-        var roots = new List<GameObject>();
+        // An object named in several lines (of several tables) is one object.
+        var roots = new Dictionary<string, GameObject>();
         foreach (var line in lines)
-            roots.Add(Build(line, false));
+        {
+            GameObject root;
+            roots.TryGetValue(line.Split(':')[0].Trim(), out root);
+            root = Build(line, false, root);
+            roots[root.name] = root;
+        }
         // As in a loaded scene, every object is there before the first Awake.
-        foreach (var root in roots)
+        foreach (var root in roots.Values)
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose
-    // name is a field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is
-    // set into that field; a component marked with '*' gets a blank child for each of its other unset reference fields,
-    // one marked with '+' an entry in its empty lists (Entries).
-    static GameObject Build(string line, bool prefab)
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
+    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
+    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
+    // with '*' gets a blank child for each of its other unset reference fields, and a clip of the object's Animation for
+    // each unset AnimationClip field; one marked with '+' an entry in its empty lists (Entries).
+    static GameObject Build(string line, bool prefab, GameObject root = null)
     {
-        GameObject root = null;
         var filled = new List<Component>();
         var listed = new Dictionary<Component, int>();
+        var first = true;
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
             var path = nameAndTypes[0].Trim();
             GameObject go;
-            if (root == null)
+            if (first)
             {
-                go = root = prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path);
+                go = root = root ?? (prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path));
                 if (!prefab)
                     go.SetActive(false);
+                first = false;
             }
             else
             {
@@ -310,6 +318,12 @@ public static partial class Program
         foreach (var f in ReferenceFields(component.GetType()))
         {
             var type = f.FieldType;
+            // A clip of the object's Animation, of the engine's default length.
+            if (type == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
+            {
+                f.SetValue(component, new AnimationClip { name = f.Name });
+                component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
+            }
             // A widget's material, blank; a list's materials, one for each texture of its items (a few).
             if (type == typeof(Material) && f.GetValue(component) == null)
                 f.SetValue(component, new Material((Shader)null));

@@ -2,6 +2,13 @@
 // windows, the screenshot window and the free-space editor (see Tables.cs and Program.Build for the form of a line).
 public static partial class Program
 {
+    // scene name, then its objects
+    static readonly string[][] EventsScenes =
+    {
+        // The level's background, which the free-space editor reads.
+        new[] { "fsp_base", "FreeSpaceLevel: ; Background: MeshRenderer" },
+    };
+
     // prefab path: its root's components; its children
     static readonly string[] EventsPrefabs =
     {
