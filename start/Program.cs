@@ -134,7 +134,7 @@ public static partial class Program
                     continue;
                 if (typeName.Contains("="))
                 {
-                    Set(last, typeName);
+                    Set(root, last, typeName);
                     continue;
                 }
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
@@ -156,8 +156,9 @@ public static partial class Program
     }
 
     // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
-    // word, an enum's name or a vector "x y z".
-    static void Set(Component component, string assignment)
+    // word, an enum's name, a vector "x y z", an asset made from its name, or another object of the line by its path
+    // ("." for the root) for a reference.
+    static void Set(GameObject root, Component component, string assignment)
     {
         var name = assignment.Substring(0, assignment.IndexOf('=')).Trim();
         var text = assignment.Substring(assignment.IndexOf('=') + 1).Trim();
@@ -165,7 +166,12 @@ public static partial class Program
         var property = component.GetType().GetProperty(name);
         var type = field != null ? field.FieldType : property.PropertyType;
         var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
-        object value = n != null ? new Vector3(n[0], n[1], n[2]) : type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        var named = type.GetConstructor(new[] { typeof(string) });
+        object value = n != null ? new Vector3(n[0], n[1], n[2])
+            : type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? Part(text == "." ? root : root.transform.Find(text).gameObject, type)
+            : type.IsEnum ? Enum.Parse(type, text)
+            : named != null && type != typeof(string) ? named.Invoke(new object[] { text })
+            : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
         if (field != null)
             field.SetValue(component, value);
         else

@@ -1,5 +1,7 @@
 // The host's tables for free space and the galaxy map: what fsp_base holds besides the level (the taps' gestures, the
-// effects' manager) and the prefabs that the level, its objects and the galaxy map load (see Program.Build).
+// effects' manager) and the prefabs that the level, its objects, the hyper jump and the galaxy map load (see
+// Program.Build). The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
+// its camera looking down on them.
 public static partial class Program
 {
     static readonly string[][] FreeSpaceScenes =
@@ -13,5 +15,14 @@ public static partial class Program
         "Prefabs/Containers/Container: MeshRenderer, BoxCollider",
         "Prefabs/Stations/Station: MeshRenderer, BoxCollider",
         "Prefabs/Ships/PatrolShip: ShipParams; model: MeshRenderer",
+        "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_In: ; ShipAttach",
+        "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_Out: ; AnimObject",
+        "Prefabs/UI/Galaxy/GalaxyWindowUI: GalaxyWindow*, UIPanel, UIAnchor; OverlayCamera: Camera, UICamera; OverlayCamera/Panel: UIPanel",
+        "Prefabs/UI/Galaxy/GalaxyView: GalaxyView, BackgroundMaterial=GalaxyBackground; Stars; Stars/Star1: GalaxyStarView, LocationID=1; " +
+            "Stars/Star1/Planet1: Transform, localPosition=-300 0 0, GalaxyPlanetView, LocationID=1, BoxCollider, size=100 100 100; " +
+            "Stars/Star1/Planet2: Transform, localPosition=300 0 0, GalaxyPlanetView, LocationID=2, BoxCollider, size=100 100 100; " +
+            "NearArea: BoxCollider, enabled=false; FarArea: BoxCollider, enabled=false; " +
+            "Camera: Transform, localEulerAngles=90 0 0, Camera, GalaxyCamera, galaxyView=., NearArea=NearArea, FarArea=FarArea",
+        "Prefabs/UI/Galaxy/GalaxyStarLabel: UIGalaxyLabel*",
     };
 }
