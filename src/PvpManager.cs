@@ -184,8 +184,8 @@ public class PvpManager
 			NetClient.HandlePrize += OnPvpPrize;
 
 			// Main
-			NetClient.ServerHostIp = ServerIP;
-			NetClient.Port = 4443;
+			NetClient.ServerHostIp = UnityEngine.PlayerPrefs.GetString("PvpServer", ServerIP);
+			NetClient.Port = UnityEngine.PlayerPrefs.GetInt("PvpPort", 4443);
 			NetClient.Name = "client";
 			NetClient.Password = string.Empty;
 			NetClient.Version = SaveManager.ClientVersion;

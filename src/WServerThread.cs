@@ -200,7 +200,7 @@ public class WServerThread : MonoBehaviour
                 yield return new WaitForSeconds(5f);
             }
             while(--maxtry > 0);
-            if(maxtry <= 0 && message.ProcessFail != null)
+            if(maxtry <= 0 && message.NotSend != null)
             	message.NotSend();
         }
     }
@@ -880,6 +880,8 @@ public class WServerThread : MonoBehaviour
                     DataCheater = resDict.ContainsKey("dc") ? resDict["dc"] : String.Empty;
                     RecordCheater = resDict.ContainsKey("rc") ? resDict["rc"] : String.Empty;
                     RestoreUser = resDict.ContainsKey("restore_user") ? resDict["restore_user"] : String.Empty;
+                    if (RestoreUser != String.Empty)
+                        StartCoroutine("RestoreSaveGame");
 
                     LastServerGameRevision = resDict.ContainsKey("lgr") ? (Int32.Parse(resDict["lgr"]) ^ 628031965) : 0;
                     LastServerGuid = resDict.ContainsKey("lgid") ? (resDict["lgid"]) : String.Empty;

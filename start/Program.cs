@@ -25,6 +25,7 @@ public static partial class Program
         if (Directory.Exists(resources))
             EngineHost.ResourcesPath = resources;
         Register();
+        var server = StartGameServer();
         var steps = new List<string[]>();
         for (int i = 2; i < args.Length; i++)
             steps.Add(args[i].Split(new[] { ':' }, 3));
@@ -41,6 +42,7 @@ public static partial class Program
                 Thread.Sleep(ahead);
         }
         Debug.Log("ran " + Time.frameCount + " frames; level: " + Application.loadedLevelName);
+        server.Dispose();
         return 0;
     }
 

@@ -270,6 +270,7 @@ namespace Pvp {
 			lock(outPackets) {
 				outPackets.Enqueue(packet);
 				currentRequestNumber += 1;
+				packet.RequestNum = currentRequestNumber;
 
 				if(errorResponseHandler != null || successResponseHandler != null || noResponseHandler != null) {
 					responseHandlers.Add(new ResponseHandler {

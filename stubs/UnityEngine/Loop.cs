@@ -31,6 +31,8 @@ namespace UnityEngine
 		public static GameObject NewPrefab(string name) { return new GameObject(name, true); }
 		// A tap on the touch screen at a screen point: pressed in the next frame, released in the one after.
 		public static void Tap(Vector2 position) { Input.Feed(position); }
+		// The host's name resolution for WWW: a host name that the code calls, answered at another address ("host:port").
+		public static readonly Dictionary<string, string> Hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 	}
 
 	public static class Time

@@ -32,7 +32,10 @@ namespace UnityEngine
 			HttpRequestMessage req;
 			try
 			{
-				req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
+				var uri = new Uri(url);
+				string mapped;
+				if (EngineHost.Hosts.TryGetValue(uri.Host, out mapped)) uri = new Uri(uri.Scheme + "://" + mapped + uri.PathAndQuery);
+				req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, uri);
 				if (postData != null) { req.Content = new ByteArrayContent(postData); req.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded"); }
 				if (headers != null)
 					foreach (DictionaryEntry h in headers)

@@ -16,12 +16,11 @@ using Xunit;
 namespace Game.Tests.Network
 {
     /// <summary>
-    /// The server side of one connection on 127.0.0.1, framing packets as NetClientBase reads them:
-    /// PacketHeader, then a BSON body, optionally LZF-compressed (4-byte size first) and encrypted.
+    /// The server side of one connection on 127.0.0.1, framing packets as NetClientBase reads them (the game-server
+    /// stand-in's Frames: PacketHeader, then a BSON body, optionally LZF-compressed and encrypted).
     /// </summary>
     sealed class Peer : IDisposable
     {
-        static readonly JsonSerializer Ser = new JsonSerializer { TypeNameHandling = TypeNameHandling.None };
         readonly TcpListener _listener = new TcpListener(IPAddress.Loopback, 0);
         Socket _s;
         public GameCrypt Crypt;
@@ -39,42 +38,8 @@ namespace Game.Tests.Network
             _s.ReceiveTimeout = ms;
         }
 
-        byte[] ReadExactly(int n)
-        {
-            var buf = new byte[n];
-            for (int got = 0; got < n;)
-            {
-                int r = _s.Receive(buf, got, n - got, SocketFlags.None);
-                if (r == 0) throw new EndOfStreamException();
-                got += r;
-            }
-            return buf;
-        }
-
         /// <summary>Reads one frame; returns the packet and the body as it came off the wire.</summary>
-        public UserPacket Read(out byte[] wire)
-        {
-            var head = ReadExactly(PacketHeader.PACKET_HEADER_SIZE);
-            var h = new PacketHeader();
-            h.Load(head);
-            LastHeader = h;
-            var body = ReadExactly(h.Size);
-            wire = (byte[])body.Clone();
-            if (Crypt != null) Crypt.Decrypt(body, 0, body.Length);
-            Assert.Equal(h.Crc, CRC.CalculateDigest(body, 0, (uint)body.Length));
-            if ((h.Flags & PacketHeaderFlag.Compressed) != 0)
-            {
-                var plain = new byte[BitConverter.ToInt32(body, 0)];
-                int n = new LZF().Decompress(new NetStream(body, 4, body.Length - 4), new NetStream(plain, 0, plain.Length));
-                Assert.Equal(plain.Length, n);
-                body = plain;
-            }
-            if (h.PacketId == (ushort)PacketId.PingPacket) return null;
-            // the client's factory has no LoginPacket (the server reads it)
-            var p = h.PacketId == (ushort)PacketId.LoginPacket ? new LoginPacket() : UserPacketFactory.INSTANCE.Create(h.PacketId);
-            using (var r = new BsonReader(new MemoryStream(body))) Ser.Populate(r, p);
-            return p;
-        }
+        public UserPacket Read(out byte[] wire) { return Frames.Read(_s, Crypt, out LastHeader, out wire); }
 
         public UserPacket Read() { byte[] wire; return Read(out wire); }
 
@@ -89,33 +54,9 @@ namespace Game.Tests.Network
             throw new Exception("only pings");
         }
 
-        public void Send(Packet p, ushort num = 0, ushort ack = 0, bool compress = false)
-        {
-            var ms = new MemoryStream();
-            using (var w = new BsonWriter(ms)) Ser.Serialize(w, p);
-            var body = ms.ToArray();
-            var h = new PacketHeader { PacketId = (ushort)p.Id, Num = num, LastRecvNum = ack };
-            if (compress)
-            {
-                var packed = new byte[body.Length + 64];
-                int n = new LZF().Compress(new NetStream(body, 0, body.Length), new NetStream(packed, 4, packed.Length - 4));
-                BitConverter.GetBytes(body.Length).CopyTo(packed, 0);
-                body = packed.Take(n + 4).ToArray();
-                h.Flags = PacketHeaderFlag.Compressed;
-            }
-            SendRaw(h, body);
-        }
+        public void Send(Packet p, ushort num = 0, ushort ack = 0, bool compress = false) { Frames.Send(_s, Crypt, p, num, ack, compress); }
 
-        public void SendRaw(PacketHeader h, byte[] body)
-        {
-            h.Size = body.Length;
-            h.Crc = CRC.CalculateDigest(body, 0, (uint)body.Length);
-            if (Crypt != null) Crypt.Encrypt(body, 0, body.Length);
-            var frame = new byte[PacketHeader.PACKET_HEADER_SIZE + body.Length];
-            h.Store(frame);
-            body.CopyTo(frame, PacketHeader.PACKET_HEADER_SIZE);
-            _s.Send(frame);
-        }
+        public void SendRaw(PacketHeader h, byte[] body) { Frames.SendRaw(_s, Crypt, h, body); }
 
         /// <summary>True if nothing arrives within ms.</summary>
         public bool Quiet(int ms)
@@ -268,17 +209,6 @@ namespace Game.Tests.Network
             }
         }
 
-        /// <summary>The server's cipher: the 8 session key bytes, completed by BlowFishKeygen.</summary>
-        static GameCrypt ServerCrypt(byte[] key)
-        {
-            var full = new byte[17];
-            key.CopyTo(full, 0);
-            BlowFishKeygen.InitLastBytes(full);
-            var crypt = new GameCrypt();
-            crypt.SetKey(full);
-            return crypt;
-        }
-
         [Fact]
         public void KeyExchangeThenEncryptedBodies()
         {
@@ -289,7 +219,7 @@ namespace Game.Tests.Network
                 try
                 {
                     Login(peer, client, LoggedIn(0, key));
-                    peer.Crypt = ServerCrypt(key);
+                    peer.Crypt = Frames.Crypt(key);
 
                     client.Send(new TestPacket(1234567));
                     byte[] wire;
@@ -318,7 +248,7 @@ namespace Game.Tests.Network
                 try
                 {
                     Login(peer, client, LoggedIn(0, new byte[] { 9, 8, 7, 6, 5, 4, 3, 2 }));
-                    peer.Crypt = ServerCrypt(new byte[] { 9, 8, 7, 6, 5, 4, 3, 2 });
+                    peer.Crypt = Frames.Crypt(new byte[] { 9, 8, 7, 6, 5, 4, 3, 2 });
                     client.CompressThreshold = 100;
 
                     client.Send(new UserAdminCommandPacket { Command = text });
