@@ -42,6 +42,7 @@ public static partial class Program
                 Thread.Sleep(ahead);
         }
         Debug.Log("ran " + Time.frameCount + " frames; level: " + Application.loadedLevelName);
+        EngineHost.Quit();
         server.Dispose();
         return 0;
     }

@@ -31,6 +31,8 @@ namespace UnityEngine
 		public static GameObject NewPrefab(string name) { return new GameObject(name, true); }
 		// A tap on the touch screen at a screen point: pressed in the next frame, released in the one after.
 		public static void Tap(Vector2 position) { Input.Feed(position); }
+		// The player is closed: every behaviour gets OnApplicationQuit, as Unity's player sends it.
+		public static void Quit() { StandInLoop.s_quit = true; StandInLoop.SendQuit(); }
 		// The host's name resolution for WWW: a host name that the code calls, answered at another address ("host:port").
 		public static readonly Dictionary<string, string> Hosts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 	}
@@ -112,8 +114,10 @@ namespace UnityEngine
 			s_endOfFrames++;
 			RunCoroutines(1);
 			RunDestroys();
-			if (s_quit) foreach (var mb in Behaviours()) if (!mb.m_destroyed) Call(mb, "OnApplicationQuit");
+			if (s_quit) SendQuit();
 		}
+
+		internal static void SendQuit() { foreach (var mb in Behaviours()) if (!mb.m_destroyed) Call(mb, "OnApplicationQuit"); }
 
 		static List<MonoBehaviour> Behaviours()
 		{

@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+using netshared;
+using Pvp;
+using Xunit;
+
+namespace Game.Tests.Server
+{
+    /// <summary>
+    /// The client against the game-server stand-in (stubs/GameServer) that the start program starts on loopback.
+    /// </summary>
+    public class ServerTests
+    {
+        [Fact]
+        public void TheClientAuthorisesWithTheUserIdThatTheServerGivesOut()
+        {
+            var tmp = StartRun.NewFolder();
+            var log = StartRun.Run(tmp, "120", "init");
+            Assert.Contains("[game server] auth of device", log);
+            Assert.Contains("WServer: responce received\nuser_id=1\n", log);
+            // the arena logs in with it
+            Assert.Contains("connected PlayerId: 1", log);
+            // the device keeps its user id on its next start
+            Assert.Contains("responce received\nuser_id=1\n", StartRun.Run(tmp, "120", "init"));
+        }
+
+        [Fact]
+        public void AReplyReachesTheHandlerOfItsRequest()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
+            var pc = new UnityEngine.GameObject("pc").AddComponent<PlayerContext>();
+            using (var server = new GameServer(folder))
+            {
+                var c = new MyNetClient { ServerHostIp = "127.0.0.1", Port = server.PvpPort, Name = "client", StatsId = "7" };
+                c.Awake();
+                c.StartClient();
+                try
+                {
+                    Assert.True(Network.TestClient.WaitFor(() => c.Connected));
+                    PvpArenaPlayerInfoPacket reply = null;
+                    c.NetSendPacket(new PvpArenaTournamentTableRequest(), null, null);
+                    c.NetSendPacket(new PvpArenaPlayerInfoRequest(), null, p => reply = (PvpArenaPlayerInfoPacket)p);
+                    Assert.True(Network.TestClient.WaitFor(() => { c.Update(); return reply != null; }));
+                    Assert.Equal(7, reply.MyEntry.PlayerRecord.PlayerId.GetId());
+                }
+                finally
+                {
+                    c.Shutdown();
+                    UnityEngine.Object.DestroyImmediate(pc.gameObject);
+                    typeof(PlayerContext).GetProperty("S").SetValue(null, null);
+                }
+            }
+        }
+    }
+}
