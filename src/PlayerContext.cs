@@ -921,6 +921,17 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		SaveManager.S.ExperimentalPlayerContextLoad();
         SetFileSystemLoadingMarker();
 
+		// The managers read from the save start here, as on every load.
+		new SocialStats();
+		SaveManager.S.Load( "socialstats", SocialStats.S );
+		Events.Init( false );
+		Events.ContinueAfterLoad();
+		Events.Start();
+		ComplexEvents.Init();
+		SaleActions.Init();
+		Trade.Init();
+		BankUtility.Init();
+
 		// A negative ID is replaced by the default preset's ID.
 		if (PlayerInfoID < 0)
 		{
@@ -930,7 +941,9 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		}
 
 		yield return new Async().WaitFrames(5).Do( () => {
-			isFirstTime = false;
+			// As on game load: straight into the saved area.
+			if( CanLoadGame )
+				FlyIntoFreeSpace( CurrentFreeSpaceID, false );
 			Log.Info( (object)( "*** Start.StopLoading: " + Time.realtimeSinceStartup + " ms" ), false, false );
 		}).Run();
 		#endregion
@@ -1254,7 +1267,8 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 
 	private void fly( int freeSpaceID, bool spawn, float fuelCost, bool onGameLoad )
 	{
-		SoundManager.instance.stopMusic( );
+		if( SoundManager.instance != null )
+			SoundManager.instance.stopMusic( );
 		bSpawn = spawn;
 
 		if( FreeSpaceLevel.S != null )
@@ -2470,6 +2484,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		}
 
 		IsGameStartFreeSpaceLoaded = true;
+		CurrentScreen = GameScreen.FreeSpace;
 
 		Log.Info((object)("*** StopLoading: " + Time.realtimeSinceStartup + " ms"), false, false);
 
@@ -2499,6 +2514,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 				{
 					UITransitionManager.Instance.StartTransition<PlayerSelectionWindow>(true);
 				}
+				isFirstTime = false;
 			}
 		}).Run();
 	}
@@ -3112,6 +3128,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 					break;
 				case "PlayerName":
 					PlayerName = (string)reader.Value;
+					IsPlayerChosen = !string.IsNullOrEmpty( PlayerName );
 					break;
 				case "StationStorage":
 					StationStorage = new ListInventory();

@@ -92,6 +92,8 @@ public class SaveManager
                 fs.Close();
             }
         }
+        // Only the file holds the obfuscated numbers: the state in memory is read on, as by the start's load.
+        Deobfuscate(SavedState);
     }
 
     static string SaveFilePath { get { return Useful.GetSavePath() + SaveFilePathWithoutExt + ".txt"; } }

@@ -104,7 +104,7 @@ public static partial class Program
 
     // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
     // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
-    // root component marked with '*' gets a blank child for each of its other unset reference fields.
+    // component marked with '*' is filled (see Fill).
     static GameObject Build(string line, bool prefab)
     {
         GameObject root = null;
@@ -138,7 +138,7 @@ public static partial class Program
                     continue;
                 }
                 var component = go.GetComponent(type) ?? go.AddComponent(type);
-                if (go == root && entry.Trim().EndsWith("*"))
+                if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }
             if (go != root)
@@ -200,18 +200,49 @@ public static partial class Program
             }
     }
 
-    static void Fill(Component component)
+    // The filler: each unset reference field of the component gets a blank child object of its type, and an unset or
+    // empty list of plain serializable entries one blank entry; the blank children's own fields are filled the same way, a few
+    // levels deep.
+    static void Fill(Component component, int depth = 3)
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
-            var type = f.FieldType;
-            bool reference = type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform));
-            var current = f.GetValue(component) as UnityEngine.Object;
-            if (!reference || current != null)
-                continue;
-            var go = new GameObject(f.Name);
-            go.transform.parent = component.transform;
-            f.SetValue(component, type == typeof(GameObject) ? (object)go : go.AddComponent(type));
+            var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
+            if (value != null)
+                f.SetValue(component, value);
         }
+    }
+
+    static object Blank(Transform parent, string name, Type type, object current, int depth)
+    {
+        if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform)))
+        {
+            if (current as UnityEngine.Object != null)
+                return null;
+            var go = new GameObject(name);
+            go.transform.parent = parent;
+            if (type == typeof(GameObject))
+                return go;
+            var component = go.AddComponent(type);
+            if (depth > 0)
+                Fill(component, depth - 1);
+            return component;
+        }
+        var entry = ElementType(type);
+        if (entry == type || (current != null && ((IList)current).Count > 0) || depth == 0 || entry == typeof(string) || !entry.IsClass || !entry.IsDefined(typeof(SerializableAttribute), false) || entry.GetConstructor(Type.EmptyTypes) == null)
+            return null;
+        var item = Activator.CreateInstance(entry);
+        foreach (var f in entry.GetFields(BindingFlags.Instance | BindingFlags.Public))
+        {
+            var value = Blank(parent, f.Name, f.FieldType, f.GetValue(item), depth - 1);
+            if (value != null)
+                f.SetValue(item, value);
+        }
+        var list = type.IsArray ? (IList)Array.CreateInstance(entry, 1) : (IList)current ?? (IList)Activator.CreateInstance(type);
+        if (type.IsArray)
+            list[0] = item;
+        else
+            list.Add(item);
+        return list;
     }
 }

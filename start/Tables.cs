@@ -8,9 +8,9 @@ public static partial class Program
     {
         new[] { "start", "StartGame: StartGame" },
         new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
-        new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
+        new[] { "init", "UI Root: UIRoot, AudioSource, DontDestroyThisOnLoad; SoundObjectForUI: AudioSource; UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
-        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
+        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "EffectManager: EffectManager", "Gestures: Gestures", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
         new[] { "battle", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
         new[] { "arena", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
         new[] { "mining", "Mining: MiningInstance", "Main Camera: Camera" },

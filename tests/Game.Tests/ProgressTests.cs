@@ -35,8 +35,9 @@ namespace Game.Tests.Progress
 			new Data.EditorParsedData();
 		}
 
-		// Loads a player save through the game's own path (Start: LoadFromAsset, ExperimentalPlayerContextLoad).
-		const string Player = "{'gameMoney':500,'realMoney':7,'level':1,'experience':1234,'PlayerName':'Ann','StationStorage':{'Bags':[]},'Inventory':{'Bags':[]},'Reputation':{},'Events':{},'ArtifactBuffs':{},'SavedAsyncOps':{},'Ship':{'TemplateID':9,'ItemsInSlots':{'$type':'PlayerShipSlotInventory, Assembly-CSharp','slots':[null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null]}}}";
+		// Loads a player save through the game's own path (Start: LoadFromAsset, ExperimentalPlayerContextLoad); autosave
+		// off, as its report to the server needs the network.
+		const string Player = "{'isAutoSaveDisabled':true,'gameMoney':500,'realMoney':7,'level':1,'experience':1234,'PlayerName':'Ann','StationStorage':{'Bags':[]},'Inventory':{'Bags':[]},'Reputation':{},'Events':{},'ArtifactBuffs':{},'SavedAsyncOps':{},'Ship':{'TemplateID':9,'ItemsInSlots':{'$type':'PlayerShipSlotInventory, Assembly-CSharp','slots':[null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null,null]}}}";
 		void LoadPlayer(string data = "{}", int version = 146)
 		{
 			var save = Newtonsoft.Json.Linq.JObject.Parse(Player);

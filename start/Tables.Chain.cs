@@ -1,0 +1,18 @@
+// The start chain's assets (start -> VizIntro -> init -> loading -> fsp_base): the areas' own scenes, loaded
+// additively with fsp_base, and the prefabs that the free-space load waits for.
+public static partial class Program
+{
+    static readonly string[][] ChainScenes =
+    {
+        new[] { "fsp_base", "UIStatusBar: UIStatusBar*", "UIGlobalMenu: UIGlobalMenu*" },
+        new[] { "area_1" },
+        new[] { "area_2" },
+    };
+
+    static readonly string[] ChainPrefabs =
+    {
+        "Prefabs/UI/FreeSpace/FreeSpaceUI: FreeSpaceModeController*; ActionsList: UIVirtualList*, UIPanel, BoxCollider; ActionsListItemPrefab: UIComplexImageButton*, CustomBoxCollider; TrackedTasksList: UITrackedTasksVirtualList*, UIPanel, BoxCollider; TrackedTasksListItemPrefab: UIComplexImageButton*, CustomBoxCollider",
+        "Prefabs/UI/Common/UITransitionManager: UITransitionManager*, Camera, UICamera; Panel: UIPanel, Animation; Foreground: UITexture, UITransitionTextureAnimator",
+        "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*",
+    };
+}
