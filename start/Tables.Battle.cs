@@ -17,5 +17,6 @@ public static partial class Program
         "Prefabs/UI/Battle/ConsumableAbility: UIBattleCooldownButton, BoxCollider",
         "Prefabs/UI/Battle/ShipButton: UIIndicatorButton, BoxCollider; Health: UICellularProgressBar",
         "Prefabs/FX/Interface/Display/FX_MinHeath: ; Effect: MeshRenderer",
+        "Prefabs/UI/Battle/BattleConsole: BattleConsoleWindow*, UIAnchor",
     };
 }
