@@ -10,7 +10,7 @@ public static partial class Program
         new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
         new[] { "init", "UI Root: UIRoot, AudioSource, DontDestroyThisOnLoad; SoundObjectForUI: AudioSource; UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
-        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "EffectManager: EffectManager", "Gestures: Gestures", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
+        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "EffectManager: EffectManager", "Gestures: Gestures", "Main Camera: Camera, FreeSpaceCamera, enabled=false, ActionScreenCamera*; Listener: AudioListener", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
     };
 
     // prefab path: its root's components; its children
