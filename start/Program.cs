@@ -323,18 +323,19 @@ public static partial class Program
 
     // The filler: each unset reference field of the component gets a blank child object of its type, and an unset or
     // empty list of plain serializable entries one blank entry; the blank children's own fields are filled the same way, a few
-    // levels deep. An unset clip of the object's Animation is a clip of the engine's default length; an unset material is
-    // blank, and a list's materials are a few blank ones (one for each texture of its items).
+    // levels deep.
     static void Fill(Component component, int depth = 3)
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
             var type = f.FieldType;
+            // An unset clip of a component with an Animation is one of the Animation's clips, of the engine's default length.
             if (type == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
             {
                 f.SetValue(component, new AnimationClip { name = f.Name });
                 component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
             }
+            // An unset material is blank; a list's materials are a few blank ones (one for each texture of its items).
             if (type == typeof(Material) && f.GetValue(component) == null)
                 f.SetValue(component, new Material((Shader)null));
             if (type == typeof(Material[]) && f.GetValue(component) == null)
