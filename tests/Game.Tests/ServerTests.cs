@@ -25,6 +25,47 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void TheArenaPairsThePlayerAndMailsTheResultOfTheBattle()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
+            var pc = new UnityEngine.GameObject("pc").AddComponent<PlayerContext>();
+            using (var server = new GameServer(folder))
+            {
+                var c = new MyNetClient { ServerHostIp = "127.0.0.1", Port = server.PvpPort, Name = "client", StatsId = "7" };
+                PvpArenaBattleStartedEvent started = null;
+                PvpArenaBattleFinishedEvent finished = null;
+                bool actuallyStarted = false;
+                c.NetReceiveEvent<PvpArenaBattleStartedEvent>(e => started = e);
+                c.NetReceiveEvent<PvpArenaBattleActuallyStartedEvent>(e => actuallyStarted = true);
+                c.NetReceiveEventFromPacketsOrMail<PvpArenaBattleFinishedEvent>(e => finished = e);
+                Func<Func<bool>, bool> frames = until => Network.TestClient.WaitFor(() => { pc.Asyncs.Filter(a => a.Update()); c.Update(); return until(); });
+                c.Awake();
+                c.StartClient();
+                try
+                {
+                    Assert.True(frames(() => c.Connected));
+                    c.NetSendPacket(new PvpArenaPlayerRegisterRequest(new PvpArenaPlayer("pilot", 3, new PvpShipInfo { ShipTemplateID = 1 })));
+                    Assert.True(frames(() => started != null));
+                    // nobody else has been seen: the player's own registered ship
+                    Assert.Equal(new object[] { "pilot", 1 }, new object[] { started.Enemies[0].Record.Name, started.Enemies[0].Player.Ship.ShipTemplateID });
+                    c.NetSendPacket(new PvpArenaBattleStartedByClientPacket());
+                    Assert.True(frames(() => actuallyStarted));
+                    c.NetSendPacket(new PvpArenaPlayerBattleFinishedPacket(new PvpArenaBattleResult(PvpArenaBattleResultStatus.WON, new PvpArenaBattlePlayerStats(), new PvpArenaBattlePlayerStats())));
+                    // the result comes as mail, which the client confirms and the server marks read
+                    Assert.True(frames(() => finished != null));
+                    Assert.Equal(new object[] { started.BattleId, 10, 3, PvpArenaBattleResultStatus.WON }, new object[] { finished.BattleId, finished.RatingAdded, finished.PointsAdded, finished.BattleResultStatus });
+                    Assert.True(frames(() => pc.MailMessagesProcessedButNotConfirmedReadOnServer.Count == 0));
+                }
+                finally
+                {
+                    c.Shutdown();
+                    UnityEngine.Object.DestroyImmediate(pc.gameObject);
+                    typeof(PlayerContext).GetProperty("S").SetValue(null, null);
+                }
+            }
+        }
+
+        [Fact]
         public void AReplyReachesTheHandlerOfItsRequest()
         {
             var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
