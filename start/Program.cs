@@ -97,31 +97,39 @@ public static partial class Program
     static void BuildScene(string name, List<string> lines)
     {
         Debug.Log("level " + name);
-        var roots = new List<GameObject>();
+        // An object named in several lines (of several tables) is one object.
+        var roots = new Dictionary<string, GameObject>();
         foreach (var line in lines)
-            roots.Add(Build(line, false));
+        {
+            GameObject root;
+            roots.TryGetValue(line.Split(':')[0].Trim(), out root);
+            root = Build(line, false, root);
+            roots[root.name] = root;
+        }
         // As in a loaded scene, every object is there before the first Awake.
-        foreach (var root in roots)
+        foreach (var root in roots.Values)
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
-    // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
-    // component marked with '*' is filled (see Fill).
-    static GameObject Build(string line, bool prefab)
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
+    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
+    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
+    // with '*' is filled (see Fill).
+    static GameObject Build(string line, bool prefab, GameObject root = null)
     {
-        GameObject root = null;
         var filled = new List<Component>();
+        var first = true;
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
             var path = nameAndTypes[0].Trim();
             GameObject go;
-            if (root == null)
+            if (first)
             {
-                go = root = prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path);
+                go = root = root ?? (prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path));
                 if (!prefab)
                     go.SetActive(false);
+                first = false;
             }
             else
             {
@@ -129,27 +137,52 @@ public static partial class Program
                 go = new GameObject(Path.GetFileName(path));
                 go.transform.parent = parent;
             }
+            Component last = null;
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
                 var typeName = entry.Trim().TrimEnd('*');
                 if (typeName.Length == 0)
                     continue;
+                if (typeName.Contains("="))
+                {
+                    Set(last, typeName);
+                    continue;
+                }
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
                 if (type == null)
                 {
                     Debug.Log(path + ": " + typeName + " is not in the build");
                     continue;
                 }
-                var component = go.GetComponent(type) ?? go.AddComponent(type);
+                var component = last = go.GetComponent(type) ?? go.AddComponent(type);
                 if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }
             if (go != root)
                 Wire(root, go);
+            if (go != root && go.transform.parent != root.transform)
+                Wire(go.transform.parent.gameObject, go);
         }
         foreach (var component in filled)
             Fill(component);
         return root;
+    }
+
+    // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
+    // word, an enum's name or a vector "x y z".
+    static void Set(Component component, string assignment)
+    {
+        var name = assignment.Substring(0, assignment.IndexOf('=')).Trim();
+        var text = assignment.Substring(assignment.IndexOf('=') + 1).Trim();
+        var field = component.GetType().GetField(name);
+        var property = component.GetType().GetProperty(name);
+        var type = field != null ? field.FieldType : property.PropertyType;
+        var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
+        object value = n != null ? new Vector3(n[0], n[1], n[2]) : type.IsEnum ? Enum.Parse(type, text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+        if (field != null)
+            field.SetValue(component, value);
+        else
+            property.SetValue(component, value);
     }
 
     static IEnumerable<FieldInfo> ReferenceFields(Type type)
@@ -210,6 +243,12 @@ public static partial class Program
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
+            // An unset clip of a component with an Animation is one of the Animation's clips, of the engine's default length.
+            if (f.FieldType == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
+            {
+                f.SetValue(component, new AnimationClip { name = f.Name });
+                component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
+            }
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);
