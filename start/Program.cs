@@ -113,7 +113,7 @@ public static partial class Program
     {
         GameObject root = null;
         var filled = new List<Component>();
-        var listed = new Dictionary<Component, int>();
+        var listed = new Dictionary<Component, string>();
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
@@ -149,10 +149,10 @@ public static partial class Program
                     continue;
                 }
                 var component = last = go.GetComponent(type) ?? go.AddComponent(type);
-                if (entry.Trim().EndsWith("*"))
+                if (entry.Split('+')[0].Trim().EndsWith("*"))
                     filled.Add(component);
                 if (entry.Contains("+"))
-                    listed[component] = entry.Trim().EndsWith("+") ? 1 : int.Parse(entry.Substring(entry.IndexOf('+') + 1));
+                    listed[component] = entry.Substring(entry.IndexOf('+') + 1).Trim();
             }
             if (go != root)
                 Wire(root, go);
@@ -162,7 +162,7 @@ public static partial class Program
         foreach (var component in filled)
             Fill(component);
         foreach (var component in listed)
-            Entries(component.Key, component.Key.gameObject, component.Value, true);
+            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         return root;
     }
 
@@ -234,10 +234,11 @@ public static partial class Program
             }
     }
 
-    // A component marked with '+' gets one default entry in each of its empty lists of a plain serializable class (a
-    // button's phase), and that entry N in each of its own ('+N', one by default: the phase's labels); an entry's
-    // Component fields get blank children of the component's object.
-    static void Entries(object target, GameObject go, int count, bool top)
+    // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
+    // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
+    // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
+    // component's object.
+    static void Entries(object target, GameObject go, string count, bool top)
     {
         var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
         foreach (var f in fields)
@@ -249,17 +250,20 @@ public static partial class Program
                 child.transform.parent = go.transform;
                 f.SetValue(target, child.AddComponent(type));
             }
-            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type))
+            bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
                 continue;
             var list = (IList)f.GetValue(target);
             if (list != null && list.Count > 0)
                 continue;
-            int n = top ? 1 : count;
+            var counts = count.Split('x');
+            int n = int.Parse(top ? (counts.Length > 1 ? counts[1] : "1") : counts[0]);
             list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
             for (int i = 0; i < n; i++)
             {
-                var entry = Activator.CreateInstance(type);
-                Entries(entry, go, count, false);
+                var entry = asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
+                if (!asset)
+                    Entries(entry, go, count, false);
                 if (f.FieldType.IsArray)
                     list[i] = entry;
                 else

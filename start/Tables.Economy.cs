@@ -26,6 +26,11 @@ public static partial class Program
         "Prefabs/UI/Trading/StockMarketlItem: UIStockMarketButton*+, CustomBoxCollider; ActionButton: UIComplexImageButton+, CustomBoxCollider; InfoButton: UIComplexImageButton+, CustomBoxCollider; DemandInfoButton: UIComplexImageButton+, CustomBoxCollider",
         "Prefabs/UI/Trading/WarehouseItem: UIWarehouseButton*+, CustomBoxCollider; TakeButton: UIComplexImageButton+, CustomBoxCollider; StoreButton: UIComplexImageButton+, CustomBoxCollider; InfoButton: UIComplexImageButton+, CustomBoxCollider",
         "Prefabs/UI/Trading/WarehouseFilterButton: UICheckedImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Currency/CurrencyWindow: CurrencyController*, UIPanel; CloseButton: UIComplexImageButton+, BoxCollider; Anchor: UIAnchor",
+        "Prefabs/UI/Currency/BankEntryButton: UIComplexImageButton+4, BoxCollider",
+        "Prefabs/UI/Actions/ActionWindow: ActionWindow*, UIPanel, UIAnchor; CloseButton: UIComplexImageButton+, BoxCollider; ActionButton: UIComplexImageButton+1x2, BoxCollider",
+        "Prefabs/UI/Actions/PackActionWindow: PackActionWindow*+, UIPanel, UIAnchor; CloseButton: UIComplexImageButton+, BoxCollider; ActionButton: UIComplexImageButton+1x2, BoxCollider",
+        "Prefabs/UI/Actions/PackActionItem: PackActionItem*",
     };
 
     // script type: its execution order (the windows' controllers wake after their parts)
