@@ -237,13 +237,15 @@ public static partial class Program
     // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
     // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
     // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
-    // component's object.
+    // component's object; an unset material (a widget's) a blank one.
     static void Entries(object target, GameObject go, string count, bool top)
     {
         var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
         foreach (var f in fields)
         {
             var type = ElementType(f.FieldType);
+            if (top && f.FieldType == typeof(Material) && f.GetValue(target) == null)
+                f.SetValue(target, Resources.Load(f.Name, typeof(Material)));
             if (!top && f.FieldType == type && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && f.GetValue(target) == null)
             {
                 var child = new GameObject(f.Name);
