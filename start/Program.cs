@@ -2,7 +2,8 @@
 // it registers a builder for each scene that the code loads and for each prefab that the code loads on a job's
 // path, loads "start" (or the scene named by the second argument) and runs the frame loop for the number of
 // frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
-// player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:click:NAME" taps the UI object of that name.
+// player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
+// main camera shows it, "FRAME:click:NAME" taps the UI object of that name.
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
 using System.Collections;
@@ -47,10 +48,19 @@ public static partial class Program
     static void Step(string verb, string arg)
     {
         Debug.Log("player: " + verb + " " + arg);
-        if (verb == "tap")
+        if (verb == "tap" && arg.Contains(","))
         {
             var xy = arg.Split(',');
             EngineHost.Tap(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+        }
+        else if (verb == "tap")
+        {
+            // An object in the game's view: tapped where the main camera shows it, as a player sees it.
+            var go = GameObject.Find(arg);
+            if (go == null)
+                Debug.Log("player: no " + arg + " to tap");
+            else
+                EngineHost.Tap(Camera.main.WorldToScreenPoint(go.transform.position));
         }
         else if (verb == "click")
         {
@@ -109,6 +119,7 @@ public static partial class Program
     {
         GameObject root = null;
         var filled = new List<Component>();
+        var values = new List<KeyValuePair<Component, string>>();
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
@@ -134,7 +145,7 @@ public static partial class Program
                     continue;
                 if (typeName.Contains("="))
                 {
-                    Set(root, last, typeName);
+                    values.Add(new KeyValuePair<Component, string>(last, typeName));
                     continue;
                 }
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
@@ -150,25 +161,28 @@ public static partial class Program
             if (go != root)
                 Wire(root, go);
         }
+        foreach (var value in values)
+            Set(root, value.Key, value.Value);
         foreach (var component in filled)
             Fill(component);
         return root;
     }
 
     // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
-    // word, an enum's name, a vector "x y z", an asset made from its name, or another object of the line by its path
-    // ("." for the root) for a reference.
+    // word, an enum's name, a vector "x y z", a clip by its length, an asset made from its name, or another object of
+    // the line by its path ("." for the root) for a reference.
     static void Set(GameObject root, Component component, string assignment)
     {
         var name = assignment.Substring(0, assignment.IndexOf('=')).Trim();
         var text = assignment.Substring(assignment.IndexOf('=') + 1).Trim();
-        var field = component.GetType().GetField(name);
+        var field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         var property = component.GetType().GetProperty(name);
         var type = field != null ? field.FieldType : property.PropertyType;
         var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
         var named = type.GetConstructor(new[] { typeof(string) });
         object value = n != null ? new Vector3(n[0], n[1], n[2])
             : type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? Part(text == "." ? root : root.transform.Find(text).gameObject, type)
+            : type == typeof(AnimationClip) ? new AnimationClip { length = float.Parse(text, CultureInfo.InvariantCulture) }
             : type.IsEnum ? Enum.Parse(type, text)
             : named != null && type != typeof(string) ? named.Invoke(new object[] { text })
             : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);

@@ -1,7 +1,9 @@
 // The host's tables for free space and the galaxy map: what fsp_base holds besides the level (the taps' gestures, the
 // effects' manager) and the prefabs that the level, its objects, the hyper jump and the galaxy map load (see
-// Program.Build). The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
+// Program.Build). A target frame has its three looks (select, deselect, default), each an animated child. The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
 // its camera looking down on them.
+using System.Linq;
+
 public static partial class Program
 {
     static readonly string[][] FreeSpaceScenes =
@@ -9,7 +11,7 @@ public static partial class Program
         new[] { "fsp_base", "Gestures: Gestures", "EffectManager: EffectManager" },
     };
 
-    static readonly string[] FreeSpacePrefabs =
+    static readonly string[] FreeSpacePrefabs = new[]
     {
         "Prefabs/Asteroids/Asteroid: AsteroidParam; Model: MeshRenderer, BoxCollider",
         "Prefabs/Containers/Container: MeshRenderer, BoxCollider",
@@ -24,5 +26,10 @@ public static partial class Program
             "NearArea: BoxCollider, enabled=false; FarArea: BoxCollider, enabled=false; " +
             "Camera: Transform, localEulerAngles=90 0 0, Camera, GalaxyCamera, galaxyView=., NearArea=NearArea, FarArea=FarArea",
         "Prefabs/UI/Galaxy/GalaxyStarLabel: UIGalaxyLabel*",
-    };
+        "Prefabs/UI/FreeSpace/FrameIndicator: UIFrameIndicator*; Health: UICustomProgressBar*, foreground=Health/Foreground; Health/Foreground; TempActionButton: UIActionButton*, BoxCollider",
+    }.Concat(new[] { "Frendly", "FrendlyTalk", "Dock", "Farm", "Hostile", "HostileSelect", "Case", "CaseSelect" }.Select(a => "Frame_" + a)
+        .Concat(new[] { "Friendly", "FriendlySelect", "Hostile", "HostileSelect" }.Select(a => "FrameGalaxy_" + a))
+        .Concat(new[] { "Case", "CaseSelect", "Dock", "Farm", "Frendly", "FrendlyTalk", "Hostile", "HostileSelect" }.Select(a => "FrameMiniMap_" + a))
+        .Select(a => "Prefabs/FX/Interface/Frame/FX_" + a + ": ; Look_select; Look_select/On: Animation, clip=0.3; Look_deselect; Look_deselect/Off: Animation, clip=0.3; " +
+            "Look_default; Look_default/Default: Animation, clip=1; Look_default/Default/Particles")).ToArray();
 }

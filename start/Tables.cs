@@ -10,7 +10,7 @@ public static partial class Program
         new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
         new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
-        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "Main Camera: Camera, FreeSpaceCamera, enabled=false, ActionScreenCamera*; Listener: AudioListener", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
+        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "Main Camera: Transform, localEulerAngles=60 0 0, Camera, FreeSpaceCamera, enabled=false, ActionScreenCamera*, initialDistance=1500, freeSpaceMinDistance=500, freeSpaceMaxDistance=3000, SpeedK=10, MaxSpeed=2000; Listener: AudioListener", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
         new[] { "battle", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
         new[] { "arena", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
         new[] { "mining", "Mining: MiningInstance", "Main Camera: Camera" },
