@@ -1,6 +1,6 @@
-// The host's tables for free space and the galaxy map: what fsp_base holds besides the level (the taps' gestures, the
-// effects' manager) and the prefabs that the level, its objects, the hyper jump and the galaxy map load (see
-// Program.Build). A target frame has its three looks (select, deselect, default), each an animated child. The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
+// The host's tables for free space and the galaxy map: the free-space HUD's arrows, minimap marks and ship panels in
+// fsp_base, and the prefabs that the level, its objects, the hyper jump and the galaxy map load (see Program.Build). A target frame has its three looks (select, deselect, default), each an
+// animated child. The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
 // its camera looking down on them.
 using System.Linq;
 
@@ -8,7 +8,7 @@ public static partial class Program
 {
     static readonly string[][] FreeSpaceScenes =
     {
-        new[] { "fsp_base", "Gestures: Gestures", "EffectManager: EffectManager" },
+        new[] { "fsp_base", "FreeSpaceHUD: UIArrows, UIMinimapObjects, UIPlayersInformation*" },
     };
 
     static readonly string[] FreeSpacePrefabs = new[]
