@@ -874,6 +874,8 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 
 		InitialDataProcess();
 
+		WindowManager.Initialize();
+
         DaltariaPlugin.DaltariaEvent += OnDaltariaEvent;
 
 		Loader.isLoadingStart = true;
