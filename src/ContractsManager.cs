@@ -831,7 +831,7 @@ public class ContractsManager
 			var g1 = new ExtractMultipleAsteroids(new AsteroidsTrait(new[] { asteroidInfoID }), asteroidAmount);
 
 			var asteroidInfo = Data.EditorParsedData.S.Asteroids[asteroidInfoID.ToString()];
-			var area = Useful.MinBy(((JObject)asteroidInfo["area"]).PropertyValues().Where(a => Useful.IsLocationCanBeReached(a.Value<int>())).Select(a => Data.EditorParsedData.S.Areas[a.Value<int>()]),
+			var area = Useful.MinBy(((JObject)asteroidInfo["area"]).PropertyValues().Select(a => (a.Type == JTokenType.Array ? a[0] : a).Value<int>()).Where(a => Useful.IsLocationCanBeReached(a)).Select(a => Data.EditorParsedData.S.Areas[a]),
 				a => PlayerContext.S.CurrentStar.DistanceTo(a.Star));
 			if (area == null)
 			{

@@ -227,7 +227,7 @@ public static partial class Program
     }
 
     // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
-    // word, an enum's name, a vector "x y z", a clip by its length, an asset made from its name, or another object of
+    // word, an enum's name, a vector "x y z" (or "x y z w"), a clip by its length, an asset made from its name, or another object of
     // the line by its path ("." for the root) for a reference.
     static void Set(GameObject root, Component component, string assignment)
     {
@@ -236,9 +236,9 @@ public static partial class Program
         var field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         var property = component.GetType().GetProperty(name);
         var type = field != null ? field.FieldType : property.PropertyType;
-        var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
+        var n = type == typeof(Vector3) || type == typeof(Vector4) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
         var named = type.GetConstructor(new[] { typeof(string) });
-        object value = n != null ? new Vector3(n[0], n[1], n[2])
+        object value = n != null ? (type == typeof(Vector4) ? (object)new Vector4(n[0], n[1], n[2], n[3]) : new Vector3(n[0], n[1], n[2]))
             : type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? Part(text == "." ? root : root.transform.Find(text).gameObject, type)
             : type == typeof(AnimationClip) ? new AnimationClip { length = float.Parse(text, CultureInfo.InvariantCulture) }
             : type.IsEnum ? Enum.Parse(type, text)
