@@ -9,6 +9,44 @@ namespace Game.Tests.EventWindows
     /// </summary>
     public class EventsTests
     {
+        // The first session's player taps: the player list (a tap in the middle puts the cursor on its first item), the
+        // selection window's OK, then the name window's OK with the suggested name.
+        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton" };
+
+        static string Run(string tmp, int frames, params string[] taps)
+        {
+            var args = new System.Collections.Generic.List<string> { frames.ToString(), "init" };
+            args.AddRange(ChoosePlayer);
+            args.AddRange(taps);
+            return StartRun.Run(tmp, args.ToArray());
+        }
+
+        // The first session's player selection goes on to the name window; in the next session the player is chosen
+        // already, and the selection's OK only closes it.
+        [Fact]
+        public void FirstSessionChoosesAndNamesThePlayerAndKeepsIt()
+        {
+            var tmp = StartRun.NewFolder();
+            var log = Run(tmp, 360);
+            Assert.Contains("StartTransition True: PersonaNameChangeWindow", log);
+            Assert.Contains("StartTransition False: PlayerSelectionWindow", log);
+            var next = StartRun.Run(tmp, "300", "init", "280:click:OkButton");
+            Assert.Contains("StartTransition False: PlayerSelectionWindow", next);
+            Assert.DoesNotContain("PersonaNameChangeWindow", next);
+        }
+
+        // Once the player is chosen, the tutorial step points its arrow at the tasks button and locks the interface; the
+        // tap on it finishes the step, unlocks the interface and opens the tasks window from the menu.
+        [Fact]
+        public void TutorialStepLocksTheInterfaceAndItsButtonUnlocksIt()
+        {
+            var log = Run(StartRun.NewFolder(), 440, "420:click:TasksButton");
+            Assert.Contains("Tutorial button registered: TasksButton", log);
+            Assert.Contains("[501] TutorialInterfaceActionDone", log);
+            Assert.Contains("Tutorial interface state: None", log);
+            Assert.Contains("StartTransition True: TasksWindow", log);
+        }
+
         // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
         // spawn point and an area is set by clicks, two brush clicks paint the area, and the save writes the grid.
         [Fact]
