@@ -102,7 +102,7 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component; child/grandchild: Component". A child whose name is a
+    // One line: "root: Component, Component; child: Component; child/grandchild: Component(2)". A child whose name is a
     // field of a root component (a Component or GameObject, or an array or List of them) is set into that field; a
     // component marked with '*' is filled (see Fill).
     static GameObject Build(string line, bool prefab)
@@ -129,6 +129,10 @@ public static partial class Program
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
                 var typeName = entry.Trim().TrimEnd('*');
+                // "Animation(2)": an animation whose clip runs 2 seconds.
+                var clipLength = typeName.EndsWith(")") ? typeName.Substring(typeName.IndexOf('(') + 1).TrimEnd(')') : null;
+                if (clipLength != null)
+                    typeName = typeName.Substring(0, typeName.IndexOf('('));
                 if (typeName.Length == 0)
                     continue;
                 var type = Type.GetType(typeName + ", Assembly-CSharp") ?? Type.GetType("UnityEngine." + typeName + ", UnityEngine") ?? Type.GetType(typeName + ", UnityEngine");
@@ -138,6 +142,8 @@ public static partial class Program
                     continue;
                 }
                 var component = go.GetComponent(type) ?? go.AddComponent(type);
+                if (clipLength != null)
+                    ((Animation)component).clip = new AnimationClip { name = "clip", length = float.Parse(clipLength, CultureInfo.InvariantCulture) };
                 if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }

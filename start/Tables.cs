@@ -7,7 +7,7 @@ public static partial class Program
     static readonly string[][] Scenes =
     {
         new[] { "start", "StartGame: StartGame" },
-        new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
+        new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource; UI Camera: Camera, UICamera", "Intro: IntroModeController*; SkipButton: UIComplexImageButton*, BoxCollider; frame: Animation(1); frame: Animation(1)" },
         new[] { "init", "UI Root: UIRoot, AudioSource, DontDestroyThisOnLoad; SoundObjectForUI: AudioSource; UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
         new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "EffectManager: EffectManager", "Gestures: Gestures", "Main Camera: Camera, FreeSpaceCamera, ActionScreenCamera", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },

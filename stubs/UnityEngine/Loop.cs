@@ -214,12 +214,13 @@ namespace UnityEngine
 		internal static void Refresh(GameObject go)
 		{
 			if (s_suspend > 0 || (object)go == null || go.m_destroyed) return;
-			foreach (var c in go.m_components.ToArray()) { var mb = c as MonoBehaviour; if ((object)mb != null) RefreshOne(mb); }
+			foreach (var c in go.m_components.ToArray()) { var b = c as Behaviour; if ((object)b != null) RefreshOne(b); }
 			foreach (var t in go.m_transform.m_children.ToArray()) Refresh(t.m_gameObject);
 		}
 
 		internal static void RefreshOne(Behaviour b)
 		{
+			if (b is Animation && s_suspend == 0) ((Animation)b).Refresh();
 			var mb = b as MonoBehaviour;
 			if ((object)mb == null || s_suspend > 0 || mb.m_destroyed) return;
 			bool active = mb.m_gameObject.activeInHierarchy;

@@ -264,7 +264,11 @@ namespace UnityEngine
 	public sealed class Animation : Behaviour, IEnumerable
 	{
 		[NonSerialized] List<AnimationState> m_states;
+		[NonSerialized] bool m_on;
 		public AnimationClip clip;
+		public bool playAutomatically = true;
+		// As in the engine: the default clip of an animation set to play automatically starts when it is enabled.
+		internal void Refresh() { bool on = isActiveAndEnabled; if (on && !m_on && playAutomatically) Play(); m_on = on; }
 		public WrapMode wrapMode;
 		public Bounds localBounds;
 		List<AnimationState> States
