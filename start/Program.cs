@@ -206,7 +206,8 @@ public static partial class Program
             }
     }
 
-    // The filler: each unset reference field of the component gets a blank child object of its type, and an unset or
+    // The filler: each unset reference field of the component gets a blank child object of its type (a material a blank
+    // material), and an unset or
     // empty list of plain serializable entries one blank entry; the blank children's own fields are filled the same way, a few
     // levels deep.
     static void Fill(Component component, int depth = 3)
@@ -221,6 +222,8 @@ public static partial class Program
 
     static object Blank(Transform parent, string name, Type type, object current, int depth)
     {
+        if (type == typeof(Material))
+            return current as Material != null ? null : new Material((Shader)null);
         if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform)))
         {
             if (current as UnityEngine.Object != null)

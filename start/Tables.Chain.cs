@@ -12,7 +12,7 @@ public static partial class Program
     static readonly string[] ChainPrefabs =
     {
         "Prefabs/UI/FreeSpace/FreeSpaceUI: FreeSpaceModeController*; ActionsList: UIVirtualList*, UIPanel, BoxCollider; ActionsListItemPrefab: UIComplexImageButton*, CustomBoxCollider; TrackedTasksList: UITrackedTasksVirtualList*, UIPanel, BoxCollider; TrackedTasksListItemPrefab: UIComplexImageButton*, CustomBoxCollider",
-        "Prefabs/UI/Common/UITransitionManager: UITransitionManager*, Camera, UICamera; Panel: UIPanel, Animation; Foreground: UITexture, UITransitionTextureAnimator",
+        "Prefabs/UI/Common/UITransitionManager: UITransitionManager*, Camera, UICamera; Panel: UIPanel, Animation; Foreground: UITexture*, UITransitionTextureAnimator",
         "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*",
     };
 }
