@@ -33,26 +33,53 @@ namespace Game.Tests.Chain
 			Assert.Contains("*** StopLoading.inAsync", second);
 		}
 
+		// A save that holds a player's name is of a chosen player: autosave goes on after the first session.
+		[Fact]
+		public void SavedPlayerIsChosenOnLoad()
+		{
+			var pc = new GameObject("pc").AddComponent<PlayerContext>();
+			try
+			{
+				foreach (var (data, chosen) in new[] { ("{'Reputation':{}}", false), ("{'PlayerName':'Ann','Reputation':{}}", true) })
+				{
+					LoadAsset("{'playercontext':{'version':146,'data':" + data + "}}");
+					Assert.True(SaveManager.S.ExperimentalPlayerContextLoad());
+					Assert.Equal(chosen, pc.IsPlayerChosen);
+				}
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(pc.gameObject);
+			}
+		}
+
 		// The start save is written to disk right after it loads and is then read on from memory: the numbers that the
 		// file holds obfuscated stay readable there.
 		[Fact]
 		public void StateStaysReadableAfterItIsWrittenToDisk()
 		{
+			var save = LoadAsset("{'playercontext':{'version':146,'data':{'level':3,'gameMoney':20}}}");
+			save.SaveToDisk();
+			var data = save.SavedState["playercontext"]["data"];
+			Assert.Equal(3, data["level"].Value<int>());
+			Assert.Equal(20, data["gameMoney"].Value<int>());
+			Assert.Null(data["colour4"]);
+		}
+
+		// Loads a save as the start loads its bundled start save (SaveManager.LoadFromAsset).
+		static SaveManager LoadAsset(string json)
+		{
 			var old = EngineHost.ResourcesPath;
 			var res = Path.Combine(Path.GetTempPath(), "chain" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(res, "Data"));
 			var name = "s" + Guid.NewGuid().ToString("N");
-			File.WriteAllText(Path.Combine(res, "Data", name + ".txt"), "{'playercontext':{'version':146,'data':{'level':3,'gameMoney':20}}}");
+			File.WriteAllText(Path.Combine(res, "Data", name + ".txt"), json);
 			EngineHost.ResourcesPath = res;
 			try
 			{
 				var save = new SaveManager();
 				save.LoadFromAsset("Data/" + name);
-				save.SaveToDisk();
-				var data = save.SavedState["playercontext"]["data"];
-				Assert.Equal(3, data["level"].Value<int>());
-				Assert.Equal(20, data["gameMoney"].Value<int>());
-				Assert.Null(data["colour4"]);
+				return save;
 			}
 			finally
 			{
