@@ -342,7 +342,8 @@ public static partial class Program
         }
     }
 
-    // The filler: each unset reference field of the component gets a blank child object of its type, and an unset or
+    // The filler: each unset reference field of the component gets a blank child object of its type (a material a blank
+    // material), and an unset or
     // empty list of plain serializable entries one blank entry; the blank children's own fields are filled the same way, a few
     // levels deep.
     static void Fill(Component component, int depth = 3)
@@ -356,9 +357,7 @@ public static partial class Program
                 f.SetValue(component, new AnimationClip { name = f.Name });
                 component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
             }
-            // An unset material is blank; a list's materials are a few blank ones (one for each texture of its items).
-            if (type == typeof(Material) && f.GetValue(component) == null)
-                f.SetValue(component, new Material((Shader)null));
+            // A list's materials are a few blank ones (one for each texture of its items).
             if (type == typeof(Material[]) && f.GetValue(component) == null)
                 f.SetValue(component, Enumerable.Range(0, 16).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
@@ -369,6 +368,8 @@ public static partial class Program
 
     static object Blank(Transform parent, string name, Type type, object current, int depth)
     {
+        if (type == typeof(Material))
+            return current as Material != null ? null : new Material((Shader)null);
         if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform)))
         {
             if (current as UnityEngine.Object != null)

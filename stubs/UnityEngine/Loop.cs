@@ -224,21 +224,22 @@ namespace UnityEngine
 		internal static void Refresh(GameObject go)
 		{
 			if (s_suspend > 0 || (object)go == null || go.m_destroyed) return;
-			var all = new List<MonoBehaviour>();
+			var all = new List<Behaviour>();
 			Behaviours(go, all);
-			foreach (var mb in System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(all, Order))) RefreshOne(mb);
+			foreach (var b in System.Linq.Enumerable.ToArray(System.Linq.Enumerable.OrderBy(all, Order))) RefreshOne(b);
 		}
 
-		static int Order(MonoBehaviour mb) { int order; return s_order.TryGetValue(mb.GetType().Name, out order) ? order : 0; }
+		static int Order(Behaviour b) { int order; return s_order.TryGetValue(b.GetType().Name, out order) ? order : 0; }
 
-		static void Behaviours(GameObject go, List<MonoBehaviour> all)
+		static void Behaviours(GameObject go, List<Behaviour> all)
 		{
-			foreach (var c in go.m_components) { var mb = c as MonoBehaviour; if ((object)mb != null) all.Add(mb); }
-			foreach (var t in go.m_transform.m_children) Behaviours(t.m_gameObject, all);
+			foreach (var c in go.m_components.ToArray()) { var b = c as Behaviour; if ((object)b != null) all.Add(b); }
+			foreach (var t in go.m_transform.m_children.ToArray()) Behaviours(t.m_gameObject, all);
 		}
 
 		internal static void RefreshOne(Behaviour b)
 		{
+			if (b is Animation && s_suspend == 0) ((Animation)b).Refresh();
 			var mb = b as MonoBehaviour;
 			if ((object)mb == null || s_suspend > 0 || mb.m_destroyed) return;
 			bool active = mb.m_gameObject.activeInHierarchy;

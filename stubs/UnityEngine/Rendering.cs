@@ -284,7 +284,11 @@ namespace UnityEngine
 		// The clips added to the component, kept with it as the asset keeps them (an instance has its own states).
 		List<AnimationClip> m_clips = new List<AnimationClip>();
 		List<string> m_clipNames = new List<string>();
+		[NonSerialized] bool m_on;
 		public AnimationClip clip;
+		public bool playAutomatically = true;
+		// As in the engine: the default clip of an animation set to play automatically starts when it is enabled.
+		internal void Refresh() { bool on = isActiveAndEnabled; if (on && !m_on && playAutomatically) Play(); m_on = on; }
 		public WrapMode wrapMode;
 		public Bounds localBounds;
 		List<AnimationState> States
