@@ -22,7 +22,8 @@ namespace Game.Tests.EventWindows
         }
 
         // The first session opens the player selection; the chosen player goes on to the name window, and once both
-        // close the player is chosen: the events that wait for it launch.
+        // close the player is chosen: the events that wait for it launch (the scene that ends the naming's cinematic,
+        // and the quest by its condition).
         [Fact]
         public void FirstSessionChoosesAndNamesThePlayer()
         {
@@ -30,7 +31,8 @@ namespace Game.Tests.EventWindows
             Assert.Contains("StartTransition True: PlayerSelectionWindow", log);
             Assert.Contains("StartTransition True: PersonaNameChangeWindow", log);
             Assert.Contains("StartTransition False: PlayerSelectionWindow", log);
-            Assert.Contains("Launching event:  [501]", log);
+            Assert.Contains("Launching event:  [502]", log);
+            Assert.Contains("Launching event: Quest [500]", log);
         }
 
         // Once the player is chosen, the tutorial step points its arrow at the tasks button and locks the interface; the
@@ -43,6 +45,17 @@ namespace Game.Tests.EventWindows
             Assert.Contains("[501] TutorialInterfaceActionDone", log);
             Assert.Contains("Tutorial interface state: None", log);
             Assert.Contains("StartTransition True: TasksWindow", log);
+        }
+
+        // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
+        // menu once the tutorial has let go of the interface.
+        [Fact]
+        public void ContractIsOfferedAndTheContractsWindowOpens()
+        {
+            var log = Run(StartRun.NewFolder(), 560, "420:click:TasksButton", "500:click:TasksButton", "540:click:ContractsButton");
+            Assert.Contains("Contracts generated", log);
+            Assert.Contains("StartTransition False: TasksWindow", log);
+            Assert.Contains("StartTransition True: ContractsController", log);
         }
 
         // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
