@@ -58,6 +58,20 @@ namespace Game.Tests.EventWindows
             Assert.Contains("StartTransition True: ContractsController", log);
         }
 
+        // The status bar's options button opens the settings; a checkbox changed there and confirmed is kept in the
+        // settings file that the next start reads. The settings' privacy link opens the legal window with its text.
+        [Fact]
+        public void SettingsChangeIsKeptAndTheLegalWindowOpens()
+        {
+            var tmp = StartRun.NewFolder();
+            var log = Run(tmp, 670, "420:click:TasksButton", "500:click:TasksButton", "540:click:OptionsButton", "570:click:AutoSpeedUp",
+                "590:click:OKButton", "620:click:OptionsButton", "650:click:PrivacyPollicyCollision");
+            Assert.Contains("StartTransition False: SettingsWindow", log);
+            Assert.Contains("\"autoSpeedUp\":true", File.ReadAllText(Path.Combine(tmp, "unity-standin", "persistent", "settings.txt")));
+            Assert.Contains("StartTransition True: LegalWindow", log);
+            Assert.DoesNotContain("LegalWindow.Start", log);
+        }
+
         // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
         // spawn point and an area is set by clicks, two brush clicks paint the area, and the save writes the grid.
         [Fact]
