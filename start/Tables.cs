@@ -8,7 +8,7 @@ public static partial class Program
     {
         new[] { "start", "StartGame: StartGame" },
         new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "Intro: IntroModeController" },
-        new[] { "init", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource", "UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
+        new[] { "init", "UI Root: UIRoot, AudioSource, DontDestroyThisOnLoad; SoundObjectForUI: AudioSource; UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
         new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "Main Camera: Camera, FreeSpaceCamera, enabled=false, ActionScreenCamera*; Listener: AudioListener", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
         new[] { "battle", "Battle: BattleInstance, BattleModeController", "Main Camera: Camera" },
