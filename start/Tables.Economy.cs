@@ -34,6 +34,10 @@ public static partial class Program
         "Prefabs/UI/LevelUp/LevelUpWindowUI: LevelUpWindow*, UIAnchor; OverlayCamera: Camera, UICamera, UIPanel; OKButton: UIComplexImageButton+, BoxCollider; CloseButton: UIComplexImageButton+, BoxCollider; TwitterButton: UICheckedImageButton+, BoxCollider; ShareButton: UIComplexImageButton+, BoxCollider",
         "Prefabs/UI/Reputation/AuryReputationWindow: ReputationLevelWindow*, UIAnchor; OverlayCamera: Camera, UICamera, UIPanel; OKButton: UIComplexImageButton+, BoxCollider; CloseButton: UIComplexImageButton+, BoxCollider; TwitterButton: UICheckedImageButton+, BoxCollider; ShareButton: UIComplexImageButton+, BoxCollider",
         "Prefabs/UI/Galaxy/FuelWindow: FuelWindow*, UIPanel, UIAnchor; BackgroundImage: UITexture*; OverlayCamera: Camera, UICamera, UIPanel; CloseButton: UIComplexImageButton+, BoxCollider; OkButton: UIComplexImageButton+1x2, BoxCollider; ItemsList: UIVirtualList, UIPanel, BoxCollider; ItemsList/ScrollBar: UIScrollBar*; ItemsList/ScrollIndicators: UIPanel; ItemsList/ScrollIndicators/Up: UIComplexImageButton+; ItemsList/ScrollIndicators/Down: UIComplexImageButton+",
+        "Prefabs/UI/LevelUp/EquipmentRewardButton: UIEquipmentButton+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/LevelUp/SimpleRewardButton: UIRewardButton*+, BoxCollider",
+        "Prefabs/UI/Reputation/AuryEquipmentRewardButton: UIEquipmentButton+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Reputation/AurySimpleRewardButton: UIRewardButton*+, BoxCollider",
     };
 
     // script type: its execution order (the windows' controllers wake after their parts)
