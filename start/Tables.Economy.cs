@@ -1,0 +1,49 @@
+// The economy's windows (fitting and hangar, trading, shop, bank, fuel, sale offers, level and reputation rewards) and
+// the scene objects they read, as the start program's tables (see Program.Build for the form of a line).
+public static partial class Program
+{
+    // scene name, then its objects
+    static readonly string[][] EconomyScenes =
+    {
+        new[] { "init", "UISoundPreset: UISoundPreset, DontDestroyThisOnLoad", "TwitterPlugin: TwitterPlugin, DontDestroyThisOnLoad" },
+    };
+
+    // prefab path: its root's components; its children
+    static readonly string[] EconomyPrefabs =
+    {
+        "Prefabs/UI/Fitting/FittingUI: FittingModeControler*, UIAnchor; OverlayCamera: Camera, UICamera; Panel: UIPanel; ItemsList: UIVirtualList*, UIPanel, BoxCollider; ItemsList/ScrollBar: UIScrollBar*; ItemsList/ScrollIndicators; ItemsList/ScrollIndicators/Up: UIComplexImageButton+; ItemsList/ScrollIndicators/Down: UIComplexImageButton+; FiltersList: UIVirtualList*, UIPanel, BoxCollider; FiltersList/ScrollIndicators: UIPanel; FiltersList/ScrollIndicators/Up: UIComplexImageButton+; FiltersList/ScrollIndicators/Down: UIComplexImageButton+; BeltQuantity: UIPopUp*; BeltQuantity/Background: UISprite, BoxCollider; WeightProgressBar: UISlicedProgressBar*; ConsumablesProgressBar: UISlicedProgressBar*; AmmoProgressBar: UISlicedProgressBar*; ShipView: UIShipView*; ShipInteractionCollision: UIShipInteraction, BoxCollider; ModuleCell: UIConsumableCell+4, BoxCollider; ModuleCell/Contents; ModuleCell/Contents/Background: UISprite; ModuleCell/Contents/Overlay: UISprite; ModuleCell/Contents/Icon: UISprite; ReturnButton: UIComplexImageButton+, BoxCollider; UndockButton: UIComplexImageButton+, BoxCollider; AutoFitButton: UIComplexImageButton+, BoxCollider; HangarActionButton: UIEquipmentActionButton+, BoxCollider; HangarLeftArrowButton: UIComplexImageButton+, BoxCollider; HangarRightArrowButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/Fitting/CategoryButton: UICheckedImageButton+, BoxCollider",
+        "Prefabs/UI/Fitting/FilterButton: UICheckedImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentPanelItem: UIEquipmentButton+4, CustomBoxCollider; EquipmentPanel: UIEquipmentPanel*; EquipmentPanel/ActionButton: UIEquipmentActionButton+5, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentCell: UIEquipmentCell+4, BoxCollider; CellIcon: UISprite; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Fitting/FittingEquipmentFeature: UIEquipmentFeature*",
+        "Prefabs/UI/Fitting/Consumable: UIConsumableCell+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Fitting/Characteristic: UICharacteristic*",
+        "Prefabs/UI/Fitting/StoreTag: UIStoreTag*",
+        "Prefabs/UI/Fitting/CellTooltip: CellTooltip+4, BoxCollider; EquipmentPanel: UIEquipmentPanel*; EquipmentPanel/ActionButton: UIEquipmentActionButton+5, CustomBoxCollider",
+        "Prefabs/UI/Fitting/EquipmentPanelSlot: UIEquipmentButton+4, CustomBoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Trading/TradingWindowUI: TradingWindow*, UIPanel, UIAnchor; BackgroundImage: UITexture*; OverlayCamera: Camera, UICamera, UIPanel; DialogCamera: Camera, UICamera, UIPanel; PersonaPanel: UIVisiblePanel; PersonaPanel/Image: UITexture; UndockButton: UIComplexImageButton+, BoxCollider; globalCollision: UIInteractiveCollision, BoxCollider; WeightProgressBar: UISlicedProgressBar*; FirstNPCButton: UINPCButton+, BoxCollider; FirstNPCButton/Overlay: UISprite; FirstNPCButton/ActionButton: UIComplexImageButton+, BoxCollider; SecondNPCButton: UINPCButton+, BoxCollider; SecondNPCButton/Overlay: UISprite; SecondNPCButton/ActionButton: UIComplexImageButton+, BoxCollider; ThirdNPCButton: UINPCButton+, BoxCollider; ThirdNPCButton/Overlay: UISprite; ThirdNPCButton/ActionButton: UIComplexImageButton+, BoxCollider; LeftPersonaDialog: UIQuestDialogue*; LeftPersonaDialog/Background: UISlicedSprite; LeftPersonaDialog/TextLabel: UILabel; LeftPersonaDialog/NextPhaseButton: UIComplexImageButton+, BoxCollider; LeftPersonaDialog/SkipDialogButton: UIComplexImageButton+, BoxCollider; LeftPersonaDialog/LeftActionButton: UIComplexImageButton+, BoxCollider; LeftPersonaDialog/RightActionButton: UIComplexImageButton+, BoxCollider; RightPersonaDialog: UIQuestDialogue*; RightPersonaDialog/Background: UISlicedSprite; RightPersonaDialog/TextLabel: UILabel; RightPersonaDialog/NextPhaseButton: UIComplexImageButton+, BoxCollider; RightPersonaDialog/SkipDialogButton: UIComplexImageButton+, BoxCollider; RightPersonaDialog/LeftActionButton: UIComplexImageButton+, BoxCollider; RightPersonaDialog/RightActionButton: UIComplexImageButton+, BoxCollider; StockMarketList: UIVirtualList, UIPanel, BoxCollider; StockMarketList/ScrollBar: UIScrollBar*; StockMarketList/ScrollIndicators: UIPanel; StockMarketList/ScrollIndicators/Up: UIComplexImageButton+; StockMarketList/ScrollIndicators/Down: UIComplexImageButton+; WarehouseList: UIVirtualList, UIPanel, BoxCollider; WarehouseList/ScrollBar: UIScrollBar*; WarehouseList/ScrollIndicators: UIPanel; WarehouseList/ScrollIndicators/Up: UIComplexImageButton+; WarehouseList/ScrollIndicators/Down: UIComplexImageButton+; FiltersList: UIVirtualList, UIPanel, BoxCollider; FiltersList/ScrollBar: UIScrollBar*; FiltersList/ScrollIndicators: UIPanel; FiltersList/ScrollIndicators/Up: UIComplexImageButton+; FiltersList/ScrollIndicators/Down: UIComplexImageButton+",
+        "Prefabs/UI/Trading/StockMarketlItem: UIStockMarketButton*+, CustomBoxCollider; ActionButton: UIComplexImageButton+, CustomBoxCollider; InfoButton: UIComplexImageButton+, CustomBoxCollider; DemandInfoButton: UIComplexImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Trading/WarehouseItem: UIWarehouseButton*+, CustomBoxCollider; TakeButton: UIComplexImageButton+, CustomBoxCollider; StoreButton: UIComplexImageButton+, CustomBoxCollider; InfoButton: UIComplexImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Trading/WarehouseFilterButton: UICheckedImageButton+, CustomBoxCollider",
+        "Prefabs/UI/Currency/CurrencyWindow: CurrencyController*, UIPanel; CloseButton: UIComplexImageButton+, BoxCollider; Anchor: UIAnchor",
+        "Prefabs/UI/Currency/BankEntryButton: UIComplexImageButton+4, BoxCollider",
+        "Prefabs/UI/Actions/ActionWindow: ActionWindow*, UIPanel, UIAnchor; BackgroundImage: UITexture*; CloseButton: UIComplexImageButton+, BoxCollider; ActionButton: UIComplexImageButton+1x2, BoxCollider",
+        "Prefabs/UI/Actions/PackActionWindow: PackActionWindow*+, UIPanel, UIAnchor; BackgroundImage: UITexture*; CloseButton: UIComplexImageButton+, BoxCollider; ActionButton: UIComplexImageButton+1x2, BoxCollider",
+        "Prefabs/UI/Actions/PackActionItem: PackActionItem*",
+        "Prefabs/UI/LevelUp/LevelUpWindowUI: LevelUpWindow*, UIAnchor; OverlayCamera: Camera, UICamera, UIPanel; OKButton: UIComplexImageButton+, BoxCollider; CloseButton: UIComplexImageButton+, BoxCollider; TwitterButton: UICheckedImageButton+, BoxCollider; ShareButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/Reputation/AuryReputationWindow: ReputationLevelWindow*, UIAnchor; OverlayCamera: Camera, UICamera, UIPanel; OKButton: UIComplexImageButton+, BoxCollider; CloseButton: UIComplexImageButton+, BoxCollider; TwitterButton: UICheckedImageButton+, BoxCollider; ShareButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/Galaxy/FuelWindow: FuelWindow*, UIPanel, UIAnchor; BackgroundImage: UITexture*; OverlayCamera: Camera, UICamera, UIPanel; CloseButton: UIComplexImageButton+, BoxCollider; OkButton: UIComplexImageButton+1x2, BoxCollider; ItemsList: UIVirtualList, UIPanel, BoxCollider; ItemsList/ScrollBar: UIScrollBar*; ItemsList/ScrollIndicators: UIPanel; ItemsList/ScrollIndicators/Up: UIComplexImageButton+; ItemsList/ScrollIndicators/Down: UIComplexImageButton+",
+        "Prefabs/UI/LevelUp/EquipmentRewardButton: UIEquipmentButton+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/LevelUp/SimpleRewardButton: UIRewardButton*+, BoxCollider",
+        "Prefabs/UI/Reputation/AuryEquipmentRewardButton: UIEquipmentButton+4, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite",
+        "Prefabs/UI/Reputation/AurySimpleRewardButton: UIRewardButton*+, BoxCollider",
+    };
+
+    // script type: its execution order (the windows' controllers wake after their parts)
+    static readonly string[] EconomyExecutionOrder =
+    {
+        "FittingModeControler: 100",
+        "TradingWindow: 100",
+    };
+}
