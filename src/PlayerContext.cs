@@ -941,6 +941,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		// The managers read from the save start here, as on every load.
 		new SocialStats();
 		SaveManager.S.Load( "socialstats", SocialStats.S );
+		SocialStats.S.Start();
 		Events.Init( false );
 		Events.ContinueAfterLoad();
 		Events.Start();

@@ -40,9 +40,10 @@ public static partial class Program
         "Prefabs/UI/Reputation/AurySimpleRewardButton: UIRewardButton*+, BoxCollider",
     };
 
-    // script type: its execution order (the windows' controllers wake after their parts)
+    // script type: its execution order (the windows' controllers wake after their parts; the plug-ins start first)
     static readonly string[] EconomyExecutionOrder =
     {
+        "TwitterPlugin: -100",
         "FittingModeControler: 100",
         "TradingWindow: 100",
     };

@@ -103,7 +103,7 @@ namespace UnityEngine
 			for (int pass = 0; pass < 10; pass++)
 			{
 				bool any = false;
-				foreach (var mb in Behaviours())
+				foreach (var mb in System.Linq.Enumerable.OrderBy(Behaviours(), Order))
 					if (mb.m_onEnabled && !mb.m_started && !mb.m_destroyed) { any = true; mb.m_started = true; CallStart(mb); }
 				if (!any) break;
 			}
