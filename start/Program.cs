@@ -219,10 +219,10 @@ public static partial class Program
         }
         foreach (var value in values)
             Set(root, value.Key, value.Value);
-        foreach (var component in filled)
-            Fill(component);
         foreach (var component in listed)
             Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
+        foreach (var component in filled)
+            Fill(component);
         return root;
     }
 
@@ -304,15 +304,13 @@ public static partial class Program
     // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
     // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
     // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
-    // component's object; an unset material (a widget's) a blank one.
+    // component's object.
     static void Entries(object target, GameObject go, string count, bool top)
     {
         var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
         foreach (var f in fields)
         {
             var type = ElementType(f.FieldType);
-            if (top && f.FieldType == typeof(Material) && f.GetValue(target) == null)
-                f.SetValue(target, Resources.Load(f.Name, typeof(Material)));
             if (!top && f.FieldType == type && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && f.GetValue(target) == null)
             {
                 var child = new GameObject(f.Name);
@@ -357,9 +355,6 @@ public static partial class Program
                 f.SetValue(component, new AnimationClip { name = f.Name });
                 component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
             }
-            // A list's materials are a few blank ones (one for each texture of its items).
-            if (type == typeof(Material[]) && f.GetValue(component) == null)
-                f.SetValue(component, Enumerable.Range(0, 16).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);

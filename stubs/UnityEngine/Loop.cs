@@ -107,7 +107,7 @@ namespace UnityEngine
 			for (int pass = 0; pass < 10; pass++)
 			{
 				bool any = false;
-				foreach (var mb in Behaviours())
+				foreach (var mb in System.Linq.Enumerable.OrderBy(Behaviours(), Order))
 					if (mb.m_onEnabled && !mb.m_started && !mb.m_destroyed) { any = true; mb.m_started = true; CallStart(mb); }
 				if (!any) break;
 			}
@@ -233,8 +233,8 @@ namespace UnityEngine
 
 		static void Behaviours(GameObject go, List<Behaviour> all)
 		{
-			foreach (var c in go.m_components.ToArray()) { var b = c as Behaviour; if ((object)b != null) all.Add(b); }
-			foreach (var t in go.m_transform.m_children.ToArray()) Behaviours(t.m_gameObject, all);
+			foreach (var c in go.m_components) { var b = c as Behaviour; if ((object)b != null) all.Add(b); }
+			foreach (var t in go.m_transform.m_children) Behaviours(t.m_gameObject, all);
 		}
 
 		internal static void RefreshOne(Behaviour b)
