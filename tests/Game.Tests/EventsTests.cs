@@ -72,6 +72,18 @@ namespace Game.Tests.EventWindows
             Assert.DoesNotContain("LegalWindow.Start", log);
         }
 
+        // The status bar's screenshot button takes the shot and opens the screenshot window; its post button reaches the
+        // social plug-in's stand-in, which posts nothing here, and the window closes.
+        [Fact]
+        public void ScreenshotWindowOpensAndItsPostCloses()
+        {
+            var log = Run(StartRun.NewFolder(), 600, "420:click:TasksButton", "500:click:TasksButton", "540:click:TakeSceenshotButton",
+                "580:click:FacebookButton");
+            Assert.Contains("StartTransition True: ScreenShotWindow", log);
+            Assert.Contains("ScreenShotWindow(Clone)/FacebookButton OnClickCallback", log);
+            Assert.Contains("StartTransition False: ScreenShotWindow", log);
+        }
+
         // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
         // spawn point and an area is set by clicks, two brush clicks paint the area, and the save writes the grid.
         [Fact]
