@@ -15,4 +15,10 @@ public static partial class Program
         "Prefabs/UI/Common/UITransitionManager: UITransitionManager*, Camera, UICamera; Panel: UIPanel, Animation; Foreground: UITexture*, UITransitionTextureAnimator",
         "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*",
     };
+
+    // script type: its execution order (the server thread's queue is there before the player's context loads the save)
+    static readonly string[] ChainExecutionOrder =
+    {
+        "WServerThread: -50",
+    };
 }
