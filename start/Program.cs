@@ -256,8 +256,8 @@ public static partial class Program
 
     // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
     // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
-    // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
-    // component's object.
+    // phase's labels and its layers' sprite names, the blank sprite's; for a list of assets, blank assets); an entry's
+    // Component fields get blank children of the component's object.
     static void Entries(object target, GameObject go, string count, bool top)
     {
         var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
@@ -271,7 +271,7 @@ public static partial class Program
                 f.SetValue(target, child.AddComponent(type));
             }
             bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
-            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) && top || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
                 continue;
             var list = (IList)f.GetValue(target);
             if (list != null && list.Count > 0)
@@ -281,8 +281,8 @@ public static partial class Program
             list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
             for (int i = 0; i < n; i++)
             {
-                var entry = asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
-                if (!asset)
+                var entry = type == typeof(string) ? UIComplexImageButton.DummySpriteName : asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
+                if (!asset && type != typeof(string))
                     Entries(entry, go, count, false);
                 if (f.FieldType.IsArray)
                     list[i] = entry;
