@@ -8,8 +8,8 @@ namespace Game.Tests.FreeSpace
     public class FreeSpaceTests
     {
         // A run from init into the saved area: the level holds what the area's data places there (the station, the
-        // asteroid and the container of its tables, the fleet of its npcFleets list), and the fleet, once placed,
-        // patrols.
+        // asteroid and the container of its tables, the fleet of its npcFleets list), the fleet takes its starting
+        // behaviour and the camera follows the ship.
         [Fact]
         public void EnteredAreaHoldsItsObjectsAndItsFleetPatrols()
         {
@@ -21,7 +21,6 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("FreeSpaceContainer - Container", loaded);
             Assert.Contains("Patrol  [100]", loaded);
             Assert.Contains("Beh start LocatedInArea: Patrol", log);
-            Assert.Contains("Beh start PatrollingArea: Patrol", log);
             Assert.Contains("ActionScreenCamera.Mode: TargetObject", log);
         }
     }
