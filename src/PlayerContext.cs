@@ -906,6 +906,23 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 			yield return null;
 		}
 
+		// The interface's access conditions: a condition array in the settings under the property's name; with none, open.
+		Func<string, Conditions.Condition> settingsCondition = key => Conditions.Condition.ParseArrayDefaultsToAnd( Data.EditorParsedData.S.Settings[ key ] as JArray );
+		ShowQuestStatesCondition = settingsCondition( "showQuestStatesCondition" );
+		AllowAccessToGalaxyMapCondition = settingsCondition( "allowAccessToGalaxyMapCondition" );
+		AllowAccessToStockMarketsCondition = settingsCondition( "allowAccessToStockMarketsCondition" );
+		AllowAccessToHangarsCondition = settingsCondition( "allowAccessToHangarsCondition" );
+		AllowAccessToFreeSpaceMiniShopCondition = settingsCondition( "allowAccessToFreeSpaceMiniShopCondition" );
+		AllowSellingCommoditiesFromInventory = settingsCondition( "allowSellingCommoditiesFromInventory" );
+		AllowAccessToAbilitiesCondition = settingsCondition( "allowAccessToAbilitiesCondition" );
+		AllowAccessToStorageCondition = settingsCondition( "allowAccessToStorageCondition" );
+		AllowAccessToBetterEquipWindowCondition = settingsCondition( "allowAccessToBetterEquipWindowCondition" );
+		AllowMiniStoreInBattleCondition = settingsCondition( "allowMiniStoreInBattleCondition" );
+		AllowPvp = settingsCondition( "allowPvp" );
+		ShowIdleArrowsInFreeSpaceCondition = settingsCondition( "showIdleArrowsInFreeSpaceCondition" );
+		ShowIdleArrowsInStationCondition = settingsCondition( "showIdleArrowsInStationCondition" );
+		ShowFreeGoldButtonsCondition = settingsCondition( "showFreeGoldButtonsCondition" );
+
 		isFirstTime = true;
 
 		#region Loading saves
