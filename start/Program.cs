@@ -26,6 +26,7 @@ public static partial class Program
         if (Directory.Exists(resources))
             EngineHost.ResourcesPath = resources;
         Register();
+        var server = StartGameServer();
         var steps = new List<string[]>();
         for (int i = 2; i < args.Length; i++)
             steps.Add(args[i].Split(new[] { ':' }, 3));
@@ -42,6 +43,8 @@ public static partial class Program
                 Thread.Sleep(ahead);
         }
         Debug.Log("ran " + Time.frameCount + " frames; level: " + Application.loadedLevelName);
+        EngineHost.Quit();
+        server.Dispose();
         return 0;
     }
 
@@ -69,6 +72,42 @@ public static partial class Program
                 Debug.Log("player: no " + arg + " to tap");
             else
                 UICamera.Click(go);
+        }
+        else if (verb == "editor")
+            Editor(arg);
+    }
+
+    // The Unity editor's window of the free-space editor: "level N" picks the level (its grids lie under the project
+    // folder's Assets/Resources, the editor's current folder), "area NAME" adds an area and selects it, "brush N" sizes the brush, "point N" sets the level point N at the next click, "save" saves
+    // when the level has no save error.
+    static void Editor(string arg)
+    {
+        var words = arg.Split(' ');
+        if (words[0] == "level")
+        {
+            var project = Path.Combine(Path.GetTempPath(), "unity-standin", "project");
+            Directory.CreateDirectory(Path.Combine(project, "Assets/Resources/Data/LevelGrids"));
+            Directory.SetCurrentDirectory(project);
+            FreeSpaceEditorsManager.S.SelectedLevelIndex = int.Parse(words[1]);
+        }
+        else if (words[0] == "area")
+        {
+            FreeSpaceEditor.S.AddArea(words[1]);
+            FreeSpaceEditor.S.SelectedAreaIndex = FreeSpaceEditor.S.Areas.Keys.OrderBy(a => a).ToList().IndexOf(words[1]);
+        }
+        else if (words[0] == "brush")
+            FreeSpaceEditor.S.BrushSize = int.Parse(words[1]);
+        else if (words[0] == "point")
+        {
+            FreeSpaceEditor.S.SelectedLevelPointIndex = int.Parse(words[1]);
+            FreeSpaceEditor.S.IsSettingPoint = true;
+        }
+        else if (words[0] == "save")
+        {
+            var error = FreeSpaceEditor.S.SaveError();
+            if (error == null)
+                FreeSpaceEditorsManager.S.Save();
+            Debug.Log("editor: " + (error ?? "saved level " + FreeSpaceEditorsManager.S.Levels[FreeSpaceEditorsManager.S.SelectedLevelIndex].ID));
         }
     }
 
@@ -107,34 +146,42 @@ public static partial class Program
     static void BuildScene(string name, List<string> lines)
     {
         Debug.Log("level " + name);
-        var roots = new List<GameObject>();
+        // An object named in several lines (of several tables) is one object.
+        var roots = new Dictionary<string, GameObject>();
         foreach (var line in lines)
-            roots.Add(Build(line, false));
+        {
+            GameObject root;
+            roots.TryGetValue(line.Split(':')[0].Trim(), out root);
+            root = Build(line, false, root);
+            roots[root.name] = root;
+        }
         // As in a loaded scene, every object is there before the first Awake.
-        foreach (var root in roots)
+        foreach (var root in roots.Values)
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose
-    // name is a field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is
-    // set into that field; a component marked with '*' is filled (see Fill), one marked with '+' gets entries in its
-    // empty lists (see Entries); "member=value" is a designer's value (see Set).
-    static GameObject Build(string line, bool prefab)
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
+    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
+    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
+    // with '*' is filled (see Fill); one marked with '+' gets an entry in its empty lists (Entries);
+    // "member=value" is a designer's value (see Set).
+    static GameObject Build(string line, bool prefab, GameObject root = null)
     {
-        GameObject root = null;
         var filled = new List<Component>();
         var listed = new Dictionary<Component, string>();
+        var first = true;
         var values = new List<KeyValuePair<Component, string>>();
         foreach (var part in line.Split(';'))
         {
             var nameAndTypes = part.Split(':');
             var path = nameAndTypes[0].Trim();
             GameObject go;
-            if (root == null)
+            if (first)
             {
-                go = root = prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path);
+                go = root = root ?? (prefab ? EngineHost.NewPrefab(Path.GetFileName(path)) : new GameObject(path));
                 if (!prefab)
                     go.SetActive(false);
+                first = false;
             }
             else
             {
@@ -180,7 +227,7 @@ public static partial class Program
     }
 
     // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
-    // word, an enum's name, a vector "x y z", a clip by its length, an asset made from its name, or another object of
+    // word, an enum's name, a vector "x y z" (or "x y z w"), a clip by its length, an asset made from its name, or another object of
     // the line by its path ("." for the root) for a reference.
     static void Set(GameObject root, Component component, string assignment)
     {
@@ -189,9 +236,9 @@ public static partial class Program
         var field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         var property = component.GetType().GetProperty(name);
         var type = field != null ? field.FieldType : property.PropertyType;
-        var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
+        var n = type == typeof(Vector3) || type == typeof(Vector4) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
         var named = type.GetConstructor(new[] { typeof(string) });
-        object value = n != null ? new Vector3(n[0], n[1], n[2])
+        object value = n != null ? (type == typeof(Vector4) ? (object)new Vector4(n[0], n[1], n[2], n[3]) : new Vector3(n[0], n[1], n[2]))
             : type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? Part(text == "." ? root : root.transform.Find(text).gameObject, type)
             : type == typeof(AnimationClip) ? new AnimationClip { length = float.Parse(text, CultureInfo.InvariantCulture) }
             : type.IsEnum ? Enum.Parse(type, text)
@@ -301,6 +348,18 @@ public static partial class Program
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
+            var type = f.FieldType;
+            // An unset clip of a component with an Animation is one of the Animation's clips, of the engine's default length.
+            if (type == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
+            {
+                f.SetValue(component, new AnimationClip { name = f.Name });
+                component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
+            }
+            // An unset material is blank; a list's materials are a few blank ones (one for each texture of its items).
+            if (type == typeof(Material) && f.GetValue(component) == null)
+                f.SetValue(component, new Material((Shader)null));
+            if (type == typeof(Material[]) && f.GetValue(component) == null)
+                f.SetValue(component, Enumerable.Range(0, 16).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);
