@@ -118,10 +118,10 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
-    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
-    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
-    // with '*' is filled (see Fill); "member=value" is a designer's value (see Set).
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component(2)" (added to
+    // the given root, when the scene has one of that name already). A child whose name is a field of a root component or
+    // of its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component
+    // marked with '*' is filled (see Fill); "member=value" is a designer's value (see Set).
     static GameObject Build(string line, bool prefab, GameObject root = null)
     {
         var filled = new List<Component>();
@@ -149,6 +149,10 @@ public static partial class Program
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
                 var typeName = entry.Trim().TrimEnd('*');
+                // "Animation(2)": an animation whose clip runs 2 seconds.
+                var clipLength = typeName.EndsWith(")") ? typeName.Substring(typeName.IndexOf('(') + 1).TrimEnd(')') : null;
+                if (clipLength != null)
+                    typeName = typeName.Substring(0, typeName.IndexOf('('));
                 if (typeName.Length == 0)
                     continue;
                 if (typeName.Contains("="))
@@ -163,6 +167,8 @@ public static partial class Program
                     continue;
                 }
                 var component = last = go.GetComponent(type) ?? go.AddComponent(type);
+                if (clipLength != null)
+                    ((Animation)component).clip = new AnimationClip { name = "clip", length = float.Parse(clipLength, CultureInfo.InvariantCulture) };
                 if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }
@@ -253,7 +259,8 @@ public static partial class Program
             }
     }
 
-    // The filler: each unset reference field of the component gets a blank child object of its type, and an unset or
+    // The filler: each unset reference field of the component gets a blank child object of its type (a material a blank
+    // material), and an unset or
     // empty list of plain serializable entries one blank entry; the blank children's own fields are filled the same way, a few
     // levels deep.
     static void Fill(Component component, int depth = 3)
@@ -274,6 +281,8 @@ public static partial class Program
 
     static object Blank(Transform parent, string name, Type type, object current, int depth)
     {
+        if (type == typeof(Material))
+            return current as Material != null ? null : new Material((Shader)null);
         if (type == typeof(GameObject) || (typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && type != typeof(Transform)))
         {
             if (current as UnityEngine.Object != null)
