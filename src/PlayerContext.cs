@@ -904,6 +904,8 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 			yield return null;
 		}
 
+		// The battle screen's store button follows the settings' condition; with none it shows.
+		AllowMiniStoreInBattleCondition = Conditions.Condition.ParseArrayDefaultsToAnd(Data.EditorParsedData.S.Settings["activationConditionForMiniStore"] as JArray);
 		isFirstTime = true;
 
 		#region Loading saves

@@ -5,7 +5,8 @@ public static partial class Program
 {
     static readonly string[][] BattleScenes =
     {
-        new[] { "fsp_base", "Main Camera: Starfield" },
+        // The panels that a battle's transition hides and shows again end their transitions with their clips.
+        new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation, UIGlobalMenu*" },
     };
 
     static readonly string[] BattlePrefabs =
@@ -18,5 +19,13 @@ public static partial class Program
         "Prefabs/UI/Battle/ShipButton: UIIndicatorButton, BoxCollider; Health: UICellularProgressBar",
         "Prefabs/FX/Interface/Display/FX_MinHeath: ; Effect: MeshRenderer",
         "Prefabs/UI/Battle/BattleConsole: BattleConsoleWindow*, UIAnchor",
+        "Prefabs/UI/Common/ArrowController: ArrowController*, Camera, UICamera, UIAnchor",
+        // the ships that fight: their models with the gun's shoot hook
+        "ship_1: ShipParams; model: MeshRenderer; H_Shoot_00",
+        "Prefabs/Ships/Raider: ShipParams; model: MeshRenderer; H_Shoot_00",
+        // the laser's shot, trail and hit (fireEffects)
+        "Prefabs/FX/Weapon/Laser/FX_Laser_Shoot: EffectParams",
+        "Prefabs/FX/Weapon/Laser/FX_Laser_Trail: EffectParams",
+        "Prefabs/FX/Weapon/Laser/FX_Laser_Hit: EffectParams",
     };
 }

@@ -11,8 +11,8 @@ public static partial class Program
 
     static readonly string[] ChainPrefabs =
     {
-        "Prefabs/UI/FreeSpace/FreeSpaceUI: FreeSpaceModeController*; ActionsList: UIVirtualList*, UIPanel, BoxCollider; ActionsListItemPrefab: UIComplexImageButton*, CustomBoxCollider; TrackedTasksList: UITrackedTasksVirtualList*, UIPanel, BoxCollider; TrackedTasksListItemPrefab: UIComplexImageButton*, CustomBoxCollider",
+        "Prefabs/UI/FreeSpace/FreeSpaceUI: FreeSpaceModeController*, Animation; ActionsList: UIVirtualList*, UIPanel, BoxCollider; ActionsListItemPrefab: UIComplexImageButton*, CustomBoxCollider; TrackedTasksList: UITrackedTasksVirtualList*, UIPanel, BoxCollider; TrackedTasksListItemPrefab: UIComplexImageButton*, CustomBoxCollider",
         "Prefabs/UI/Common/UITransitionManager: UITransitionManager*, Camera, UICamera; Panel: UIPanel, Animation; Foreground: UITexture*, UITransitionTextureAnimator",
-        "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*",
+        "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*, UILabel",
     };
 }
