@@ -219,10 +219,10 @@ public static partial class Program
         }
         foreach (var value in values)
             Set(root, value.Key, value.Value);
-        foreach (var component in listed)
-            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         foreach (var component in filled)
             Fill(component);
+        foreach (var component in listed)
+            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         return root;
     }
 
@@ -359,7 +359,7 @@ public static partial class Program
             if (type == typeof(Material) && f.GetValue(component) == null)
                 f.SetValue(component, new Material((Shader)null));
             if (type == typeof(Material[]) && f.GetValue(component) == null)
-                f.SetValue(component, Enumerable.Range(0, 16).Select(i => new Material((Shader)null)).ToArray());
+                f.SetValue(component, Enumerable.Range(0, 64).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);

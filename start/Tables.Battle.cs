@@ -6,7 +6,7 @@ public static partial class Program
     static readonly string[][] BattleScenes =
     {
         // The panels that a battle's transition hides and shows again end their transitions with their clips.
-        new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation, UIGlobalMenu*" },
+        new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation" },
     };
 
     static readonly string[] BattlePrefabs =
