@@ -1,3 +1,7 @@
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests.Economy
@@ -7,31 +11,36 @@ namespace Game.Tests.Economy
 	/// </summary>
 	public class EconomyTests
 	{
-		// A run from init into the saved area, with a tap on a window's button once free space is there.
-		static string TapInFreeSpace(string button)
+		// A new game from init: the player chosen and named, the tutorial's tasks button tapped (it unlocks the interface)
+		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's.
+		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton" };
+
+		static string Run(string tmp, int frames, params string[] taps)
 		{
-			return StartRun.Run(StartRun.NewFolder(), "240", "init", "230:click:" + button);
+			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(NewGame).Concat(taps).ToArray());
 		}
 
-		// The free-space interface preloads the fitting window, hidden until the menu's Shop or Ship button shows it:
-		// once the saved area is entered from init, the window's own buttons are there and run its code.
-		[Fact]
-		public void EnteringFreeSpace_PreloadsTheFittingWindow()
+		// The save the run wrote, as the game loads it from disk (SaveManager's own reading, numbers deobfuscated).
+		static JObject Save(string tmp)
 		{
-			var log = TapInFreeSpace("UndockButton");
-			Assert.Contains("FittingUI(Clone)/UndockButton OnClickCallback, Clickable: True, Disabled: False, onClick: True", log);
-			Assert.Contains("StartTransition False: FittingModeControler", log);
-			Assert.DoesNotContain("at FittingModeControler", log);
+			var save = new SaveManager();
+			var read = typeof(SaveManager).GetMethod("loadStream", BindingFlags.Instance | BindingFlags.NonPublic);
+			Assert.True((bool)read.Invoke(save, new object[] { Path.Combine(tmp, "unity-standin", "persistent", "save.txt") }));
+			return (JObject)save.SavedState["playercontext"]["data"];
 		}
 
-		// The start ship carries its hyper drive and fuel tank in a hold of no capacity: auto-fitting refuses with the
-		// cargo-overload warning (which offers the main shop's cargo optimizer for crystals) instead of moving items.
+		// The menu's Shop button opens the store on its first filter; a tap on the listed module's buy button buys it and
+		// the confirmation's own button installs it on the ship, which the save then holds.
 		[Fact]
-		public void AutoFitWithAFullHold_WarnsOfTheOverload()
+		public void ShopBuysAModuleAndInstallsIt()
 		{
-			var log = TapInFreeSpace("AutoFitButton");
-			Assert.Contains("StartTransition True: WarningMessageBox", log);
-			Assert.DoesNotContain("at PlayerContext.WarnCargoOverload", log);
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 700, "540:click:ShopButton", "575:tap:562,334", "580:click:ItemsList", "620:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+			Assert.Contains("StartTransition True: FittingModeControler", log);
+			Assert.Contains("StartTransition True: ItemConfirmationWindow", log);
+			Assert.Contains("Item equipped:  Armor [400]", log);
+			var slots = Save(tmp)["Ship"]["ItemsInSlots"]["slots"];
+			Assert.True(slots.Any(a => a.Type == JTokenType.Object && a["id"].Value<int>() == 400), Save(tmp).ToString(Newtonsoft.Json.Formatting.None));
 		}
 	}
 }
