@@ -21,7 +21,7 @@ public static partial class Program
             "NearArea: BoxCollider, enabled=false; FarArea: BoxCollider, enabled=false; " +
             "Camera: Transform, localEulerAngles=90 0 0, Camera, GalaxyCamera, galaxyView=., NearArea=NearArea, FarArea=FarArea",
         "Prefabs/UI/Galaxy/GalaxyStarLabel: UIGalaxyLabel*",
-        "Prefabs/UI/FreeSpace/FrameIndicator: UIFrameIndicator*; Health: UICustomProgressBar*, foreground=Health/Foreground; Health/Foreground; TempActionButton: UIActionButton*, BoxCollider",
+        "Prefabs/UI/FreeSpace/FrameIndicator: UIFrameIndicator*; Health: UICustomProgressBar*, foreground=Health/Foreground; Health/Foreground; TempActionButton: UIActionButton+1x8, BoxCollider",
     }.Concat(new[] { "Frendly", "FrendlyTalk", "Dock", "Farm", "Hostile", "HostileSelect", "Case", "CaseSelect" }.Select(a => "Frame_" + a)
         .Concat(new[] { "Friendly", "FriendlySelect", "Hostile", "HostileSelect" }.Select(a => "FrameGalaxy_" + a))
         .Concat(new[] { "Case", "CaseSelect", "Dock", "Farm", "Frendly", "FrendlyTalk", "Hostile", "HostileSelect" }.Select(a => "FrameMiniMap_" + a))
