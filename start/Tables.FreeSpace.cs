@@ -14,13 +14,16 @@ public static partial class Program
         "Prefabs/Ships/PatrolShip: ShipParams; model: MeshRenderer",
         "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_In: ; ShipAttach",
         "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_Out: ; AnimObject",
-        "Prefabs/UI/Galaxy/GalaxyWindowUI: GalaxyWindow*, UIPanel, UIAnchor; OverlayCamera: Camera, UICamera; OverlayCamera/Panel: UIPanel",
+        "Prefabs/UI/Galaxy/GalaxyWindowUI: GalaxyWindow*, UIPanel, UIAnchor; FlyButton: UIComplexImageButton+3x3, BoxCollider; OverlayCamera: Camera, UICamera; OverlayCamera/Panel: UIPanel",
         "Prefabs/UI/Galaxy/GalaxyView: GalaxyView, BackgroundMaterial=GalaxyBackground; Stars; Stars/Star1: GalaxyStarView, LocationID=1; " +
             "Stars/Star1/Planet1: Transform, localPosition=-300 0 0, GalaxyPlanetView, LocationID=1, BoxCollider, size=100 100 100; " +
             "Stars/Star1/Planet2: Transform, localPosition=300 0 0, GalaxyPlanetView, LocationID=2, BoxCollider, size=100 100 100; " +
             "NearArea: BoxCollider, enabled=false; FarArea: BoxCollider, enabled=false; " +
             "Camera: Transform, localEulerAngles=90 0 0, Camera, GalaxyCamera, galaxyView=., NearArea=NearArea, FarArea=FarArea",
         "Prefabs/UI/Galaxy/GalaxyStarLabel: UIGalaxyLabel*",
+        "Prefabs/Galaxy/GalaxyLink: MeshRenderer",
+        "Prefabs/Galaxy/GalaxyLink_Green: MeshRenderer",
+        "Prefabs/Galaxy/GalaxyLink_Red: MeshRenderer",
         "Prefabs/UI/FreeSpace/FrameIndicator: UIFrameIndicator*; Health: UICustomProgressBar*, foreground=Health/Foreground; Health/Foreground; TempActionButton: UIActionButton+1x8, BoxCollider",
     }.Concat(new[] { "Frendly", "FrendlyTalk", "Dock", "Farm", "Hostile", "HostileSelect", "Case", "CaseSelect" }.Select(a => "Frame_" + a)
         .Concat(new[] { "Friendly", "FriendlySelect", "Hostile", "HostileSelect" }.Select(a => "FrameGalaxy_" + a))
