@@ -33,5 +33,23 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("Fleet selected: Patrol", log);
             Assert.Contains("FlyAndDockToStation", log.Substring(log.IndexOf("player: tap FreeSpaceStaticObject - Station")));
         }
+
+        // The menu's galaxy button opens the galaxy map (the tasks window left open is closed first); a tap where the
+        // map's camera shows the second area's planet selects it as the destination, with its route from the current
+        // area, and the fly button starts the jump there.
+        [Fact]
+        public void GalaxyMapSelectsTheSecondAreaAndItsFlyButtonJumps()
+        {
+            var args = new System.Collections.Generic.List<string> { "700", "init" };
+            args.AddRange(ChoosePlayer);
+            args.AddRange(new[] { "540:click:GalaxyButton", "620:tap:578,384", "680:click:FlyButton" });
+            var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
+            var map = log.Substring(log.IndexOf("player: click GalaxyButton"));
+            Assert.Contains("StartTransition True: GalaxyWindow", map);
+            var fly = map.Substring(map.IndexOf("player: click FlyButton"));
+            Assert.Contains("GalaxyWindowUI(Clone)/FlyButton OnClickCallback", fly);
+            Assert.Contains("PlayerContext.FlyIntoFreeSpace", fly);
+            Assert.Contains("StartTransition False: GalaxyWindow", fly);
+        }
     }
 }
