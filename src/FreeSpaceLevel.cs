@@ -82,7 +82,8 @@ public class FreeSpaceLevel : MonoBehaviour
 
     /// <summary>
     /// Loads the level one part a frame, stepping the loading bar after each: grid, scenery and
-    /// effects, then the area's stations, planets and objects, then the UI, then the player ship.
+    /// effects, then the area's stations, planets, objects, asteroids and containers, then the UI,
+    /// then the player ship, which the camera follows, and the area's fleets.
     /// The ship's Init ends IsLoading; StopLoading ends the pause once the UI is up. Without a
     /// player context the scene was opened on its own and becomes the grid editor.
     /// </summary>
