@@ -233,8 +233,8 @@ namespace UnityEngine
 
 		static void Behaviours(GameObject go, List<Behaviour> all)
 		{
-			foreach (var c in go.m_components) { var b = c as Behaviour; if ((object)b != null) all.Add(b); }
-			foreach (var t in go.m_transform.m_children) Behaviours(t.m_gameObject, all);
+			foreach (var c in go.m_components.ToArray()) { var b = c as Behaviour; if ((object)b != null) all.Add(b); }
+			foreach (var t in go.m_transform.m_children.ToArray()) Behaviours(t.m_gameObject, all);
 		}
 
 		internal static void RefreshOne(Behaviour b)
