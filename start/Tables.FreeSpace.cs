@@ -13,7 +13,7 @@ public static partial class Program
 
     static readonly string[] FreeSpacePrefabs = new[]
     {
-        "Prefabs/Asteroids/Asteroid: AsteroidParam; Model: MeshRenderer, BoxCollider",
+        "Prefabs/Asteroids/Asteroid: AsteroidParam*; Model: MeshRenderer, BoxCollider",
         "Prefabs/Containers/Container: MeshRenderer, BoxCollider",
         "Prefabs/Stations/Station: MeshRenderer, BoxCollider",
         "Prefabs/Ships/PatrolShip: ShipParams; model: MeshRenderer",
