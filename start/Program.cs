@@ -75,7 +75,7 @@ public static partial class Program
     // Registers every scene and prefab table of Tables.cs and its sibling files: each static string[][] field whose name
     // ends in "Scenes" is a list of scenes (name first, then one line an object; the lines of one scene name in several
     // tables make one scene), each string[] ending in "Prefabs" a list of prefabs (one line each, the root's name being
-    // the prefab's path).
+    // the prefab's path), each string[] ending in "ExecutionOrder" the script execution order ("Type: order" a line).
     public static void Register()
     {
         var scenes = new Dictionary<string, List<string>>();
@@ -92,6 +92,9 @@ public static partial class Program
                     }
                     lines.AddRange(scene.Skip(1));
                 }
+            if (field.Name.EndsWith("ExecutionOrder") && field.FieldType == typeof(string[]))
+                foreach (var line in (string[])field.GetValue(null))
+                    EngineHost.SetExecutionOrder(line.Split(':')[0].Trim(), int.Parse(line.Split(':')[1]));
             if (field.Name.EndsWith("Prefabs") && field.FieldType == typeof(string[]))
                 foreach (var line in (string[])field.GetValue(null))
                 {
@@ -118,14 +121,16 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component(2)" (added to
-    // the given root, when the scene has one of that name already). A child whose name is a field of a root component or
-    // of its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component
-    // marked with '*' is filled (see Fill); "member=value" is a designer's value (see Set).
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose
+    // name is a field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is
+    // set into that field; a component marked with '*' is filled (see Fill), one marked with '+' gets entries in its
+    // empty lists (see Entries); "member=value" is a designer's value (see Set). A scene's line is added to the object
+    // of its name when the scene has one already.
     static GameObject Build(string line, bool prefab, GameObject root = null)
     {
-        var filled = new List<Component>();
         var first = true;
+        var filled = new List<Component>();
+        var listed = new Dictionary<Component, string>();
         var values = new List<KeyValuePair<Component, string>>();
         foreach (var part in line.Split(';'))
         {
@@ -148,11 +153,7 @@ public static partial class Program
             Component last = null;
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
-                var typeName = entry.Trim().TrimEnd('*');
-                // "Animation(2)": an animation whose clip runs 2 seconds.
-                var clipLength = typeName.EndsWith(")") ? typeName.Substring(typeName.IndexOf('(') + 1).TrimEnd(')') : null;
-                if (clipLength != null)
-                    typeName = typeName.Substring(0, typeName.IndexOf('('));
+                var typeName = entry.Split('+')[0].Trim().TrimEnd('*');
                 if (typeName.Length == 0)
                     continue;
                 if (typeName.Contains("="))
@@ -167,10 +168,10 @@ public static partial class Program
                     continue;
                 }
                 var component = last = go.GetComponent(type) ?? go.AddComponent(type);
-                if (clipLength != null)
-                    ((Animation)component).clip = new AnimationClip { name = "clip", length = float.Parse(clipLength, CultureInfo.InvariantCulture) };
-                if (entry.Trim().EndsWith("*"))
+                if (entry.Split('+')[0].Trim().EndsWith("*"))
                     filled.Add(component);
+                if (entry.Contains("+"))
+                    listed[component] = entry.Substring(entry.IndexOf('+') + 1).Trim();
             }
             if (go != root)
                 Wire(root, go);
@@ -179,6 +180,8 @@ public static partial class Program
         }
         foreach (var value in values)
             Set(root, value.Key, value.Value);
+        foreach (var component in listed)
+            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         foreach (var component in filled)
             Fill(component);
         return root;
@@ -257,6 +260,45 @@ public static partial class Program
                 else
                     f.SetValue(component, value);
             }
+    }
+
+    // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
+    // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
+    // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
+    // component's object.
+    static void Entries(object target, GameObject go, string count, bool top)
+    {
+        var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+        foreach (var f in fields)
+        {
+            var type = ElementType(f.FieldType);
+            if (!top && f.FieldType == type && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && f.GetValue(target) == null)
+            {
+                var child = new GameObject(f.Name);
+                child.transform.parent = go.transform;
+                f.SetValue(target, child.AddComponent(type));
+            }
+            bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
+                continue;
+            var list = (IList)f.GetValue(target);
+            if (list != null && list.Count > 0)
+                continue;
+            var counts = count.Split('x');
+            int n = int.Parse(top ? (counts.Length > 1 ? counts[1] : "1") : counts[0]);
+            list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                var entry = asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
+                if (!asset)
+                    Entries(entry, go, count, false);
+                if (f.FieldType.IsArray)
+                    list[i] = entry;
+                else
+                    list.Add(entry);
+            }
+            f.SetValue(target, list);
+        }
     }
 
     // The filler: each unset reference field of the component gets a blank child object of its type (a material a blank
