@@ -5,8 +5,9 @@ public static partial class Program
 {
     static readonly string[][] BattleScenes =
     {
-        // The panels that a battle's transition hides and shows again end their transitions with their clips.
-        new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation, UIGlobalMenu*" },
+        // The menu that a battle's transition hides and shows again ends its transitions with its clips (made when the
+        // start chain's line fills the menu).
+        new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation" },
     };
 
     static readonly string[] BattlePrefabs =
