@@ -26,6 +26,7 @@ public static partial class Program
         if (Directory.Exists(resources))
             EngineHost.ResourcesPath = resources;
         Register();
+        var server = StartGameServer();
         var steps = new List<string[]>();
         for (int i = 2; i < args.Length; i++)
             steps.Add(args[i].Split(new[] { ':' }, 3));
@@ -42,6 +43,8 @@ public static partial class Program
                 Thread.Sleep(ahead);
         }
         Debug.Log("ran " + Time.frameCount + " frames; level: " + Application.loadedLevelName);
+        EngineHost.Quit();
+        server.Dispose();
         return 0;
     }
 
@@ -69,6 +72,42 @@ public static partial class Program
                 Debug.Log("player: no " + arg + " to tap");
             else
                 UICamera.Click(go);
+        }
+        else if (verb == "editor")
+            Editor(arg);
+    }
+
+    // The Unity editor's window of the free-space editor: "level N" picks the level (its grids lie under the project
+    // folder's Assets/Resources, the editor's current folder), "area NAME" adds an area and selects it, "brush N" sizes the brush, "point N" sets the level point N at the next click, "save" saves
+    // when the level has no save error.
+    static void Editor(string arg)
+    {
+        var words = arg.Split(' ');
+        if (words[0] == "level")
+        {
+            var project = Path.Combine(Path.GetTempPath(), "unity-standin", "project");
+            Directory.CreateDirectory(Path.Combine(project, "Assets/Resources/Data/LevelGrids"));
+            Directory.SetCurrentDirectory(project);
+            FreeSpaceEditorsManager.S.SelectedLevelIndex = int.Parse(words[1]);
+        }
+        else if (words[0] == "area")
+        {
+            FreeSpaceEditor.S.AddArea(words[1]);
+            FreeSpaceEditor.S.SelectedAreaIndex = FreeSpaceEditor.S.Areas.Keys.OrderBy(a => a).ToList().IndexOf(words[1]);
+        }
+        else if (words[0] == "brush")
+            FreeSpaceEditor.S.BrushSize = int.Parse(words[1]);
+        else if (words[0] == "point")
+        {
+            FreeSpaceEditor.S.SelectedLevelPointIndex = int.Parse(words[1]);
+            FreeSpaceEditor.S.IsSettingPoint = true;
+        }
+        else if (words[0] == "save")
+        {
+            var error = FreeSpaceEditor.S.SaveError();
+            if (error == null)
+                FreeSpaceEditorsManager.S.Save();
+            Debug.Log("editor: " + (error ?? "saved level " + FreeSpaceEditorsManager.S.Levels[FreeSpaceEditorsManager.S.SelectedLevelIndex].ID));
         }
     }
 
@@ -180,15 +219,15 @@ public static partial class Program
         }
         foreach (var value in values)
             Set(root, value.Key, value.Value);
-        foreach (var component in listed)
-            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         foreach (var component in filled)
             Fill(component);
+        foreach (var component in listed)
+            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         return root;
     }
 
     // A value that only a designer would have set, "member=value" after the component it belongs to: a number, a
-    // word, an enum's name, a vector "x y z", a clip by its length, an asset made from its name, or another object of
+    // word, an enum's name, a vector "x y z" (or "x y z w"), a clip by its length, an asset made from its name, or another object of
     // the line by its path ("." for the root) for a reference.
     static void Set(GameObject root, Component component, string assignment)
     {
@@ -197,9 +236,9 @@ public static partial class Program
         var field = component.GetType().GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         var property = component.GetType().GetProperty(name);
         var type = field != null ? field.FieldType : property.PropertyType;
-        var n = type == typeof(Vector3) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
+        var n = type == typeof(Vector3) || type == typeof(Vector4) ? text.Split(' ').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray() : null;
         var named = type.GetConstructor(new[] { typeof(string) });
-        object value = n != null ? new Vector3(n[0], n[1], n[2])
+        object value = n != null ? (type == typeof(Vector4) ? (object)new Vector4(n[0], n[1], n[2], n[3]) : new Vector3(n[0], n[1], n[2]))
             : type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type) ? Part(text == "." ? root : root.transform.Find(text).gameObject, type)
             : type == typeof(AnimationClip) ? new AnimationClip { length = float.Parse(text, CultureInfo.InvariantCulture) }
             : type.IsEnum ? Enum.Parse(type, text)
@@ -264,8 +303,8 @@ public static partial class Program
 
     // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
     // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
-    // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
-    // component's object.
+    // phase's labels and its layers' sprite names, the blank sprite's; for a list of assets, blank assets); an entry's
+    // Component fields get blank children of the component's object.
     static void Entries(object target, GameObject go, string count, bool top)
     {
         var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
@@ -279,7 +318,7 @@ public static partial class Program
                 f.SetValue(target, child.AddComponent(type));
             }
             bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
-            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) && top || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
                 continue;
             var list = (IList)f.GetValue(target);
             if (list != null && list.Count > 0)
@@ -289,8 +328,8 @@ public static partial class Program
             list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
             for (int i = 0; i < n; i++)
             {
-                var entry = asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
-                if (!asset)
+                var entry = type == typeof(string) ? UIComplexImageButton.DummySpriteName : asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
+                if (!asset && type != typeof(string))
                     Entries(entry, go, count, false);
                 if (f.FieldType.IsArray)
                     list[i] = entry;
@@ -309,12 +348,16 @@ public static partial class Program
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
+            var type = f.FieldType;
             // An unset clip of a component with an Animation is one of the Animation's clips, of the engine's default length.
-            if (f.FieldType == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
+            if (type == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
             {
                 f.SetValue(component, new AnimationClip { name = f.Name });
                 component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
             }
+            // A list's materials are a few blank ones (one for each texture of its items).
+            if (type == typeof(Material[]) && f.GetValue(component) == null)
+                f.SetValue(component, Enumerable.Range(0, 64).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);

@@ -1,16 +1,11 @@
-// The host's tables for free space and the galaxy map: the free-space HUD's arrows, minimap marks and ship panels in
-// fsp_base, and the prefabs that the level, its objects, the hyper jump and the galaxy map load (see Program.Build). A target frame has its three looks (select, deselect, default), each an
+// The host's tables for free space and the galaxy map: the prefabs that the level, its objects, the hyper jump and the
+// galaxy map load (see Program.Build). A target frame has its three looks (select, deselect, default), each an
 // animated child. The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
 // its camera looking down on them.
 using System.Linq;
 
 public static partial class Program
 {
-    static readonly string[][] FreeSpaceScenes =
-    {
-        new[] { "fsp_base", "FreeSpaceHUD: UIArrows, UIMinimapObjects, UIPlayersInformation*" },
-    };
-
     static readonly string[] FreeSpacePrefabs = new[]
     {
         "Prefabs/Asteroids/Asteroid: AsteroidParam*; Model: MeshRenderer, BoxCollider",
@@ -19,14 +14,17 @@ public static partial class Program
         "Prefabs/Ships/PatrolShip: ShipParams; model: MeshRenderer",
         "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_In: ; ShipAttach",
         "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_Out: ; AnimObject",
-        "Prefabs/UI/Galaxy/GalaxyWindowUI: GalaxyWindow*, UIPanel, UIAnchor; OverlayCamera: Camera, UICamera; OverlayCamera/Panel: UIPanel",
+        "Prefabs/UI/Galaxy/GalaxyWindowUI: GalaxyWindow*, UIPanel, UIAnchor; FlyButton: UIComplexImageButton+3x3, BoxCollider; OverlayCamera: Camera, cullingMask=262144, UICamera; OverlayCamera/Panel: UIPanel",
         "Prefabs/UI/Galaxy/GalaxyView: GalaxyView, BackgroundMaterial=GalaxyBackground; Stars; Stars/Star1: GalaxyStarView, LocationID=1; " +
             "Stars/Star1/Planet1: Transform, localPosition=-300 0 0, GalaxyPlanetView, LocationID=1, BoxCollider, size=100 100 100; " +
             "Stars/Star1/Planet2: Transform, localPosition=300 0 0, GalaxyPlanetView, LocationID=2, BoxCollider, size=100 100 100; " +
             "NearArea: BoxCollider, enabled=false; FarArea: BoxCollider, enabled=false; " +
             "Camera: Transform, localEulerAngles=90 0 0, Camera, GalaxyCamera, galaxyView=., NearArea=NearArea, FarArea=FarArea",
         "Prefabs/UI/Galaxy/GalaxyStarLabel: UIGalaxyLabel*",
-        "Prefabs/UI/FreeSpace/FrameIndicator: UIFrameIndicator*; Health: UICustomProgressBar*, foreground=Health/Foreground; Health/Foreground; TempActionButton: UIActionButton*, BoxCollider",
+        "Prefabs/Galaxy/GalaxyLink: MeshRenderer",
+        "Prefabs/Galaxy/GalaxyLink_Green: MeshRenderer",
+        "Prefabs/Galaxy/GalaxyLink_Red: MeshRenderer",
+        "Prefabs/UI/FreeSpace/FrameIndicator: UIFrameIndicator*; Health: UICustomProgressBar*, foreground=Health/Foreground; Health/Foreground; TempActionButton: UIActionButton+1x8, BoxCollider",
     }.Concat(new[] { "Frendly", "FrendlyTalk", "Dock", "Farm", "Hostile", "HostileSelect", "Case", "CaseSelect" }.Select(a => "Frame_" + a)
         .Concat(new[] { "Friendly", "FriendlySelect", "Hostile", "HostileSelect" }.Select(a => "FrameGalaxy_" + a))
         .Concat(new[] { "Case", "CaseSelect", "Dock", "Farm", "Frendly", "FrendlyTalk", "Hostile", "HostileSelect" }.Select(a => "FrameMiniMap_" + a))

@@ -1,0 +1,73 @@
+using System.IO;
+using Xunit;
+
+namespace Game.Tests.EventWindows
+{
+    /// <summary>
+    /// Quests, contracts, the tutorial, cinematics, the persona and other windows, and the free-space editor, through
+    /// the start program.
+    /// </summary>
+    public class EventsTests
+    {
+        // The first session's player taps: the player list (a tap in the middle puts the cursor on its first item), the
+        // selection window's OK, then the name window's OK with the suggested name.
+        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton" };
+
+        static string Run(string tmp, int frames, params string[] taps)
+        {
+            var args = new System.Collections.Generic.List<string> { frames.ToString(), "init" };
+            args.AddRange(ChoosePlayer);
+            args.AddRange(taps);
+            return StartRun.Run(tmp, args.ToArray());
+        }
+
+        // The first session opens the player selection; the chosen player goes on to the name window, and once both
+        // close the player is chosen: the events that wait for it launch (the scene that ends the naming's cinematic,
+        // and the quest by its condition).
+        [Fact]
+        public void FirstSessionChoosesAndNamesThePlayer()
+        {
+            var log = Run(StartRun.NewFolder(), 360);
+            Assert.Contains("StartTransition True: PlayerSelectionWindow", log);
+            Assert.Contains("StartTransition True: PersonaNameChangeWindow", log);
+            Assert.Contains("StartTransition False: PlayerSelectionWindow", log);
+            Assert.Contains("Launching event:  [502]", log);
+            Assert.Contains("Launching event: Quest [500]", log);
+        }
+
+        // Once the player is chosen, the tutorial step points its arrow at the tasks button and locks the interface; the
+        // tap on it finishes the step, unlocks the interface and opens the tasks window from the menu.
+        [Fact]
+        public void TutorialStepLocksTheInterfaceAndItsButtonUnlocksIt()
+        {
+            var log = Run(StartRun.NewFolder(), 440, "420:click:TasksButton");
+            Assert.Contains("Tutorial button registered: TasksButton", log);
+            Assert.Contains("[501] TutorialInterfaceActionDone", log);
+            Assert.Contains("Tutorial interface state: None", log);
+            Assert.Contains("StartTransition True: TasksWindow", log);
+        }
+
+        // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
+        // menu once the tutorial has let go of the interface.
+        [Fact]
+        public void ContractIsOfferedAndTheContractsWindowOpens()
+        {
+            var log = Run(StartRun.NewFolder(), 560, "420:click:TasksButton", "500:click:TasksButton", "540:click:ContractsButton");
+            Assert.Contains("Contracts generated", log);
+            Assert.Contains("StartTransition False: TasksWindow", log);
+            Assert.Contains("StartTransition True: ContractsController", log);
+        }
+
+        // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
+        // spawn point and an area is set by clicks, two brush clicks paint the area, and the save writes the grid.
+        [Fact]
+        public void EditorOpensTheLevelAndSavesABrushEdit()
+        {
+            var tmp = StartRun.NewFolder();
+            var log = StartRun.Run(tmp, "20", "fsp_base", "3:editor:level 0", "4:editor:brush 1", "5:editor:point 0", "6:tap:400,300",
+                "8:editor:area walk", "10:tap:400,300", "12:tap:420,300", "14:editor:save");
+            Assert.Contains("editor: saved level 500", log);
+            Assert.True(File.Exists(Path.Combine(tmp, "unity-standin", "project", "Assets/Resources/Data/LevelGrids/500.bytes")));
+        }
+    }
+}
