@@ -160,16 +160,16 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
-    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
-    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
-    // with '*' is filled (see Fill); one marked with '+' gets an entry in its empty lists (Entries);
-    // "member=value" is a designer's value (see Set).
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose
+    // name is a field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is
+    // set into that field; a component marked with '*' is filled (see Fill), one marked with '+' gets entries in its
+    // empty lists (see Entries); "member=value" is a designer's value (see Set). A scene's line is added to the object
+    // of its name when the scene has one already.
     static GameObject Build(string line, bool prefab, GameObject root = null)
     {
+        var first = true;
         var filled = new List<Component>();
         var listed = new Dictionary<Component, string>();
-        var first = true;
         var values = new List<KeyValuePair<Component, string>>();
         foreach (var part in line.Split(';'))
         {

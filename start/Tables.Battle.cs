@@ -5,13 +5,14 @@ public static partial class Program
 {
     static readonly string[][] BattleScenes =
     {
-        // The panels that a battle's transition hides and shows again end their transitions with their clips.
+        // The menu that a battle's transition hides and shows again ends its transitions with its clips (made when the
+        // start chain's line fills the menu).
         new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation" },
     };
 
     static readonly string[] BattlePrefabs =
     {
-        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*",
+        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; StoreButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*",
         "Prefabs/UI/Battle/Consumable: UICooldownImageButton, BoxCollider",
         "Prefabs/UI/Battle/ConsumableBackground: UISprite",
         "Prefabs/UI/Battle/AttackAbility: UIBattleCooldownButton, BoxCollider",
