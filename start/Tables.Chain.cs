@@ -4,7 +4,7 @@ public static partial class Program
 {
     static readonly string[][] ChainScenes =
     {
-        new[] { "fsp_base", "UIStatusBar: UIStatusBar*; TakeSceenshotButton: UICheckedImageButton+, BoxCollider; OptionsButton: UICheckedImageButton+, BoxCollider", "UIGlobalMenu: UIGlobalMenu*; TasksButton: UIMenuButton+2, BoxCollider; TasksButton/IndicatorIcon: UISprite; ContractsButton: UIMenuButton+2, BoxCollider; ContractsButton/IndicatorIcon: UISprite; PersonaButton: UIMenuButton+2, BoxCollider; GalaxyButton: UIMenuButton+2, BoxCollider; ShopButton: UIMenuButton+2, BoxCollider; ShopButton/IndicatorIcon: UISprite; ShipButton: UIMenuButton+2, BoxCollider; ShipButton/IndicatorIcon: UISprite" },
+        new[] { "fsp_base", "UIStatusBar: UIStatusBar*; TakeSceenshotButton: UICheckedImageButton+, BoxCollider; OptionsButton: UICheckedImageButton+, BoxCollider; AddFuelButton: UICheckedImageButton+, BoxCollider; AddCurrencyButton: UICheckedImageButton+, BoxCollider", "UIGlobalMenu: UIGlobalMenu*; TasksButton: UIMenuButton+2, BoxCollider; TasksButton/IndicatorIcon: UISprite; ContractsButton: UIMenuButton+2, BoxCollider; ContractsButton/IndicatorIcon: UISprite; PersonaButton: UIMenuButton+2, BoxCollider; GalaxyButton: UIMenuButton+2, BoxCollider; ShopButton: UIMenuButton+2, BoxCollider; ShopButton/IndicatorIcon: UISprite; ShipButton: UIMenuButton+2, BoxCollider; ShipButton/IndicatorIcon: UISprite" },
         new[] { "area_1" },
         new[] { "area_2" },
     };
