@@ -42,5 +42,18 @@ namespace Game.Tests.Economy
 			var slots = Save(tmp)["Ship"]["ItemsInSlots"]["slots"];
 			Assert.True(slots.Any(a => a.Type == JTokenType.Object && a["id"].Value<int>() == 400), Save(tmp).ToString(Newtonsoft.Json.Formatting.None));
 		}
+
+		// The status bar's currency button opens the bank; its entry asks the billing stand-in, which answers unpaid: the
+		// purchase ends refused and the save holds no crystals.
+		[Fact]
+		public void BankPurchaseIsRefusedAndGivesNoCrystals()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 640, "540:click:AddCurrencyButton", "590:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
+			Assert.Contains("StartTransition True: CurrencyController", log);
+			Assert.Contains("IsBuyInProgress = 1: bank.crystals.400", log);
+			Assert.Contains("GetTransactionResult: -1", log.Substring(log.IndexOf("IsBuyInProgress = 1: bank.crystals.400")));
+			Assert.Equal(0, Save(tmp)["realMoney"].Value<int>());
+		}
 	}
 }
