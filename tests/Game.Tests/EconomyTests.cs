@@ -55,5 +55,16 @@ namespace Game.Tests.Economy
 			Assert.Contains("GetTransactionResult: -1", log.Substring(log.IndexOf("IsBuyInProgress = 1: bank.crystals.400")));
 			Assert.Equal(0, Save(tmp)["realMoney"].Value<int>());
 		}
+
+		// The status bar's fuel button opens the fuel window with the shop's canister; a tap on its buy button pays
+		// for it in credits and uses it, which the save then holds.
+		[Fact]
+		public void FuelWindowBuysACanister()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 640, "540:click:AddFuelButton", "575:tap:562,334", "580:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
+			Assert.Contains("StartTransition True: FuelWindow", log);
+			Assert.Equal(990, Save(tmp)["gameMoney"].Value<int>());
+		}
 	}
 }
