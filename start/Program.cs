@@ -160,16 +160,16 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
-    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
-    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
-    // with '*' is filled (see Fill); one marked with '+' gets an entry in its empty lists (Entries);
-    // "member=value" is a designer's value (see Set).
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component". A child whose
+    // name is a field of a root component or of its parent's (a Component or GameObject, or an array or List of them) is
+    // set into that field; a component marked with '*' is filled (see Fill), one marked with '+' gets entries in its
+    // empty lists (see Entries); "member=value" is a designer's value (see Set). A scene's line is added to the object
+    // of its name when the scene has one already.
     static GameObject Build(string line, bool prefab, GameObject root = null)
     {
+        var first = true;
         var filled = new List<Component>();
         var listed = new Dictionary<Component, string>();
-        var first = true;
         var values = new List<KeyValuePair<Component, string>>();
         foreach (var part in line.Split(';'))
         {
@@ -219,10 +219,10 @@ public static partial class Program
         }
         foreach (var value in values)
             Set(root, value.Key, value.Value);
-        foreach (var component in listed)
-            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         foreach (var component in filled)
             Fill(component);
+        foreach (var component in listed)
+            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         return root;
     }
 
@@ -303,8 +303,8 @@ public static partial class Program
 
     // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
     // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
-    // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
-    // component's object.
+    // phase's labels and its layers' sprite names, the blank sprite's; for a list of assets, blank assets); an entry's
+    // Component fields get blank children of the component's object.
     static void Entries(object target, GameObject go, string count, bool top)
     {
         var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
@@ -318,7 +318,7 @@ public static partial class Program
                 f.SetValue(target, child.AddComponent(type));
             }
             bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
-            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) && top || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
                 continue;
             var list = (IList)f.GetValue(target);
             if (list != null && list.Count > 0)
@@ -328,8 +328,8 @@ public static partial class Program
             list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
             for (int i = 0; i < n; i++)
             {
-                var entry = asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
-                if (!asset)
+                var entry = type == typeof(string) ? UIComplexImageButton.DummySpriteName : asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
+                if (!asset && type != typeof(string))
                     Entries(entry, go, count, false);
                 if (f.FieldType.IsArray)
                     list[i] = entry;

@@ -5,12 +5,14 @@ public static partial class Program
 {
     static readonly string[][] BattleScenes =
     {
-        new[] { "fsp_base", "Main Camera: Starfield" },
+        // The menu that a battle's transition hides and shows again ends its transitions with its clips (made when the
+        // start chain's line fills the menu).
+        new[] { "fsp_base", "Main Camera: Starfield", "UIGlobalMenu: Animation" },
     };
 
     static readonly string[] BattlePrefabs =
     {
-        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*",
+        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; StoreButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*",
         "Prefabs/UI/Battle/Consumable: UICooldownImageButton, BoxCollider",
         "Prefabs/UI/Battle/ConsumableBackground: UISprite",
         "Prefabs/UI/Battle/AttackAbility: UIBattleCooldownButton, BoxCollider",
@@ -18,5 +20,13 @@ public static partial class Program
         "Prefabs/UI/Battle/ShipButton: UIIndicatorButton, BoxCollider; Health: UICellularProgressBar",
         "Prefabs/FX/Interface/Display/FX_MinHeath: ; Effect: MeshRenderer",
         "Prefabs/UI/Battle/BattleConsole: BattleConsoleWindow*, UIAnchor",
+        "Prefabs/UI/Common/ArrowController: ArrowController*, Camera, UICamera, UIAnchor",
+        // the ships that fight: their models with the gun's shoot hook
+        "ship_1: ShipParams; model: MeshRenderer; H_Shoot_00",
+        "Prefabs/Ships/Raider: ShipParams; model: MeshRenderer; H_Shoot_00",
+        // the laser's shot, trail and hit (fireEffects)
+        "Prefabs/FX/Weapon/Laser/FX_Laser_Shoot: EffectParams",
+        "Prefabs/FX/Weapon/Laser/FX_Laser_Trail: EffectParams",
+        "Prefabs/FX/Weapon/Laser/FX_Laser_Hit: EffectParams",
     };
 }
