@@ -120,7 +120,12 @@ public class SaveManager
             var version = SavedState["playercontext"]["version"].Value<int>();
             if(version > LastVersionWithoutSignature)
             {
-                SetSaveBuffer();
+                // The signature is of the bytes written, as RecreateSignature takes them: BSON read back
+                // holds its Int32 numbers as Int64, so writing the state again would give other bytes.
+                saveBuffer.Position = 0;
+                saveBuffer.SetLength(0);
+                var written = File.ReadAllBytes(saveName);
+                saveBuffer.Write(written, 0, written.Length);
                 var sigCheck = CheckSignature(version);
 
                 Log.Print("Signature check: " + sigCheck);

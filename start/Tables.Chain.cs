@@ -16,9 +16,4 @@ public static partial class Program
         "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*, UILabel",
     };
 
-    // script type: its execution order (the server thread's queue is there before the player's context loads the save)
-    static readonly string[] ChainExecutionOrder =
-    {
-        "WServerThread: -50",
-    };
 }
