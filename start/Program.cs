@@ -36,7 +36,11 @@ public static partial class Program
         {
             foreach (var step in steps)
                 if (int.Parse(step[0]) == frame)
-                    Step(step[1], step[2]);
+                {
+                    // A fault in a tap's handler is logged and the frames go on, as the host does with input.
+                    try { Step(step[1], step[2]); }
+                    catch (Exception e) { Debug.LogException(e); }
+                }
             EngineHost.RunFrames(1);
             var ahead = TimeSpan.FromSeconds(frame / 30.0) - clock.Elapsed;
             if (ahead > TimeSpan.Zero)

@@ -18,15 +18,49 @@ namespace Game.Tests.Battle
             UnityEngine.Object.DestroyImmediate(uiRoot);
         }
 
-        // From the start: the free-space screen adds the battle screen under the UI camera as it starts (the load
-        // waits for it), so the battle screen's own buttons are there in free space.
-        [Fact]
-        public void TheBattleScreenIsAddedWithTheFreeSpaceScreen()
+        // The first session's choice of player and the tutorial step (FreeSpaceTests), then the player's taps.
+        static string Run(int frames, params string[] taps)
         {
-            var log = StartRun.Run(StartRun.NewFolder(), "420", "start", "400:click:MiningButton");
-            Assert.Contains("*** StopLoading.inAsync", log);
-            Assert.Contains("BattleUI(Clone)/MiningButton OnClickCallback", log);
-            Assert.DoesNotContain("at BattleModeController", log);
+            var args = new System.Collections.Generic.List<string> { frames.ToString(), "start" };
+            args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.ChoosePlayer);
+            args.AddRange(taps);
+            return StartRun.Run(StartRun.NewFolder(), args.ToArray());
+        }
+
+        static void InOrder(string log, params string[] lines)
+        {
+            var at = 0;
+            foreach (var line in lines)
+            {
+                var next = log.IndexOf(line, at, StringComparison.Ordinal);
+                Assert.True(next >= 0, line + " missing after: " + log.Substring(at, Math.Min(log.Length - at, 3000)));
+                at = next;
+            }
+        }
+
+        // From the start: two taps on the hostile fleet select it and fly the ship at it (the mini store that opens on
+        // the way is closed); within reach the battle starts, the player's turns (defaultAttack on time-out) and the
+        // raider's alternate until the raider dies, its loot drops, the experience is given and free space returns.
+        [Fact]
+        public void TappingTheHostileFleetFightsItsBattleToTheEnd()
+        {
+            var log = Run(1500, "560:tap:Raiders  [200] {0}", "580:tap:Raiders  [200] {0}", "640:click:CloseButton");
+            InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
+                "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
+                "PlayerContext.CurrentScreen = FreeSpace", "Dropped item:  Ore [201]", "Experience changed: 50");
+        }
+
+        // From the start: two taps on the asteroid fly the ship to it and mining starts (the drill fitted, room in the
+        // hold); the mining button's taps drill, and free space returns when the drilling ends.
+        [Fact]
+        public void TappingTheAsteroidMinesIt()
+        {
+            var taps = new System.Collections.Generic.List<string> { "560:tap:FreeSpaceAsteroid - Asteroid", "580:tap:FreeSpaceAsteroid - Asteroid" };
+            for (int f = 640; f < 1300; f += 20)
+                taps.Add(f + ":click:MiningButton");
+            var log = Run(1400, taps.ToArray());
+            InOrder(log, "PlayerContext.CurrentScreen = Mining", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
+                "PlayerContext.CurrentScreen = FreeSpace");
         }
 
         // The prefab as the start program's table builds it (start/Tables.Battle.cs), under a UI camera.

@@ -9,7 +9,7 @@ namespace Game.Tests.FreeSpace
     {
         // The first session's player choice (the player list, the selection's OK, the name window's OK) and the
         // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window.
-        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton" };
+        internal static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton" };
 
         // A run from init into the saved area: the level holds what the area's data places there (the station, the
         // asteroid and the container of its tables, the fleet of its npcFleets list), the camera follows the ship and the
