@@ -359,9 +359,6 @@ public static partial class Program
                 f.SetValue(component, new AnimationClip { name = f.Name });
                 component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
             }
-            // A list's materials are a few blank ones (one for each texture of its items).
-            if (type == typeof(Material[]) && f.GetValue(component) == null)
-                f.SetValue(component, Enumerable.Range(0, 64).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);
