@@ -41,7 +41,8 @@ public class CinematicsController : MonoBehaviour
             return;
         }
 
-        Instance = UITools.AddUIObject<CinematicsController>(WindowManager.MainUICamera.gameObject, prefab);
+        // Beside the UI camera, under its root: Awake turns that camera off, and the bars must stay on.
+        Instance = UITools.AddUIObject<CinematicsController>(WindowManager.MainUICamera.transform.parent.gameObject, prefab);
 
         Instance.bInstantActivation = bInstantly;
     }
