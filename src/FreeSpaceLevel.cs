@@ -83,7 +83,7 @@ public class FreeSpaceLevel : MonoBehaviour
     /// <summary>
     /// Loads the level one part a frame, stepping the loading bar after each: grid, scenery and
     /// effects, then the area's stations, planets, objects, asteroids and containers, then the UI,
-    /// then the player ship, which the camera follows, and the area's fleets.
+    /// then the player ship, which the camera follows, and the area's fleets; the summary ends with the ship's position.
     /// The ship's Init ends IsLoading; StopLoading ends the pause once the UI is up. Without a
     /// player context the scene was opened on its own and becomes the grid editor.
     /// </summary>
@@ -153,7 +153,7 @@ public class FreeSpaceLevel : MonoBehaviour
                 AllFreeSpaceObjects.Add(fleet);
             }
 
-        Log.Print("FreeSpaceLevel loaded in " + sw.ElapsedMilliseconds + " ms: " + string.Join(", ", AllFreeSpaceObjects.Select(a => a.name).ToArray()));
+        Log.Print("FreeSpaceLevel loaded in " + sw.ElapsedMilliseconds + " ms: " + string.Join(", ", AllFreeSpaceObjects.Select(a => a.name).ToArray()) + "; player at " + player.Position);
         PlayerContext.S.StopLoading();
     }
 

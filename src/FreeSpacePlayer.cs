@@ -421,6 +421,7 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
             {
                 if (!newMove)
                 {
+                    Log.Info(Log.Subsystems.Logic, "FreeSpacePlayer stopped at " + Position);
                     changeTragetPoint(transform.position);
                     newMove = true;
                 }
@@ -1395,6 +1396,7 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
 
         if ((t - Position).sqrMagnitude > TalkRadius)
         {
+            Log.Info(Log.Subsystems.Logic, "FreeSpacePlayer flies to " + t);
             Navigator.TargetPoint = t;
             if (IsControlled)
                 changeTragetPoint(new Vector3(t.x, PositionY, t.y));
