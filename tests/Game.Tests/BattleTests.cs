@@ -18,11 +18,13 @@ namespace Game.Tests.Battle
             UnityEngine.Object.DestroyImmediate(uiRoot);
         }
 
-        // The first session's choice of player and the tutorial step (FreeSpaceTests), then the player's taps.
+        // The first session's choice of player and the tutorial step (FreeSpaceTests), the offer's window that opens after
+        // them closed, then the player's taps.
         static string Run(int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "start" };
             args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.ChoosePlayer);
+            args.Add("545:click:CloseButton");
             args.AddRange(taps);
             return StartRun.Run(StartRun.NewFolder(), args.ToArray());
         }
@@ -44,7 +46,7 @@ namespace Game.Tests.Battle
         [Fact]
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
-            var log = Run(1500, "560:tap:Raiders  [200] {0}", "580:tap:Raiders  [200] {0}", "640:click:CloseButton");
+            var log = Run(1800, "560:tap:Raiders  [200] {0}", "580:tap:Raiders  [200] {0}", "640:click:CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
                 "PlayerContext.CurrentScreen = FreeSpace", "Dropped item:  Ore [201]", "Experience changed: 50");
@@ -56,9 +58,9 @@ namespace Game.Tests.Battle
         public void TappingTheAsteroidMinesIt()
         {
             var taps = new System.Collections.Generic.List<string> { "560:tap:FreeSpaceAsteroid - Asteroid", "580:tap:FreeSpaceAsteroid - Asteroid" };
-            for (int f = 640; f < 1300; f += 20)
+            for (int f = 640; f < 1600; f += 20)
                 taps.Add(f + ":click:MiningButton");
-            var log = Run(1400, taps.ToArray());
+            var log = Run(1700, taps.ToArray());
             InOrder(log, "PlayerContext.CurrentScreen = Mining", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
                 "PlayerContext.CurrentScreen = FreeSpace");
         }
