@@ -20,13 +20,13 @@ namespace Game.Tests.Battle
 
         // The first session's choice of player and the tutorial step (FreeSpaceTests), the offer's window that opens after
         // them closed, then the player's taps.
-        static string Run(int frames, params string[] taps)
+        static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "start" };
             args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.ChoosePlayer);
             args.Add("545:click:CloseButton");
             args.AddRange(taps);
-            return StartRun.Run(StartRun.NewFolder(), args.ToArray());
+            return StartRun.Run(tmp, args.ToArray());
         }
 
         static void InOrder(string log, params string[] lines)
@@ -42,14 +42,17 @@ namespace Game.Tests.Battle
 
         // From the start: two taps on the hostile fleet select it and fly the ship at it (the mini store that opens on
         // the way is closed); within reach the battle starts, the player's turns (defaultAttack on time-out) and the
-        // raider's alternate until the raider dies, its loot drops, the experience is given and free space returns.
+        // raider's alternate until the raider dies, its loot drops, the experience is given and free space returns; the
+        // save then holds the experience.
         [Fact]
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
-            var log = Run(1800, "560:tap:Raiders  [200] {0}", "580:tap:Raiders  [200] {0}", "640:click:CloseButton");
+            var tmp = StartRun.NewFolder();
+            var log = Run(tmp, 1800, "560:tap:Raiders  [200] {0}", "580:tap:Raiders  [200] {0}", "640:click:CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
                 "PlayerContext.CurrentScreen = FreeSpace", "Dropped item:  Ore [201]", "Experience changed: 50");
+            Assert.Equal(50, (int)Game.Tests.Economy.EconomyTests.Save(tmp)["experience"]);
         }
 
         // From the start: two taps on the asteroid fly the ship to it and mining starts (the drill fitted, room in the
@@ -60,7 +63,7 @@ namespace Game.Tests.Battle
             var taps = new System.Collections.Generic.List<string> { "560:tap:FreeSpaceAsteroid - Asteroid", "580:tap:FreeSpaceAsteroid - Asteroid" };
             for (int f = 640; f < 1600; f += 20)
                 taps.Add(f + ":click:MiningButton");
-            var log = Run(1700, taps.ToArray());
+            var log = Run(StartRun.NewFolder(), 1700, taps.ToArray());
             InOrder(log, "PlayerContext.CurrentScreen = Mining", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
                 "PlayerContext.CurrentScreen = FreeSpace");
         }

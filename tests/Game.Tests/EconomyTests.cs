@@ -21,7 +21,7 @@ namespace Game.Tests.Economy
 		}
 
 		// The save the run wrote, as the game loads it from disk (SaveManager's own reading, numbers deobfuscated).
-		static JObject Save(string tmp)
+		internal static JObject Save(string tmp)
 		{
 			var save = new SaveManager();
 			var read = typeof(SaveManager).GetMethod("loadStream", BindingFlags.Instance | BindingFlags.NonPublic);
