@@ -114,8 +114,11 @@ public sealed partial class GameServer
 
     static NotificationPacket Event(EventPacket ev) { return new NotificationPacket(ev); }
 
+    // The players who have registered, by rating or honor; no entries when none were asked for.
     List<PvpArenaRatingTableEntry> Table(Func<PvpArenaPlayerRecord, int> by, int start, int max)
     {
+        if (max == 0)
+            return null;
         return _fighters.Where(f => f.Player != null).OrderByDescending(f => by(f.Record)).Skip(start).Take(max).Select(Entry).ToList();
     }
 
@@ -138,7 +141,8 @@ public sealed partial class GameServer
             yield return new MailMessageMarkedReadBySeverPacket { MailId = read.MailId };
         }
         if (p is PvpArenaPlayerInfoRequest)
-            yield return new PvpArenaPlayerInfoPacket { MyEntry = Entry(me), LastBattles = me.Battles.ToList() };
+            // no entry before the player's first registration
+            yield return new PvpArenaPlayerInfoPacket { MyEntry = me.Player != null ? Entry(me) : null, LastBattles = me.Battles.ToList() };
         var top = p as PvpArenaRatingTopRequest;
         if (top != null)
             yield return new PvpArenaRatingTableUpdate { StartIndex = top.StartIndex, Entries = Table(r => r.Rating, top.StartIndex, top.MaxCount), PlayerPlace = Place(me, r => r.Rating), Player = Entry(me) };

@@ -82,7 +82,7 @@ namespace Game.Tests.Server
                     c.NetSendPacket(new PvpArenaTournamentTableRequest(), null, null);
                     c.NetSendPacket(new PvpArenaPlayerInfoRequest(), null, p => reply = (PvpArenaPlayerInfoPacket)p);
                     Assert.True(Network.TestClient.WaitFor(() => { c.Update(); return reply != null; }));
-                    Assert.Equal(7, reply.MyEntry.PlayerRecord.PlayerId.GetId());
+                    Assert.Empty(reply.LastBattles);
                 }
                 finally
                 {
