@@ -4,6 +4,7 @@
 // ids given out in turn per device, the events and exceptions recorded, a save stored per user and given back.
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -11,7 +12,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using Newtonsoft.Json.Linq;
 
 public sealed partial class GameServer : IDisposable
 {
@@ -47,26 +47,34 @@ public sealed partial class GameServer : IDisposable
             catch (Exception) { return; }
             byte[] body;
             using (var ms = new MemoryStream()) { c.Request.InputStream.CopyTo(ms); body = ms.ToArray(); }
-            string reply;
-            lock (_lock)
-                reply = Answer(c.Request.Url.AbsolutePath.TrimStart('/'), c.Request.QueryString, body);
+            string reply = null;
+            var status = 404;
+            try
+            {
+                lock (_lock)
+                    reply = Answer(c.Request.Url.AbsolutePath.TrimStart('/'), c.Request.QueryString, c.Request.Headers, body);
+            }
+            catch (Exception e)
+            {
+                status = 500;
+                Print(c.Request.Url.PathAndQuery + ": " + e.Message);
+            }
             if (reply == null)
-                c.Response.StatusCode = 404;
+                c.Response.StatusCode = status;
             var bytes = Encoding.UTF8.GetBytes(reply ?? "");
             c.Response.OutputStream.Write(bytes, 0, bytes.Length);
             c.Response.Close();
         }
     }
 
-    string Answer(string script, System.Collections.Specialized.NameValueCollection q, byte[] body)
+    string Answer(string script, NameValueCollection q, NameValueCollection headers, byte[] body)
     {
         var text = Encoding.UTF8.GetString(body);
         switch (script)
         {
             case "request.php": return Request(Form(text));
             case "message.php":
-                Record("message", q["u"] ?? "", text);
-                JObject.Parse(text);
+                Record("message", headers["STARBORN_UID"], text);
                 return "{\"status\":0}";
             case "save.php":
                 File.WriteAllBytes(SavePath(q["u"]), body);
