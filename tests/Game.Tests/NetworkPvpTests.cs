@@ -31,8 +31,8 @@ namespace Game.Tests.Network
             UIGlobal.BlockInput = false;
         }
 
-        // PvpManager.StartIfNotStarted wires its handlers to a client that resolves the arena's fixed
-        // host name, which can't be done here: the handlers are called as the client would call them.
+        // PvpManager.StartIfNotStarted wires its handlers to a client of the arena's server, which isn't
+        // here: the handlers are called as the client would call them.
         static void Handle(PvpManager m, string handler, object packet)
         {
             typeof(PvpManager).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(m, new[] { packet });
