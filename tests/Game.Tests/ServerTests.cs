@@ -66,6 +66,38 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void AMessageThatNeverReachesTheServerIsReportedNotSent()
+        {
+            // the server's host resolves to a port where nothing listens
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            var host = new Uri(SocialStats.SERVER_URL).Host;
+            UnityEngine.EngineHost.Hosts[host] = "127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            new Data.EditorParsedData(false);
+            var go = new UnityEngine.GameObject("server");
+            go.AddComponent<WSrvClient>();
+            var thread = go.AddComponent<WServerThread>();
+            try
+            {
+                UnityEngine.EngineHost.RunFrames(1);
+                bool notSent = false;
+                thread.SendMessage(new StatsMessageFreeGoldStats { MaxTry = 1, NotSend = () => notSent = true });
+                Assert.True(Network.TestClient.WaitFor(() => { UnityEngine.EngineHost.RunFrames(10); return notSent; }, 10000));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+                // WSrvClient's report of logged exceptions goes with it
+                UnityEngine.Application.RegisterLogCallback(null);
+                WServerThread.S = null;
+                WSrvClient.S = null;
+                UnityEngine.EngineHost.Hosts.Remove(host);
+                Data.EditorParsedData.S = null;
+            }
+        }
+
+        [Fact]
         public void AReplyReachesTheHandlerOfItsRequest()
         {
             var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
