@@ -39,6 +39,7 @@ public sealed partial class GameServer
     {
         var path = Path.Combine(_folder, "arena.txt");
         _fighters = File.Exists(path) ? JsonConvert.DeserializeObject<List<Fighter>>(File.ReadAllText(path)) : new List<Fighter>();
+        _lastBattle = _fighters.SelectMany(f => f.Battles).Select(b => b.BattleId).DefaultIfEmpty().Max();
         _arena = new TcpListener(IPAddress.Loopback, 0);
         _arena.Start();
         new Thread(() =>
