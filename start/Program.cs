@@ -121,10 +121,10 @@ public static partial class Program
             root.SetActive(true);
     }
 
-    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component(2)" (added to
-    // the given root, when the scene has one of that name already). A child whose name is a field of a root component or
-    // of its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component
-    // marked with '*' is filled (see Fill); "member=value" is a designer's value (see Set).
+    // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
+    // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
+    // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
+    // with '*' is filled (see Fill); "member=value" is a designer's value (see Set).
     static GameObject Build(string line, bool prefab, GameObject root = null)
     {
         var filled = new List<Component>();
@@ -152,10 +152,6 @@ public static partial class Program
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
                 var typeName = entry.Trim().TrimEnd('*');
-                // "Animation(2)": an animation whose clip runs 2 seconds.
-                var clipLength = typeName.EndsWith(")") ? typeName.Substring(typeName.IndexOf('(') + 1).TrimEnd(')') : null;
-                if (clipLength != null)
-                    typeName = typeName.Substring(0, typeName.IndexOf('('));
                 if (typeName.Length == 0)
                     continue;
                 if (typeName.Contains("="))
@@ -170,8 +166,6 @@ public static partial class Program
                     continue;
                 }
                 var component = last = go.GetComponent(type) ?? go.AddComponent(type);
-                if (clipLength != null)
-                    ((Animation)component).clip = new AnimationClip { name = "clip", length = float.Parse(clipLength, CultureInfo.InvariantCulture) };
                 if (entry.Trim().EndsWith("*"))
                     filled.Add(component);
             }
