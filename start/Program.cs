@@ -73,12 +73,48 @@ public static partial class Program
             else
                 UICamera.Click(go);
         }
+        else if (verb == "editor")
+            Editor(arg);
+    }
+
+    // The Unity editor's window of the free-space editor: "level N" picks the level (its grids lie under the project
+    // folder's Assets/Resources, the editor's current folder), "area NAME" adds an area and selects it, "brush N" sizes the brush, "point N" sets the level point N at the next click, "save" saves
+    // when the level has no save error.
+    static void Editor(string arg)
+    {
+        var words = arg.Split(' ');
+        if (words[0] == "level")
+        {
+            var project = Path.Combine(Path.GetTempPath(), "unity-standin", "project");
+            Directory.CreateDirectory(Path.Combine(project, "Assets/Resources/Data/LevelGrids"));
+            Directory.SetCurrentDirectory(project);
+            FreeSpaceEditorsManager.S.SelectedLevelIndex = int.Parse(words[1]);
+        }
+        else if (words[0] == "area")
+        {
+            FreeSpaceEditor.S.AddArea(words[1]);
+            FreeSpaceEditor.S.SelectedAreaIndex = FreeSpaceEditor.S.Areas.Keys.OrderBy(a => a).ToList().IndexOf(words[1]);
+        }
+        else if (words[0] == "brush")
+            FreeSpaceEditor.S.BrushSize = int.Parse(words[1]);
+        else if (words[0] == "point")
+        {
+            FreeSpaceEditor.S.SelectedLevelPointIndex = int.Parse(words[1]);
+            FreeSpaceEditor.S.IsSettingPoint = true;
+        }
+        else if (words[0] == "save")
+        {
+            var error = FreeSpaceEditor.S.SaveError();
+            if (error == null)
+                FreeSpaceEditorsManager.S.Save();
+            Debug.Log("editor: " + (error ?? "saved level " + FreeSpaceEditorsManager.S.Levels[FreeSpaceEditorsManager.S.SelectedLevelIndex].ID));
+        }
     }
 
     // Registers every scene and prefab table of Tables.cs and its sibling files: each static string[][] field whose name
     // ends in "Scenes" is a list of scenes (name first, then one line an object; the lines of one scene name in several
     // tables make one scene), each string[] ending in "Prefabs" a list of prefabs (one line each, the root's name being
-    // the prefab's path).
+    // the prefab's path), each string[] ending in "ExecutionOrder" the script execution order ("Type: order" a line).
     public static void Register()
     {
         var scenes = new Dictionary<string, List<string>>();
@@ -95,6 +131,9 @@ public static partial class Program
                     }
                     lines.AddRange(scene.Skip(1));
                 }
+            if (field.Name.EndsWith("ExecutionOrder") && field.FieldType == typeof(string[]))
+                foreach (var line in (string[])field.GetValue(null))
+                    EngineHost.SetExecutionOrder(line.Split(':')[0].Trim(), int.Parse(line.Split(':')[1]));
             if (field.Name.EndsWith("Prefabs") && field.FieldType == typeof(string[]))
                 foreach (var line in (string[])field.GetValue(null))
                 {
@@ -124,10 +163,12 @@ public static partial class Program
     // One line: "root: Component, Component; child: Component, member=value; child/grandchild: Component" (added to the
     // given root, when the scene has one of that name already). A child whose name is a field of a root component or of
     // its parent's (a Component or GameObject, or an array or List of them) is set into that field; a component marked
-    // with '*' is filled (see Fill); "member=value" is a designer's value (see Set).
+    // with '*' is filled (see Fill); one marked with '+' gets an entry in its empty lists (Entries);
+    // "member=value" is a designer's value (see Set).
     static GameObject Build(string line, bool prefab, GameObject root = null)
     {
         var filled = new List<Component>();
+        var listed = new Dictionary<Component, string>();
         var first = true;
         var values = new List<KeyValuePair<Component, string>>();
         foreach (var part in line.Split(';'))
@@ -151,7 +192,7 @@ public static partial class Program
             Component last = null;
             foreach (var entry in nameAndTypes.Length > 1 ? nameAndTypes[1].Split(',') : new string[0])
             {
-                var typeName = entry.Trim().TrimEnd('*');
+                var typeName = entry.Split('+')[0].Trim().TrimEnd('*');
                 if (typeName.Length == 0)
                     continue;
                 if (typeName.Contains("="))
@@ -166,8 +207,10 @@ public static partial class Program
                     continue;
                 }
                 var component = last = go.GetComponent(type) ?? go.AddComponent(type);
-                if (entry.Trim().EndsWith("*"))
+                if (entry.Split('+')[0].Trim().EndsWith("*"))
                     filled.Add(component);
+                if (entry.Contains("+"))
+                    listed[component] = entry.Substring(entry.IndexOf('+') + 1).Trim();
             }
             if (go != root)
                 Wire(root, go);
@@ -176,6 +219,8 @@ public static partial class Program
         }
         foreach (var value in values)
             Set(root, value.Key, value.Value);
+        foreach (var component in listed)
+            Entries(component.Key, component.Key.gameObject, component.Value.Length > 0 ? component.Value : "1", true);
         foreach (var component in filled)
             Fill(component);
         return root;
@@ -256,6 +301,45 @@ public static partial class Program
             }
     }
 
+    // A component marked with '+' gets a default entry in each of its empty lists of a plain serializable class (a
+    // button's phase; '+NxP': P of them, one by default), and each entry N in each of its own (one by default: the
+    // phase's labels; for a list of assets, blank assets); an entry's Component fields get blank children of the
+    // component's object.
+    static void Entries(object target, GameObject go, string count, bool top)
+    {
+        var fields = top ? ReferenceFields(target.GetType()) : target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public);
+        foreach (var f in fields)
+        {
+            var type = ElementType(f.FieldType);
+            if (!top && f.FieldType == type && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && f.GetValue(target) == null)
+            {
+                var child = new GameObject(f.Name);
+                child.transform.parent = go.transform;
+                f.SetValue(target, child.AddComponent(type));
+            }
+            bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
+            if (type == f.FieldType || !type.IsClass || type == typeof(string) || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)
+                continue;
+            var list = (IList)f.GetValue(target);
+            if (list != null && list.Count > 0)
+                continue;
+            var counts = count.Split('x');
+            int n = int.Parse(top ? (counts.Length > 1 ? counts[1] : "1") : counts[0]);
+            list = f.FieldType.IsArray ? Array.CreateInstance(type, n) : list ?? (IList)Activator.CreateInstance(f.FieldType);
+            for (int i = 0; i < n; i++)
+            {
+                var entry = asset ? Resources.Load(f.Name + i, type) : Activator.CreateInstance(type);
+                if (!asset)
+                    Entries(entry, go, count, false);
+                if (f.FieldType.IsArray)
+                    list[i] = entry;
+                else
+                    list.Add(entry);
+            }
+            f.SetValue(target, list);
+        }
+    }
+
     // The filler: each unset reference field of the component gets a blank child object of its type (a material a blank
     // material), and an unset or
     // empty list of plain serializable entries one blank entry; the blank children's own fields are filled the same way, a few
@@ -264,12 +348,18 @@ public static partial class Program
     {
         foreach (var f in ReferenceFields(component.GetType()))
         {
+            var type = f.FieldType;
             // An unset clip of a component with an Animation is one of the Animation's clips, of the engine's default length.
-            if (f.FieldType == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
+            if (type == typeof(AnimationClip) && f.GetValue(component) == null && component.GetComponent<Animation>() != null)
             {
                 f.SetValue(component, new AnimationClip { name = f.Name });
                 component.GetComponent<Animation>().AddClip((AnimationClip)f.GetValue(component), f.Name);
             }
+            // An unset material is blank; a list's materials are a few blank ones (one for each texture of its items).
+            if (type == typeof(Material) && f.GetValue(component) == null)
+                f.SetValue(component, new Material((Shader)null));
+            if (type == typeof(Material[]) && f.GetValue(component) == null)
+                f.SetValue(component, Enumerable.Range(0, 16).Select(i => new Material((Shader)null)).ToArray());
             var value = Blank(component.transform, f.Name, f.FieldType, f.GetValue(component), depth);
             if (value != null)
                 f.SetValue(component, value);

@@ -1,16 +1,11 @@
-// The host's tables for free space and the galaxy map: the free-space HUD's arrows, minimap marks and ship panels in
-// fsp_base, and the prefabs that the level, its objects, the hyper jump and the galaxy map load (see Program.Build). A target frame has its three looks (select, deselect, default), each an
+// The host's tables for free space and the galaxy map: the prefabs that the level, its objects, the hyper jump and the
+// galaxy map load (see Program.Build). A target frame has its three looks (select, deselect, default), each an
 // animated child. The galaxy view holds the areas' planets around their star, each with a collider for the taps, and
 // its camera looking down on them.
 using System.Linq;
 
 public static partial class Program
 {
-    static readonly string[][] FreeSpaceScenes =
-    {
-        new[] { "fsp_base", "FreeSpaceHUD: UIArrows, UIMinimapObjects, UIPlayersInformation*" },
-    };
-
     static readonly string[] FreeSpacePrefabs = new[]
     {
         "Prefabs/Asteroids/Asteroid: AsteroidParam; Model: MeshRenderer, BoxCollider",

@@ -281,10 +281,10 @@ namespace UnityEngine
 	public sealed class Animation : Behaviour, IEnumerable
 	{
 		[NonSerialized] List<AnimationState> m_states;
+		[NonSerialized] bool m_on;
 		// The clips added to the component, kept with it as the asset keeps them (an instance has its own states).
 		List<AnimationClip> m_clips = new List<AnimationClip>();
 		List<string> m_clipNames = new List<string>();
-		[NonSerialized] bool m_on;
 		public AnimationClip clip;
 		public bool playAutomatically = true;
 		// As in the engine: the default clip of an animation set to play automatically starts when it is enabled.
