@@ -2505,6 +2505,8 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 
 		IsGameStartFreeSpaceLoaded = true;
 		CurrentScreen = GameScreen.FreeSpace;
+		// The level is in place: saves are allowed again (fly stops them while the old scene is torn down).
+		CantSaveNow = false;
 
 		Log.Info((object)("*** StopLoading: " + Time.realtimeSinceStartup + " ms"), false, false);
 

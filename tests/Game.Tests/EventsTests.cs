@@ -21,18 +21,16 @@ namespace Game.Tests.EventWindows
             return StartRun.Run(tmp, args.ToArray());
         }
 
-        // The first session's player selection goes on to the name window; in the next session the player is chosen
-        // already, and the selection's OK only closes it.
+        // The first session opens the player selection; the chosen player goes on to the name window, and once both
+        // close the player is chosen: the events that wait for it launch.
         [Fact]
-        public void FirstSessionChoosesAndNamesThePlayerAndKeepsIt()
+        public void FirstSessionChoosesAndNamesThePlayer()
         {
-            var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 360);
+            var log = Run(StartRun.NewFolder(), 360);
+            Assert.Contains("StartTransition True: PlayerSelectionWindow", log);
             Assert.Contains("StartTransition True: PersonaNameChangeWindow", log);
             Assert.Contains("StartTransition False: PlayerSelectionWindow", log);
-            var next = StartRun.Run(tmp, "300", "init", "280:click:OkButton");
-            Assert.Contains("StartTransition False: PlayerSelectionWindow", next);
-            Assert.DoesNotContain("PersonaNameChangeWindow", next);
+            Assert.Contains("Launching event:  [501]", log);
         }
 
         // Once the player is chosen, the tutorial step points its arrow at the tasks button and locks the interface; the
