@@ -4,7 +4,7 @@ public static partial class Program
 {
     static readonly string[][] ChainScenes =
     {
-        new[] { "fsp_base", "UIStatusBar: UIStatusBar*; TakeSceenshotButton: UICheckedImageButton+, BoxCollider; OptionsButton: UICheckedImageButton+, BoxCollider", "UIGlobalMenu: UIGlobalMenu*; TasksButton: UIMenuButton+2, BoxCollider; TasksButton/IndicatorIcon: UISprite; ContractsButton: UIMenuButton+2, BoxCollider; ContractsButton/IndicatorIcon: UISprite; PersonaButton: UIMenuButton+2, BoxCollider" },
+        new[] { "fsp_base", "UIStatusBar: UIStatusBar*; TakeSceenshotButton: UICheckedImageButton+, BoxCollider; OptionsButton: UICheckedImageButton+, BoxCollider", "UIGlobalMenu: UIGlobalMenu*; TasksButton: UIMenuButton+2, BoxCollider; TasksButton/IndicatorIcon: UISprite; ContractsButton: UIMenuButton+2, BoxCollider; ContractsButton/IndicatorIcon: UISprite; PersonaButton: UIMenuButton+2, BoxCollider; PVPButton: UIMenuButton+2, BoxCollider" },
         new[] { "area_1" },
         new[] { "area_2" },
     };

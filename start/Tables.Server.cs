@@ -4,10 +4,10 @@ public static partial class Program
 {
     static readonly string[] ServerPrefabs =
     {
-        "Prefabs/UI/PVP/PVPWindow: PVPWindow*; Anchor: UIAnchor; PlayersList: UIVirtualList*, UIPanel, BoxCollider",
+        "Prefabs/UI/PVP/PVPWindow: PVPWindow*; Anchor: UIAnchor; PlayersList: UIVirtualList*, UIPanel, BoxCollider; ActionButton: UIComplexImageButton+, BoxCollider",
         "Prefabs/UI/PVP/PVPListItem: UIComplexImageButton*, CustomBoxCollider",
-        "Prefabs/UI/Common/WaitWindow: WaitWindow*; Anchor: UIAnchor",
-        "Prefabs/UI/PVP/PVPMatchMakingWindow: PVPMatchMakingWindow*; Anchor: UIAnchor",
-        "Prefabs/UI/PVP/PVPResultsWindow: PVPResultsWindow*; Anchor: UIAnchor",
+        "Prefabs/UI/Common/WaitWindow: WaitWindow*; Anchor: UIAnchor; ActionButton: UIComplexImageButton+1x2, BoxCollider",
+        "Prefabs/UI/PVP/PVPMatchMakingWindow: PVPMatchMakingWindow*; Anchor: UIAnchor; FightButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/PVP/PVPResultsWindow: PVPResultsWindow*; Anchor: UIAnchor; OkButton: UIComplexImageButton+, BoxCollider",
     };
 }
