@@ -24,6 +24,21 @@ namespace Game.Tests.Server
             Assert.Contains("responce received\nuser_id=1\n", StartRun.Run(tmp, "120", "init"));
         }
 
+        // From the start: the first session's player is chosen and named, the tutorial's tasks button is tapped, then the
+        // menu's PVP button opens the arena, its search registers the player, the stand-in pairs it and the fight enters
+        // the battle inside fsp_base.
+        [Fact]
+        public void TheMenusPvpButtonOpensTheArenaAndTheFightEntersTheBattle()
+        {
+            var log = StartRun.Run(StartRun.NewFolder(), "640", "init", "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton",
+                "330:click:OKButton", "420:click:TasksButton", "450:click:PVPButton", "520:click:UI Root/UI Camera/PVPWindow(Clone)/ActionButton",
+                "600:click:FightButton");
+            Assert.Contains("StartTransition True: PVPWindow", log);
+            Assert.Contains("[game server] user 1 paired with user 1 in battle 1", log);
+            Assert.Contains("got notification packet: netshared.PvpArenaBattleActuallyStartedEvent", log);
+            Assert.Contains("PlayerContext.CurrentScreen = Battle", log);
+        }
+
         [Fact]
         public void TheArenaPairsThePlayerAndMailsTheResultOfTheBattle()
         {
