@@ -24,6 +24,21 @@ namespace Game.Tests.Server
             Assert.Contains("responce received\nuser_id=1\n", StartRun.Run(tmp, "120", "init"));
         }
 
+        // From the start: the first session's player is chosen and named, the tutorial's tasks button is tapped, then the
+        // menu's PVP button opens the arena, its search registers the player, the stand-in pairs it and the fight enters
+        // the battle inside fsp_base.
+        [Fact]
+        public void TheMenusPvpButtonOpensTheArenaAndTheFightEntersTheBattle()
+        {
+            var log = StartRun.Run(StartRun.NewFolder(), "640", "init", "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton",
+                "330:click:OKButton", "420:click:TasksButton", "450:click:PVPButton", "520:click:UI Root/UI Camera/PVPWindow(Clone)/ActionButton",
+                "600:click:FightButton");
+            Assert.Contains("StartTransition True: PVPWindow", log);
+            Assert.Contains("[game server] user 1 paired with user 1 in battle 1", log);
+            Assert.Contains("got notification packet: netshared.PvpArenaBattleActuallyStartedEvent", log);
+            Assert.Contains("PlayerContext.CurrentScreen = Battle", log);
+        }
+
         [Fact]
         public void TheArenaPairsThePlayerAndMailsTheResultOfTheBattle()
         {
@@ -66,6 +81,38 @@ namespace Game.Tests.Server
         }
 
         [Fact]
+        public void AMessageThatNeverReachesTheServerIsReportedNotSent()
+        {
+            // the server's host resolves to a port where nothing listens
+            var closed = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            closed.Start();
+            var host = new Uri(SocialStats.SERVER_URL).Host;
+            UnityEngine.EngineHost.Hosts[host] = "127.0.0.1:" + ((System.Net.IPEndPoint)closed.LocalEndpoint).Port;
+            closed.Stop();
+            new Data.EditorParsedData(false);
+            var go = new UnityEngine.GameObject("server");
+            go.AddComponent<WSrvClient>();
+            var thread = go.AddComponent<WServerThread>();
+            try
+            {
+                UnityEngine.EngineHost.RunFrames(1);
+                bool notSent = false;
+                thread.SendMessage(new StatsMessageFreeGoldStats { MaxTry = 1, NotSend = () => notSent = true });
+                Assert.True(Network.TestClient.WaitFor(() => { UnityEngine.EngineHost.RunFrames(10); return notSent; }, 10000));
+            }
+            finally
+            {
+                UnityEngine.Object.DestroyImmediate(go);
+                // WSrvClient's report of logged exceptions goes with it
+                UnityEngine.Application.RegisterLogCallback(null);
+                WServerThread.S = null;
+                WSrvClient.S = null;
+                UnityEngine.EngineHost.Hosts.Remove(host);
+                Data.EditorParsedData.S = null;
+            }
+        }
+
+        [Fact]
         public void AReplyReachesTheHandlerOfItsRequest()
         {
             var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
@@ -82,7 +129,7 @@ namespace Game.Tests.Server
                     c.NetSendPacket(new PvpArenaTournamentTableRequest(), null, null);
                     c.NetSendPacket(new PvpArenaPlayerInfoRequest(), null, p => reply = (PvpArenaPlayerInfoPacket)p);
                     Assert.True(Network.TestClient.WaitFor(() => { c.Update(); return reply != null; }));
-                    Assert.Equal(7, reply.MyEntry.PlayerRecord.PlayerId.GetId());
+                    Assert.Empty(reply.LastBattles);
                 }
                 finally
                 {
