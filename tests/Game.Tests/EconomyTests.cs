@@ -12,8 +12,9 @@ namespace Game.Tests.Economy
 	public class EconomyTests
 	{
 		// A new game from init: the player chosen and named, the tutorial's tasks button tapped (it unlocks the interface)
-		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's.
-		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton" };
+		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the sale offer that
+		// opens then is closed.
+		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton", "520:click:CloseButton" };
 
 		static string Run(string tmp, int frames, params string[] taps)
 		{

@@ -48,11 +48,11 @@ namespace Game.Tests.EventWindows
         }
 
         // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
-        // menu once the tutorial has let go of the interface.
+        // menu once the tutorial has let go of the interface and the sale offer that opens then is closed.
         [Fact]
         public void ContractIsOfferedAndTheContractsWindowOpens()
         {
-            var log = Run(StartRun.NewFolder(), 560, "420:click:TasksButton", "500:click:TasksButton", "540:click:ContractsButton");
+            var log = Run(StartRun.NewFolder(), 590, "420:click:TasksButton", "500:click:TasksButton", "530:click:CloseButton", "560:click:ContractsButton");
             Assert.Contains("Contracts generated", log);
             Assert.Contains("StartTransition False: TasksWindow", log);
             Assert.Contains("StartTransition True: ContractsController", log);

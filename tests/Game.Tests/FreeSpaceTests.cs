@@ -8,19 +8,20 @@ namespace Game.Tests.FreeSpace
     public class FreeSpaceTests
     {
         // The first session's player choice (the player list, the selection's OK, the name window's OK) and the
-        // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window.
-        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton" };
+        // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window, and
+        // the close button the sale offer that opens after it.
+        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton", "540:click:CloseButton", "580:click:CloseButton" };
 
         // A run from init into the saved area: the level holds what the area's data places there (the station, the
         // asteroid and the container of its tables, the fleet of its npcFleets list), the camera follows the ship and the
-        // fleet, placed, patrols. The player's taps where the camera shows the fleet and the station select them, and a
-        // second tap on the selected station docks there.
+        // fleet, placed, patrols. Once the naming's cinematic has ended, a tap on empty space flies the ship to that point,
+        // where it stops; the player's tap where the camera shows the station selects it, and a second tap docks there.
         [Fact]
-        public void EnteredAreaHoldsItsObjectsAndTapsSelectAndDock()
+        public void EnteredAreaHoldsItsObjectsAndTapsSteerAndDock()
         {
-            var args = new System.Collections.Generic.List<string> { "680", "init" };
+            var args = new System.Collections.Generic.List<string> { "1000", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "560:tap:Patrol  [100] {0}", "640:tap:FreeSpaceStaticObject - Station", "660:tap:FreeSpaceStaticObject - Station" });
+            args.AddRange(new[] { "600:tap:512,440", "940:tap:FreeSpaceStaticObject - Station", "960:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
             loaded = loaded.Substring(0, loaded.IndexOf('\n'));
@@ -30,19 +31,24 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("Patrol  [100]", loaded);
             Assert.Contains("ActionScreenCamera.Mode: TargetObject", log);
             Assert.Contains("Beh start PatrollingArea: Patrol", log);
-            Assert.Contains("Fleet selected: Patrol", log);
+            var steer = log.Substring(log.IndexOf("player: tap 512,440"));
+            var point = steer.Substring(steer.IndexOf("FreeSpacePlayer flies to ") + "FreeSpacePlayer flies to ".Length);
+            point = point.Substring(0, point.IndexOf('\n')).Trim();
+            Assert.NotEqual("(0.0, 0.0)", point);
+            Assert.Contains("FreeSpacePlayer stopped at " + point, steer);
             Assert.Contains("FlyAndDockToStation", log.Substring(log.IndexOf("player: tap FreeSpaceStaticObject - Station")));
         }
 
         // The menu's galaxy button opens the galaxy map (the tasks window left open is closed first); a tap where the
         // map's camera shows the second area's planet selects it as the destination, with its route from the current
-        // area, and the fly button starts the jump there.
+        // area, and the fly button starts the jump there: the ship's hyper steps, then area 2 is loaded with the ship at
+        // the spawn point of its level grid.
         [Fact]
-        public void GalaxyMapSelectsTheSecondAreaAndItsFlyButtonJumps()
+        public void GalaxyMapSelectsTheSecondAreaAndItsFlyButtonJumpsThere()
         {
-            var args = new System.Collections.Generic.List<string> { "700", "init" };
+            var args = new System.Collections.Generic.List<string> { "1000", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "540:click:GalaxyButton", "620:tap:578,384", "680:click:FlyButton" });
+            args.AddRange(new[] { "620:click:GalaxyButton", "680:tap:578,384", "740:click:FlyButton" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var map = log.Substring(log.IndexOf("player: click GalaxyButton"));
             Assert.Contains("StartTransition True: GalaxyWindow", map);
@@ -50,6 +56,10 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("GalaxyWindowUI(Clone)/FlyButton OnClickCallback", fly);
             Assert.Contains("PlayerContext.FlyIntoFreeSpace", fly);
             Assert.Contains("StartTransition False: GalaxyWindow", fly);
+            var jump = fly.Substring(fly.IndexOf("Hyper, step 7"));
+            Assert.Contains("level area_2", jump);
+            Assert.Contains("FreeSpaceLevel loaded in", jump);
+            Assert.Contains("Market; player at (300.0, 200.0)", jump);
         }
     }
 }
