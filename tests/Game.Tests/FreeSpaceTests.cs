@@ -8,20 +8,19 @@ namespace Game.Tests.FreeSpace
     public class FreeSpaceTests
     {
         // The first session's player choice (the player list, the selection's OK, the name window's OK) and the
-        // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window, and
-        // the close button the sale offer that opens after it.
-        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton", "540:click:CloseButton", "580:click:CloseButton" };
+        // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window.
+        internal static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton" };
 
         // A run from init into the saved area: the level holds what the area's data places there (the station, the
         // asteroid and the container of its tables, the fleet of its npcFleets list), the camera follows the ship and the
-        // fleet, placed, patrols. Once the naming's cinematic has ended, a tap on empty space flies the ship to that point,
+        // fleet, placed, patrols. Once the naming's cinematic has ended and the sale offer that opens then is closed, a tap on empty space flies the ship to that point,
         // where it stops; the player's tap where the camera shows the station selects it, and a second tap docks there.
         [Fact]
         public void EnteredAreaHoldsItsObjectsAndTapsSteerAndDock()
         {
             var args = new System.Collections.Generic.List<string> { "1000", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "600:tap:512,440", "940:tap:FreeSpaceStaticObject - Station", "960:tap:FreeSpaceStaticObject - Station" });
+            args.AddRange(new[] { "540:click:CloseButton", "580:click:CloseButton", "600:tap:512,440", "940:tap:FreeSpaceStaticObject - Station", "960:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
             loaded = loaded.Substring(0, loaded.IndexOf('\n'));
@@ -48,7 +47,7 @@ namespace Game.Tests.FreeSpace
         {
             var args = new System.Collections.Generic.List<string> { "1000", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "620:click:GalaxyButton", "680:tap:578,384", "740:click:FlyButton" });
+            args.AddRange(new[] { "540:click:CloseButton", "580:click:CloseButton", "620:click:GalaxyButton", "680:tap:578,384", "740:click:FlyButton" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var map = log.Substring(log.IndexOf("player: click GalaxyButton"));
             Assert.Contains("StartTransition True: GalaxyWindow", map);
