@@ -17,7 +17,7 @@ namespace UnityEngine
 		public static string ResourcesPath
 		{
 			get { return s_resources ?? System.IO.Path.Combine(System.IO.Directory.GetCurrentDirectory(), "Resources"); }
-			set { s_resources = value; }
+			set { s_resources = value; Resources.s_cache.Clear(); }
 		}
 		public static void RegisterScene(string name, Action build) { if (!StandInLoop.s_scenes.ContainsKey(name)) StandInLoop.s_sceneOrder.Add(name); StandInLoop.s_scenes[name] = build; }
 		public static void RunFrames(int frames)
