@@ -20,7 +20,7 @@ namespace Game.Tests.FreeSpace
         {
             var args = new System.Collections.Generic.List<string> { "1000", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "540:click:CloseButton", "580:click:CloseButton", "600:tap:512,440", "940:tap:FreeSpaceStaticObject - Station", "960:tap:FreeSpaceStaticObject - Station" });
+            args.AddRange(new[] { "540:click:CloseButton", "580:click:CloseButton", "640:click:CloseButton", "700:tap:512,440", "940:tap:FreeSpaceStaticObject - Station", "960:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
             loaded = loaded.Substring(0, loaded.IndexOf('\n'));
