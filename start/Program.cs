@@ -119,7 +119,7 @@ public static partial class Program
     // ends in "Scenes" is a list of scenes (name first, then one line an object; the lines of one scene name in several
     // tables make one scene), each string[] ending in "Prefabs" a list of prefabs (one line each, the root's name being
     // the prefab's path), each string[] ending in "ExecutionOrder" the script execution order ("Type: order" a line).
-    static void Register()
+    public static void Register()
     {
         var scenes = new Dictionary<string, List<string>>();
         foreach (var field in typeof(Program).GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))

@@ -107,8 +107,7 @@ namespace UnityEngine
 			for (int pass = 0; pass < 10; pass++)
 			{
 				bool any = false;
-				// Only the behaviours still to start are put in execution order: most frames there are none.
-				foreach (var mb in System.Linq.Enumerable.OrderBy(Behaviours().FindAll(b => b.m_onEnabled && !b.m_started), Order))
+				foreach (var mb in System.Linq.Enumerable.OrderBy(Behaviours(), Order))
 					if (mb.m_onEnabled && !mb.m_started && !mb.m_destroyed) { any = true; mb.m_started = true; CallStart(mb); }
 				if (!any) break;
 			}
