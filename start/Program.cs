@@ -3,7 +3,8 @@
 // path, loads "start" (or the scene named by the second argument) and runs the frame loop for the number of
 // frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
 // player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
-// main camera shows it, "FRAME:click:NAME" taps the UI object of that name.
+// main camera shows it, "FRAME:click:NAME" taps the UI object of that name; FRAME may also be "N-M" (the first frame
+// from N on where the object is there) or "+K" (K frames after the step before).
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
 using System.Collections;
@@ -32,15 +33,19 @@ public static partial class Program
             steps.Add(args[i].Split(new[] { ':' }, 3));
         Application.LoadLevel(args.Length > 1 ? args[1] : "start");
         var clock = Stopwatch.StartNew();
+        int next = 0, last = 0;
         for (int frame = 1; frame <= frames; frame++)
         {
-            foreach (var step in steps)
-                if (int.Parse(step[0]) == frame)
-                {
-                    // A fault in a tap's handler is logged and the frames go on, as the host does with input.
-                    try { Step(step[1], step[2]); }
-                    catch (Exception e) { Debug.LogException(e); }
-                }
+            // The steps run in their order, each when due: "N" at frame N, "N-M" at the first frame from N on where its
+            // object is there (at M at the latest), "+K" K frames after the step before it.
+            while (next < steps.Count && Due(steps[next], frame, last))
+            {
+                // A fault in a tap's handler is logged and the frames go on, as the host does with input.
+                try { Step(steps[next][1], steps[next][2]); }
+                catch (Exception e) { Debug.LogException(e); }
+                next++;
+                last = frame;
+            }
             EngineHost.RunFrames(1);
             var ahead = TimeSpan.FromSeconds(frame / 30.0) - clock.Elapsed;
             if (ahead > TimeSpan.Zero)
@@ -50,6 +55,14 @@ public static partial class Program
         EngineHost.Quit();
         server.Dispose();
         return 0;
+    }
+
+    static bool Due(string[] step, int frame, int last)
+    {
+        if (step[0].StartsWith("+"))
+            return frame >= last + int.Parse(step[0].Substring(1));
+        var range = step[0].Split('-');
+        return frame >= int.Parse(range[0]) && (range.Length == 1 || frame >= int.Parse(range[1]) || GameObject.Find(step[2]) != null);
     }
 
     static void Step(string verb, string arg)
