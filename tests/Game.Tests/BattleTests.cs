@@ -19,12 +19,12 @@ namespace Game.Tests.Battle
         }
 
         // The first session's choice of player and the tutorial step (FreeSpaceTests), the offer's window that opens after
-        // them closed, then the player's taps.
+        // them on a wall-clock timer closed when it is there, then the player's taps.
         static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "start" };
             args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.ChoosePlayer);
-            args.Add("545:click:CloseButton");
+            args.Add("530-700:click:CloseButton");
             args.AddRange(taps);
             return StartRun.Run(tmp, args.ToArray());
         }
@@ -48,7 +48,7 @@ namespace Game.Tests.Battle
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 1800, "560:tap:Raiders  [200] {0}", "580:tap:Raiders  [200] {0}", "640:click:CloseButton");
+            var log = Run(tmp, 1800, "+15:tap:Raiders  [200] {0}", "+20:tap:Raiders  [200] {0}", "+40:click:CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
                 "PlayerContext.CurrentScreen = FreeSpace", "Dropped item:  Ore [201]", "Experience changed: 50");
@@ -60,9 +60,9 @@ namespace Game.Tests.Battle
         [Fact]
         public void TappingTheAsteroidMinesIt()
         {
-            var taps = new System.Collections.Generic.List<string> { "560:tap:FreeSpaceAsteroid - Asteroid", "580:tap:FreeSpaceAsteroid - Asteroid" };
-            for (int f = 640; f < 1600; f += 20)
-                taps.Add(f + ":click:MiningButton");
+            var taps = new System.Collections.Generic.List<string> { "+15:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
+            for (int i = 0; i < 45; i++)
+                taps.Add("+20:click:MiningButton");
             var log = Run(StartRun.NewFolder(), 1700, taps.ToArray());
             InOrder(log, "PlayerContext.CurrentScreen = Mining", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
                 "PlayerContext.CurrentScreen = FreeSpace");
