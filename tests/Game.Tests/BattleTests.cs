@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -43,29 +44,40 @@ namespace Game.Tests.Battle
         // From the start: two taps on the hostile fleet select it and fly the ship at it (the mini store that opens on
         // the way is closed); within reach the battle starts, the player's turns (defaultAttack on time-out) and the
         // raider's alternate until the raider dies, its loot drops, the experience is given and free space returns; the
-        // save then holds the experience.
+        // save then holds the experience. Once the first hit's number has shown, the battle screen's store button opens
+        // the battle console, and its close button closes it.
         [Fact]
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 1800, "+15:tap:Raiders  [200] {0}", "+20:tap:Raiders  [200] {0}", "+40:click:CloseButton");
+            var log = Run(tmp, 1800, "+15:tap:Raiders  [200] {0}", "+20:tap:Raiders  [200] {0}", "+40:click:CloseButton",
+                "600-1500:click:FX_UIFlyingNumber(Clone)", "+10:click:StoreButton", "+30:click:UI Root/UI Camera/BattleConsole(Clone)/CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
                 "PlayerContext.CurrentScreen = FreeSpace", "Dropped item:  Ore [201]", "Experience changed: 50");
+            InOrder(log, "[Player] used ability", "StartTransition True: BattleConsoleWindow", "StartTransition False: BattleConsoleWindow",
+                "Phase changed: BattleEnd");
             Assert.Equal(50, (int)Game.Tests.Economy.EconomyTests.Save(tmp)["experience"]);
         }
 
         // From the start: two taps on the asteroid fly the ship to it and mining starts (the drill fitted, room in the
-        // hold); the mining button's taps drill, and free space returns when the drilling ends.
+        // hold); the mining button's taps drill until the zone has shrunk, each hit drops fragments of the asteroid's
+        // mineral, and a tap on a fragment pulls it to the ship; when the last is in, free space returns and the save
+        // holds the mined ore.
         [Fact]
         public void TappingTheAsteroidMinesIt()
         {
+            var tmp = StartRun.NewFolder();
             var taps = new System.Collections.Generic.List<string> { "+15:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
-            for (int i = 0; i < 45; i++)
-                taps.Add("+20:click:MiningButton");
-            var log = Run(StartRun.NewFolder(), 1700, taps.ToArray());
-            InOrder(log, "PlayerContext.CurrentScreen = Mining", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
+            for (int i = 0; i < 20; i++)
+                taps.AddRange(new[] { "+20:click:MiningButton", "+2:tap:Ore asteroid fragment/Ore(Clone)" });
+            for (int i = 0; i < 15; i++)
+                taps.Add("+10:tap:Ore asteroid fragment/Ore(Clone)");
+            var log = Run(tmp, 1300, taps.ToArray());
+            InOrder(log, "PlayerContext.CurrentScreen = Mining", "Dropped item:  Ore [201]", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
                 "PlayerContext.CurrentScreen = FreeSpace");
+            var ore = Game.Tests.Economy.EconomyTests.Save(tmp)["Inventory"]["Bags"].Single(a => (int)a["id"] == 201);
+            Assert.True((int)ore["amount"] > 0, ore.ToString());
         }
 
         // The prefab as the start program's table builds it (start/Tables.Battle.cs), under a UI camera.
