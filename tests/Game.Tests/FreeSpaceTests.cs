@@ -1,3 +1,4 @@
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests.FreeSpace
@@ -11,16 +12,22 @@ namespace Game.Tests.FreeSpace
         // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window.
         internal static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton" };
 
+        // The sale offer that opens after them on a wall-clock timer is closed when it is there, and the quest's dialogue,
+        // when it comes after the offer and not before the tasks button, is answered.
+        internal static readonly string[] CloseOffer = { "520-800:click:CloseButton", "+30:click:DefaultButton" };
+
         // A run from init into the saved area: the level holds what the area's data places there (the station, the
         // asteroid and the container of its tables, the fleet of its npcFleets list), the camera follows the ship and the
-        // fleet, placed, patrols. Once the naming's cinematic has ended and the sale offer that opens then is closed, a tap on empty space flies the ship to that point,
+        // fleet, placed, patrols. Once the naming's cinematic has ended and the sale offer that opens then (on a wall-clock timer) is closed, a tap on empty space flies the ship to that point,
         // where it stops; the player's tap where the camera shows the station selects it, and a second tap docks there.
         [Fact]
         public void EnteredAreaHoldsItsObjectsAndTapsSteerAndDock()
         {
-            var args = new System.Collections.Generic.List<string> { "1000", "init" };
+            var args = new System.Collections.Generic.List<string> { "1100", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "540:click:CloseButton", "580:click:CloseButton", "640:click:CloseButton", "700:tap:512,440", "940:tap:FreeSpaceStaticObject - Station", "960:tap:FreeSpaceStaticObject - Station" });
+            args.AddRange(CloseOffer);
+            // The camera follows a moving ship: a tap may meet an object, so three points of the screen are tapped.
+            args.AddRange(new[] { "+30:tap:512,440", "+90:tap:430,360", "+90:tap:600,330", "+240:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
             loaded = loaded.Substring(0, loaded.IndexOf('\n'));
@@ -31,10 +38,8 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("ActionScreenCamera.Mode: TargetObject", log);
             Assert.Contains("Beh start PatrollingArea: Patrol", log);
             var steer = log.Substring(log.IndexOf("player: tap 512,440"));
-            var point = steer.Substring(steer.IndexOf("FreeSpacePlayer flies to ") + "FreeSpacePlayer flies to ".Length);
-            point = point.Substring(0, point.IndexOf('\n')).Trim();
-            Assert.NotEqual("(0.0, 0.0)", point);
-            Assert.Contains("FreeSpacePlayer stopped at " + point, steer);
+            var points = System.Text.RegularExpressions.Regex.Matches(steer, @"FreeSpacePlayer flies to (\(.*\))").Select(m => m.Groups[1].Value).ToList();
+            Assert.Contains(points, point => point != "(0.0, 0.0)" && steer.Contains("FreeSpacePlayer stopped at " + point));
             Assert.Contains("FlyAndDockToStation", log.Substring(log.IndexOf("player: tap FreeSpaceStaticObject - Station")));
         }
 
@@ -47,7 +52,8 @@ namespace Game.Tests.FreeSpace
         {
             var args = new System.Collections.Generic.List<string> { "1000", "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(new[] { "540:click:CloseButton", "580:click:CloseButton", "620:click:GalaxyButton", "680:tap:578,384", "740:click:FlyButton" });
+            args.AddRange(CloseOffer);
+            args.AddRange(new[] { "+30:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var map = log.Substring(log.IndexOf("player: click GalaxyButton"));
             Assert.Contains("StartTransition True: GalaxyWindow", map);
