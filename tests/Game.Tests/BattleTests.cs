@@ -19,13 +19,13 @@ namespace Game.Tests.Battle
             UnityEngine.Object.DestroyImmediate(uiRoot);
         }
 
-        // The first session's choice of player and the tutorial step (FreeSpaceTests), the offer's window that opens after
-        // them on a wall-clock timer closed when it is there, then the player's taps.
+        // The first session's choice of player and the tutorial step, the offer's window that opens after them on a
+        // wall-clock timer closed when it is there and a late quest dialogue answered (FreeSpaceTests), then the player's taps.
         static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "start" };
             args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.ChoosePlayer);
-            args.Add("530-700:click:CloseButton");
+            args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.CloseOffer);
             args.AddRange(taps);
             return StartRun.Run(tmp, args.ToArray());
         }
