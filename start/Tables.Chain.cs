@@ -11,7 +11,7 @@ public static partial class Program
 
     static readonly string[] ChainPrefabs =
     {
-        "Prefabs/UI/FreeSpace/FreeSpaceUI: FreeSpaceModeController*, Animation, UIArrows, UIMinimapObjects, UIPlayersInformation*; ActionsList: UIVirtualList*, UIPanel, BoxCollider; ActionsListItemPrefab: UIComplexImageButton*, CustomBoxCollider; TrackedTasksList: UITrackedTasksVirtualList*, UIPanel, BoxCollider; TrackedTasksListItemPrefab: UIComplexImageButton*, CustomBoxCollider; Target: UITargetPanel*; Target/MainShipButton: UICheckedImageButton+1x2; ActionButton: UIActionButton+1x8; DialogPanel: UIDialogPanel*; DialogPanel/DefaultButton: UIComplexImageButton+, BoxCollider; DialogPanel/AdditionalButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/FreeSpace/FreeSpaceUI: FreeSpaceModeController*, Animation, UIArrows, UIMinimapObjects, UIPlayersInformation*; ActionsList: UIVirtualList*, UIPanel, BoxCollider; ActionsListItemPrefab: UIComplexImageButton*, CustomBoxCollider; TrackedTasksList: UITrackedTasksVirtualList*, UIPanel, BoxCollider; TrackedTasksListItemPrefab: UIComplexImageButton*, CustomBoxCollider; Target: UITargetPanel*; Target/MainShipButton: UICheckedImageButton+1x2; ActionButton: UIActionButton+1x8; DialogPanel: UIDialogPanel*; DialogPanel/InteractiveCollision: UIInteractiveCollision, BoxCollider; DialogPanel/DefaultButton: UIComplexImageButton+, BoxCollider; DialogPanel/AdditionalButton: UIComplexImageButton+, BoxCollider",
         "Prefabs/UI/Common/UITransitionManager: UITransitionManager*, Camera, UICamera; Panel: UIPanel, Animation; Foreground: UITexture*, UITransitionTextureAnimator",
         "Prefabs/FX/Interface/FX_UIFlyingNumber: UIFlyingNumber*, UILabel",
     };
