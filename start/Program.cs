@@ -4,7 +4,7 @@
 // frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
 // player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
 // main camera shows it, "FRAME:click:NAME" taps the UI object of that name; FRAME may also be "N-M" (the first frame
-// from N on where the object is there) or "+K" (K frames after the step before).
+// from N on where the object is there) or "+K", "+K-M" (counted from the step before); "FRAME:wait:NAME" only waits.
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
 using System.Collections;
@@ -37,7 +37,7 @@ public static partial class Program
         for (int frame = 1; frame <= frames; frame++)
         {
             // The steps run in their order, each when due: "N" at frame N, "N-M" at the first frame from N on where its
-            // object is there (at M at the latest), "+K" K frames after the step before it.
+            // object is there (at M at the latest), "+K" and "+K-M" the same counted from the step before.
             while (next < steps.Count && Due(steps[next], frame, last))
             {
                 // A fault in a tap's handler is logged and the frames go on, as the host does with input.
@@ -59,10 +59,9 @@ public static partial class Program
 
     static bool Due(string[] step, int frame, int last)
     {
-        if (step[0].StartsWith("+"))
-            return frame >= last + int.Parse(step[0].Substring(1));
-        var range = step[0].Split('-');
-        return frame >= int.Parse(range[0]) && (range.Length == 1 || frame >= int.Parse(range[1]) || GameObject.Find(step[2]) != null);
+        var at = step[0].StartsWith("+") ? last : 0;
+        var range = step[0].TrimStart('+').Split('-');
+        return frame >= at + int.Parse(range[0]) && (range.Length == 1 || frame >= at + int.Parse(range[1]) || GameObject.Find(step[2]) != null);
     }
 
     static void Step(string verb, string arg)

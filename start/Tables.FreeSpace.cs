@@ -15,7 +15,7 @@ public static partial class Program
         "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_In: ; ShipAttach",
         "Prefabs/FX/SpaceShip/Space/FX_HyperDrive_MainShip_Out: ; AnimObject",
         "Prefabs/UI/Common/DialogWindow: DialogWindow, UIAnchor",
-        "Prefabs/UI/FreeSpace/DialogPanel: UIDialogPanel*; InteractiveCollision: UIInteractiveCollision, BoxCollider; DefaultButton: UIComplexImageButton+, BoxCollider; AdditionalButton: UIComplexImageButton+, BoxCollider",
+        "Prefabs/UI/FreeSpace/DialogPanel: UIDialogPanel*, Animation; InteractiveCollision: UIInteractiveCollision, BoxCollider; DefaultButton: UIComplexImageButton+, BoxCollider; AdditionalButton: UIComplexImageButton+, BoxCollider",
         "Prefabs/UI/Galaxy/GalaxyWindowUI: GalaxyWindow*, UIPanel, UIAnchor; FlyButton: UIComplexImageButton+3x3, BoxCollider; OverlayCamera: Camera, cullingMask=262144, UICamera; OverlayCamera/Panel: UIPanel",
         "Prefabs/UI/Galaxy/GalaxyView: GalaxyView, BackgroundMaterial=GalaxyBackground; Stars; Stars/Star1: GalaxyStarView, LocationID=1; " +
             "Stars/Star1/Planet1: Transform, localPosition=-300 0 0, GalaxyPlanetView, LocationID=1, BoxCollider, size=100 100 100; " +

@@ -12,9 +12,11 @@ namespace Game.Tests.FreeSpace
         // tutorial step's tasks button, after which the interface is free; the tasks button again closes the window.
         internal static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "480:click:TasksButton" };
 
-        // The sale offer that opens after them on a wall-clock timer is closed when it is there, and the quest's dialogue,
-        // when it comes after the offer and not before the tasks button, is answered.
-        internal static readonly string[] CloseOffer = { "520-800:click:CloseButton", "+30:click:DefaultButton" };
+        // The first quest's dialogue (launched once the tutorial step is done) and the sale offer that open after them,
+        // in either order: the dialogue is answered by its button once it has opened, the offer closed when it is there.
+        internal static readonly string[] CloseOffer = { "+20-60:wait:" + Dialogue, "+30:click:" + Dialogue + "/DialogPanel(Clone)/DefaultButton", "+1-300:click:CloseButton",
+            "+10-40:wait:" + Dialogue, "+30:click:" + Dialogue + "/DialogPanel(Clone)/DefaultButton" };
+        const string Dialogue = "UI Root/UI Camera/DialogWindow(Clone)";
 
         // A run from init into the saved area: the level holds what the area's data places there (the station, the
         // asteroid and the container of its tables, the fleet of its npcFleets list), the camera follows the ship and the
@@ -23,7 +25,7 @@ namespace Game.Tests.FreeSpace
         [Fact]
         public void EnteredAreaHoldsItsObjectsAndTapsSteerAndDock()
         {
-            var args = new System.Collections.Generic.List<string> { "1100", "init" };
+            var args = new System.Collections.Generic.List<string> { "1200", "init" };
             args.AddRange(ChoosePlayer);
             args.AddRange(CloseOffer);
             // The camera follows a moving ship: a tap may meet an object, so three points of the screen are tapped.
@@ -50,7 +52,7 @@ namespace Game.Tests.FreeSpace
         [Fact]
         public void GalaxyMapSelectsTheSecondAreaAndItsFlyButtonJumpsThere()
         {
-            var args = new System.Collections.Generic.List<string> { "1000", "init" };
+            var args = new System.Collections.Generic.List<string> { "1100", "init" };
             args.AddRange(ChoosePlayer);
             args.AddRange(CloseOffer);
             args.AddRange(new[] { "+30:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton" });
