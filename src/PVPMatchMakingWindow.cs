@@ -122,7 +122,12 @@ public class PVPMatchMakingWindow : MonoBehaviour
 		}
 
 		PvpArenaBattlePlayer battlePlayer = opponent;
-		UITransitionManager.Instance.AnimationEndAction = () => PlayerContext.S.Pvp.StartBattle(battlePlayer);
+		// The arena window under this one closes too; the battle starts in free space once it has gone.
+		UITransitionManager.Instance.AnimationEndAction = () =>
+		{
+			UITransitionManager.Instance.AnimationEndAction = () => PlayerContext.S.Pvp.StartBattle(battlePlayer);
+			UITransitionManager.Instance.StartTransition<PVPWindow>(false);
+		};
 		UITransitionManager.Instance.StartTransition<PVPMatchMakingWindow>(false);
 	}
 

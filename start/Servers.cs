@@ -11,7 +11,7 @@ public static partial class Program
 {
     static GameServer StartGameServer()
     {
-        var server = new GameServer(Path.Combine(Path.GetTempPath(), "unity-standin", "server"));
+        var server = new GameServer(Path.Combine(Path.GetTempPath(), "unity-standin", "server"), Path.Combine(EngineHost.ResourcesPath, "Data", "Json", NativePlugin.GetLanguage()));
         EngineHost.Hosts[new Uri(SocialStats.SERVER_URL).Host] = IPAddress.Loopback + ":" + server.HttpPort;
         PlayerPrefs.SetString("PvpServer", IPAddress.Loopback.ToString());
         PlayerPrefs.SetInt("PvpPort", server.PvpPort);

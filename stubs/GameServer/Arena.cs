@@ -1,6 +1,6 @@
 // Stand-in for the game's PvP server (the arena): login with a session key, the player's info and the rating and
 // tournament tables from the records it keeps, mail, registration answered by pairing the player with another player
-// it has seen (else with the player's own registered ship), battle start and finish with the result and award. The
+// it has seen (else with a ship of the game's data), battle start and finish with the result and award. The
 // battle's result comes as mail. Records and registrations are kept in its folder (arena.txt).
 using System;
 using System.Collections.Generic;
@@ -12,6 +12,7 @@ using System.Security.Cryptography;
 using System.Threading;
 using netshared;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 public sealed partial class GameServer
 {
@@ -165,11 +166,11 @@ public sealed partial class GameServer
             me.Record.AvatarId = me.Player.Ship != null ? me.Player.Ship.ShipTemplateID : 0;
             KeepFighters();
             yield return Event(new PvpArenaPlayerRegisteredEvent(src, me.Record.PlayerId));
-            // the opponent: the one asked for, else the player seen last, else the player's own registered ship
+            // the opponent: the one asked for, else the player seen last, else a ship of the game's data
             me.Opponent = (revenge != null ? _fighters.FirstOrDefault(f => f.Record.PlayerId.Equals(revenge.EnemyId)) : null)
-                ?? _fighters.LastOrDefault(f => f != me && f.Player != null) ?? me;
+                ?? _fighters.LastOrDefault(f => f != me && f.Player != null) ?? ShipOfData(me.Player);
             me.Battle = ++_lastBattle;
-            Print("user " + me.Record.StatsId + " paired with user " + me.Opponent.Record.StatsId + " in battle " + me.Battle);
+            Print("user " + me.Record.StatsId + " paired with " + me.Opponent.Record.Name + " (user " + me.Opponent.Record.StatsId + ") in battle " + me.Battle);
             yield return Event(new PvpArenaBattleStartedEvent(src, me.Battle)
             {
                 BattleType = BattleType.DUEL, TimeLimit = TimeSpan.FromMinutes(5),
@@ -184,10 +185,11 @@ public sealed partial class GameServer
             yield return Event(new PvpArenaBattleActuallyStartedEvent(src, me.Battle));
         }
         var finished = p as PvpArenaPlayerBattleFinishedPacket;
-        if (finished != null && finished.BattleResult.Status == PvpArenaBattleResultStatus.CANCELED)
-            yield return Event(new PvpArenaPlayerUnregisteredEvent(src, me.Record.PlayerId));
-        else if (finished != null)
+        if (finished != null && finished.BattleResult.Status != PvpArenaBattleResultStatus.CANCELED)
             yield return Finish(me, finished.BattleResult.Status == PvpArenaBattleResultStatus.WON);
+        // refused or fought, the battle ends the player's registration
+        if (finished != null)
+            yield return Event(new PvpArenaPlayerUnregisteredEvent(src, me.Record.PlayerId));
         var details = p as PvpArenaHistBattleEnemyDetailsRequest;
         if (details != null)
         {
@@ -205,13 +207,28 @@ public sealed partial class GameServer
         }
     }
 
-    // The result goes to the record and the player's last battles; the award (honor points and experience by the
-    // opponent's level, rating) comes as mail, announced by a new-mail event.
+    // An opponent from the game's data (its ships table): the first player's ship with items (its weapon) of the player's
+    // level or below other than the player's own, fitted with them; it is no user (user 0).
+    Fighter ShipOfData(PvpArenaPlayer player)
+    {
+        var ship = JObject.Parse(File.ReadAllText(Path.Combine(_data, "ships.txt"))).Properties().Select(p => (JObject)p.Value)
+            .First(s => (bool?)s["playerShip"] == true && s["items"] != null && (int)s["level"] <= player.Level && (int)s["id"] != player.Ship.ShipTemplateID);
+        var info = new PvpShipInfo
+        {
+            ShipTemplateID = (int)ship["id"], EquipmentIDs = ((JObject)ship["items"]).Properties().Select(i => (int)i.Value[0]).ToArray(),
+            AbilityIDs = new int[0], BeltIDs = new int[0], BeltAmounts = new int[0]
+        };
+        var record = new PvpArenaPlayerRecord { PlayerId = new PlayerId(0), Name = (string)ship["title"], Level = (short)ship["level"], AvatarId = info.ShipTemplateID };
+        return new Fighter { Record = record, Player = new PvpArenaPlayer(record.Name, record.Level, info) };
+    }
+
+    // The result goes to the record and the player's last battles; the award (honor points by the opponent's level, the
+    // experience that the game's data gives for a fleet of that level, rating) comes as mail, announced by a new-mail event.
     UserPacket Finish(Fighter me, bool won)
     {
         var rating = won ? 10 : -Math.Min(10, me.Record.Rating);
         var points = won ? Math.Max(1, (int)me.Opponent.Record.Level) : 0;
-        var exp = won ? 10 * Math.Max(1, (int)me.Opponent.Record.Level) : 0;
+        var exp = won ? (int)JObject.Parse(File.ReadAllText(Path.Combine(_data, "levels.txt")))[Math.Max(1, (int)me.Opponent.Record.Level).ToString()]["fleetExp"] : 0;
         me.Record.Rating += rating;
         me.Record.Points += points;
         me.Record.Exp += exp;

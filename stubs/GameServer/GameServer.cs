@@ -15,16 +15,18 @@ using System.Threading;
 
 public sealed partial class GameServer : IDisposable
 {
-    readonly string _folder;
+    readonly string _folder, _data;
     readonly HttpListener _http = new HttpListener();
     readonly object _lock = new object();
 
     public int HttpPort { get; private set; }
 
-    /// <summary>Starts both servers on loopback; what they store goes to the folder, so a later start finds it.</summary>
-    public GameServer(string folder)
+    /// <summary>Starts both servers on loopback; what they store goes to the folder, so a later start finds it. The
+    /// game's data (its tables' folder) gives the arena its opponents when no other player is there.</summary>
+    public GameServer(string folder, string data)
     {
         _folder = folder;
+        _data = data;
         Directory.CreateDirectory(Path.Combine(folder, "saves"));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();

@@ -25,18 +25,25 @@ namespace Game.Tests.Server
         }
 
         // From the start: the first session's player is chosen and named, the tutorial's tasks button is tapped, then the
-        // menu's PVP button opens the arena, its search registers the player, the stand-in pairs it and the fight enters
-        // the battle inside fsp_base.
+        // menu's PVP button opens the arena; its search registers the player, the stand-in pairs it with a ship of the game's
+        // data, the fight closes the arena's windows and the battle runs inside fsp_base to its end; the result comes as
+        // mail, which is confirmed, and is shown; closing it opens the arena again, and the save holds the rating and the
+        // experience.
         [Fact]
-        public void TheMenusPvpButtonOpensTheArenaAndTheFightEntersTheBattle()
+        public void TheArenaBattleFromThePvpButtonRunsToItsEndAndItsResultIsShownAndSaved()
         {
-            var log = StartRun.Run(StartRun.NewFolder(), "640", "init", "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton",
-                "330:click:OKButton", "420:click:TasksButton", "450:click:PVPButton", "520:click:UI Root/UI Camera/PVPWindow(Clone)/ActionButton",
-                "600:click:FightButton");
-            Assert.Contains("StartTransition True: PVPWindow", log);
-            Assert.Contains("[game server] user 1 paired with user 1 in battle 1", log);
-            Assert.Contains("got notification packet: netshared.PvpArenaBattleActuallyStartedEvent", log);
-            Assert.Contains("PlayerContext.CurrentScreen = Battle", log);
+            var tmp = StartRun.NewFolder();
+            var log = StartRun.Run(tmp, "1400", "init", "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton",
+                "420:click:TasksButton", "450:click:PVPButton", "+70:click:UI Root/UI Camera/PVPWindow(Clone)/ActionButton", "560-700:click:FightButton",
+                "620-1300:click:UI Root/UI Camera/PVPResultsWindow(Clone)/OkButton");
+            var at = 0;
+            foreach (var line in new[] { "StartTransition True: PVPWindow", "[game server] user 1 paired with Scout (user 0) in battle 1", "StartTransition False: PVPWindow",
+                "PlayerContext.CurrentScreen = Battle", "Phase changed: BattleEnd", "PlayerContext.CurrentScreen = FreeSpace",
+                "[game server] battle 1 of user 1 WON: rating 10, honor +1, exp +50 (mail 1)", "Processing mail message: EventMessageBody [1]",
+                "Experience changed: 50", "StartTransition True: PVPResultsWindow", "[game server] mail 1 of user 1 read", "StartTransition True: PVPWindow" })
+                Assert.True((at = log.IndexOf(line, at, StringComparison.Ordinal)) >= 0, line + " missing in order");
+            var save = Game.Tests.Economy.EconomyTests.Save(tmp);
+            Assert.Equal(new[] { 10, 50 }, new[] { (int)save["CachedPvpRating"], (int)save["experience"] });
         }
 
         [Fact]
@@ -44,7 +51,7 @@ namespace Game.Tests.Server
         {
             var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
             var pc = new UnityEngine.GameObject("pc").AddComponent<PlayerContext>();
-            using (var server = new GameServer(folder))
+            using (var server = new GameServer(folder, Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "Json", "ru")))
             {
                 var c = new MyNetClient { ServerHostIp = "127.0.0.1", Port = server.PvpPort, Name = "client", StatsId = "7" };
                 PvpArenaBattleStartedEvent started = null;
@@ -61,14 +68,14 @@ namespace Game.Tests.Server
                     Assert.True(frames(() => c.Connected));
                     c.NetSendPacket(new PvpArenaPlayerRegisterRequest(new PvpArenaPlayer("pilot", 3, new PvpShipInfo { ShipTemplateID = 1 })));
                     Assert.True(frames(() => started != null));
-                    // nobody else has been seen: the player's own registered ship
-                    Assert.Equal(new object[] { "pilot", 1 }, new object[] { started.Enemies[0].Record.Name, started.Enemies[0].Player.Ship.ShipTemplateID });
+                    // nobody else has been seen: a player's ship of the game's data with its weapon
+                    Assert.Equal(new object[] { "Scout", 300, 202 }, new object[] { started.Enemies[0].Record.Name, started.Enemies[0].Player.Ship.ShipTemplateID, started.Enemies[0].Player.Ship.EquipmentIDs[0] });
                     c.NetSendPacket(new PvpArenaBattleStartedByClientPacket());
                     Assert.True(frames(() => actuallyStarted));
                     c.NetSendPacket(new PvpArenaPlayerBattleFinishedPacket(new PvpArenaBattleResult(PvpArenaBattleResultStatus.WON, new PvpArenaBattlePlayerStats(), new PvpArenaBattlePlayerStats())));
                     // the result comes as mail, which the client confirms and the server marks read
                     Assert.True(frames(() => finished != null));
-                    Assert.Equal(new object[] { started.BattleId, 10, 3, PvpArenaBattleResultStatus.WON }, new object[] { finished.BattleId, finished.RatingAdded, finished.PointsAdded, finished.BattleResultStatus });
+                    Assert.Equal(new object[] { started.BattleId, 10, 1, PvpArenaBattleResultStatus.WON }, new object[] { finished.BattleId, finished.RatingAdded, finished.PointsAdded, finished.BattleResultStatus });
                     Assert.True(frames(() => pc.MailMessagesProcessedButNotConfirmedReadOnServer.Count == 0));
                 }
                 finally
@@ -117,7 +124,7 @@ namespace Game.Tests.Server
         {
             var folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
             var pc = new UnityEngine.GameObject("pc").AddComponent<PlayerContext>();
-            using (var server = new GameServer(folder))
+            using (var server = new GameServer(folder, Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "Json", "ru")))
             {
                 var c = new MyNetClient { ServerHostIp = "127.0.0.1", Port = server.PvpPort, Name = "client", StatsId = "7" };
                 c.Awake();
