@@ -63,7 +63,8 @@ public sealed partial class GameServer : IDisposable
             }
             if (reply == null)
                 c.Response.StatusCode = status;
-            var bytes = Encoding.UTF8.GetBytes(reply ?? "");
+            // a reply's characters are its bytes (a save given back is binary)
+            var bytes = Encoding.Latin1.GetBytes(reply ?? "");
             c.Response.OutputStream.Write(bytes, 0, bytes.Length);
             c.Response.Close();
         }
@@ -86,7 +87,7 @@ public sealed partial class GameServer : IDisposable
             case "restore_save.php":
                 var user = Form(text)["u"];
                 Print("save of user " + user + " given back");
-                return File.Exists(SavePath(user)) ? File.ReadAllText(SavePath(user)) : "";
+                return File.Exists(SavePath(user)) ? Encoding.Latin1.GetString(File.ReadAllBytes(SavePath(user))) : "";
             case "confirm_buy.php":
             case "confirm_buy_gp.php":
                 Record("purchase", q["u"], q["tid"] + " " + q["pid"]);

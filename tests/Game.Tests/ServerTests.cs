@@ -34,7 +34,7 @@ namespace Game.Tests.Server
         {
             var tmp = StartRun.NewFolder();
             var log = StartRun.Run(tmp, "1400", "init", "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton",
-                "420:click:TasksButton", "450:click:PVPButton", "+70:click:UI Root/UI Camera/PVPWindow(Clone)/ActionButton", "560-700:click:FightButton",
+                "420:click:TasksButton", "450:click:PVPButton", "+70:click:UI Root/UI Camera/PVPWindow(Clone)/ActionButton", "+50:click:FightButton",
                 "620-1300:click:UI Root/UI Camera/PVPResultsWindow(Clone)/OkButton");
             var at = 0;
             foreach (var line in new[] { "StartTransition True: PVPWindow", "[game server] user 1 paired with Scout (user 0) in battle 1", "StartTransition False: PVPWindow",
@@ -44,6 +44,30 @@ namespace Game.Tests.Server
                 Assert.True((at = log.IndexOf(line, at, StringComparison.Ordinal)) >= 0, line + " missing in order");
             var save = Game.Tests.Economy.EconomyTests.Save(tmp);
             Assert.Equal(new[] { 10, 50 }, new[] { (int)save["CachedPvpRating"], (int)save["experience"] });
+        }
+
+        // A device whose save the server holds starts with its local save deleted: the auth tells the server that there is
+        // no save on disk (the start save is written after it), the server answers restore_user and the client takes the
+        // save back through restore_save.php onto the disk, where the next start finds the chosen player.
+        [Fact]
+        public void ASecondRunWithTheLocalSaveDeletedGetsTheSaveBackFromTheServer()
+        {
+            var tmp = StartRun.NewFolder();
+            StartRun.Run(tmp, "360", "init", "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton");
+            var local = Path.Combine(tmp, "unity-standin", "persistent", "save.txt");
+            var saved = File.ReadAllBytes(local);
+            // the save as the client's upload carries it (save.php: the user, the save's guid and increment, the file)
+            using (var server = new GameServer(Path.Combine(tmp, "unity-standin", "server"), Path.Combine(AppContext.BaseDirectory, "Resources", "Data", "Json", "ru")))
+            using (var http = new System.Net.Http.HttpClient())
+                Assert.Equal("1", http.PostAsync("http://127.0.0.1:" + server.HttpPort + "/save.php?u=1&saveGuid=g&saveIncrement=1", new System.Net.Http.ByteArrayContent(saved)).Result.Content.ReadAsStringAsync().Result);
+            File.Delete(local);
+            var log = StartRun.Run(tmp, "150", "init");
+            Assert.Contains("d[0][save]=n", log);
+            Assert.Contains("restore_user=1\n", log);
+            Assert.Contains("[game server] save of user 1 given back", log);
+            Assert.Contains("Save restored", log);
+            Assert.Equal(saved, File.ReadAllBytes(local));
+            Assert.Equal("Pilot", (string)Game.Tests.Economy.EconomyTests.Save(tmp)["PlayerName"]);
         }
 
         [Fact]
