@@ -15,16 +15,18 @@ using System.Threading;
 
 public sealed partial class GameServer : IDisposable
 {
-    readonly string _folder;
+    readonly string _folder, _data;
     readonly HttpListener _http = new HttpListener();
     readonly object _lock = new object();
 
     public int HttpPort { get; private set; }
 
-    /// <summary>Starts both servers on loopback; what they store goes to the folder, so a later start finds it.</summary>
-    public GameServer(string folder)
+    /// <summary>Starts both servers on loopback; what they store goes to the folder, so a later start finds it. The
+    /// game's data (its tables' folder) gives the arena its opponents when no other player is there.</summary>
+    public GameServer(string folder, string data)
     {
         _folder = folder;
+        _data = data;
         Directory.CreateDirectory(Path.Combine(folder, "saves"));
         var probe = new TcpListener(IPAddress.Loopback, 0);
         probe.Start();
@@ -61,7 +63,8 @@ public sealed partial class GameServer : IDisposable
             }
             if (reply == null)
                 c.Response.StatusCode = status;
-            var bytes = Encoding.UTF8.GetBytes(reply ?? "");
+            // a reply's characters are its bytes (a save given back is binary)
+            var bytes = Encoding.Latin1.GetBytes(reply ?? "");
             c.Response.OutputStream.Write(bytes, 0, bytes.Length);
             c.Response.Close();
         }
@@ -84,7 +87,7 @@ public sealed partial class GameServer : IDisposable
             case "restore_save.php":
                 var user = Form(text)["u"];
                 Print("save of user " + user + " given back");
-                return File.Exists(SavePath(user)) ? File.ReadAllText(SavePath(user)) : "";
+                return File.Exists(SavePath(user)) ? Encoding.Latin1.GetString(File.ReadAllBytes(SavePath(user))) : "";
             case "confirm_buy.php":
             case "confirm_buy_gp.php":
                 Record("purchase", q["u"], q["tid"] + " " + q["pid"]);
