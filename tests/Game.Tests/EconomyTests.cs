@@ -13,8 +13,8 @@ namespace Game.Tests.Economy
 	{
 		// A new game from init: the player chosen and named, the tutorial's tasks button tapped (it unlocks the interface)
 		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the sale offer that
-		// opens then is closed.
-		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton", "520:click:CloseButton" };
+		// opens then on a wall-clock timer is closed when it is there; the steps after it follow it.
+		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton", "500-700:click:CloseButton" };
 
 		static string Run(string tmp, int frames, params string[] taps)
 		{
@@ -36,7 +36,7 @@ namespace Game.Tests.Economy
 		public void ShopBuysAModuleAndInstallsIt()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 700, "540:click:ShopButton", "575:tap:562,334", "580:click:ItemsList", "620:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+			var log = Run(tmp, 820, "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList", "560-800:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
 			Assert.Contains("StartTransition True: FittingModeControler", log);
 			Assert.Contains("StartTransition True: ItemConfirmationWindow", log);
 			Assert.Contains("Item equipped:  Armor [400]", log);
@@ -50,7 +50,7 @@ namespace Game.Tests.Economy
 		public void BankPurchaseIsRefusedAndGivesNoCrystals()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 640, "540:click:AddCurrencyButton", "590:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
+			var log = Run(tmp, 780, "+20:click:AddCurrencyButton", "+30:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
 			Assert.Contains("StartTransition True: CurrencyController", log);
 			Assert.Contains("IsBuyInProgress = 1: bank.crystals.400", log);
 			Assert.Contains("GetTransactionResult: -1", log.Substring(log.IndexOf("IsBuyInProgress = 1: bank.crystals.400")));
@@ -63,7 +63,7 @@ namespace Game.Tests.Economy
 		public void FuelWindowBuysACanister()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 640, "540:click:AddFuelButton", "575:tap:562,334", "580:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
+			var log = Run(tmp, 780, "+20:click:AddFuelButton", "+35:tap:562,334", "+5:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
 			Assert.Contains("StartTransition True: FuelWindow", log);
 			Assert.Equal(990, Save(tmp)["gameMoney"].Value<int>());
 		}
