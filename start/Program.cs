@@ -4,7 +4,7 @@
 // frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
 // player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
 // main camera shows it, "FRAME:click:NAME" taps the UI object of that name; FRAME may also be "N-M" (the first frame
-// from N on where the object is there) or "+K" (K frames after the step before).
+// from N on where the object is there) or "+K" (K frames after the step before); "NAME#N" is the N-th of that name.
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
 using System.Collections;
@@ -62,7 +62,18 @@ public static partial class Program
         if (step[0].StartsWith("+"))
             return frame >= last + int.Parse(step[0].Substring(1));
         var range = step[0].Split('-');
-        return frame >= int.Parse(range[0]) && (range.Length == 1 || frame >= int.Parse(range[1]) || GameObject.Find(step[2]) != null);
+        return frame >= int.Parse(range[0]) && (range.Length == 1 || frame >= int.Parse(range[1]) || Find(step[2]) != null);
+    }
+
+    // A UI object by its path; "PATH#N" is the N-th (from 0) of its parent's children of that name (the buttons a window
+    // adds from one prefab).
+    static GameObject Find(string path)
+    {
+        var i = path.LastIndexOf('#');
+        var first = GameObject.Find(i < 0 ? path : path.Substring(0, i));
+        if (i < 0 || first == null)
+            return first;
+        return first.transform.parent.Cast<Transform>().Where(a => a.name == first.name).Select(a => a.gameObject).ElementAtOrDefault(int.Parse(path.Substring(i + 1)));
     }
 
     static void Step(string verb, string arg)
@@ -84,7 +95,7 @@ public static partial class Program
         }
         else if (verb == "click")
         {
-            var go = GameObject.Find(arg);
+            var go = Find(arg);
             if (go == null)
                 Debug.Log("player: no " + arg + " to tap");
             else
@@ -333,6 +344,13 @@ public static partial class Program
                 var child = new GameObject(f.Name);
                 child.transform.parent = go.transform;
                 f.SetValue(target, child.AddComponent(type));
+            }
+            // An entry's array of plain values (a label's colours, one a state) holds at least N of them.
+            if (!top && f.FieldType.IsArray && type.IsValueType && ((Array)f.GetValue(target)).Length < int.Parse(count.Split('x')[0]))
+            {
+                var grown = Array.CreateInstance(type, int.Parse(count.Split('x')[0]));
+                ((Array)f.GetValue(target)).CopyTo(grown, 0);
+                f.SetValue(target, grown);
             }
             bool asset = typeof(UnityEngine.Object).IsAssignableFrom(type) && !typeof(Component).IsAssignableFrom(type) && type != typeof(GameObject);
             if (type == f.FieldType || !type.IsClass || type == typeof(string) && top || typeof(UnityEngine.Object).IsAssignableFrom(type) && !asset)

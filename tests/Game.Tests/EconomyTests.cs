@@ -67,5 +67,21 @@ namespace Game.Tests.Economy
 			Assert.Contains("StartTransition True: FuelWindow", log);
 			Assert.Equal(990, Save(tmp)["gameMoney"].Value<int>());
 		}
+
+		// Two taps on the station dock there; the station's hangar tab lists its ship, the hangar's action button buys it
+		// for credits and the confirmation's own button switches to it, which the save then holds.
+		[Fact]
+		public void HangarBuysASecondShipAndSwitchesToIt()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 1100, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-1000:click:UI Root/UI Camera/TradingWindowUI(Clone)/CategoriesTable/CategoryButton(Clone)#3",
+				"+40:click:UI Root/UI Camera/FittingUI(Clone)/HangarActionButton", "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+			Assert.Contains("StartTransition True: TradingWindow", log);
+			Assert.Contains("ReportBuyShip Freighter 400", log);
+			var save = Save(tmp);
+			Assert.Equal(400, save["Ship"]["TemplateID"].Value<int>());
+			Assert.Equal(new[] { 1, 400 }, save["HangarShips"].Select(a => a["ShipTemplateID"].Value<int>()).ToArray());
+			Assert.Equal(800, save["gameMoney"].Value<int>());
+		}
 	}
 }
