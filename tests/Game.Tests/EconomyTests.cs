@@ -83,5 +83,20 @@ namespace Game.Tests.Economy
 			Assert.Equal(new[] { 1, 400 }, save["HangarShips"].Select(a => a["ShipTemplateID"].Value<int>()).ToArray());
 			Assert.Equal(800, save["gameMoney"].Value<int>());
 		}
+
+		// Docked at the station, its exchange tab lists what it sells and buys; a tap on the sold commodity's buy button
+		// opens the deal, whose own button buys as much as the hold takes for credits, which the save then holds.
+		[Fact]
+		public void ExchangeBuysACommodityThroughTheDeal()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 1000, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-900:click:UI Root/UI Camera/TradingWindowUI(Clone)/CategoriesTable/CategoryButton(Clone)#2",
+				"+40:tap:562,234", "+5:click:UI Root/UI Camera/TradingWindowUI(Clone)/StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
+			Assert.Contains("StartTransition True: TradeDealWindow", log);
+			var save = Save(tmp);
+			var ore = save["Inventory"]["Bags"].Single(a => a["id"].Value<int>() == 401)["amount"].Value<int>();
+			Assert.InRange(ore, 1, 100);
+			Assert.Equal(1000 - 10 * ore, save["gameMoney"].Value<int>());
+		}
 	}
 }
