@@ -16,6 +16,8 @@ namespace Game.Tests.Economy
 		// opens then on a wall-clock timer is closed when it is there; the steps after it follow it.
 		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton", "500-700:click:CloseButton" };
 
+		const string Trading = "UI Root/UI Camera/TradingWindowUI(Clone)/";
+
 		static string Run(string tmp, int frames, params string[] taps)
 		{
 			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(NewGame).Concat(taps).ToArray());
@@ -74,7 +76,7 @@ namespace Game.Tests.Economy
 		public void HangarBuysASecondShipAndSwitchesToIt()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 1100, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-1000:click:UI Root/UI Camera/TradingWindowUI(Clone)/CategoriesTable/CategoryButton(Clone)#3",
+			var log = Run(tmp, 1100, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-1000:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#3",
 				"+40:click:UI Root/UI Camera/FittingUI(Clone)/HangarActionButton", "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
 			Assert.Contains("StartTransition True: TradingWindow", log);
 			Assert.Contains("ReportBuyShip Freighter 400", log);
@@ -84,19 +86,25 @@ namespace Game.Tests.Economy
 			Assert.Equal(800, save["gameMoney"].Value<int>());
 		}
 
-		// Docked at the station, its exchange tab lists what it sells and buys; a tap on the sold commodity's buy button
-		// opens the deal, whose own button buys as much as the hold takes for credits, which the save then holds.
+		// The trade route: docked at the station, its exchange tab lists what it sells; a tap on the ore's buy button opens
+		// the deal, whose own button buys what it offers for credits (10 a unit). Undocked, the galaxy map's jump brings the
+		// ship to the second area, whose market buys the ore: docked there, its exchange's sell button opens the deal, whose
+		// button sells it (14 a unit). The save then holds the ore left and the credits of both deals.
 		[Fact]
-		public void ExchangeBuysACommodityThroughTheDeal()
+		public void ExchangeBuysACommodityAndSellsItAtTheMarket()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 1000, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-900:click:UI Root/UI Camera/TradingWindowUI(Clone)/CategoriesTable/CategoryButton(Clone)#2",
-				"+40:tap:562,234", "+5:click:UI Root/UI Camera/TradingWindowUI(Clone)/StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
-			Assert.Contains("StartTransition True: TradeDealWindow", log);
+			var log = Run(tmp, 2000, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-900:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
+				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton",
+				"+40:click:" + Trading + "UndockButton", "+60:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton",
+				"900-1500:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#1",
+				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
+			Assert.Equal(2, log.Split("StartTransition True: TradeDealWindow").Length - 1);
+			Assert.Contains("level area_2", log);
 			var save = Save(tmp);
-			var ore = save["Inventory"]["Bags"].Single(a => a["id"].Value<int>() == 401)["amount"].Value<int>();
-			Assert.InRange(ore, 1, 100);
-			Assert.Equal(1000 - 10 * ore, save["gameMoney"].Value<int>());
+			var left = save["Inventory"]["Bags"].Where(a => a["id"].Value<int>() == 401).Sum(a => a["amount"].Value<int>());
+			var sold = save["gameMoney"].Value<int>() - 1000 + 10 * left;
+			Assert.True(sold > 0 && sold % 4 == 0, save.ToString(Newtonsoft.Json.Formatting.None));
 		}
 	}
 }
