@@ -12,13 +12,19 @@ namespace Game.Tests.Economy
 	public class EconomyTests
 	{
 		// A new game from init: the player chosen and named, the tutorial's tasks button tapped (it unlocks the interface)
-		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the sale offer that
-		// opens then on a wall-clock timer is closed when it is there; the steps after it follow it.
-		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton", "500-700:click:CloseButton" };
+		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the pack offer
+		// opens then on a wall-clock timer.
+		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton" };
 
 		const string Trading = "UI Root/UI Camera/TradingWindowUI(Clone)/";
 
+		// The new game with the offer closed when it is there; the steps after it follow it.
 		static string Run(string tmp, int frames, params string[] taps)
+		{
+			return Offer(tmp, frames, new[] { "500-700:click:CloseButton" }.Concat(taps).ToArray());
+		}
+
+		static string Offer(string tmp, int frames, params string[] taps)
 		{
 			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(NewGame).Concat(taps).ToArray());
 		}
@@ -105,6 +111,20 @@ namespace Game.Tests.Economy
 			var left = save["Inventory"]["Bags"].Where(a => a["id"].Value<int>() == 401).Sum(a => a["amount"].Value<int>());
 			var sold = save["gameMoney"].Value<int>() - 1000 + 10 * left;
 			Assert.True(sold > 0 && sold % 4 == 0, save.ToString(Newtonsoft.Json.Formatting.None));
+		}
+
+		// The pack offer that opens after the first session costs crystals; the new player has none, so its own button opens
+		// the bank instead, and the save holds neither the pack's item nor a charge.
+		[Fact]
+		public void PackOfferWithoutCrystalsOpensTheBank()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Offer(tmp, 640, "500-700:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton");
+			Assert.Contains("StartTransition True: PackActionWindow", log);
+			Assert.Contains("StartTransition True: CurrencyController", log.Substring(log.IndexOf("player: click UI Root/UI Camera/PackActionWindow(Clone)/ActionButton")));
+			var save = Save(tmp);
+			Assert.Equal(0, save["realMoney"].Value<int>());
+			Assert.DoesNotContain(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 403);
 		}
 	}
 }
