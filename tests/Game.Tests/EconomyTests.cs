@@ -62,7 +62,7 @@ namespace Game.Tests.Economy
 		}
 
 		// The status bar's currency button opens the bank; its entry asks the billing stand-in, which answers unpaid: the
-		// purchase ends refused and the save holds no crystals.
+		// purchase ends refused and the save holds no more crystals than the new game's.
 		[Fact]
 		public void BankPurchaseIsRefusedAndGivesNoCrystals()
 		{
@@ -71,7 +71,7 @@ namespace Game.Tests.Economy
 			Assert.Contains("StartTransition True: CurrencyController", log);
 			Assert.Contains("IsBuyInProgress = 1: bank.crystals.400", log);
 			Assert.Contains("GetTransactionResult: -1", log.Substring(log.IndexOf("IsBuyInProgress = 1: bank.crystals.400")));
-			Assert.Equal(0, Save(tmp)["realMoney"].Value<int>());
+			Assert.Equal(50, Save(tmp)["realMoney"].Value<int>());
 		}
 
 		// The status bar's fuel button opens the fuel window with the shop's canister; a tap on its buy button pays
@@ -122,18 +122,36 @@ namespace Game.Tests.Economy
 			Assert.True(sold > 0 && sold % 4 == 0, save.ToString(Newtonsoft.Json.Formatting.None));
 		}
 
-		// The pack offer that opens after the first session costs crystals; the new player has none, so its own button opens
-		// the bank instead, and the save holds neither the pack's item nor a charge.
+		// The pack offer that opens after the first session costs crystals (its items' price at its discount), which the new
+		// game has: its own button pays them and gives the pack's item and experience (the level it reaches), which the
+		// save then holds.
 		[Fact]
-		public void PackOfferWithoutCrystalsOpensTheBank()
+		public void PackOfferIsBoughtWithCrystals()
 		{
 			var tmp = StartRun.NewFolder();
 			var log = Offer(tmp, 640, "500-700:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton");
 			Assert.Contains("StartTransition True: PackActionWindow", log);
-			Assert.Contains("StartTransition True: CurrencyController", log.Substring(log.IndexOf("player: click UI Root/UI Camera/PackActionWindow(Clone)/ActionButton")));
+			Assert.Contains("PlayerContext.LevelUp", log);
 			var save = Save(tmp);
-			Assert.Equal(0, save["realMoney"].Value<int>());
-			Assert.DoesNotContain(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 403);
+			Assert.Equal(50 - 10, save["realMoney"].Value<int>());
+			Assert.Contains(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 403);
+			Assert.Equal(100, save["experience"].Value<int>());
+			Assert.Equal(2, save["level"].Value<int>());
+		}
+
+		// The store's equipment filter lists the extender, which costs more crystals than the new game has: its buy button
+		// offers the bank instead (the warning's OK opens it), and the save holds neither the extender nor a charge.
+		[Fact]
+		public void StoreWithoutEnoughCrystalsOffersTheBank()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 760, "+20:click:ShopButton", "+35:tap:562,134", "+5:click:UI Root/UI Camera/FittingUI(Clone)/FiltersList", "+20:tap:562,334", "+5:click:ItemsList",
+				"+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
+			Assert.Contains("StartTransition True: WarningMessageBox", log);
+			Assert.Contains("StartTransition True: CurrencyController", log.Substring(log.IndexOf("player: click UI Root/UI Camera/WarningMessageBox(Clone)/OKButton")));
+			var save = Save(tmp);
+			Assert.Equal(50, save["realMoney"].Value<int>());
+			Assert.DoesNotContain(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 405);
 		}
 	}
 }
