@@ -123,8 +123,8 @@ namespace Game.Tests.Economy
 		}
 
 		// The pack offer that opens after the first session costs crystals (its items' price at its discount), which the new
-		// game has: its own button pays them and gives the pack's item and experience (the level it reaches), which the
-		// save then holds.
+		// game has: its own button pays them and gives the pack's item, experience and reputation (the levels they reach),
+		// which the save then holds.
 		[Fact]
 		public void PackOfferIsBoughtWithCrystals()
 		{
@@ -137,6 +137,7 @@ namespace Game.Tests.Economy
 			Assert.Contains(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 403);
 			Assert.Equal(100, save["experience"].Value<int>());
 			Assert.Equal(2, save["level"].Value<int>());
+			Assert.Equal(2, save["Reputation"]["Reputations"]["Aury"]["Level"].Value<int>());
 		}
 
 		// The store's equipment filter lists the extender, which costs more crystals than the new game has: its buy button
