@@ -12,11 +12,19 @@ namespace Game.Tests.Economy
 	public class EconomyTests
 	{
 		// A new game from init: the player chosen and named, the tutorial's tasks button tapped (it unlocks the interface)
-		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the sale offer that
-		// opens then is closed.
-		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton", "520:click:CloseButton" };
+		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the pack offer
+		// opens then on a wall-clock timer.
+		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton" };
 
+		const string Trading = "UI Root/UI Camera/TradingWindowUI(Clone)/";
+
+		// The new game with the offer closed when it is there; the steps after it follow it.
 		static string Run(string tmp, int frames, params string[] taps)
+		{
+			return Offer(tmp, frames, new[] { "500-700:click:CloseButton" }.Concat(taps).ToArray());
+		}
+
+		static string Offer(string tmp, int frames, params string[] taps)
 		{
 			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(NewGame).Concat(taps).ToArray());
 		}
@@ -31,30 +39,39 @@ namespace Game.Tests.Economy
 		}
 
 		// The menu's Shop button opens the store on its first filter; a tap on the listed module's buy button buys it and
-		// the confirmation's own button installs it on the ship, which the save then holds.
+		// the confirmation's own button installs it on the ship. The store's return button closes it; the menu's Ship button
+		// opens the fitting, whose inventory tab lists the ship's modules by group: on the armour's filter, the module's
+		// sell button asks, and the warning's OK takes it off the ship and sells it at the shop's sale percent. The save
+		// then holds neither the module nor its credits.
 		[Fact]
-		public void ShopBuysAModuleAndInstallsIt()
+		public void ShopBuysAModuleInstallsItThenRemovesAndSellsIt()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 700, "540:click:ShopButton", "575:tap:562,334", "580:click:ItemsList", "620:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+			const string fitting = "UI Root/UI Camera/FittingUI(Clone)/";
+			var log = Run(tmp, 1000, "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList", "560-800:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton",
+				"+40:click:" + fitting + "ReturnButton", "+40:click:ShipButton", "+40:click:" + fitting + "CategoriesTable/CategoryButton(Clone)#2", "+40:tap:562,234", "+5:click:" + fitting + "FiltersList",
+				"+20:tap:562,334", "+5:click:" + fitting + "ItemsList", "+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
 			Assert.Contains("StartTransition True: FittingModeControler", log);
 			Assert.Contains("StartTransition True: ItemConfirmationWindow", log);
 			Assert.Contains("Item equipped:  Armor [400]", log);
-			var slots = Save(tmp)["Ship"]["ItemsInSlots"]["slots"];
-			Assert.True(slots.Any(a => a.Type == JTokenType.Object && a["id"].Value<int>() == 400), Save(tmp).ToString(Newtonsoft.Json.Formatting.None));
+			Assert.Contains("Sold Armor, amount: 1", log);
+			var save = Save(tmp);
+			Assert.DoesNotContain(save["Ship"]["ItemsInSlots"]["slots"], a => a.Type == JTokenType.Object && a["id"].Value<int>() == 400);
+			Assert.DoesNotContain(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 400);
+			Assert.Equal(1000 - 100 + 50, save["gameMoney"].Value<int>());
 		}
 
 		// The status bar's currency button opens the bank; its entry asks the billing stand-in, which answers unpaid: the
-		// purchase ends refused and the save holds no crystals.
+		// purchase ends refused and the save holds no more crystals than the new game's.
 		[Fact]
 		public void BankPurchaseIsRefusedAndGivesNoCrystals()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 640, "540:click:AddCurrencyButton", "590:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
+			var log = Run(tmp, 780, "+20:click:AddCurrencyButton", "+30:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
 			Assert.Contains("StartTransition True: CurrencyController", log);
 			Assert.Contains("IsBuyInProgress = 1: bank.crystals.400", log);
 			Assert.Contains("GetTransactionResult: -1", log.Substring(log.IndexOf("IsBuyInProgress = 1: bank.crystals.400")));
-			Assert.Equal(0, Save(tmp)["realMoney"].Value<int>());
+			Assert.Equal(50, Save(tmp)["realMoney"].Value<int>());
 		}
 
 		// The status bar's fuel button opens the fuel window with the shop's canister; a tap on its buy button pays
@@ -63,9 +80,79 @@ namespace Game.Tests.Economy
 		public void FuelWindowBuysACanister()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 640, "540:click:AddFuelButton", "575:tap:562,334", "580:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
+			var log = Run(tmp, 780, "+20:click:AddFuelButton", "+35:tap:562,334", "+5:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
 			Assert.Contains("StartTransition True: FuelWindow", log);
 			Assert.Equal(990, Save(tmp)["gameMoney"].Value<int>());
+		}
+
+		// Two taps on the station dock there; the station's hangar tab lists its ship, the hangar's action button buys it
+		// for credits and the confirmation's own button switches to it, which the save then holds.
+		[Fact]
+		public void HangarBuysASecondShipAndSwitchesToIt()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 1100, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-1000:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#3",
+				"+40:click:UI Root/UI Camera/FittingUI(Clone)/HangarActionButton", "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+			Assert.Contains("StartTransition True: TradingWindow", log);
+			Assert.Contains("ReportBuyShip Freighter 400", log);
+			var save = Save(tmp);
+			Assert.Equal(400, save["Ship"]["TemplateID"].Value<int>());
+			Assert.Equal(new[] { 1, 400 }, save["HangarShips"].Select(a => a["ShipTemplateID"].Value<int>()).ToArray());
+			Assert.Equal(800, save["gameMoney"].Value<int>());
+		}
+
+		// The trade route: docked at the station, its exchange tab lists what it sells; a tap on the ore's buy button opens
+		// the deal, whose own button buys what it offers for credits (10 a unit). Undocked, the galaxy map's jump brings the
+		// ship to the second area, whose market buys the ore: docked there, its exchange's sell button opens the deal, whose
+		// button sells it (14 a unit). The save then holds the ore left and the credits of both deals.
+		[Fact]
+		public void ExchangeBuysACommodityAndSellsItAtTheMarket()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 2000, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-900:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
+				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton",
+				"+40:click:" + Trading + "UndockButton", "+60:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton",
+				"900-1500:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#1",
+				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
+			Assert.Equal(2, log.Split("StartTransition True: TradeDealWindow").Length - 1);
+			Assert.Contains("level area_2", log);
+			var save = Save(tmp);
+			var left = save["Inventory"]["Bags"].Where(a => a["id"].Value<int>() == 401).Sum(a => a["amount"].Value<int>());
+			var sold = save["gameMoney"].Value<int>() - 1000 + 10 * left;
+			Assert.True(sold > 0 && sold % 4 == 0, save.ToString(Newtonsoft.Json.Formatting.None));
+		}
+
+		// The pack offer that opens after the first session costs crystals (its items' price at its discount), which the new
+		// game has: its own button pays them and gives the pack's item, experience and reputation (the levels they reach),
+		// which the save then holds.
+		[Fact]
+		public void PackOfferIsBoughtWithCrystals()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Offer(tmp, 640, "500-700:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton");
+			Assert.Contains("StartTransition True: PackActionWindow", log);
+			Assert.Contains("PlayerContext.LevelUp", log);
+			var save = Save(tmp);
+			Assert.Equal(50 - 10, save["realMoney"].Value<int>());
+			Assert.Contains(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 403);
+			Assert.Equal(100, save["experience"].Value<int>());
+			Assert.Equal(2, save["level"].Value<int>());
+			Assert.Equal(2, save["Reputation"]["Reputations"]["Aury"]["Level"].Value<int>());
+		}
+
+		// The store's equipment filter lists the extender, which costs more crystals than the new game has: its buy button
+		// offers the bank instead (the warning's OK opens it), and the save holds neither the extender nor a charge.
+		[Fact]
+		public void StoreWithoutEnoughCrystalsOffersTheBank()
+		{
+			var tmp = StartRun.NewFolder();
+			var log = Run(tmp, 760, "+20:click:ShopButton", "+35:tap:562,134", "+5:click:UI Root/UI Camera/FittingUI(Clone)/FiltersList", "+20:tap:562,334", "+5:click:ItemsList",
+				"+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
+			Assert.Contains("StartTransition True: WarningMessageBox", log);
+			Assert.Contains("StartTransition True: CurrencyController", log.Substring(log.IndexOf("player: click UI Root/UI Camera/WarningMessageBox(Clone)/OKButton")));
+			var save = Save(tmp);
+			Assert.Equal(50, save["realMoney"].Value<int>());
+			Assert.DoesNotContain(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 405);
 		}
 	}
 }
