@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests.EventWindows
@@ -13,11 +14,15 @@ namespace Game.Tests.EventWindows
         // selection window's OK, then the name window's OK with the suggested name.
         static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton" };
 
+        // The tutorial's tasks button opens the tasks window and closes the quest's dialogue, the second tap closes the
+        // tasks window, and the sale offer that opens after it on a wall-clock timer is closed when it is there.
+        static readonly string[] Tutorial = { "420:click:TasksButton", "500:click:TasksButton", "530-640:click:UI Root/UI Camera/PackActionWindow(Clone)/CloseButton" };
+
         static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(taps);
+            args.AddRange(taps.Length > 0 && taps[0] == "tutorial" ? Tutorial.Concat(taps.Skip(1)) : taps);
             return StartRun.Run(tmp, args.ToArray());
         }
 
@@ -52,7 +57,7 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void ContractIsOfferedAndTheContractsWindowOpens()
         {
-            var log = Run(StartRun.NewFolder(), 590, "420:click:TasksButton", "500:click:TasksButton", "530:click:CloseButton", "560:click:ContractsButton");
+            var log = Run(StartRun.NewFolder(), 680, "tutorial", "+20:click:ContractsButton");
             Assert.Contains("Contracts generated", log);
             Assert.Contains("StartTransition False: TasksWindow", log);
             Assert.Contains("StartTransition True: ContractsController", log);
@@ -64,8 +69,8 @@ namespace Game.Tests.EventWindows
         public void SettingsChangeIsKeptAndTheLegalWindowOpens()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 670, "420:click:TasksButton", "500:click:TasksButton", "540:click:OptionsButton", "570:click:AutoSpeedUp",
-                "590:click:OKButton", "620:click:OptionsButton", "650:click:PrivacyPollicyCollision");
+            var log = Run(tmp, 760, "tutorial", "+10:click:OptionsButton", "530-720:click:AutoSpeedUp",
+                "+20:click:OKButton", "+30:click:OptionsButton", "+30:click:PrivacyPollicyCollision");
             Assert.Contains("StartTransition False: SettingsWindow", log);
             Assert.Contains("\"autoSpeedUp\":true", File.ReadAllText(Path.Combine(tmp, "unity-standin", "persistent", "settings.txt")));
             Assert.Contains("StartTransition True: LegalWindow", log);
@@ -77,8 +82,7 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void ScreenshotWindowOpensAndItsPostCloses()
         {
-            var log = Run(StartRun.NewFolder(), 600, "420:click:TasksButton", "500:click:TasksButton", "540:click:TakeSceenshotButton",
-                "580:click:FacebookButton");
+            var log = Run(StartRun.NewFolder(), 700, "tutorial", "+10:click:TakeSceenshotButton", "530-680:click:FacebookButton");
             Assert.Contains("StartTransition True: ScreenShotWindow", log);
             Assert.Contains("ScreenShotWindow(Clone)/FacebookButton OnClickCallback", log);
             Assert.Contains("StartTransition False: ScreenShotWindow", log);
