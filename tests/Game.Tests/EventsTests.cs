@@ -16,7 +16,7 @@ namespace Game.Tests.EventWindows
 
         // The tutorial's tasks button opens the tasks window and closes the quest's dialogue, the second tap closes the
         // tasks window, and the sale offer that opens after it on a wall-clock timer is closed when it is there.
-        static readonly string[] Tutorial = { "420:click:TasksButton", "500:click:TasksButton", "530-640:click:UI Root/UI Camera/PackActionWindow(Clone)/CloseButton" };
+        static readonly string[] Tutorial = { "420:click:TasksButton", "500:click:TasksButton", "530-640:click:CloseButton" };
 
         static string Run(string tmp, int frames, params string[] taps)
         {
@@ -50,6 +50,17 @@ namespace Game.Tests.EventWindows
             Assert.Contains("[501] TutorialInterfaceActionDone", log);
             Assert.Contains("Tutorial interface state: None", log);
             Assert.Contains("StartTransition True: TasksWindow", log);
+        }
+
+        // The quest launched for the chosen player asks for the armour fitted: bought in the store and installed, its task
+        // is met, the quest completes and its reward is given.
+        [Fact]
+        public void QuestTaskIsMetByTheBoughtItemAndItsRewardIsGiven()
+        {
+            var log = Run(StartRun.NewFolder(), 780, "tutorial", "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList",
+                "530-760:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+            Assert.Contains("Completing event: Quest [500]", log);
+            Assert.Contains("Experience changed: 50", log);
         }
 
         // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
