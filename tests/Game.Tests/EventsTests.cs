@@ -64,14 +64,22 @@ namespace Game.Tests.EventWindows
         }
 
         // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
-        // menu once the tutorial has let go of the interface and the sale offer that opens then is closed.
+        // menu once the tutorial has let go of the interface and the sale offer is closed. Its action button takes the
+        // contract; mining the contract's asteroid meets its task, and the button then claims its reward.
         [Fact]
-        public void ContractIsOfferedAndTheContractsWindowOpens()
+        public void ContractIsTakenAndCompletedByMiningItsAsteroid()
         {
-            var log = Run(StartRun.NewFolder(), 680, "tutorial", "+20:click:ContractsButton");
+            var taps = new System.Collections.Generic.List<string> { "tutorial", "+20:click:ContractsButton", "+20:click:ContractActionButton",
+                "+10:click:CloseButton", "+20:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
+            taps.AddRange(Enumerable.Repeat("+20:click:MiningButton", 24));
+            taps.AddRange(new[] { "+30:click:ContractsButton", "+20:click:ContractActionButton" });
+            var log = Run(StartRun.NewFolder(), 1320, taps.ToArray());
             Assert.Contains("Contracts generated", log);
-            Assert.Contains("StartTransition False: TasksWindow", log);
             Assert.Contains("StartTransition True: ContractsController", log);
+            Assert.Contains("Launching event: Contract [", log);
+            Assert.Contains("PlayerContext.CurrentScreen = Mining", log);
+            Assert.Contains("Completing event: Contract [", log);
+            Assert.True(log.IndexOf("Completing event: Contract [") > log.IndexOf("PlayerContext.CurrentScreen = Mining"));
         }
 
         // The status bar's options button opens the settings; a checkbox changed there and confirmed is kept in the
