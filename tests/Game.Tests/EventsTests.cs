@@ -82,6 +82,17 @@ namespace Game.Tests.EventWindows
             Assert.True(log.IndexOf("Completing event: Contract [") > log.IndexOf("PlayerContext.CurrentScreen = Mining"));
         }
 
+        // The menu's persona button opens the persona window with the player's reputations and abilities (the new game's
+        // start save and the reputation table) without a fault, and its close button closes it.
+        [Fact]
+        public void PersonaWindowOpensFromTheMenu()
+        {
+            var log = Run(StartRun.NewFolder(), 700, "tutorial", "+20:click:PersonaButton", "+20:click:CloseButton");
+            Assert.Contains("StartTransition True: PersonaWindow", log);
+            Assert.Contains("StartTransition False: PersonaWindow", log);
+            Assert.DoesNotContain("at PersonaWindow.", log);
+        }
+
         // The status bar's options button opens the settings; a checkbox changed there and confirmed is kept in the
         // settings file that the next start reads. The settings' privacy link opens the legal window with its text.
         [Fact]
