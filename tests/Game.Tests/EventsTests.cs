@@ -18,6 +18,10 @@ namespace Game.Tests.EventWindows
         // tasks window, and the sale offer that opens after it on a wall-clock timer is closed when it is there.
         static readonly string[] Tutorial = { "420:click:TasksButton", "500:click:TasksButton", "530-640:click:CloseButton" };
 
+        // The store from the menu, a tap on its first row's buy button, and the install offered after the purchase.
+        static readonly string[] BuyAndInstall = { "tutorial", "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList",
+            "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton" };
+
         static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "init" };
@@ -57,10 +61,20 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void QuestTaskIsMetByTheBoughtItemAndItsRewardIsGiven()
         {
-            var log = Run(StartRun.NewFolder(), 780, "tutorial", "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList",
-                "530-760:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
+            var log = Run(StartRun.NewFolder(), 780, BuyAndInstall);
             Assert.Contains("Completing event: Quest [500]", log);
             Assert.Contains("Experience changed: 50", log);
+        }
+
+        // The voting action waits for the quest: once it is done and the store closed, the rating window opens, and its
+        // vote button closes it.
+        [Fact]
+        public void RatingWindowOpensOnceTheQuestIsDone()
+        {
+            var log = Run(StartRun.NewFolder(), 900, BuyAndInstall.Concat(new[] { "+20:click:ReturnButton", "530-880:click:UI Root/UI Camera/RatingWindow(Clone)/ActionButton" }).ToArray());
+            Assert.Contains("StartTransition True: RatingWindow", log);
+            Assert.Contains("RatingWindow(Clone)/ActionButton OnClickCallback, Clickable: True, Disabled: False, onClick: True", log);
+            Assert.Contains("StartTransition False: RatingWindow", log);
         }
 
         // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
