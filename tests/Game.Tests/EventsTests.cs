@@ -132,6 +132,17 @@ namespace Game.Tests.EventWindows
             Assert.Contains("StartTransition False: ScreenShotWindow", log);
         }
 
+        // The quest's launch is reported for the analytics: queued as the game server's event, kept across the quit, and
+        // sent once the next start has signed in, where the server's stand-in records it.
+        [Fact]
+        public void QuestReportReachesTheGameServerOnTheNextStart()
+        {
+            var tmp = StartRun.NewFolder();
+            Run(tmp, 360);
+            StartRun.Run(tmp, "300", "init");
+            Assert.Contains("cmd=event c=3 a=0 l=1 i=500", File.ReadAllText(Path.Combine(tmp, "unity-standin", "server", "records.txt")));
+        }
+
         // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
         // spawn point and an area is set by clicks, two brush clicks paint the area, and the save writes the grid.
         [Fact]
