@@ -15,8 +15,9 @@ namespace Game.Tests.EventWindows
         static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton" };
 
         // The tutorial's tasks button opens the tasks window and closes the quest's dialogue, the second tap closes the
-        // tasks window, and the sale offer that opens after it on a wall-clock timer is closed when it is there.
-        static readonly string[] Tutorial = { "420:click:TasksButton", "500:click:TasksButton", "530-640:click:CloseButton" };
+        // tasks window; then the sale offer that opens on a wall-clock timer is closed when it is there (and a late
+        // dialogue answered).
+        static readonly string[] Tutorial = new[] { "420:click:TasksButton", "500:click:TasksButton" }.Concat(Game.Tests.FreeSpace.FreeSpaceTests.CloseOffer).ToArray();
 
         // The store from the menu, a tap on its first row's buy button, and the install offered after the purchase.
         static readonly string[] BuyAndInstall = { "tutorial", "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList",
@@ -61,7 +62,7 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void QuestTaskIsMetByTheBoughtItemAndItsRewardIsGiven()
         {
-            var log = Run(StartRun.NewFolder(), 780, BuyAndInstall);
+            var log = Run(StartRun.NewFolder(), 800, BuyAndInstall);
             Assert.Contains("Completing event: Quest [500]", log);
             Assert.Contains("Experience changed: 50", log);
         }
@@ -71,7 +72,7 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void RatingWindowOpensOnceTheQuestIsDone()
         {
-            var log = Run(StartRun.NewFolder(), 900, BuyAndInstall.Concat(new[] { "+20:click:ReturnButton", "530-880:click:UI Root/UI Camera/RatingWindow(Clone)/ActionButton" }).ToArray());
+            var log = Run(StartRun.NewFolder(), 920, BuyAndInstall.Concat(new[] { "+20:click:ReturnButton", "530-900:click:UI Root/UI Camera/RatingWindow(Clone)/ActionButton" }).ToArray());
             Assert.Contains("StartTransition True: RatingWindow", log);
             Assert.Contains("RatingWindow(Clone)/ActionButton OnClickCallback, Clickable: True, Disabled: False, onClick: True", log);
             Assert.Contains("StartTransition False: RatingWindow", log);
@@ -85,9 +86,11 @@ namespace Game.Tests.EventWindows
         {
             var taps = new System.Collections.Generic.List<string> { "tutorial", "+20:click:ContractsButton", "+20:click:ContractActionButton",
                 "+10:click:CloseButton", "+20:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
-            taps.AddRange(Enumerable.Repeat("+20:click:MiningButton", 24));
+            // The flight to the asteroid and the drilling take a varying share of the button's taps (mining began after 1 to 14
+            // of them and ended 10 to 14 later).
+            taps.AddRange(Enumerable.Repeat("+20:click:MiningButton", 36));
             taps.AddRange(new[] { "+30:click:ContractsButton", "+20:click:ContractActionButton" });
-            var log = Run(StartRun.NewFolder(), 1320, taps.ToArray());
+            var log = Run(StartRun.NewFolder(), 1580, taps.ToArray());
             Assert.Contains("Contracts generated", log);
             Assert.Contains("StartTransition True: ContractsController", log);
             Assert.Contains("Launching event: Contract [", log);
@@ -101,7 +104,7 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void PersonaWindowOpensFromTheMenu()
         {
-            var log = Run(StartRun.NewFolder(), 700, "tutorial", "+20:click:PersonaButton", "+20:click:CloseButton");
+            var log = Run(StartRun.NewFolder(), 740, "tutorial", "+20:click:PersonaButton", "+20:click:CloseButton");
             Assert.Contains("StartTransition True: PersonaWindow", log);
             Assert.Contains("StartTransition False: PersonaWindow", log);
             Assert.DoesNotContain("at PersonaWindow.", log);
@@ -113,7 +116,7 @@ namespace Game.Tests.EventWindows
         public void SettingsChangeIsKeptAndTheLegalWindowOpens()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 760, "tutorial", "+10:click:OptionsButton", "530-720:click:AutoSpeedUp",
+            var log = Run(tmp, 790, "tutorial", "+10:click:OptionsButton", "530-750:click:AutoSpeedUp",
                 "+20:click:OKButton", "+30:click:OptionsButton", "+30:click:PrivacyPollicyCollision");
             Assert.Contains("StartTransition False: SettingsWindow", log);
             Assert.Contains("\"autoSpeedUp\":true", File.ReadAllText(Path.Combine(tmp, "unity-standin", "persistent", "settings.txt")));
@@ -126,7 +129,7 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void ScreenshotWindowOpensAndItsPostCloses()
         {
-            var log = Run(StartRun.NewFolder(), 700, "tutorial", "+10:click:TakeSceenshotButton", "530-680:click:FacebookButton");
+            var log = Run(StartRun.NewFolder(), 720, "tutorial", "+10:click:TakeSceenshotButton", "530-700:click:FacebookButton");
             Assert.Contains("StartTransition True: ScreenShotWindow", log);
             Assert.Contains("ScreenShotWindow(Clone)/FacebookButton OnClickCallback", log);
             Assert.Contains("StartTransition False: ScreenShotWindow", log);
