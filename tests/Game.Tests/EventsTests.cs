@@ -86,11 +86,13 @@ namespace Game.Tests.EventWindows
         {
             var taps = new System.Collections.Generic.List<string> { "tutorial", "+20:click:ContractsButton", "+20:click:ContractActionButton",
                 "+10:click:CloseButton", "+20:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
-            // The flight to the asteroid and the drilling take a varying share of the button's taps (mining began after 1 to 14
-            // of them and ended 10 to 14 later).
-            taps.AddRange(Enumerable.Repeat("+20:click:MiningButton", 36));
+            // The flight to the asteroid takes a varying share of the mining button's taps (the drilling began after 1 to 14
+            // of them); each hit drops fragments, and a tap on a fragment pulls it in (BattleTests).
+            for (int i = 0; i < 30; i++)
+                taps.AddRange(new[] { "+20:click:MiningButton", "+2:tap:Ore asteroid fragment/Ore(Clone)" });
+            taps.AddRange(Enumerable.Repeat("+10:tap:Ore asteroid fragment/Ore(Clone)", 15));
             taps.AddRange(new[] { "+30:click:ContractsButton", "+20:click:ContractActionButton" });
-            var log = Run(StartRun.NewFolder(), 1580, taps.ToArray());
+            var log = Run(StartRun.NewFolder(), 1800, taps.ToArray());
             Assert.Contains("Contracts generated", log);
             Assert.Contains("StartTransition True: ContractsController", log);
             Assert.Contains("Launching event: Contract [", log);
