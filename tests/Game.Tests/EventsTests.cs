@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace Game.Tests.EventWindows
@@ -13,11 +14,20 @@ namespace Game.Tests.EventWindows
         // selection window's OK, then the name window's OK with the suggested name.
         static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton" };
 
+        // The tutorial's tasks button opens the tasks window and closes the quest's dialogue, the second tap closes the
+        // tasks window; then the sale offer that opens on a wall-clock timer is closed when it is there (and a late
+        // dialogue answered).
+        static readonly string[] Tutorial = new[] { "420:click:TasksButton", "500:click:TasksButton" }.Concat(Game.Tests.FreeSpace.FreeSpaceTests.CloseOffer).ToArray();
+
+        // The store from the menu, a tap on its first row's buy button, and the install offered after the purchase.
+        static readonly string[] BuyAndInstall = { "tutorial", "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList",
+            "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton" };
+
         static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "init" };
             args.AddRange(ChoosePlayer);
-            args.AddRange(taps);
+            args.AddRange(taps.Length > 0 && taps[0] == "tutorial" ? Tutorial.Concat(taps.Skip(1)) : taps);
             return StartRun.Run(tmp, args.ToArray());
         }
 
@@ -47,15 +57,59 @@ namespace Game.Tests.EventWindows
             Assert.Contains("StartTransition True: TasksWindow", log);
         }
 
-        // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
-        // menu once the tutorial has let go of the interface and the sale offer that opens then is closed.
+        // The quest launched for the chosen player asks for the armour fitted: bought in the store and installed, its task
+        // is met, the quest completes and its reward is given.
         [Fact]
-        public void ContractIsOfferedAndTheContractsWindowOpens()
+        public void QuestTaskIsMetByTheBoughtItemAndItsRewardIsGiven()
         {
-            var log = Run(StartRun.NewFolder(), 590, "420:click:TasksButton", "500:click:TasksButton", "530:click:CloseButton", "560:click:ContractsButton");
+            var log = Run(StartRun.NewFolder(), 800, BuyAndInstall);
+            Assert.Contains("Completing event: Quest [500]", log);
+            Assert.Contains("Experience changed: 50", log);
+        }
+
+        // The voting action waits for the quest: once it is done and the store closed, the rating window opens, and its
+        // vote button closes it.
+        [Fact]
+        public void RatingWindowOpensOnceTheQuestIsDone()
+        {
+            var log = Run(StartRun.NewFolder(), 920, BuyAndInstall.Concat(new[] { "+20:click:ReturnButton", "530-900:click:UI Root/UI Camera/RatingWindow(Clone)/ActionButton" }).ToArray());
+            Assert.Contains("StartTransition True: RatingWindow", log);
+            Assert.Contains("RatingWindow(Clone)/ActionButton OnClickCallback, Clickable: True, Disabled: False, onClick: True", log);
+            Assert.Contains("StartTransition False: RatingWindow", log);
+        }
+
+        // The generated contract is offered from contractBase's list settings, and the contracts window opens from the
+        // menu once the tutorial has let go of the interface and the sale offer is closed. Its action button takes the
+        // contract; mining the contract's asteroid meets its task, and the button then claims its reward.
+        [Fact]
+        public void ContractIsTakenAndCompletedByMiningItsAsteroid()
+        {
+            var taps = new System.Collections.Generic.List<string> { "tutorial", "+20:click:ContractsButton", "+20:click:ContractActionButton",
+                "+10:click:CloseButton", "+20:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
+            // The flight to the asteroid takes a varying share of the mining button's taps (the drilling began after 1 to 14
+            // of them); each hit drops fragments, and a tap on a fragment pulls it in (BattleTests).
+            for (int i = 0; i < 30; i++)
+                taps.AddRange(new[] { "+20:click:MiningButton", "+2:tap:Ore asteroid fragment/Ore(Clone)" });
+            taps.AddRange(Enumerable.Repeat("+10:tap:Ore asteroid fragment/Ore(Clone)", 15));
+            taps.AddRange(new[] { "+30:click:ContractsButton", "+20:click:ContractActionButton" });
+            var log = Run(StartRun.NewFolder(), 1800, taps.ToArray());
             Assert.Contains("Contracts generated", log);
-            Assert.Contains("StartTransition False: TasksWindow", log);
             Assert.Contains("StartTransition True: ContractsController", log);
+            Assert.Contains("Launching event: Contract [", log);
+            Assert.Contains("PlayerContext.CurrentScreen = Mining", log);
+            Assert.Contains("Completing event: Contract [", log);
+            Assert.True(log.IndexOf("Completing event: Contract [") > log.IndexOf("PlayerContext.CurrentScreen = Mining"));
+        }
+
+        // The menu's persona button opens the persona window with the player's reputations and abilities (the new game's
+        // start save and the reputation table) without a fault, and its close button closes it.
+        [Fact]
+        public void PersonaWindowOpensFromTheMenu()
+        {
+            var log = Run(StartRun.NewFolder(), 740, "tutorial", "+20:click:PersonaButton", "+20:click:CloseButton");
+            Assert.Contains("StartTransition True: PersonaWindow", log);
+            Assert.Contains("StartTransition False: PersonaWindow", log);
+            Assert.DoesNotContain("at PersonaWindow.", log);
         }
 
         // The status bar's options button opens the settings; a checkbox changed there and confirmed is kept in the
@@ -64,8 +118,8 @@ namespace Game.Tests.EventWindows
         public void SettingsChangeIsKeptAndTheLegalWindowOpens()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 670, "420:click:TasksButton", "500:click:TasksButton", "540:click:OptionsButton", "570:click:AutoSpeedUp",
-                "590:click:OKButton", "620:click:OptionsButton", "650:click:PrivacyPollicyCollision");
+            var log = Run(tmp, 790, "tutorial", "+10:click:OptionsButton", "530-750:click:AutoSpeedUp",
+                "+20:click:OKButton", "+30:click:OptionsButton", "+30:click:PrivacyPollicyCollision");
             Assert.Contains("StartTransition False: SettingsWindow", log);
             Assert.Contains("\"autoSpeedUp\":true", File.ReadAllText(Path.Combine(tmp, "unity-standin", "persistent", "settings.txt")));
             Assert.Contains("StartTransition True: LegalWindow", log);
@@ -77,11 +131,21 @@ namespace Game.Tests.EventWindows
         [Fact]
         public void ScreenshotWindowOpensAndItsPostCloses()
         {
-            var log = Run(StartRun.NewFolder(), 600, "420:click:TasksButton", "500:click:TasksButton", "540:click:TakeSceenshotButton",
-                "580:click:FacebookButton");
+            var log = Run(StartRun.NewFolder(), 720, "tutorial", "+10:click:TakeSceenshotButton", "530-700:click:FacebookButton");
             Assert.Contains("StartTransition True: ScreenShotWindow", log);
             Assert.Contains("ScreenShotWindow(Clone)/FacebookButton OnClickCallback", log);
             Assert.Contains("StartTransition False: ScreenShotWindow", log);
+        }
+
+        // The quest's launch is reported for the analytics: queued as the game server's event, kept across the quit, and
+        // sent once the next start has signed in, where the server's stand-in records it.
+        [Fact]
+        public void QuestReportReachesTheGameServerOnTheNextStart()
+        {
+            var tmp = StartRun.NewFolder();
+            Run(tmp, 360);
+            StartRun.Run(tmp, "300", "init");
+            Assert.Contains("cmd=event c=3 a=0 l=1 i=500", File.ReadAllText(Path.Combine(tmp, "unity-standin", "server", "records.txt")));
         }
 
         // fsp_base with no player context is the free-space editor: the editor window (the host) picks the level, the
