@@ -10,14 +10,9 @@ namespace Game.Tests.EventWindows
     /// </summary>
     public class EventsTests
     {
-        // The first session's player taps: the player list (a tap in the middle puts the cursor on its first item), the
-        // selection window's OK, then the name window's OK with the suggested name.
-        static readonly string[] ChoosePlayer = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton" };
-
-        // The tutorial's tasks button opens the tasks window and closes the quest's dialogue, the second tap closes the
-        // tasks window; then the sale offer that opens on a wall-clock timer is closed when it is there (and a late
-        // dialogue answered).
-        static readonly string[] Tutorial = new[] { "420:click:TasksButton", "500:click:TasksButton" }.Concat(Game.Tests.FreeSpace.FreeSpaceTests.CloseOffer).ToArray();
+        // The sale offer that opens on a wall-clock timer after the first session's player choice and tutorial step is
+        // closed when it is there, and the first quest's dialogue answered.
+        static readonly string[] Tutorial = Game.Tests.FreeSpace.FreeSpaceTests.CloseOffer;
 
         // The store from the menu, a tap on its first row's buy button, and the install offered after the purchase.
         static readonly string[] BuyAndInstall = { "tutorial", "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList",
@@ -26,14 +21,14 @@ namespace Game.Tests.EventWindows
         static string Run(string tmp, int frames, params string[] taps)
         {
             var args = new System.Collections.Generic.List<string> { frames.ToString(), "init" };
-            args.AddRange(ChoosePlayer);
+            args.AddRange(Game.Tests.FreeSpace.FreeSpaceTests.ChoosePlayer);
             args.AddRange(taps.Length > 0 && taps[0] == "tutorial" ? Tutorial.Concat(taps.Skip(1)) : taps);
             return StartRun.Run(tmp, args.ToArray());
         }
 
         // The first session opens the player selection; the chosen player goes on to the name window, and once both
-        // close the player is chosen: the events that wait for it launch (the scene that ends the naming's cinematic,
-        // and the quest by its condition).
+        // close the player is chosen: the event that waits for it launches (the scene that ends the naming's cinematic).
+        // The run ends before the tutorial step's button is tapped.
         [Fact]
         public void FirstSessionChoosesAndNamesThePlayer()
         {
@@ -42,19 +37,20 @@ namespace Game.Tests.EventWindows
             Assert.Contains("StartTransition True: PersonaNameChangeWindow", log);
             Assert.Contains("StartTransition False: PlayerSelectionWindow", log);
             Assert.Contains("Launching event:  [502]", log);
-            Assert.Contains("Launching event: Quest [500]", log);
         }
 
         // Once the player is chosen, the tutorial step points its arrow at the tasks button and locks the interface; the
-        // tap on it finishes the step, unlocks the interface and opens the tasks window from the menu.
+        // tap on it finishes the step, unlocks the interface and opens the tasks window from the menu, and the quest that
+        // waits for the step launches by its condition.
         [Fact]
         public void TutorialStepLocksTheInterfaceAndItsButtonUnlocksIt()
         {
-            var log = Run(StartRun.NewFolder(), 440, "420:click:TasksButton");
+            var log = Run(StartRun.NewFolder(), 460);
             Assert.Contains("Tutorial button registered: TasksButton", log);
             Assert.Contains("[501] TutorialInterfaceActionDone", log);
             Assert.Contains("Tutorial interface state: None", log);
             Assert.Contains("StartTransition True: TasksWindow", log);
+            Assert.True(log.IndexOf("Launching event: Quest [500]") > log.IndexOf("Completing event:  [501]"));
         }
 
         // The quest launched for the chosen player asks for the armour fitted: bought in the store and installed, its task
@@ -67,12 +63,13 @@ namespace Game.Tests.EventWindows
             Assert.Contains("Experience changed: 50", log);
         }
 
-        // The voting action waits for the quest: once it is done and the store closed, the rating window opens, and its
-        // vote button closes it.
+        // The voting action waits for the quest: once it is done, the chronicle's completion window (the quest was its
+        // last) closed and the store closed, the rating window opens, and its vote button closes it.
         [Fact]
         public void RatingWindowOpensOnceTheQuestIsDone()
         {
-            var log = Run(StartRun.NewFolder(), 920, BuyAndInstall.Concat(new[] { "+20:click:ReturnButton", "530-900:click:UI Root/UI Camera/RatingWindow(Clone)/ActionButton" }).ToArray());
+            var log = Run(StartRun.NewFolder(), 1000, BuyAndInstall.Concat(new[] { "+1-60:click:UI Root/UI Camera/ChronicleCompletionWindow(Clone)/OkButton",
+                "+20:click:ReturnButton", "+1-300:click:UI Root/UI Camera/RatingWindow(Clone)/ActionButton" }).ToArray());
             Assert.Contains("StartTransition True: RatingWindow", log);
             Assert.Contains("RatingWindow(Clone)/ActionButton OnClickCallback, Clickable: True, Disabled: False, onClick: True", log);
             Assert.Contains("StartTransition False: RatingWindow", log);
@@ -143,7 +140,7 @@ namespace Game.Tests.EventWindows
         public void QuestReportReachesTheGameServerOnTheNextStart()
         {
             var tmp = StartRun.NewFolder();
-            Run(tmp, 360);
+            Run(tmp, 460);
             StartRun.Run(tmp, "300", "init");
             Assert.Contains("cmd=event c=3 a=0 l=1 i=500", File.ReadAllText(Path.Combine(tmp, "unity-standin", "server", "records.txt")));
         }
