@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json.Linq;
+using Game.Tests.FreeSpace;
 using Xunit;
 
 namespace Game.Tests.Economy
@@ -11,22 +12,20 @@ namespace Game.Tests.Economy
 	/// </summary>
 	public class EconomyTests
 	{
-		// A new game from init: the player chosen and named, the tutorial's tasks button tapped (it unlocks the interface)
-		// and tapped again to close the tasks window, so that the cinema ends and the menu is the player's; the pack offer
-		// opens then on a wall-clock timer.
-		static readonly string[] NewGame = { "245:tap:512,384", "250:click:PersonasList", "280:click:OkButton", "330:click:OKButton", "420:click:TasksButton", "470:click:TasksButton" };
-
 		const string Trading = "UI Root/UI Camera/TradingWindowUI(Clone)/";
 
-		// The new game with the offer closed when it is there; the steps after it follow it.
+		// The new game (FreeSpaceTests' first session) with the quest's dialogue answered and the offer closed; the steps
+		// after it follow it.
 		static string Run(string tmp, int frames, params string[] taps)
 		{
-			return Offer(tmp, frames, new[] { "500-700:click:CloseButton" }.Concat(taps).ToArray());
+			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(FreeSpaceTests.ChoosePlayer).Concat(FreeSpaceTests.CloseOffer).Concat(taps).ToArray());
 		}
 
+		// The new game with only the quest's dialogue answered (CloseOffer's first two steps): the steps after it act on
+		// the offer.
 		static string Offer(string tmp, int frames, params string[] taps)
 		{
-			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(NewGame).Concat(taps).ToArray());
+			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(FreeSpaceTests.ChoosePlayer).Concat(FreeSpaceTests.CloseOffer.Take(2)).Concat(taps).ToArray());
 		}
 
 		// The save the run wrote, as the game loads it from disk (SaveManager's own reading, numbers deobfuscated).
@@ -48,7 +47,7 @@ namespace Game.Tests.Economy
 		{
 			var tmp = StartRun.NewFolder();
 			const string fitting = "UI Root/UI Camera/FittingUI(Clone)/";
-			var log = Run(tmp, 1000, "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList", "560-800:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton",
+			var log = Run(tmp, 1150, "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList", "+1-240:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton",
 				"+40:click:" + fitting + "ReturnButton", "+40:click:ShipButton", "+40:click:" + fitting + "CategoriesTable/CategoryButton(Clone)#2", "+40:tap:562,234", "+5:click:" + fitting + "FiltersList",
 				"+20:tap:562,334", "+5:click:" + fitting + "ItemsList", "+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
 			Assert.Contains("StartTransition True: FittingModeControler", log);
@@ -67,7 +66,7 @@ namespace Game.Tests.Economy
 		public void BankPurchaseIsRefusedAndGivesNoCrystals()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 780, "+20:click:AddCurrencyButton", "+30:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
+			var log = Run(tmp, 950, "+20:click:AddCurrencyButton", "+30:click:UI Root/UI Camera/CurrencyWindow(Clone)/CrystalsTable/BankEntryButton(Clone)");
 			Assert.Contains("StartTransition True: CurrencyController", log);
 			Assert.Contains("IsBuyInProgress = 1: bank.crystals.400", log);
 			Assert.Contains("GetTransactionResult: -1", log.Substring(log.IndexOf("IsBuyInProgress = 1: bank.crystals.400")));
@@ -80,7 +79,7 @@ namespace Game.Tests.Economy
 		public void FuelWindowBuysACanister()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 780, "+20:click:AddFuelButton", "+35:tap:562,334", "+5:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
+			var log = Run(tmp, 950, "+20:click:AddFuelButton", "+35:tap:562,334", "+5:click:UI Root/UI Camera/FuelWindow(Clone)/ItemsList");
 			Assert.Contains("StartTransition True: FuelWindow", log);
 			Assert.Equal(990, Save(tmp)["gameMoney"].Value<int>());
 		}
@@ -91,7 +90,7 @@ namespace Game.Tests.Economy
 		public void HangarBuysASecondShipAndSwitchesToIt()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 1100, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-1000:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#3",
+			var log = Run(tmp, 1250, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-400:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#3",
 				"+40:click:UI Root/UI Camera/FittingUI(Clone)/HangarActionButton", "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
 			Assert.Contains("StartTransition True: TradingWindow", log);
 			Assert.Contains("ReportBuyShip Freighter 400", log);
@@ -109,10 +108,10 @@ namespace Game.Tests.Economy
 		public void ExchangeBuysACommodityAndSellsItAtTheMarket()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 2000, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "600-900:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
+			var log = Run(tmp, 2150, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
 				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton",
 				"+40:click:" + Trading + "UndockButton", "+60:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton",
-				"900-1500:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#1",
+				"+1-600:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#1",
 				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
 			Assert.Equal(2, log.Split("StartTransition True: TradeDealWindow").Length - 1);
 			Assert.Contains("level area_2", log);
@@ -122,22 +121,29 @@ namespace Game.Tests.Economy
 			Assert.True(sold > 0 && sold % 4 == 0, save.ToString(Newtonsoft.Json.Formatting.None));
 		}
 
-		// The pack offer that opens after the first session costs crystals (its items' price at its discount), which the new
-		// game has: its own button pays them and gives the pack's item, experience and reputation (the levels they reach),
-		// which the save then holds.
+		// The pack offer that opens after the first session (its quest's dialogue answered) costs crystals (its items' price
+		// at its discount), which the new game has: its own button pays them and gives the pack's item, experience and
+		// reputation. The level the experience reaches opens the level-up window, whose OK claims the level's reward; once
+		// it has closed, the reputation level's window opens and its OK claims that level's reward. The save then holds
+		// them all.
 		[Fact]
 		public void PackOfferIsBoughtWithCrystals()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Offer(tmp, 640, "500-700:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton");
+			var log = Offer(tmp, 900, "+1-300:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton", "+1-200:click:UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton",
+				"+1-200:click:UI Root/UI Camera/AuryReputationWindow(Clone)/OKButton");
 			Assert.Contains("StartTransition True: PackActionWindow", log);
 			Assert.Contains("PlayerContext.LevelUp", log);
+			Assert.Contains("StartTransition True: LevelUpWindow", log);
+			Assert.Contains("StartTransition True: ReputationLevelWindow", log.Substring(log.IndexOf("player: click UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton")));
+			Assert.Contains("StartTransition False: ReputationLevelWindow", log);
 			var save = Save(tmp);
 			Assert.Equal(50 - 10, save["realMoney"].Value<int>());
 			Assert.Contains(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 403);
 			Assert.Equal(100, save["experience"].Value<int>());
 			Assert.Equal(2, save["level"].Value<int>());
 			Assert.Equal(2, save["Reputation"]["Reputations"]["Aury"]["Level"].Value<int>());
+			Assert.Equal(1000 + 100 + 50, save["gameMoney"].Value<int>());
 		}
 
 		// The store's equipment filter lists the extender, which costs more crystals than the new game has: its buy button
@@ -146,7 +152,7 @@ namespace Game.Tests.Economy
 		public void StoreWithoutEnoughCrystalsOffersTheBank()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 760, "+20:click:ShopButton", "+35:tap:562,134", "+5:click:UI Root/UI Camera/FittingUI(Clone)/FiltersList", "+20:tap:562,334", "+5:click:ItemsList",
+			var log = Run(tmp, 950, "+20:click:ShopButton", "+35:tap:562,134", "+5:click:UI Root/UI Camera/FittingUI(Clone)/FiltersList", "+20:tap:562,334", "+5:click:ItemsList",
 				"+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
 			Assert.Contains("StartTransition True: WarningMessageBox", log);
 			Assert.Contains("StartTransition True: CurrencyController", log.Substring(log.IndexOf("player: click UI Root/UI Camera/WarningMessageBox(Clone)/OKButton")));
