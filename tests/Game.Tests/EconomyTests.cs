@@ -38,18 +38,19 @@ namespace Game.Tests.Economy
 		}
 
 		// The menu's Shop button opens the store on its first filter; a tap on the listed module's buy button buys it and
-		// the confirmation's own button installs it on the ship. The store's return button closes it; the menu's Ship button
-		// opens the fitting, whose inventory tab lists the ship's modules by group: on the armour's filter, the module's
+		// the confirmation's own button installs it on the ship, which completes the first quest (its chronicle's window, over
+		// the store, is closed by its button; the quest's award is 100 credits). The store's return button closes it; the
+		// menu's Ship button opens the fitting, whose inventory tab lists the ship's modules by group: on the armour's filter, the module's
 		// sell button asks, and the warning's OK takes it off the ship and sells it at the shop's sale percent. The save
-		// then holds neither the module nor its credits.
+		// then holds neither the module nor its price, but the sale's and the award's credits.
 		[Fact]
 		public void ShopBuysAModuleInstallsItThenRemovesAndSellsIt()
 		{
 			var tmp = StartRun.NewFolder();
 			const string fitting = "UI Root/UI Camera/FittingUI(Clone)/";
-			var log = Run(tmp, 1150, "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList", "+1-240:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton",
-				"+40:click:" + fitting + "ReturnButton", "+40:click:ShipButton", "+40:click:" + fitting + "CategoriesTable/CategoryButton(Clone)#2", "+40:tap:562,234", "+5:click:" + fitting + "FiltersList",
-				"+20:tap:562,334", "+5:click:" + fitting + "ItemsList", "+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
+			var log = Run(tmp, 1350, "+20:click:ShopButton", "+35:tap:562,334", "+5:click:ItemsList", "+1-240:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton",
+				"+1-200:click:UI Root/UI Camera/ChronicleCompletionWindow(Clone)/OkButton", "+40:click:" + fitting + "ReturnButton", "+40:click:ShipButton", "+40:click:" + fitting + "CategoriesTable/CategoryButton(Clone)#2",
+				"+40:tap:562,234", "+5:click:" + fitting + "FiltersList", "+20:tap:562,334", "+5:click:" + fitting + "ItemsList", "+40:click:UI Root/UI Camera/WarningMessageBox(Clone)/OKButton");
 			Assert.Contains("StartTransition True: FittingModeControler", log);
 			Assert.Contains("StartTransition True: ItemConfirmationWindow", log);
 			Assert.Contains("Item equipped:  Armor [400]", log);
@@ -57,7 +58,7 @@ namespace Game.Tests.Economy
 			var save = Save(tmp);
 			Assert.DoesNotContain(save["Ship"]["ItemsInSlots"]["slots"], a => a.Type == JTokenType.Object && a["id"].Value<int>() == 400);
 			Assert.DoesNotContain(save["Inventory"]["Bags"], a => a["id"].Value<int>() == 400);
-			Assert.Equal(1000 - 100 + 50, save["gameMoney"].Value<int>());
+			Assert.Equal(1000 - 100 + 50 + 100, save["gameMoney"].Value<int>());
 		}
 
 		// The status bar's currency button opens the bank; its entry asks the billing stand-in, which answers unpaid: the
