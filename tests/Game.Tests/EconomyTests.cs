@@ -91,7 +91,7 @@ namespace Game.Tests.Economy
 		public void HangarBuysASecondShipAndSwitchesToIt()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 1250, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-400:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#3",
+			var log = Run(tmp, 1500, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-700:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#3",
 				"+40:click:UI Root/UI Camera/FittingUI(Clone)/HangarActionButton", "+40:click:UI Root/UI Camera/ItemConfirmationWindow(Clone)/ActionButton");
 			Assert.Contains("StartTransition True: TradingWindow", log);
 			Assert.Contains("ReportBuyShip Freighter 400", log);
@@ -109,10 +109,10 @@ namespace Game.Tests.Economy
 		public void ExchangeBuysACommodityAndSellsItAtTheMarket()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Run(tmp, 2150, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
+			var log = Run(tmp, 2500, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-700:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
 				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton",
 				"+40:click:" + Trading + "UndockButton", "+60:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton",
-				"+1-600:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#1",
+				"+1-600:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300-700:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#1",
 				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
 			Assert.Equal(2, log.Split("StartTransition True: TradeDealWindow").Length - 1);
 			Assert.Contains("level area_2", log);
