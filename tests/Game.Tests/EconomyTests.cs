@@ -126,7 +126,7 @@ namespace Game.Tests.Economy
 		// at its discount), which the new game has: its own button pays them and gives the pack's item, experience and
 		// reputation. The level the experience reaches opens the level-up window, whose OK claims the level's reward; once
 		// it has closed, the reputation level's window opens and its OK claims that level's reward. The save then holds
-		// them all.
+		// them all, and the level reached sends it to the game server.
 		[Fact]
 		public void PackOfferIsBoughtWithCrystals()
 		{
@@ -136,6 +136,8 @@ namespace Game.Tests.Economy
 			Assert.Contains("StartTransition True: PackActionWindow", log);
 			Assert.Contains("PlayerContext.LevelUp", log);
 			Assert.Contains("StartTransition True: LevelUpWindow", log);
+			// The level reached makes the save due for the server (SocialStats.IsNeedSendSave): the stand-in stores it.
+			Assert.Contains("[game server] save of user 1 stored", log.Substring(log.IndexOf("ReportReachLevel 2")));
 			Assert.Contains("StartTransition True: ReputationLevelWindow", log.Substring(log.IndexOf("player: click UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton")));
 			Assert.Contains("StartTransition False: ReputationLevelWindow", log);
 			var save = Save(tmp);
