@@ -4,7 +4,7 @@
 // frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
 // player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
 // main camera shows it, "FRAME:click:NAME" taps the UI object of that name; FRAME may also be "N-M" (the first frame
-// from N on where the object is there) or "+K", "+K-M" (counted from the step before); "FRAME:wait:NAME" only waits;
+// from N on where the object is there, for a tap on the screen) or "+K", "+K-M" (counted from the step before); "FRAME:wait:NAME" only waits;
 // "NAME#N" is the N-th of that name.
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
@@ -62,7 +62,15 @@ public static partial class Program
     {
         var at = step[0].StartsWith("+") ? last : 0;
         var range = step[0].TrimStart('+').Split('-');
-        return frame >= at + int.Parse(range[0]) && (range.Length == 1 || frame >= at + int.Parse(range[1]) || Find(step[2]) != null);
+        return frame >= at + int.Parse(range[0]) && (range.Length == 1 || frame >= at + int.Parse(range[1]) || (step[1] == "tap" ? OnScreen(step[2]) : Find(step[2]) != null));
+    }
+
+    // An object to tap is there when the main camera shows it on the screen.
+    static bool OnScreen(string name)
+    {
+        var go = GameObject.Find(name);
+        var point = go == null ? Vector3.zero : Camera.main.WorldToScreenPoint(go.transform.position);
+        return go != null && point.z > 0 && point.x >= 0 && point.y >= 0 && point.x <= Screen.width && point.y <= Screen.height;
     }
 
     // A UI object by its path; "PATH#N" is the N-th (from 0) of its parent's children of that name (the buttons a window
