@@ -65,12 +65,14 @@ public static partial class Program
         return frame >= at + int.Parse(range[0]) && (range.Length == 1 || frame >= at + int.Parse(range[1]) || (step[1] == "tap" ? OnScreen(step[2]) : Find(step[2]) != null));
     }
 
-    // An object to tap is there when the main camera shows it on the screen.
+    // An object to tap is there when the main camera shows it on the screen: its model is shown (a fleet that waits out
+    // of the area to come in is hidden), a tenth of the screen from its edges (a moving one is still there when tapped).
     static bool OnScreen(string name)
     {
         var go = GameObject.Find(name);
         var point = go == null ? Vector3.zero : Camera.main.WorldToScreenPoint(go.transform.position);
-        return go != null && point.z > 0 && point.x >= 0 && point.y >= 0 && point.x <= Screen.width && point.y <= Screen.height;
+        return go != null && point.z > 0 && Mathf.Abs(point.x / Screen.width - 0.5f) < 0.4f && Mathf.Abs(point.y / Screen.height - 0.5f) < 0.4f
+            && go.GetComponentsInChildren<Renderer>().Any(a => a.enabled);
     }
 
     // A UI object by its path; "PATH#N" is the N-th (from 0) of its parent's children of that name (the buttons a window

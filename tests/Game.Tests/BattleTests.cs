@@ -50,7 +50,7 @@ namespace Game.Tests.Battle
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 2400, "+15-600:tap:Raiders  [200] {0}", "+20:tap:Raiders  [200] {0}", "+40:click:CloseButton",
+            var log = Run(tmp, 2400, "+15-600:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+40:click:CloseButton",
                 "+1-1300:click:FX_UIFlyingNumber(Clone)", "+10:click:StoreButton", "+30:click:UI Root/UI Camera/BattleConsole(Clone)/CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
