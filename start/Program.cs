@@ -4,7 +4,7 @@
 // frames given by the first, at the frame step in wall time, as a player would. Further arguments are the
 // player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
 // main camera shows it, "FRAME:click:NAME" taps the UI object of that name; FRAME may also be "N-M" (the first frame
-// from N on where the object is there, for a tap on the screen) or "+K", "+K-M" (counted from the step before); "FRAME:wait:NAME" only waits;
+// from N on where the object is there, for a tap on the screen, where it is sought from M on) or "+K", "+K-M" (counted from the step before); "FRAME:wait:NAME" only waits;
 // "NAME#N" is the N-th of that name.
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
@@ -62,7 +62,24 @@ public static partial class Program
     {
         var at = step[0].StartsWith("+") ? last : 0;
         var range = step[0].TrimStart('+').Split('-');
-        return frame >= at + int.Parse(range[0]) && (range.Length == 1 || frame >= at + int.Parse(range[1]) || (step[1] == "tap" ? OnScreen(step[2]) : Find(step[2]) != null));
+        if (frame < at + int.Parse(range[0]) || range.Length == 1)
+            return frame >= at + int.Parse(range[0]);
+        var there = step[1] == "tap" ? OnScreen(step[2]) : Find(step[2]) != null;
+        var late = frame - at - int.Parse(range[1]);
+        if (there || late < 0 || step[1] != "tap" || GameObject.Find(step[2]) == null)
+            return there || late >= 0;
+        // An object that the camera has not shown by M is sought, as a player follows its arrow: each second the ship
+        // is steered by a tap in its direction, a quarter of the screen from the middle (clear of the object), until the
+        // camera shows it.
+        if (late % 30 == 0)
+        {
+            var point = Camera.main.WorldToScreenPoint(GameObject.Find(step[2]).transform.position);
+            var toward = new Vector2(point.x / Screen.width - 0.5f, point.y / Screen.height - 0.5f) * Mathf.Sign(point.z);
+            toward *= 0.25f / Mathf.Max(Mathf.Abs(toward.x), Mathf.Abs(toward.y), 0.25f);
+            Debug.Log("player: seeks " + step[2]);
+            EngineHost.Tap(new Vector2((toward.x + 0.5f) * Screen.width, (toward.y + 0.5f) * Screen.height));
+        }
+        return false;
     }
 
     // An object to tap is there when the main camera shows it on the screen: its model is shown (a fleet that waits out

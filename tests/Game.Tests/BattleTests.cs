@@ -41,7 +41,7 @@ namespace Game.Tests.Battle
             }
         }
 
-        // From the start: two taps on the hostile fleet select it and fly the ship at it (the mini store that opens on
+        // From the start: two taps on the hostile fleet (sought where it patrols) select it and fly the ship at it (the mini store that opens on
         // the way is closed); within reach the battle starts, the player's turns (defaultAttack on time-out) and the
         // raider's alternate until the raider dies, its loot drops, the experience is given and free space returns; the
         // save then holds the experience. Once the first hit's number has shown, the battle screen's store button opens
@@ -50,7 +50,7 @@ namespace Game.Tests.Battle
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 2400, "+15-600:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+40:click:CloseButton",
+            var log = Run(tmp, 2400, "+15-60:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+40:click:CloseButton",
                 "+1-1300:click:FX_UIFlyingNumber(Clone)", "+10:click:StoreButton", "+30:click:UI Root/UI Camera/BattleConsole(Clone)/CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
