@@ -40,9 +40,17 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("ActionScreenCamera.Mode: TargetObject", log);
             Assert.Contains("Beh start PatrollingArea: Patrol", log);
             var steer = log.Substring(log.IndexOf("player: tap 512,440"));
-            var points = System.Text.RegularExpressions.Regex.Matches(steer, @"FreeSpacePlayer flies to (\(.*\))").Select(m => m.Groups[1].Value).ToList();
-            Assert.Contains(points, point => point != "(0.0, 0.0)" && steer.Contains("FreeSpacePlayer stopped at " + point));
+            // The ship stops at its point within the log's rounding (a tenth).
+            var points = Points(steer, "flies to").Where(point => point != UnityEngine.Vector2.zero).ToList();
+            var stops = Points(steer, "stopped at");
+            Assert.Contains(points, point => stops.Any(stop => (stop - point).magnitude < 0.2f));
             Assert.Contains("FlyAndDockToStation", log.Substring(log.IndexOf("player: tap FreeSpaceStaticObject - Station")));
+        }
+
+        static System.Collections.Generic.List<UnityEngine.Vector2> Points(string log, string what)
+        {
+            return System.Text.RegularExpressions.Regex.Matches(log, "FreeSpacePlayer " + what + @" \((\S+), (\S+)\)")
+                .Select(m => new UnityEngine.Vector2(float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), float.Parse(m.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture))).ToList();
         }
 
         // The menu's galaxy button opens the galaxy map (the tasks window left open is closed first); a tap where the
