@@ -64,17 +64,18 @@ public static partial class Program
         var range = step[0].TrimStart('+').Split('-');
         if (frame < at + int.Parse(range[0]) || range.Length == 1)
             return frame >= at + int.Parse(range[0]);
-        var there = step[1] == "tap" ? OnScreen(step[2]) : Find(step[2]) != null;
+        var go = step[1] == "tap" ? GameObject.Find(step[2]) : null;
+        var there = step[1] == "tap" ? OnScreen(go) : Find(step[2]) != null;
         var late = frame - at - int.Parse(range[1]);
-        if (there || late < 0 || step[1] != "tap" || GameObject.Find(step[2]) == null)
+        if (there || late < 0 || go == null)
             return there || late >= 0;
         // An object that the camera has not shown by M is sought, as a player follows its arrow: each second the ship
         // is steered by a tap in its direction, a quarter of the screen from the middle (clear of the object), until the
         // camera shows it.
         if (late % 30 == 0)
         {
-            var point = Camera.main.WorldToScreenPoint(GameObject.Find(step[2]).transform.position);
-            var toward = new Vector2(point.x / Screen.width - 0.5f, point.y / Screen.height - 0.5f) * Mathf.Sign(point.z);
+            var point = FromMiddle(go);
+            var toward = new Vector2(point.x, point.y) * Mathf.Sign(point.z);
             toward *= 0.25f / Mathf.Max(Mathf.Abs(toward.x), Mathf.Abs(toward.y), 0.25f);
             Debug.Log("player: seeks " + step[2]);
             EngineHost.Tap(new Vector2((toward.x + 0.5f) * Screen.width, (toward.y + 0.5f) * Screen.height));
@@ -84,12 +85,20 @@ public static partial class Program
 
     // An object to tap is there when the main camera shows it on the screen: its model is shown (a fleet that waits out
     // of the area to come in is hidden), a tenth of the screen from its edges (a moving one is still there when tapped).
-    static bool OnScreen(string name)
+    static bool OnScreen(GameObject go)
     {
-        var go = GameObject.Find(name);
-        var point = go == null ? Vector3.zero : Camera.main.WorldToScreenPoint(go.transform.position);
-        return go != null && point.z > 0 && Mathf.Abs(point.x / Screen.width - 0.5f) < 0.4f && Mathf.Abs(point.y / Screen.height - 0.5f) < 0.4f
+        if (go == null)
+            return false;
+        var point = FromMiddle(go);
+        return point.z > 0 && Mathf.Abs(point.x) < 0.4f && Mathf.Abs(point.y) < 0.4f
             && go.GetComponentsInChildren<Renderer>().Any(a => a.enabled);
+    }
+
+    // Where the main camera shows an object, as fractions of the screen from its middle (z: its depth).
+    static Vector3 FromMiddle(GameObject go)
+    {
+        var point = Camera.main.WorldToScreenPoint(go.transform.position);
+        return new Vector3(point.x / Screen.width - 0.5f, point.y / Screen.height - 0.5f, point.z);
     }
 
     // A UI object by its path; "PATH#N" is the N-th (from 0) of its parent's children of that name (the buttons a window
