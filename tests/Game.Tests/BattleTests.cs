@@ -41,8 +41,9 @@ namespace Game.Tests.Battle
             }
         }
 
-        // From the start: two taps on the hostile fleet (sought where it patrols) select it and fly the ship at it (the mini store that opens on
-        // the way is closed); within reach the battle starts, the player's turns (defaultAttack on time-out) and the
+        // From the start, once the last dialogue has closed: taps on the hostile fleet (sought where it patrols) select it
+        // and fly the ship at it (a tap that seeks it clears the selection, so a third tap follows; the mini store that
+        // opens on the way blocks that tap and is closed); within reach the battle starts, the player's turns (defaultAttack on time-out) and the
         // raider's alternate until the raider dies, its loot drops, the experience is given and free space returns; the
         // save then holds the experience. Once the first hit's number has shown, the battle screen's store button opens
         // the battle console, and its close button closes it.
@@ -50,7 +51,7 @@ namespace Game.Tests.Battle
         public void TappingTheHostileFleetFightsItsBattleToTheEnd()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 2400, "+15-60:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+40:click:CloseButton",
+            var log = Run(tmp, 2400, "+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:CloseButton",
                 "+1-1300:click:FX_UIFlyingNumber(Clone)", "+10:click:StoreButton", "+30:click:UI Root/UI Camera/BattleConsole(Clone)/CloseButton");
             InOrder(log, "Fleet selected: Raiders", "PlayerContext.CurrentScreen = Battle", "Phase changed: Player", "[Player] used ability",
                 "Phase changed: Enemy", "Raider [200] used ability", "Phase changed: Player", "Phase changed: BattleEnd",
@@ -60,20 +61,20 @@ namespace Game.Tests.Battle
             Assert.Equal(50, (int)Game.Tests.Economy.EconomyTests.Save(tmp)["experience"]);
         }
 
-        // From the start: two taps on the asteroid fly the ship to it and mining starts (the drill fitted, room in the
-        // hold); the mining button's taps drill until the zone has shrunk, each hit drops fragments of the asteroid's
+        // From the start, once the last dialogue has closed: two taps on the asteroid fly the ship to it and mining starts
+        // (the drill fitted, room in the hold) after a flight of up to half the mining button's taps; its taps drill until the zone has shrunk, each hit drops fragments of the asteroid's
         // mineral, and a tap on a fragment pulls it to the ship; when the last is in, free space returns and the save
         // holds the mined ore.
         [Fact]
         public void TappingTheAsteroidMinesIt()
         {
             var tmp = StartRun.NewFolder();
-            var taps = new System.Collections.Generic.List<string> { "+15:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
-            for (int i = 0; i < 20; i++)
+            var taps = new System.Collections.Generic.List<string> { "+45:tap:FreeSpaceAsteroid - Asteroid", "+20:tap:FreeSpaceAsteroid - Asteroid" };
+            for (int i = 0; i < 30; i++)
                 taps.AddRange(new[] { "+20:click:MiningButton", "+2:tap:Ore asteroid fragment/Ore(Clone)" });
             for (int i = 0; i < 15; i++)
                 taps.Add("+10:tap:Ore asteroid fragment/Ore(Clone)");
-            var log = Run(tmp, 1300, taps.ToArray());
+            var log = Run(tmp, 1700, taps.ToArray());
             InOrder(log, "PlayerContext.CurrentScreen = Mining", "Dropped item:  Ore [201]", "MiningButton OnClickCallback, Clickable: True, Disabled: False, onClick: True",
                 "PlayerContext.CurrentScreen = FreeSpace");
             var ore = Game.Tests.Economy.EconomyTests.Save(tmp)["Inventory"]["Bags"].Single(a => (int)a["id"] == 201);
