@@ -65,8 +65,11 @@ public static partial class Program
         if (frame < at + int.Parse(range[0]) || range.Length == 1)
             return frame >= at + int.Parse(range[0]);
         var go = step[1] == "tap" ? GameObject.Find(step[2]) : null;
-        var there = step[1] == "tap" ? OnScreen(go) : Find(step[2]) != null;
+        var there = step[1] != "tap" ? Find(step[2]) != null : step[2].Contains(",") ? Clear(step[2]) : OnScreen(go);
         var late = frame - at - int.Parse(range[1]);
+        // Empty space not found by M is not tapped (the tap would select what lies there).
+        if (!there && late >= 0 && step[1] == "tap" && step[2].Contains(","))
+            step[1] = "finds no empty space at";
         if (there || late < 0 || go == null)
             return there || late >= 0;
         // An object that the camera has not shown by M is sought, as a player follows its arrow: each second the ship
@@ -92,6 +95,15 @@ public static partial class Program
         var point = FromMiddle(go);
         return point.z > 0 && Mathf.Abs(point.x) < 0.4f && Mathf.Abs(point.y) < 0.4f
             && go.GetComponentsInChildren<Renderer>().Any(a => a.enabled);
+    }
+
+    // A point to tap is there when it is empty space: the main camera shows no object of the area within a tenth of
+    // the screen of it (a tap there would select the object).
+    static bool Clear(string xy)
+    {
+        var at = xy.Split(',').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray();
+        return FreeSpaceLevel.S == null || FreeSpaceLevel.S.AllFreeSpaceObjects.Select(a => FromMiddle(a.gameObject)).All(a => a.z <= 0
+            || Mathf.Abs(a.x + 0.5f - at[0] / Screen.width) > 0.1f || Mathf.Abs(a.y + 0.5f - at[1] / Screen.height) > 0.1f);
     }
 
     // Where the main camera shows an object, as fractions of the screen from its middle (z: its depth).

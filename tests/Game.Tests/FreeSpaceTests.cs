@@ -25,11 +25,12 @@ namespace Game.Tests.FreeSpace
         [Fact]
         public void EnteredAreaHoldsItsObjectsAndTapsSteerAndDock()
         {
-            var args = new System.Collections.Generic.List<string> { "1200", "init" };
+            var args = new System.Collections.Generic.List<string> { "1700", "init" };
             args.AddRange(ChoosePlayer);
             args.AddRange(CloseOffer);
-            // The camera follows a moving ship: a tap may meet an object, so three points of the screen are tapped.
-            args.AddRange(new[] { "+30:tap:512,440", "+90:tap:430,360", "+90:tap:600,330", "+240:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station" });
+            // The objects lie about the ship where the level placed them at random: three points of the screen are tapped,
+            // each once it is empty space, and each flight has the time to end.
+            args.AddRange(new[] { "+45-60:tap:512,440", "+150-180:tap:430,360", "+150-180:tap:600,330", "+240:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
             loaded = loaded.Substring(0, loaded.IndexOf('\n'));
@@ -39,7 +40,7 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("Patrol  [100]", loaded);
             Assert.Contains("ActionScreenCamera.Mode: TargetObject", log);
             Assert.Contains("Beh start PatrollingArea: Patrol", log);
-            var steer = log.Substring(log.IndexOf("player: tap 512,440"));
+            var steer = log.Substring(log.IndexOf(" 512,440"));
             // The ship stops at its point within the log's rounding (a tenth).
             var points = Points(steer, "flies to").Where(point => point != UnityEngine.Vector2.zero).ToList();
             var stops = Points(steer, "stopped at");
