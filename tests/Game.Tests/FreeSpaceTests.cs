@@ -25,12 +25,12 @@ namespace Game.Tests.FreeSpace
         [Fact]
         public void EnteredAreaHoldsItsObjectsAndTapsSteerAndDock()
         {
-            var args = new System.Collections.Generic.List<string> { "1700", "init" };
+            var args = new System.Collections.Generic.List<string> { "1400", "init" };
             args.AddRange(ChoosePlayer);
             args.AddRange(CloseOffer);
-            // The objects lie about the ship where the level placed them at random: three points of the screen are tapped,
-            // each once it is empty space, and each flight has the time to end.
-            args.AddRange(new[] { "+45-60:tap:512,440", "+150-180:tap:430,360", "+150-180:tap:600,330", "+240:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station" });
+            // The objects lie about the drifting ship where the level placed them at random: three points of the screen
+            // are tapped in turn, each once it is empty space, and the last flight has the time to end.
+            args.AddRange(new[] { "+45-60:tap:512,440", "+10-30:tap:430,360", "+10-30:tap:600,330", "+240:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
             loaded = loaded.Substring(0, loaded.IndexOf('\n'));
