@@ -64,11 +64,12 @@ public static partial class Program
         var range = step[0].TrimStart('+').Split('-');
         if (frame < at + int.Parse(range[0]) || range.Length == 1)
             return frame >= at + int.Parse(range[0]);
-        var go = step[1] == "tap" ? GameObject.Find(step[2]) : null;
-        var there = step[1] != "tap" ? Find(step[2]) != null : step[2].Contains(",") ? Clear(step[2]) : OnScreen(go);
+        var atPoint = step[1] == "tap" && step[2].Contains(",");
+        var go = step[1] == "tap" && !atPoint ? GameObject.Find(step[2]) : null;
+        var there = atPoint ? Clear(ScreenPoint(step[2])) : step[1] == "tap" ? OnScreen(go) : Find(step[2]) != null;
         var late = frame - at - int.Parse(range[1]);
         // Empty space not found by M is not tapped (the tap would select what lies there).
-        if (!there && late >= 0 && step[1] == "tap" && step[2].Contains(","))
+        if (atPoint && !there && late >= 0)
             step[1] = "finds no empty space at";
         if (there || late < 0 || go == null)
             return there || late >= 0;
@@ -99,11 +100,17 @@ public static partial class Program
 
     // A point to tap is there when it is empty space: the main camera shows no object of the area within a tenth of
     // the screen of it (a tap there would select the object).
-    static bool Clear(string xy)
+    static bool Clear(Vector2 at)
     {
-        var at = xy.Split(',').Select(a => float.Parse(a, CultureInfo.InvariantCulture)).ToArray();
         return FreeSpaceLevel.S == null || FreeSpaceLevel.S.AllFreeSpaceObjects.Select(a => FromMiddle(a.gameObject)).All(a => a.z <= 0
-            || Mathf.Abs(a.x + 0.5f - at[0] / Screen.width) > 0.1f || Mathf.Abs(a.y + 0.5f - at[1] / Screen.height) > 0.1f);
+            || Mathf.Abs(a.x + 0.5f - at.x / Screen.width) > 0.1f || Mathf.Abs(a.y + 0.5f - at.y / Screen.height) > 0.1f);
+    }
+
+    // A point of the screen given as "X,Y" in pixels.
+    static Vector2 ScreenPoint(string xy)
+    {
+        var at = xy.Split(',');
+        return new Vector2(float.Parse(at[0], CultureInfo.InvariantCulture), float.Parse(at[1], CultureInfo.InvariantCulture));
     }
 
     // Where the main camera shows an object, as fractions of the screen from its middle (z: its depth).
@@ -128,10 +135,7 @@ public static partial class Program
     {
         Debug.Log("player: " + verb + " " + arg);
         if (verb == "tap" && arg.Contains(","))
-        {
-            var xy = arg.Split(',');
-            EngineHost.Tap(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
-        }
+            EngineHost.Tap(ScreenPoint(arg));
         else if (verb == "tap")
         {
             // An object in the game's view: tapped where the main camera shows it, as a player sees it.
