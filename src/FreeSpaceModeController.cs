@@ -167,6 +167,12 @@ public class FreeSpaceModeController : UIVisiblePanel
             FittingModeControler.Preload = true;
             FittingModeControler.AddToScene();
         }
+        // So is the galaxy map: showing it marks the player's area on it.
+        if (GalaxyWindow.Instance == null)
+        {
+            GalaxyWindow.Preload = true;
+            GalaxyWindow.AddToScene();
+        }
 
         // Counts the untracked events once a second for as long as the screen lives.
         updateNotificationsOperation = new Async().Repeat(

@@ -121,14 +121,24 @@ public static partial class Program
     }
 
     // A UI object by its path; "PATH#N" is the N-th (from 0) of its parent's children of that name (the buttons a window
-    // adds from one prefab).
+    // adds from one prefab). A bare name is the first object of that name on the screen: a preloaded window that is
+    // hidden keeps its parts far beside it, out of a player's reach.
     static GameObject Find(string path)
     {
         var i = path.LastIndexOf('#');
-        var first = GameObject.Find(i < 0 ? path : path.Substring(0, i));
+        var name = i < 0 ? path : path.Substring(0, i);
+        var first = name.Contains("/") ? GameObject.Find(name) : UnityEngine.Object.FindObjectsOfType<Transform>()
+            .Select(a => a.gameObject).FirstOrDefault(a => a.name == name && a.activeInHierarchy && OnUIScreen(a));
         if (i < 0 || first == null)
             return first;
         return first.transform.parent.Cast<Transform>().Where(a => a.name == first.name).Select(a => a.gameObject).ElementAtOrDefault(int.Parse(path.Substring(i + 1)));
+    }
+
+    // Within a screen's width of the middle of its UI.
+    static bool OnUIScreen(GameObject go)
+    {
+        var root = go.GetComponentInParent<UIRoot>();
+        return root == null || Mathf.Abs(root.transform.InverseTransformPoint(go.transform.position).x) < root.activeWidth;
     }
 
     static void Step(string verb, string arg)

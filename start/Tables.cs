@@ -8,9 +8,9 @@ public static partial class Program
     {
         new[] { "start", "StartGame: StartGame" },
         new[] { "VizIntro", "UI Root: UIRoot, AudioSource; SoundObjectForUI: AudioSource; UI Camera: Camera, UICamera", "Intro: IntroModeController*; SkipButton: UIComplexImageButton+, BoxCollider; frame: Animation, clip=1; frame: Animation, clip=1" },
-        new[] { "init", "UI Root: UIRoot, AudioSource, DontDestroyThisOnLoad; SoundObjectForUI: AudioSource; Overlay Camera: Camera, cullingMask=262144, UICamera; UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad" },
+        new[] { "init", "UI Root: UIRoot, AudioSource, DontDestroyThisOnLoad; SoundObjectForUI: AudioSource; Overlay Camera: Camera, cullingMask=262144, UICamera; UI Camera: Camera, UICamera", "PlayerContext: PlayerContext, DontDestroyThisOnLoad", "Server: WSrvClient, WServerThread, DontDestroyThisOnLoad", "Gestures: Gestures, DontDestroyThisOnLoad" },
         new[] { "loading", "Loader: FreeSpaceLoader" },
-        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "EffectManager: EffectManager", "Gestures: Gestures", "Main Camera: Transform, localEulerAngles=60 0 0, Camera, FreeSpaceCamera, enabled=false, ActionScreenCamera*, initialDistance=1500, freeSpaceMinDistance=500, freeSpaceMaxDistance=3000, SpeedK=10, MaxSpeed=2000; Listener: AudioListener", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
+        new[] { "fsp_base", "FreeSpaceLevel: FreeSpaceLevel; freeSpaceObjects", "EffectManager: EffectManager", "Main Camera: Transform, localEulerAngles=60 0 0, Camera, FreeSpaceCamera, enabled=false, ActionScreenCamera*, initialDistance=1500, freeSpaceMinDistance=500, freeSpaceMaxDistance=3000, SpeedK=10, MaxSpeed=2000; Listener: AudioListener", "Environment: EnvironmentParams", "Sound: SoundManager, AudioSource" },
     };
 
     // prefab path: its root's components; its children

@@ -1,4 +1,5 @@
 using System.Linq;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Game.Tests.FreeSpace
@@ -57,7 +58,7 @@ namespace Game.Tests.FreeSpace
         // The menu's galaxy button opens the galaxy map (the tasks window left open is closed first); a tap where the
         // map's camera shows the second area's planet selects it as the destination, with its route from the current
         // area, and the fly button starts the jump there: the ship's hyper steps, then area 2 is loaded with the ship at
-        // the spawn point of its level grid.
+        // the spawn point of its level grid. The jump costs the route's fuel (the new game's tank holds 10).
         [Fact]
         public void GalaxyMapSelectsTheSecondAreaAndItsFlyButtonJumpsThere()
         {
@@ -65,7 +66,8 @@ namespace Game.Tests.FreeSpace
             args.AddRange(ChoosePlayer);
             args.AddRange(CloseOffer);
             args.AddRange(new[] { "+30:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton" });
-            var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
+            var tmp = StartRun.NewFolder();
+            var log = StartRun.Run(tmp, args.ToArray());
             var map = log.Substring(log.IndexOf("player: click GalaxyButton"));
             Assert.Contains("StartTransition True: GalaxyWindow", map);
             var fly = map.Substring(map.IndexOf("player: click FlyButton"));
@@ -76,6 +78,7 @@ namespace Game.Tests.FreeSpace
             Assert.Contains("level area_2", jump);
             Assert.Contains("FreeSpaceLevel loaded in", jump);
             Assert.Contains("Market; player at (300.0, 200.0)", jump);
+            Assert.True(Economy.EconomyTests.Save(tmp)["FuelLevel"].Value<float>() < 10);
         }
     }
 }
