@@ -184,7 +184,7 @@ public class AbilitiesController : MonoBehaviour
     {
         foreach(AbilityStaticInfo abilityStaticInfo in Data.EditorParsedData.S.Abilities.Values.ToArray())
         {
-            var iconTexture = (Texture) Resources.Load("Textures/" + UIQuality.GetPath(false) + "/Icons/Abilities/" + abilityStaticInfo.Icon); 
+            var iconTexture = (Texture) Resources.Load("Textures/" + UIQuality.GetPath(false) + "/Icons/Abilities/" + abilityStaticInfo.Icon, typeof(Texture));
             UITexturesManager.AddTextureReference(iconTexture);
             texturesList.Add(iconTexture);
         }

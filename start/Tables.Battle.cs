@@ -12,7 +12,7 @@ public static partial class Program
 
     static readonly string[] BattlePrefabs =
     {
-        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; StoreButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*",
+        "Prefabs/UI/Battle/BattleUI: BattleUIView*, UIVisiblePanel*, BattleModeAnimator, Animation; EnergyBar: UICustomProgressBar*; ComboBar: UICustomProgressBar*; PlayerHealthProgressBar: UICustomProgressBar*; MiningButton: UIComplexImageButton, BoxCollider; StoreButton: UIComplexImageButton, BoxCollider; MiningIndicator: UIMiningIndicator*, UIMiningIndicatorAnimator, UIPanel, Animation; MiningIndicator/MineralIconDestination; MiningIndicator/PhasesTable: UITable; MiningIndicator/PhasesTable/Phase: UIMiningIndicatorPhase*; ModuleSelectButton: UICheckedImageButton+, BoxCollider",
         "Prefabs/UI/Battle/Consumable: UICooldownImageButton, BoxCollider",
         "Prefabs/UI/Battle/ConsumableBackground: UISprite",
         "Prefabs/UI/Battle/AttackAbility: UIBattleCooldownButton, BoxCollider",
