@@ -3194,9 +3194,11 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 					break;
 				case "DefenceBelt":
 					DefenceBelt = ser.Deserialize<BeltInventory>(reader);
+					DefenceBelt.IsAcceptedItem = a => a.Group == ItemGroup.Equipment;
 					break;
 				case "AttackBelt":
 					AttackBelt = ser.Deserialize<BeltInventory>(reader);
+					AttackBelt.IsAcceptedItem = a => a.Group == ItemGroup.Ammunition;
 					break;
 				case "Stats":
 					Stats = ser.Deserialize<PlayerStatistics>(reader);

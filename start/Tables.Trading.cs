@@ -8,5 +8,6 @@ public static partial class Program
     {
         "Prefabs/UI/Trading/DemandWindow: DemandWindow*, UIPanel, UIAnchor; OverlayCamera: Camera, UICamera, UIPanel; CloseButton: UIComplexImageButton+, BoxCollider; OkButton: UIComplexImageButton+, BoxCollider; StationsTable: UITable",
         "Prefabs/UI/Trading/StationDemand: UIStationDemand*",
+        "Prefabs/UI/Common/AdvisorBox: AdvisorBox*; Anchor: UIAnchor; CloseButton: UIComplexImageButton+, BoxCollider; ActionButton: UIComplexImageButton+2, BoxCollider; globalCollision: UIInteractiveCollision, BoxCollider",
     };
 }
