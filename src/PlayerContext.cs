@@ -3194,11 +3194,13 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 					break;
 				case "DefenceBelt":
 					DefenceBelt = ser.Deserialize<BeltInventory>(reader);
-					DefenceBelt.IsAcceptedItem = a => a.Group == ItemGroup.Equipment;
+					if (DefenceBelt != null)
+						DefenceBelt.IsAcceptedItem = a => a.Group == ItemGroup.Equipment;
 					break;
 				case "AttackBelt":
 					AttackBelt = ser.Deserialize<BeltInventory>(reader);
-					AttackBelt.IsAcceptedItem = a => a.Group == ItemGroup.Ammunition;
+					if (AttackBelt != null)
+						AttackBelt.IsAcceptedItem = a => a.Group == ItemGroup.Ammunition;
 					break;
 				case "Stats":
 					Stats = ser.Deserialize<PlayerStatistics>(reader);
