@@ -3194,9 +3194,13 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 					break;
 				case "DefenceBelt":
 					DefenceBelt = ser.Deserialize<BeltInventory>(reader);
+					if (DefenceBelt != null)
+						DefenceBelt.IsAcceptedItem = a => a.Group == ItemGroup.Equipment;
 					break;
 				case "AttackBelt":
 					AttackBelt = ser.Deserialize<BeltInventory>(reader);
+					if (AttackBelt != null)
+						AttackBelt.IsAcceptedItem = a => a.Group == ItemGroup.Ammunition;
 					break;
 				case "Stats":
 					Stats = ser.Deserialize<PlayerStatistics>(reader);
