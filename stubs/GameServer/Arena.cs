@@ -150,11 +150,12 @@ public sealed partial class GameServer
             yield return new PvpArenaRatingTableUpdate { StartIndex = top.StartIndex, Entries = Table(r => r.Rating, top.StartIndex, top.MaxCount), PlayerPlace = Place(me, r => r.Rating), Player = Entry(me) };
         var tournament = p as PvpArenaTournamentTableRequest;
         if (tournament != null)
-            // the tournament of the day, by honor points
+            // the tournament of the day, by honor points; its first three places win crystals (30, 20, 10)
             yield return new PvpArenaTournamentTableUpdate
             {
                 StartIndex = tournament.StartIndex, Entries = Table(r => r.Points, tournament.StartIndex, tournament.MaxCount), PlayerPlace = Place(me, r => r.Points),
-                Player = Entry(me), TimeTillEnd = DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow, Places = new PvpArenaTournamentTableUpdate.Place[0]
+                Player = Entry(me), TimeTillEnd = DateTime.UtcNow.Date.AddDays(1) - DateTime.UtcNow,
+                Places = new[] { 30, 20, 10 }.Select(n => new PvpArenaTournamentTableUpdate.Place { Award = new[] { new PvpRatingAwardItem { ElementType = PvpRatingAwardElementType.Reals, Count = n } } }).ToArray()
             };
         var register = p as PvpArenaPlayerRegisterRequest;
         var revenge = p as PvpArenaRevangeRequest;
