@@ -1468,6 +1468,8 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		// Called once per level crossed, with the target level. Level is bumped here, not by the
 		// caller.
 		Level++;
+		// The level reached meets the tasks that ask for it (ReceiveLevel).
+		EventsManager.S.CheckConditionTasks();
 
 		JObject data = (JObject)Data.EditorParsedData.S.Levels[ level.ToString() ];
 

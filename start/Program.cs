@@ -99,10 +99,10 @@ public static partial class Program
     }
 
     // A point to tap is there when it is empty space: the main camera shows no object of the area within a tenth of
-    // the screen of it (a tap there would select the object).
+    // the screen of it (a tap there would select the object; a hidden one, as a fleet that waits for its event, is not shown).
     static bool Clear(Vector2 at)
     {
-        return FreeSpaceLevel.S == null || FreeSpaceLevel.S.AllFreeSpaceObjects.Select(a => FromMiddle(a.gameObject)).All(a => a.z <= 0
+        return FreeSpaceLevel.S == null || FreeSpaceLevel.S.AllFreeSpaceObjects.Where(a => a.IsVisible).Select(a => FromMiddle(a.gameObject)).All(a => a.z <= 0
             || Mathf.Abs(a.x + 0.5f - at.x / Screen.width) > 0.1f || Mathf.Abs(a.y + 0.5f - at.y / Screen.height) > 0.1f);
     }
 
