@@ -34,7 +34,7 @@ namespace Game.Tests.ComplexEvents
             var log = Run(tmp, 3200, new[] { "+45-90:tap:Patrol  [100] {0}", "+10:tap:Patrol  [100] {0}", "+1-900:wait:" + Events + "ActionButton", "+30:click:" + Events + "ActionButton" }
                 .Concat(FightRaiders).Concat(new[] { "+1-1500:wait:" + Events + "ActionButton", "+30:click:" + Events + "ActionButton" }).ToArray());
             var battle = log.IndexOf("Phase changed: BattleEnd");
-            Assert.True(battle > log.IndexOf("StartTransition False: EventsWindow"), log);
+            Assert.InRange(log.IndexOf("StartTransition False: EventsWindow"), 0, battle);
             Assert.Contains("StartTransition True: EventsWindow", log.Substring(battle));
             Assert.Equal(1000 + 10 + 100, Economy.EconomyTests.Save(tmp)["gameMoney"].Value<int>());
         }
@@ -47,11 +47,10 @@ namespace Game.Tests.ComplexEvents
         public void ReceiveLevelAndDestroyBossEventStartsAtTheContainerAndTheBossDestroyedGiveItsReward()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 3400, new[] { "+45:tap:FreeSpaceContainer - Container", "+20:tap:FreeSpaceContainer - Container", "+1-900:wait:" + Events + "ActionButton", "+30:click:" + Events + "ActionButton" }
+            var log = Run(tmp, 3400, new[] { "+45-90:tap:FreeSpaceContainer - Container", "+20:tap:FreeSpaceContainer - Container", "+1-900:wait:" + Events + "ActionButton", "+30:click:" + Events + "ActionButton" }
                 .Concat(FightRaiders.Select(a => a.Replace("Raiders  [200]", "Boss  [622]"))).Concat(new[] { "+1-1500:wait:UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton",
                 "+30:click:UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton", "+1-600:wait:" + Events + "ActionButton", "+30:click:" + Events + "ActionButton" }).ToArray());
-            var battle = log.IndexOf("Phase changed: BattleEnd");
-            Assert.True(battle > log.IndexOf("StartTransition False: EventsWindow"), log);
+            Assert.InRange(log.IndexOf("StartTransition False: EventsWindow"), 0, log.IndexOf("Phase changed: BattleEnd"));
             Assert.Contains("StartTransition True: EventsWindow", log.Substring(log.IndexOf("StartTransition False: LevelUpWindow")));
             var save = Economy.EconomyTests.Save(tmp);
             Assert.Equal(2, save["level"].Value<int>());
@@ -69,9 +68,9 @@ namespace Game.Tests.ComplexEvents
             const string adventure = "UI Root/UI Camera/AdventureActionWindow(Clone)/", tasks = "UI Root/UI Camera/TasksWindow(Clone)/";
             var log = Run(tmp, 3200, FightRaiders.Concat(new[] { "+1-1500:wait:" + adventure + "ActionButton", "+30:click:" + adventure + "ActionButton",
                 "+1-200:wait:" + tasks + "StartButton", "+30:click:" + tasks + "StartButton", "+30:click:" + tasks + "CloseButton",
-                "+45:tap:FreeSpaceContainer - Container", "+20:tap:FreeSpaceContainer - Container",
+                "+45-90:tap:FreeSpaceContainer - Container", "+20:tap:FreeSpaceContainer - Container",
                 "+1-600:wait:UI Root/UI Camera/ChronicleCompletionWindow(Clone)/OkButton", "+30:click:UI Root/UI Camera/ChronicleCompletionWindow(Clone)/OkButton" }).ToArray());
-            Assert.True(log.IndexOf("StartTransition True: AdventureActionWindow") > log.IndexOf("Phase changed: BattleEnd"), log);
+            Assert.InRange(log.IndexOf("Phase changed: BattleEnd"), 0, log.IndexOf("StartTransition True: AdventureActionWindow"));
             Assert.Contains("Launching event: Adventure [624]", log);
             Assert.Contains("StartTransition True: ChronicleCompletionWindow", log.Substring(log.IndexOf("Completing event: Adventure [624]")));
             Assert.Equal(1000 + 10 + 70 + 100, Economy.EconomyTests.Save(tmp)["gameMoney"].Value<int>());
