@@ -370,6 +370,11 @@ public class EventsManager
 			}).Wait(0.2f))
 			.Run();
 
+		// Condition tasks (items on board, a level reached...) follow their condition, polled like the checks above.
+		new Async("EventsManager.conditionTasksCheck")
+			.Repeat(() => new Async().Do(CheckConditionTasks).Wait(0.2f))
+			.Run();
+
 		Contracts.Start();
 	}
 
@@ -937,7 +942,8 @@ public class EventsManager
 
 	public void ExtractMinerals(int asteroidTemplateId, int itemTemplateId, int count)
 	{
-		//No tasks for this (yet)
+		foreach (var task in GetTasks<IHasTrait<AsteroidsTrait>>(a => a.Trait.ShouldLoot && a.Trait.AsteroidTemplateIDs.Contains(asteroidTemplateId) && ((IHasTrait<GatherItemsTrait>)a).Trait.ItemTemplateID == itemTemplateId).OfType<Events.CountTaskProgress>())
+			task.Increase(count);
 	}
 
 	public void BuyItems(int itemTemplateId, int count)

@@ -34,7 +34,7 @@ public static partial class Program
         "Prefabs/UI/Tasks/QuestTask: QuestWindowTask*; IconAtlases: UIAtlas; PurchaseButton: UIComplexImageButton+, BoxCollider; ShowButton: UIComplexImageButton+, BoxCollider; TrackButton: UICheckedImageButton+, BoxCollider; IconTexture: UITexture*",
         "Prefabs/UI/Quests/QuestTask: QuestWindowTask*; IconAtlases: UIAtlas; PurchaseButton: UIComplexImageButton+, BoxCollider; ShowButton: UIComplexImageButton+, BoxCollider; TrackButton: UICheckedImageButton+, BoxCollider; IconTexture: UITexture*",
         "Prefabs/UI/Contracts/ContractsListItem: UIContractButton*, UIContractButton+, CustomBoxCollider, size=200 200 0; IconTexture: UITexture*",
-        "Prefabs/UI/Contracts/ContractEquipmentRewardButton: UIEquipmentButton+, BoxCollider",
+        "Prefabs/UI/Contracts/ContractEquipmentRewardButton: UIEquipmentButton+4x6, BoxCollider; Contents; Contents/Background: UISprite; Contents/Overlay: UISprite; Contents/Icon: UISprite; Contents/Plate: UISprite; PrimaryIconsAtlas: UIAtlas",
         "Prefabs/UI/Contracts/ContractSimpleRewardButton: UIRewardButton*",
         "Prefabs/UI/Quests/QuestEquipmentRewardButton: UIEquipmentButton+, BoxCollider",
         "Prefabs/UI/Quests/QuestSimpleRewardButton: UIRewardButton*",
