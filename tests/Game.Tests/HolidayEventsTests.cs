@@ -55,14 +55,15 @@ namespace Game.Tests.Holidays
             return save["Inventory"]["Bags"].Where(a => (int)a["id"] == id).Sum(a => (int)a["amount"]);
         }
 
-        // Halloween asks a pumpkin to attack the raiders: the window that asks it buys the missing one with crystals
-        // and the battle starts; the raiders drop the event's pumpkin, whose pull into the hold meets the event's task,
-        // and the event's window then shows its rolled reward (a canister), which its close gives.
+        // Halloween asks a pumpkin to attack the raiders (tapped as in BattleTests, the mini store on the way closed): the
+        // window that asks it buys the missing one with crystals and the battle starts; the raiders drop the event's
+        // pumpkin, whose pull into the hold meets the event's task, and the event's window then shows its rolled reward
+        // (a canister), which its close gives.
         [Fact]
         public void HalloweenPumpkinIsTakenFromTheRaidersAndItsRewardGiven()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 3600, "+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:CloseButton",
+            var log = Run(tmp, 3600, "+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:UI Root/UI Camera/FuelWindow(Clone)/CloseButton",
                 "+1-900:wait:" + Items, "+30:click:" + Items + "/ActionButton");
             InOrder(log, "StartTransition True: HalloweenActionWindow", "StartTransition True: DevourerEventWindow", "PlayerContext.CurrentScreen = Battle",
                 "Phase changed: BattleEnd", "StartTransition True: HalloweenActionWindow", "StartTransition False: HalloweenActionWindow");
