@@ -112,6 +112,7 @@ namespace Game.Tests.Economy
 			var log = Run(tmp, 2500, "+20:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station", "+1-700:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
 				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton",
 				"+40:click:" + Trading + "UndockButton", "+60:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton",
+				"+1-600:wait:UI Root/UI Camera/ActionWindow(Clone)", "+30:click:UI Root/UI Camera/ActionWindow(Clone)/CloseButton",
 				"+1-600:tap:FreeSpaceStaticObject - Market", "+200:tap:FreeSpaceStaticObject - Market", "+20:tap:FreeSpaceStaticObject - Market", "+300-700:click:" + Trading + "CategoriesTable/CategoryButton(Clone)#2",
 				"+40:tap:562,234", "+5:click:" + Trading + "StockMarketList", "+40:click:UI Root/UI Camera/TradeDealWindow(Clone)/ActionButton");
 			Assert.Equal(2, log.Split("StartTransition True: TradeDealWindow").Length - 1);

@@ -10,7 +10,7 @@ namespace Game.Tests.SaleActions
     /// The sale actions of the other kinds, each through SaleActionsManager and its own window, from the start. The offers
     /// that wait, as the rating does, for the first quest (the bonus boxes, the in-app offer, the arena's tournament, the
     /// Facebook and Twitter offers) show outside the day's cooldown after the rating, in their priority's turn, each once
-    /// the window before it has closed; the fuel offer starts once the area's container has been opened.
+    /// the window before it has closed; the fuel offer runs while the tank is not full.
     /// </summary>
     public class SaleActionsTests
     {
@@ -112,17 +112,22 @@ namespace Game.Tests.SaleActions
             Assert.NotEqual(0, Launched(tmp, 406));
         }
 
-        // Opening the area's container starts the fuel offer; with the tank full its refuelling time is over at once, and its
-        // window gives the reward, which its button claims (the offer's ore, besides the container's).
+        // The galaxy map's jump to the second area spends fuel: the tank no longer full starts the fuel offer, whose window
+        // opens there and is closed. A canister from the fuel window fills the tank, which ends the offer; once the fuel
+        // window is closed its window gives the reward, which its button claims (the offer's ore).
         [Fact]
-        public void FuelOfferStartsAtTheContainerAndItsRewardIsClaimed()
+        public void FuelOfferStartsAfterAJumpAndEndsWithTheTankFilled()
         {
             var tmp = StartRun.NewFolder();
-            var log = Run(tmp, 1100, "+45-90:tap:FreeSpaceContainer - Container", "+20-300:tap:FreeSpaceContainer - Container", "+3:tap:FreeSpaceContainer - Container",
-                "+1-300:wait:" + Ui + "ActionWindow(Clone)", "+30:click:" + Ui + "ActionWindow(Clone)/ActionButton");
-            Assert.Contains("StartTransition True: ActionWindow", After(log, "FreeSpaceSpawnsManager.AddObjectSpawn: Container"));
+            var log = Run(tmp, 1700, "+30:click:GalaxyButton", "+60:tap:578,384", "+60:click:FlyButton", "+1-600:wait:" + Ui + "ActionWindow(Clone)",
+                "+30:click:" + Ui + "ActionWindow(Clone)/CloseButton", "+20:click:AddFuelButton", "+35:tap:562,334", "+5:click:" + Ui + "FuelWindow(Clone)/ItemsList",
+                "+20:click:" + Ui + "FuelWindow(Clone)/CloseButton", "+1-300:wait:" + Ui + "ActionWindow(Clone)", "+30:click:" + Ui + "ActionWindow(Clone)/ActionButton");
+            Assert.DoesNotContain("StartTransition True: ActionWindow", log.Remove(log.IndexOf("level area_2")));
+            Assert.Contains("StartTransition True: ActionWindow", After(log, "player: click " + Ui + "FuelWindow(Clone)/CloseButton"));
             Assert.Contains("StartTransition False: ActionWindow", After(log, "player: click " + Ui + "ActionWindow(Clone)/ActionButton"));
-            Assert.Equal(2, EconomyTests.Save(tmp)["Inventory"]["Bags"].Where(a => a["id"].Value<int>() == 201).Sum(a => a["amount"].Value<int>()));
+            var save = EconomyTests.Save(tmp);
+            Assert.True(save["FuelLevel"].Value<float>() >= 10);
+            Assert.Equal(1, save["Inventory"]["Bags"].Where(a => a["id"].Value<int>() == 201).Sum(a => a["amount"].Value<int>()));
         }
     }
 }
