@@ -30,7 +30,7 @@ namespace Game.Tests.Battle
             return StartRun.Run(tmp, args.ToArray());
         }
 
-        static void InOrder(string log, params string[] lines)
+        internal static void InOrder(string log, params string[] lines)
         {
             var at = 0;
             foreach (var line in lines)

@@ -32,17 +32,6 @@ namespace Game.Tests.Holidays
             return StartRun.Run(tmp, args.ToArray());
         }
 
-        static void InOrder(string log, params string[] lines)
-        {
-            var at = 0;
-            foreach (var line in lines)
-            {
-                var next = log.IndexOf(line, at, StringComparison.Ordinal);
-                Assert.True(next >= 0, line + " missing after: " + log.Substring(at, Math.Min(log.Length - at, 3000)));
-                at = next + line.Length;
-            }
-        }
-
         // The event in the save: its window was shown, and once its reward is taken it is done for good (its launch time
         // the earliest) and has left the active events.
         static void Done(JObject save, int id)
@@ -68,7 +57,7 @@ namespace Game.Tests.Holidays
             var tmp = StartRun.NewFolder();
             var log = Run(tmp, 3600, "+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:UI Root/UI Camera/FuelWindow(Clone)/CloseButton",
                 "+1-900:wait:" + Items, "+30:click:" + Items + "/ActionButton", "+1-1500:wait:" + Adventure, "+30:click:" + Adventure + "/CloseButton");
-            InOrder(log, "StartTransition True: HalloweenActionWindow", "StartTransition True: DevourerEventWindow", "PlayerContext.CurrentScreen = Battle",
+            Game.Tests.Battle.BattleTests.InOrder(log, "StartTransition True: HalloweenActionWindow", "StartTransition True: DevourerEventWindow", "PlayerContext.CurrentScreen = Battle",
                 "Phase changed: BattleEnd", "StartTransition True: HalloweenActionWindow", "StartTransition False: HalloweenActionWindow");
             var save = Game.Tests.Economy.EconomyTests.Save(tmp);
             Done(save, 2420);
@@ -89,7 +78,7 @@ namespace Game.Tests.Holidays
                 taps.AddRange(new[] { "+20:click:MiningButton", "+2:tap:Ore asteroid fragment/Ore(Clone)" });
             taps.AddRange(Enumerable.Repeat("+10:tap:Ore asteroid fragment/Ore(Clone)", 15));
             var log = Run(tmp, 3600, taps.ToArray());
-            InOrder(log, "StartTransition True: HalloweenActionWindow", "StartTransition True: DevourerEventWindow", "PlayerContext.CurrentScreen = Mining",
+            Game.Tests.Battle.BattleTests.InOrder(log, "StartTransition True: HalloweenActionWindow", "StartTransition True: DevourerEventWindow", "PlayerContext.CurrentScreen = Mining",
                 "PlayerContext.CurrentScreen = FreeSpace", "StartTransition True: HalloweenActionWindow", "StartTransition False: HalloweenActionWindow");
             var save = Game.Tests.Economy.EconomyTests.Save(tmp);
             Done(save, 2421);
