@@ -944,11 +944,13 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		new SocialStats();
 		SaveManager.S.Load( "socialstats", SocialStats.S );
 		SocialStats.S.Start();
+		// Sale actions and complex events first: a complex event gives its game event its template (a done one refreshes the
+		// sale actions) before the events' load reads them.
+		SaleActions.Init();
+		ComplexEvents.Init();
 		Events.Init( false );
 		Events.ContinueAfterLoad();
 		Events.Start();
-		ComplexEvents.Init();
-		SaleActions.Init();
 		Trade.Init();
 		BankUtility.Init();
 

@@ -185,6 +185,11 @@ public class PlayerSelectionWindow : MonoBehaviour
 
         UITransitionManager.Instance.InstantlyReactivateTradingWindowViaAnimationEndCallbackIfNeeded();
 
+        // The menus that the session's first load hid for this window come back, as after a first pick.
+        UIStatusBar.Instance.Visible = true;
+        UIGlobalMenu.Instance.Visible = true;
+        UIGlobalMenu.Instance.SkipAnimation();
+
         UITransitionManager.Instance.AllowWindowOpeningEmulation = true;
         UITransitionManager.Instance.StartTransition<PlayerSelectionWindow>(false);
     }

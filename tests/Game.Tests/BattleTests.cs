@@ -61,6 +61,18 @@ namespace Game.Tests.Battle
             Assert.Equal(50, (int)Game.Tests.Economy.EconomyTests.Save(tmp)["experience"]);
         }
 
+        // A returning player: the next start in the first session's folder loads its save and opens the persona selection,
+        // whose OK button closes it and brings back the menus that the start hid; the raiders' taps then fight the battle to its end.
+        [Fact]
+        public void ReturningPlayersBattleRunsToItsEnd()
+        {
+            var tmp = StartRun.NewFolder();
+            Run(tmp, 1100);
+            var log = StartRun.Run(tmp, "2000", "init", "1-400:wait:UI Root/UI Camera/PlayerSelectionWindow(Clone)", "+30:click:OkButton",
+                "+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:CloseButton");
+            InOrder(log, "Signature check: True", "StartTransition False: PlayerSelectionWindow", "PlayerContext.CurrentScreen = Battle", "Phase changed: BattleEnd");
+        }
+
         // From the start, once the last dialogue has closed: two taps on the asteroid fly the ship to it and mining starts
         // (the drill fitted, room in the hold) after a flight of up to half the mining button's taps; its taps drill until the zone has shrunk, each hit drops fragments of the asteroid's
         // mineral, and a tap on a fragment pulls it to the ship; when the last is in, free space returns and the save

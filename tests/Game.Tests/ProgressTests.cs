@@ -319,6 +319,25 @@ namespace Game.Tests.Progress
 			Assert.Equal(1588950, pc.Experience);
 		}
 
+		// A returning player: the first session fights the raiders (the adventure's chronicle event starts, the raiders wait out
+		// of the area) and opens the container (the boss event starts, the container is spent); the next start in
+		// the same folder loads that save, its events and its area with the area's fleets, and opens the persona selection.
+		[Fact]
+		public void SecondStartLoadsTheSessionsEventsAndSpentObjects()
+		{
+			var tmp = StartRun.NewFolder();
+			const string adventure = "UI Root/UI Camera/AdventureActionWindow(Clone)/CloseButton", container = "FreeSpaceContainer - Container";
+			var first = StartRun.Run(tmp, new[] { "3000", "init" }.Concat(FreeSpace.FreeSpaceTests.ChoosePlayer).Concat(FreeSpace.FreeSpaceTests.CloseOffer).Concat(new[] {
+				"+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:CloseButton",
+				"+1-1500:wait:" + adventure, "+30:click:" + adventure, "+45-90:tap:" + container, "+20-300:tap:" + container, "+3:tap:" + container }).ToArray());
+			Assert.Contains("FreeSpaceSpawnsManager.AddObjectSpawn: Container", first.Substring(first.IndexOf("StartTransition True: AdventureActionWindow")));
+			var log = StartRun.Run(tmp, "500", "init");
+			Assert.Contains("Signature check: True", log);
+			Assert.Matches("FreeSpaceLevel loaded in .*Patrol  \\[100\\] \\{0\\}", log);
+			Assert.Contains("StartTransition True: PlayerSelectionWindow", log);
+			Assert.DoesNotContain("[Fatal]", log);
+		}
+
 		// Steps the player's async chains as PlayerContext.Update does first each frame, for a while of real time (their
 		// waits use the wall clock). The player's Start isn't run: it would load the data and save again from the
 		// shared folders.
