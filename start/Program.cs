@@ -5,7 +5,7 @@
 // player's taps: "FRAME:tap:X,Y" taps the screen at a point, "FRAME:tap:NAME" taps the object of that name where the
 // main camera shows it, "FRAME:click:NAME" taps the UI object of that name; FRAME may also be "N-M" (the first frame
 // from N on where the object is there, for a tap on the screen, where it is sought from M on) or "+K", "+K-M" (counted from the step before); "FRAME:wait:NAME" only waits;
-// "NAME#N" is the N-th of that name; "FRAME:quit:" ends the run there.
+// "NAME#N" is the N-th of that name.
 // Each builder creates the scene's or prefab's GameObjects with the project's own MonoBehaviours (Tables.cs).
 using System;
 using System.Collections;
@@ -41,9 +41,6 @@ public static partial class Program
             // object is there (at M at the latest), "+K" and "+K-M" the same counted from the step before.
             while (next < steps.Count && Due(steps[next], frame, last))
             {
-                // "quit" ends the run after this frame, as the player leaves once the job is done.
-                if (steps[next][1] == "quit")
-                    frames = frame;
                 // A fault in a tap's handler is logged and the frames go on, as the host does with input.
                 try { Step(steps[next][1], steps[next][2]); }
                 catch (Exception e) { Debug.LogException(e); }
