@@ -61,6 +61,19 @@ namespace Game.Tests.Battle
             Assert.Equal(50, (int)Game.Tests.Economy.EconomyTests.Save(tmp)["experience"]);
         }
 
+        // The raiders' fight with the battle screen's second ability button tapped every 20 frames: the player's first
+        // attack is a salvo, which begins its combo (Barrage) with no fault, and the battle runs to its end.
+        [Fact]
+        public void ASalvoFirstBeginsItsComboAndTheBattleEnds()
+        {
+            var taps = new System.Collections.Generic.List<string> { "+45-90:tap:Raiders  [200] {0}", "+20-300:tap:Raiders  [200] {0}", "+3:tap:Raiders  [200] {0}", "+40:click:CloseButton" };
+            taps.AddRange(Enumerable.Repeat("+20:click:AttackAbility(Clone)#1", 50));
+            var log = Run(StartRun.NewFolder(), 2400, taps.ToArray());
+            InOrder(log, "PlayerContext.CurrentScreen = Battle", "[Player] used ability Salvo [201]", "Phase changed: BattleEnd");
+            Assert.DoesNotContain("[Player] used ability Volley", log);
+            Assert.DoesNotContain("GenerateCombo", log);
+        }
+
         // A returning player: the next start in the first session's folder loads its save and opens the persona selection,
         // whose OK button closes it and brings back the menus that the start hid; the raiders' taps then fight the battle to its end.
         [Fact]
