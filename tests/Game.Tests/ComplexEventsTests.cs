@@ -60,20 +60,26 @@ namespace Game.Tests.ComplexEvents
         // The raiders destroyed, the adventure's contract is offered and the chronicle event starts: its adventure window
         // opens, and its button opens the tasks window on the adventure, whose start button takes the contract. The
         // container opened meets the contract's task: the contract and with it the chronicle are done, and the chronicle's
-        // completion window claims its reward, which the save holds with the raiders' and the contract's credits.
+        // completion window lists its reward's ship, whose button opens the ship's info (its OK button closes it), and
+        // claims its reward: the save holds the credits with the raiders' and the contract's, and the ship in the hangar.
         [Fact]
         public void ExecuteChronicleEventOpensItsAdventureAndTheChronicleDoneGivesItsReward()
         {
             var tmp = StartRun.NewFolder();
             const string adventure = "UI Root/UI Camera/AdventureActionWindow(Clone)/", tasks = "UI Root/UI Camera/TasksWindow(Clone)/";
+            const string done = "UI Root/UI Camera/ChronicleCompletionWindow(Clone)/", ship = "UI Root/UI Camera/ShipInfoWindow(Clone)/OKButton";
             var log = Run(tmp, 3200, FightRaiders.Concat(new[] { "+1-1500:wait:" + adventure + "ActionButton", "+30:click:" + adventure + "ActionButton",
                 "+1-200:wait:" + tasks + "StartButton", "+30:click:" + tasks + "StartButton", "+30:click:" + tasks + "CloseButton",
                 "+45-90:tap:FreeSpaceContainer - Container", "+20:tap:FreeSpaceContainer - Container",
-                "+1-600:wait:UI Root/UI Camera/ChronicleCompletionWindow(Clone)/OkButton", "+30:click:UI Root/UI Camera/ChronicleCompletionWindow(Clone)/OkButton" }).ToArray());
+                "+1-600:wait:" + done + "OkButton", "+30:click:" + done + "RewardsTable/B. ItemReward02", "+1-240:wait:" + ship, "+30:click:" + ship,
+                "+1-240:wait:" + done + "OkButton", "+30:click:" + done + "OkButton" }).ToArray());
             Assert.InRange(log.IndexOf("Phase changed: BattleEnd"), 0, log.IndexOf("StartTransition True: AdventureActionWindow"));
             Assert.Contains("Launching event: Adventure [624]", log);
             Assert.Contains("StartTransition True: ChronicleCompletionWindow", log.Substring(log.IndexOf("Completing event: Adventure [624]")));
-            Assert.Equal(1000 + 10 + 70 + 100, Economy.EconomyTests.Save(tmp)["gameMoney"].Value<int>());
+            Assert.InRange(log.IndexOf("StartTransition True: ShipInfoWindow"), log.IndexOf("StartTransition True: ChronicleCompletionWindow"), log.IndexOf("StartTransition False: ShipInfoWindow"));
+            var save = Economy.EconomyTests.Save(tmp);
+            Assert.Equal(1000 + 10 + 70 + 100, save["gameMoney"].Value<int>());
+            Assert.Contains(400, save["HangarShips"].Select(a => a["ShipTemplateID"].Value<int>()));
         }
     }
 }
