@@ -21,11 +21,13 @@ namespace Game.Tests.Economy
 			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(FreeSpaceTests.ChoosePlayer).Concat(FreeSpaceTests.CloseOffer).Concat(taps).ToArray());
 		}
 
-		// The new game with only the quest's dialogue answered (CloseOffer's first two steps): the steps after it act on
-		// the offer.
-		static string Offer(string tmp, int frames, params string[] taps)
+		// The new game with the quest's dialogue answered where it comes before the offer (CloseOffer's first two steps),
+		// then the offer's own steps, then the dialogue answered where it comes after the offer (CloseOffer's last three),
+		// then the steps after it.
+		static string Offer(string tmp, int frames, string[] offer, params string[] taps)
 		{
-			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(FreeSpaceTests.ChoosePlayer).Concat(FreeSpaceTests.CloseOffer.Take(2)).Concat(taps).ToArray());
+			return StartRun.Run(tmp, new[] { frames.ToString(), "init" }.Concat(FreeSpaceTests.ChoosePlayer).Concat(FreeSpaceTests.CloseOffer.Take(2)).Concat(offer)
+				.Concat(FreeSpaceTests.CloseOffer.Skip(3)).Concat(taps).ToArray());
 		}
 
 		// The save the run wrote, as the game loads it from disk (SaveManager's own reading, numbers deobfuscated).
@@ -123,7 +125,7 @@ namespace Game.Tests.Economy
 			Assert.True(sold > 0 && sold % 4 == 0, save.ToString(Newtonsoft.Json.Formatting.None));
 		}
 
-		// The pack offer that opens after the first session (its quest's dialogue answered) costs crystals (its items' price
+		// The pack offer that opens after the first session (its quest's dialogue answered before or after it) costs crystals (its items' price
 		// at its discount), which the new game has: its own button pays them and gives the pack's item, experience and
 		// reputation. The level the experience reaches opens the level-up window, whose OK claims the level's reward; once
 		// it has closed, the reputation level's window opens and its OK claims that level's reward. The save then holds
@@ -132,8 +134,9 @@ namespace Game.Tests.Economy
 		public void PackOfferIsBoughtWithCrystals()
 		{
 			var tmp = StartRun.NewFolder();
-			var log = Offer(tmp, 900, "+1-300:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton", "+1-200:click:UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton",
-				"+1-200:click:UI Root/UI Camera/AuryReputationWindow(Clone)/OKButton");
+			var log = Offer(tmp, 1000, new[] { "+1-300:wait:UI Root/UI Camera/PackActionWindow(Clone)", "+30:click:UI Root/UI Camera/PackActionWindow(Clone)/ActionButton" },
+				"+1-200:wait:UI Root/UI Camera/LevelUpWindowUI(Clone)", "+30:click:UI Root/UI Camera/LevelUpWindowUI(Clone)/OKButton",
+				"+1-200:wait:UI Root/UI Camera/AuryReputationWindow(Clone)", "+30:click:UI Root/UI Camera/AuryReputationWindow(Clone)/OKButton");
 			Assert.Contains("StartTransition True: PackActionWindow", log);
 			Assert.Contains("PlayerContext.LevelUp", log);
 			Assert.Contains("StartTransition True: LevelUpWindow", log);
