@@ -15,7 +15,7 @@ namespace Game.Tests.FreeSpace
 
         // The first quest's dialogue (launched once the tutorial step is done) and the sale offer that open after them,
         // in either order: the dialogue is answered by its button once it has opened, the offer closed when it is there.
-        // The offer opens on a wall-clock timer, so it comes first when the frames run late; the dialogue then opens
+        // The offer's check runs once a second of wall-clock time, so now and then it opens first; the dialogue then opens
         // behind it, and its closing clip (31 frames, which take no tap) is waited out before the steps that follow.
         internal static readonly string[] CloseOffer = { "+20-60:wait:" + Dialogue, "+30:click:" + Dialogue + "/DialogPanel(Clone)/DefaultButton", "+1-300:click:CloseButton",
             "+10-40:wait:" + Dialogue, "+30:click:" + Dialogue + "/DialogPanel(Clone)/DefaultButton", "+32:wait:" + Dialogue };
