@@ -18,6 +18,7 @@ namespace Analysis {
 	        _out = File.CreateText(filePath);
 	
 	        _thread = new Thread(Run);
+	        _thread.IsBackground = true;
 	        _thread.Start();
 	    }
 
