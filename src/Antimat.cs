@@ -151,7 +151,7 @@ class Antimat
 
     private string[] PreparePhraze(string phrase)
     {
-        phrase = Regex.Replace(phrase, @"[""-+;.,*?()]", string.Empty);
+        phrase = Regex.Replace(phrase, @"[""\-+.,*?()]", string.Empty);
         phrase = Regex.Replace(phrase, @"[!:_]", " ");
 
         string temp = string.Empty;
