@@ -343,6 +343,10 @@ public class ArrowGuide
 		Type = Types.None;
 		QuestID = 0;
 		singleShowArrowClicked = false;
+		if (isArrowVisible)
+		{
+			ArrowController.HideArrow();
+		}
 		isArrowVisible = false;
 	}
 
