@@ -105,14 +105,17 @@ public class ArtifactBuffManager
         }
         PlayerContext.S.Ship.UpdateTo(now);
         
-        // Polls once a second for expiries, for as many repeats as int allows; this loop removes
-        // without recalculating the ship.
+        // Polls once a second for expiries, for as many repeats as int allows; this loop
+        // recalculates the ship whenever it removes a buff.
         new Async("ArtifactBuffManager").Repeat(() => new Async()
                 .Wait(1)
                 .Do(() =>
                 {
                     var time = DateTime.UtcNow;
-                    this.ActiveArtifacts.RemoveAll(a => time > a.FinishTime);
+                    if(this.ActiveArtifacts.RemoveAll(a => time > a.FinishTime) > 0)
+                    {
+                        PlayerContext.S.Ship.RecalcMainParameters();
+                    }
                 }),
             int.MaxValue).Run();
     }
