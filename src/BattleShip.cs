@@ -407,10 +407,10 @@ public class BattleShip : NavigationBase, ICameraTrackObject, IHasInteraction
 		// This player block also runs after death, unlike the AI and navigation above it.
 		if (this.Context is PlayerContext)
 		{
-			// The manoeuvre engine effect fires on entering an edge of the roll range: above 0.7,
-			// or below 0.3 while armed. Re-arming only happens once the roll returns to the middle
+			// The manoeuvre engine effect fires on entering an edge of the roll range: above 0.7
+			// or below 0.3, while armed. Re-arming only happens once the roll returns to the middle
 			// band.
-			if (this.Roll > 0.7f || this.Roll < 0.3f && this.newRoll)
+			if ((this.Roll > 0.7f || this.Roll < 0.3f) && this.newRoll)
 			{
 				PlayerContext.S.VisualShip.EngineOnManoeuvre();
 				this.newRoll = false;
@@ -488,13 +488,16 @@ public class BattleShip : NavigationBase, ICameraTrackObject, IHasInteraction
 			{
 				SocialStats.S.AchievementUse("module");
 			}
-			if (this.Ship.ActiveOrb == null)
+			if (this.Context is PlayerContext && this.Ship.ActiveOrb == null)
 			{
 				ItemStack<Items.BattleOrb> itemStack = PlayerContext.S.Inventory.GetStacksOfType<Items.BattleOrb>().FirstOrDefault((ItemStack<Items.BattleOrb> a) => ItemUtility.CanUseItemStatus(a.BaseItem, FittingModeControler.FittingModes.NONE) && a.Amount != 0);
 				PlayerContext.S.ChosenBattleOrbID = ((itemStack == null) ? null : new int?(itemStack.Item.TemplateID));
 				BattleModeController.Instance.UpdateBattleOrb();
 			}
-			PlayerContext.S.FixInventoryBagsAndReferences();
+			if (this.Context is PlayerContext)
+			{
+				PlayerContext.S.FixInventoryBagsAndReferences();
+			}
 		}
 	}
 	public void SpawnEnergySpheres()

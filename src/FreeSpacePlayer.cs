@@ -429,10 +429,10 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
             else
                 newMove = false;
 
-            // Roll works as a hysteresis band. Sound plays above 0.7, or once below 0.3, and is
+            // Roll works as a hysteresis band. Sound plays once above 0.7 or below 0.3, and is
             // re-armed only after roll goes back into the 0.3 to 0.7 range, so it does not repeat
             // every frame at an extreme.
-            if (Roll > 0.7f || (Roll < 0.3f && newRoll))
+            if ((Roll > 0.7f || Roll < 0.3f) && newRoll)
             {
                 PlayerContext.S.VisualShip.EngineOnManoeuvre();
                 newRoll = false;
