@@ -133,7 +133,7 @@ public abstract class Ability
             EventsManager.S.AbilityUsedInBattle(BattleInstance.S.BattlingFleet.TemplateID, I.ID);
         }
 
-        if (BattleInstance.S.IsPvpBattle) {
+        if (BattleInstance.S != null && BattleInstance.S.IsPvpBattle) {
             PlayerContext.S.Pvp.PvpLog.AddEntry(new AbilityUsedPvpLogEntry() {
                 ShipIndex = Context.BattleShip.Index, AbilityID = I.ID
             });
