@@ -145,7 +145,7 @@ public class BeltInventory
             int previousInstalledAmount = -1;
             while (remainingToInstall > 0)
             {
-                int installedAmount = InstallMaxAmountOfItem(itemId, maxAmount, preferredIndex);
+                int installedAmount = InstallMaxAmountOfItem(itemId, remainingToInstall, preferredIndex);
                 if (installedAmount == 0)
                 {
                     // Two rounds in a row installing nothing means evicting did not help, so this
@@ -364,7 +364,8 @@ public class BeltInventory
         {
             if (References[i] == null || savedRefs[i] == null)
             {
-                References[i] = savedRefs[i];
+                References[i] = savedRefs[i] == null ? null : new InventoryBagReference();
+                if (References[i] != null) References[i].LoadSavedRef(savedRefs[i]);
                 continue;
             }
             // Existing objects are updated in place, keeping their IsKeepedZero flag; it is reset
