@@ -236,6 +236,7 @@ public class BetterEquipmentWindow: MonoBehaviour
 			BackgroundImage.Visible = false;
 			Image.Visible = false;
 			switchVisibility();
+			selectedRandomItemIDs = null;
 		}
 		// This is set last, so the hiding switchVisibility call above skips the forced widget
 		// update.
