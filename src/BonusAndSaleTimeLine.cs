@@ -126,7 +126,7 @@ public class BonusAndSaleTimeLine
                 // Steps StartDate forward whole intervals until now falls within the current one.
                 // With a start of 1 Jan, an Interval of 7 days and now on 20 Jan, start ends on 15
                 // Jan. A zero Interval never enters the loop.
-                while (now - start > Interval)
+                while (Interval > TimeSpan.Zero && now - start > Interval)
                     start += Interval;
                 start += StartTime;
             }
