@@ -218,7 +218,7 @@ public class BonusWindow : MonoBehaviour
 
 		// The gap between the two proposal labels is measured before their text changes, so it
 		// keeps the prefab's spacing however many lines the localized text wraps to.
-		float spaceHeight = BottomArtifactProposalLabel.cachedTransform.localPosition.y - TopArtifactProposalLabel.cachedTransform.localPosition.y + UITools.getLabelHeight(TopArtifactProposalLabel);
+		float spaceHeight = TopArtifactProposalLabel.cachedTransform.localPosition.y - BottomArtifactProposalLabel.cachedTransform.localPosition.y - UITools.getLabelHeight(TopArtifactProposalLabel);
 		TopArtifactProposalLabel.text = Localization.Instance.Get("BonusWindow.ArtifactProposal.1");
 		BottomArtifactProposalLabel.text = Localization.Instance.Get("BonusWindow.ArtifactProposal.2");
 		float totalHeight = UITools.getLabelHeight(TopArtifactProposalLabel) + UITools.getLabelHeight(BottomArtifactProposalLabel) + spaceHeight;
