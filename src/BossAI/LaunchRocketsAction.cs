@@ -28,9 +28,11 @@ namespace BossAI {
 			// it never ends.
 			--numTurnsLeft;
 			// Uses the first rocket stack only; with no rockets the turn is still spent.
-			ItemStack<Items.Rocket> stack = ship.Context.Inventory.GetStacksOfType<Items.Rocket>().FirstOrDefault();
-			if (stack != null) {
-				stack.Item.Use(null);
+			for (int i = 0; i < numRocketsInTurn; ++i) {
+				ItemStack<Items.Rocket> stack = ship.Context.Inventory.GetStacksOfType<Items.Rocket>().FirstOrDefault();
+				if (stack != null) {
+					stack.Item.Use(null);
+				}
 			}
 			// Always true, so the action continues on the next frame until HasEnded.
 			return true;
