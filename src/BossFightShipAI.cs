@@ -52,6 +52,10 @@ public class BossFightShipAI : ShipAI
             return;
         }
 
+        if (BossAIController.S.CurrentPhase == null)
+        {
+            return;
+        }
         // The list is re-chosen when its condition stops holding, restarting from its first
         // action.
         if (currentActionsList == null || !currentActionsList.Condition)

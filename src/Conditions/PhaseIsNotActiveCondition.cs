@@ -15,7 +15,7 @@ namespace Conditions
         /// </summary>
         public override bool Evaluate(object context)
         {
-           return BossAIController.S.CurrentPhase.Index != phaseIndex;
+           return BossAIController.S.CurrentPhase == null || BossAIController.S.CurrentPhase.Index != phaseIndex;
         }
     }
 }
