@@ -55,6 +55,13 @@ public class ChronicleCompletionWindow : SocialEventWindow
             else
             {
                 WindowManager.PushWindow<ChronicleCompletionWindow>(@"Prefabs/UI/ChronicleCompletion/ChronicleCompletionWindow", WindowManager.ShowFlags.Modal, Instance);
+                NPCStaticInfo npc = CurrentChronic.QuestNPCID != 0 ? Data.EditorParsedData.S.NPCs[CurrentChronic.QuestNPCID] : null;
+                if (npc != null)
+                {
+                    Instance.UpdateImages(npc.BackgroundImage, npc.FullLengthImage);
+                    Instance.PersonaBackgroundImage.Visible = true;
+                    Instance.PersonaImage.Visible = true;
+                }
                 // The preloaded instance was pushed and then hidden, so this toggle makes it
                 // visible again.
                 Instance.switchVisibility();
