@@ -323,7 +323,7 @@ public class CinematicsController : MonoBehaviour
                     };
             }
             else
-                if (currentActiveDialogPanel.DialoguePhase == currentActiveDialogPanel.Dialogue.Phrases.Count - 1)
+                if (currentDialogIndex == currentDialog.Phrases.Count - 1)
                 {
                     SkipDialogButton.Visible = false;
                     SkipDialogButton.SetText(string.Empty);
