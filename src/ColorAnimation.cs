@@ -18,6 +18,7 @@ public class ColorAnimation
     private Color CurValue = Color.white;
     private GameObject parent;
     private List<CustomAnimationModifier> animationModifiers = new List<CustomAnimationModifier>();
+    private static List<CustomAnimationModifier> fillerModifiers = new List<CustomAnimationModifier>();
     private bool bAnimating;
 
     public delegate void AnimationEndDelegate(object userData);
@@ -149,8 +150,8 @@ public class ColorAnimation
             for (int i = 0; i < animationModifiers.Count; i++)
             {
                 CustomAnimationModifier modifier = animationModifiers[i];
-                // Share of the whole duration the segment covers, e.g. 0.5 s of 2 s gives 0.25.
-                float modifierDurationKoef = (modifier.EndTime - modifier.StartTime) / AnimationDuration;
+                // Rate per second of the whole duration, e.g. 2 s gives 0.5.
+                float modifierDurationKoef = 1f / AnimationDuration;
 
                 if (secondsPassed >= modifier.StartTime && secondsPassed <= modifier.EndTime)
                 {
@@ -194,6 +195,12 @@ public class ColorAnimation
     private void InitializeModifiers(GameObject go)
     {
         animationModifiers.Clear();
+        foreach (var filler in fillerModifiers)
+        {
+            if (filler != null)
+                UnityEngine.Object.DestroyImmediate(filler);
+        }
+        fillerModifiers.Clear();
         // Throws if the parent object is null.
         CustomAnimationModifier[] modifiers = go.GetComponents<CustomAnimationModifier>();
         float speedKoef = 0f;
@@ -206,6 +213,7 @@ public class ColorAnimation
                 // 1.
                 var dummyModifier = go.AddComponent<CustomAnimationModifier>();
                 dummyModifier.EndTime = modifier.StartTime - 0.00001f;
+                fillerModifiers.Add(dummyModifier);
                 animationModifiers.Add(dummyModifier);
             }
             // Sums how much each modifier is slower than 1, for the closing filler.
@@ -221,6 +229,7 @@ public class ColorAnimation
             {
                 var dummyModifier = go.AddComponent<CustomAnimationModifier>();
                 dummyModifier.StartTime = lastModifier.EndTime;
+                fillerModifiers.Add(dummyModifier);
                 dummyModifier.EndTime = AnimationDuration;
                 // Example: one modifier at speed 0.5 ending at 1 s of 3 s gives 0.5 + 2 = 2.5.
                 dummyModifier.SpeedKoef = speedKoef + dummyModifier.EndTime - dummyModifier.StartTime;
