@@ -75,7 +75,7 @@ namespace Conditions
 				case WindowTypes.NoWindows:
 					// Free space fully idle: no windows, minimap, cinematics, hyperjump
 					// preparation or loading.
-					return PlayerContext.S.CurrentScreen == GameScreen.FreeSpace && !WindowManager.HasWindows && !UITransitionManager.IsAnimationInProgress && !FreeSpaceLevel.S.IsInMinimapMode && !ActionScreenCamera.S.MinimapCamera.GetComponent<MinimapCamera>().IsAnimationInProgress && CinematicsController.Instance == null && !PlayerContext.S.IsPrepareHyper && !PlayerContext.S.IsLoading;
+					return PlayerContext.S.CurrentScreen == GameScreen.FreeSpace && !WindowManager.HasWindows && !UITransitionManager.IsAnimationInProgress && !FreeSpaceLevel.S.IsInMinimapMode && (ActionScreenCamera.S == null || ActionScreenCamera.S.MinimapCamera == null || !ActionScreenCamera.S.MinimapCamera.GetComponent<MinimapCamera>().IsAnimationInProgress) && CinematicsController.Instance == null && !PlayerContext.S.IsPrepareHyper && !PlayerContext.S.IsLoading;
 				case WindowTypes.InventoryWindow:
 				case WindowTypes.CargoHoldWindow:
 				case WindowTypes.ItemWindow:
