@@ -19,6 +19,7 @@ public class CustomAnimation
     public bool Attenuation;
     private GameObject parent;
     private List<CustomAnimationModifier> animationModifiers = new List<CustomAnimationModifier>();
+    private static List<CustomAnimationModifier> dummyModifiers = new List<CustomAnimationModifier>();
     private bool bAnimating;
     private bool bPaused;
 
@@ -173,7 +174,7 @@ public class CustomAnimation
             for (int i = 0; i < animationModifiers.Count; i++)
             {
                 CustomAnimationModifier modifier = animationModifiers[i];
-                float modifierDurationKoef = (modifier.EndTime - modifier.StartTime) / AnimationDuration;
+                float modifierDurationKoef = 1f / AnimationDuration;
 
                 if (secondsPassed >= modifier.StartTime && secondsPassed <= modifier.EndTime)
                 {
@@ -205,6 +206,12 @@ public class CustomAnimation
     private void InitializeModifiers(GameObject go)
     {
         animationModifiers.Clear();
+        for (int i = 0; i < dummyModifiers.Count; i++)
+        {
+            if (dummyModifiers[i] != null)
+                UnityEngine.Object.DestroyImmediate(dummyModifiers[i]);
+        }
+        dummyModifiers.Clear();
 
         // With no parent object the animation runs plain linear, with no modifiers.
         if (go == null)
@@ -218,6 +225,7 @@ public class CustomAnimation
             if (i == 0 && modifier.StartTime > 0f)
             {
                 var dummyModifier = go.AddComponent<CustomAnimationModifier>();
+                dummyModifiers.Add(dummyModifier);
                 // Filler from zero up to just before the first modifier, at the default speed of
                 // 1.
                 dummyModifier.EndTime = modifier.StartTime - 0.00001f;
@@ -234,6 +242,7 @@ public class CustomAnimation
             if (lastModifier.EndTime < AnimationDuration)
             {
                 var dummyModifier = go.AddComponent<CustomAnimationModifier>();
+                dummyModifiers.Add(dummyModifier);
                 dummyModifier.StartTime = lastModifier.EndTime;
                 dummyModifier.EndTime = AnimationDuration;
                 // Example: one modifier at speed 0.5 ending at 1 s of 3 s gives 0.5 + 2 = 2.5.
