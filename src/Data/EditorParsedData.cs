@@ -209,6 +209,8 @@ namespace Data
 
             string dataDirPath = NativePlugin.GetDocumentsDirectory() + "jsdata/" + PlayerContext.S.DataVersion + "/" + NativePlugin.GetLanguage();
             var dataDirInfo = new DirectoryInfo(dataDirPath);
+            if (!dataDirInfo.Exists)
+                return;
             foreach (var fileInfo in dataDirInfo.GetFiles("*.txt"))
             {
                 // Encoded files are excluded from hash checks; the file list itself is covered by
