@@ -86,8 +86,8 @@ public class AntiShipBattleRocket : BattleRocket
 	public bool ShouldDetonateOnShield(ref Vector3 intersRelative)
 	{
 		// If the ray from the rocket misses the ellipsoid, the rocket is taken to be inside the
-		// shield. The ray is cast again from a point one unit past the x axis, which is assumed to
-		// be the largest, so it finds the contact point.
+		// shield. The ray is cast again from a point one unit past the largest axis, so it finds the
+		// contact point.
 		if (!Useful.RayEllipsoidNearestIntersection(
 			this.Target.transform.position,
 			this.Target.Context.VisualShip.ShieldEllipseAxes.x,
@@ -98,7 +98,7 @@ public class AntiShipBattleRocket : BattleRocket
 		{
 			Vector3 vector = this.Target.transform.position + 
 				(this.transform.position - this.Target.transform.position)
-					.normalized * (this.Target.Context.VisualShip.ShieldEllipseAxes.x + 1f);
+					.normalized * (Mathf.Max(this.Target.Context.VisualShip.ShieldEllipseAxes.x, this.Target.Context.VisualShip.ShieldEllipseAxes.y, this.Target.Context.VisualShip.ShieldEllipseAxes.z) + 1f);
 			Useful.RayEllipsoidNearestIntersection(
 				this.Target.transform.position, this.Target.Context.VisualShip.ShieldEllipseAxes.x,
 				this.Target.Context.VisualShip.ShieldEllipseAxes.y,

@@ -44,9 +44,9 @@ public class EffectTrace : EffectBase
       // is treated as inside the shield and counts as a hit.
       if (inters == null)
       {
-        // The ray is restarted from a point one unit beyond the x semi-axis on the same side, so
+        // The ray is restarted from a point one unit beyond the largest semi-axis on the same side, so
         // it starts outside and the nearest intersection lies on the shield surface.
-        Vector3 P = hitEllipse.position + (transform.position - hitEllipse.position).normalized * (hitEllipse.localScale.x + 1);
+        Vector3 P = hitEllipse.position + (transform.position - hitEllipse.position).normalized * (Mathf.Max(hitEllipse.localScale.x, hitEllipse.localScale.y, hitEllipse.localScale.z) + 1);
         inters = Useful.RayEllipsoidNearestIntersection(hitEllipse.position, hitEllipse.localScale.x, hitEllipse.localScale.y, hitEllipse.localScale.z, hitEllipse.rotation, P, dir, ref intersRelative);
         hit = true;
         hitPoint = inters.Value;
