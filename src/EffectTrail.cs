@@ -53,9 +53,7 @@ public class EffectTrail : EffectBase
     if (!base.tick())
       return false;
     Vector3 intersRelative = Vector3.zero;
-    // Either field starts the ellipsoid test, which reads hitEllipse, so hitEllipse must be set
-    // whenever shieldHit is.
-    if (shieldHit != null || hitEllipse != null)
+    if (hitEllipse != null)
     {
       var inters = Useful.RayEllipsoidNearestIntersection(hitEllipse.position, hitEllipse.localScale.x, hitEllipse.localScale.y, hitEllipse.localScale.z, hitEllipse.rotation, this.transform.position, (target.position - this.transform.position).normalized, ref intersRelative);
       // A beam that misses the ellipsoid ends at the target itself, and the shield gets no flash.

@@ -57,7 +57,7 @@ public class EffectTrailImpulse : EffectBase
       return false;
     Material effectMat = null;
     Vector3 intersRelative = Vector3.zero;
-    if (shieldHit != null || hitEllipse != null)
+    if (hitEllipse != null)
     {
       var inters = Useful.RayEllipsoidNearestIntersection(hitEllipse.position, hitEllipse.localScale.x, hitEllipse.localScale.y, hitEllipse.localScale.z, hitEllipse.rotation, this.transform.position, (target.position - this.transform.position).normalized, ref intersRelative);
       if (inters == null)

@@ -147,7 +147,7 @@ namespace Visuals
       Vector3 intersRelative = Vector3.zero;
 
       Vector3 hitPoint;
-      if (Hit != null || hitEllipse != null)
+      if (hitEllipse != null)
       {
         var inters = Useful.RayEllipsoidNearestIntersection(hitEllipse.position, hitEllipse.localScale.x, hitEllipse.localScale.y, hitEllipse.localScale.z, hitEllipse.rotation, Source.position, (Target.position - Source.position).normalized, ref intersRelative);
         if (inters == null)
