@@ -46,7 +46,7 @@ public class EnvironmentParams : MonoBehaviour {
 
     public void Awake() {
         // The default prefab instance must not become the scene's S.
-        if (name != DEFAULT_NAME)
+        if (name != DEFAULT_NAME && name != DEFAULT_NAME + "(Clone)")
             S = this;
     }
 
@@ -240,7 +240,7 @@ public class EnvironmentParams : MonoBehaviour {
         // One block is reused; each material's pass overwrites the renderer's block, so the last
         // material's values are the ones kept.
         foreach (Material mat in render.sharedMaterials) {
-            ApplyTo(mat, propertyBlock);
+            ApplyTo(mat, propertyBlock, overridePos);
             render.SetPropertyBlock(propertyBlock);
         }
     }
@@ -248,11 +248,11 @@ public class EnvironmentParams : MonoBehaviour {
     public void ApplyTo(GameObject obj, bool recursive = true, Nullable<Vector3> overridePos = null) {
         // The root's renderer is also among GetComponentsInChildren, so with recursion it is
         // applied twice.
-        if (obj.renderer != null) ApplyTo(obj.renderer);
+        if (obj.renderer != null) ApplyTo(obj.renderer, overridePos);
         if (recursive) {
             Renderer[] renders = obj.GetComponentsInChildren<Renderer>();
             foreach (Renderer r in renders)
-                ApplyTo(r);
+                ApplyTo(r, overridePos);
         }
     }
 
