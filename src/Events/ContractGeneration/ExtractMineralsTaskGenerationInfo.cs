@@ -24,8 +24,8 @@ namespace Events.ContractGeneration {
 		public GoToObjectTrait[] ToObjects { get; private set; }
 
 		public override void AdditionalDeserialize(JsonSerializer serializer, JObject obj) {
-			// Unlike the other id lists, zeros are kept here, so a blank row yields an id of 0.
-			AsteroidTemplateIDs = ((JArray)obj["arr.window.asteroids.number.1"]).Select(a => a["id"].Value<int>()).ToArray();
+			// As with the other id lists, zeros from blank rows are dropped here.
+			AsteroidTemplateIDs = ((JArray)obj["arr.window.asteroids.number.1"]).Select(a => a["id"].Value<int>()).Where(a => a != 0).ToArray();
 			ItemIDs = ((JArray)obj["arr.window.items.number.1"]).Select(a => a["id"].Value<int>()).Where(a => a != 0).ToArray();
 			// Destinations hand over items with the DeliverFromInventory delivery type.
 			ToObjects = ((JArray)obj["arr.special.1"]).Select(a => new GoToObjectTrait(a, GoToObjectTrait.ItemDeliveryType.DeliverFromInventory)).ToArray();

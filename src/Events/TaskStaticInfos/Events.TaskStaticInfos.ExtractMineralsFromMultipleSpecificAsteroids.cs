@@ -144,7 +144,7 @@ namespace Events.TaskStaticInfos
 			// Designers give the percentage as a whole number, and a missing value or 0 means 100.
 			// For example, 50 gives 0.5 and an empty field gives 1.0.
 			this.items = new GatherItemsTrait(num, itemCount, ((JToken)obj["input.number.2"]).ValueDefaultIfNullOrZero(100) * 0.01f);
-			int[] asteroidIds = ((JArray)obj["arr.window.asteroids.number.1"]).Select((JToken a) => a["id"].Value<int>()).ToArray<int>();
+			int[] asteroidIds = ((JArray)obj["arr.window.asteroids.number.1"]).Select((JToken a) => a["id"].Value<int>()).Where(a => a != 0).ToArray<int>();
 			// Every entry in the array has to carry an "id" field, or the read fails.
 			this.asteroids = new AsteroidsTrait(asteroidIds, true);
 			this.goToObject = new GoToObjectTrait(obj["special.1"], GoToObjectTrait.ItemDeliveryType.DeliverFromInventory);

@@ -50,7 +50,7 @@ namespace Events.TaskStaticInfos
 
 		public override void AdditionalDeserialize(JsonSerializer ser, JObject obj)
 		{
-			int[] asteroidIds = ((JArray)obj["arr.window.asteroids.number.1"]).Select((JToken a) => a["id"].Value<int>()).ToArray<int>();
+			int[] asteroidIds = ((JArray)obj["arr.window.asteroids.number.1"]).Select((JToken a) => a["id"].Value<int>()).Where(a => a != 0).ToArray<int>();
 			// This passes false where the item-gathering asteroid tasks pass true.
 			this.asteroids = new AsteroidsTrait(asteroidIds, false);
 		}
