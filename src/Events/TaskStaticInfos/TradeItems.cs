@@ -115,8 +115,8 @@ namespace Events.TaskStaticInfos
 
         public override void Show(TaskProgress progress)
         {
-            // At any station the stock market opens, even one other than the current leg's target.
-            if (PlayerContext.S.CurrentScreen != GameScreen.Station)
+            // The stock market opens only at the current leg's target station.
+            if (PlayerContext.S.CurrentScreen != GameScreen.Station || ShouldLeaveStationOnShow(progress))
             {
                 base.Show(progress);
             }
