@@ -382,6 +382,7 @@ public class EventsManager
 	{
 		eventsWithoutOwnerCheck.Dispose();
 		contractsExpirationCheck.Dispose();
+		chronicleQuestLaunch.Dispose();
 	}
 
 	/// <summary>
@@ -1609,6 +1610,8 @@ public class EventsManager
 		else
 		{
 			request.Action = TrackedTasksListRequest.Actions.REMOVE;
+			if (FreeSpaceModeController.Instance == null)
+				return;
 			request.ListData = FreeSpaceModeController.Instance.GetTrackedTasksListData(data.EventID, data.TaskIndex);
 			FreeSpaceModeController.Instance.CancelTasksListRequest(data, true);
 			//return if item not found
