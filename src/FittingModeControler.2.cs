@@ -440,8 +440,25 @@ public partial class FittingModeControler : ItemsController
 			currentHangarShip = value;
 			ShipView.updateModel();
 
-			// The title lookup and the description read run before any null check, so value must
-			// not be null even though later lines test for it.
+			// With no ship selected the hangar details are cleared and the action button, locks
+			// and arrows are hidden.
+			if (currentHangarShip == null)
+			{
+				ShipNameLabel.text = string.Empty;
+				ShipClassLabel.text = string.Empty;
+				HangarDescription.text = string.Empty;
+				clearHangarCharacteristics();
+				HangarActionButton.Visible = false;
+				HangarBottomLockIcon.alpha = 0f;
+				HangarBottomLockLabel.alpha = 0f;
+				HangarTopLockIcon.alpha = 0f;
+				HangarTopLockLabel.alpha = 0f;
+				HangarTopLockDetailsLabel.alpha = 0f;
+				HangarLeftArrowButton.Visible = false;
+				HangarRightArrowButton.Visible = false;
+				return;
+			}
+
 			ShipNameLabel.text = Data.EditorParsedData.S.ShipClasses.GetPropertyCI(currentHangarShip.Class)["title"].Value<string>() + " " + currentHangarShip.Name;
 			if (currentHangarShip != null && currentHangarShip.TemplateID == PlayerContext.S.Ship.TemplateID)
 				ShipClassLabel.text = Localization.Instance.Get("Fitting.PlayerShip");
@@ -595,7 +612,7 @@ public partial class FittingModeControler : ItemsController
 					tmp = pkShip;
 			}
 			// PvP and station hangars fall back to the first ship; with an empty list this passes
-			// null to CurrentHangarShip, which needs a ship.
+			// null to CurrentHangarShip, which then shows no ship.
 			CurrentHangarShip = tmp != null ? tmp : hangarShips.FirstOrDefault();
 		}
 		else if (Station == null)

@@ -98,7 +98,8 @@ public class UIShipView : MonoBehaviour
 		}	
 		else if (IsHangarMode)
 		{
-			prefab = FittingModeControler.Instance.CurrentHangarShip.GraphicsModel;
+			if (FittingModeControler.Instance.CurrentHangarShip != null)
+				prefab = FittingModeControler.Instance.CurrentHangarShip.GraphicsModel;
 		}
 		else if (PlayerContext.S != null && PlayerContext.S.Ship != null)
 		{
