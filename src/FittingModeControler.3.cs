@@ -850,6 +850,7 @@ public partial class FittingModeControler : ItemsController
             bool bInstall = DraggablePanel != null;
 
             IAggregatedItem installedItem = bInstall ? DraggablePanel.CurrentAggregatedItem : DraggedCell.EquipmentItem;
+            Transform installIcon = bInstall ? DraggablePanel.EquipmentButton.ItemIcon.cachedTransform : null;
 
             // Cancelling first hides the drag icon before the install or removal runs. DraggedCell
             // is not cleared there and is used afterwards.
@@ -866,7 +867,7 @@ public partial class FittingModeControler : ItemsController
                 cell.Checked = true;
                 bDisableTooltipVisibilityUpdate = false;
                     
-                InstallItem(installedItem, DraggablePanel.EquipmentButton.ItemIcon.cachedTransform);
+                InstallItem(installedItem, installIcon);
             }
             else
             if (DraggedCell != null)
