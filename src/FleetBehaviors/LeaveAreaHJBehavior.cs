@@ -41,10 +41,11 @@ namespace FleetBehaviors
 		public override void Update()
 		{
 			base.Update();
-			// Fires once per departure: the StartedWarpingOut flag keeps later frames from
-			// stacking another warp navigator, effect and timer while the jump is running.
-			if (!Useful.Squeeze(FreeSpaceLevel.S.Borderline, ((LeaveAreaHJBehaviorStaticInfo)this.I).JumpDistanceFromEdge).Contains(this.Fleet.Position) && !this.Fleet.StartedWarpingOut)
+			// Fires once per departure: the startedWarpOut flag keeps later frames from
+			// stacking another warp navigator, effect and timer for the rest of this behavior.
+			if (!Useful.Squeeze(FreeSpaceLevel.S.Borderline, ((LeaveAreaHJBehaviorStaticInfo)this.I).JumpDistanceFromEdge).Contains(this.Fleet.Position) && !this.Fleet.StartedWarpingOut && !this.startedWarpOut)
 			{
+				this.startedWarpOut = true;
 				this.Fleet.StartedWarpingOut = true;
 				// Priority 1 with the current speed and course keeps the fleet flying straight
 				// through the jump effect instead of steering back toward the target point.
