@@ -42,10 +42,11 @@ namespace FleetBehaviors
 		public override void Update()
 		{
 			base.Update();
-			// Same one-shot jump as the non-fighting version: StartedWarpingOut guards against
+			// Same one-shot jump as the non-fighting version: StartedWarpingOut and startedWarpOut guard against
 			// starting it twice.
-			if (!Useful.Squeeze(FreeSpaceLevel.S.Borderline, ((LeaveAreaHJBehaviorStaticInfo)this.I).JumpDistanceFromEdge).Contains(this.Fleet.Position) && !this.Fleet.StartedWarpingOut)
+			if (!Useful.Squeeze(FreeSpaceLevel.S.Borderline, ((LeaveAreaHJBehaviorStaticInfo)this.I).JumpDistanceFromEdge).Contains(this.Fleet.Position) && !this.Fleet.StartedWarpingOut && !this.startedWarpOut)
 			{
+				this.startedWarpOut = true;
 				this.Fleet.StartedWarpingOut = true;
 				this.warpNavigator = new ConstantCourseNavigator(this.Fleet, 1, new float?(this.Fleet.SpeedMagnitude), new Vector2?(this.Fleet.Course));
 				this.Fleet.Navigators.Add(this.warpNavigator);
