@@ -117,7 +117,7 @@ public class FlyingNumbers : MonoBehaviour
 		// While DeleteAll runs, finished numbers are destroyed instead of being pooled.
 		if (_deleting)
 		{			
-			Destroy(number);
+			Destroy(number.gameObject);
 		}
 		else
 		{			
