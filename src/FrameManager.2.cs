@@ -142,7 +142,7 @@ public class FrameManagerTarget : MonoBehaviour
 
         // A destroyed target GameObject stops tracking through the manager, which is expected to
         // remove this component.
-        if (owner.GameObject == null)
+        if (owner != null && owner.GameObject == null)
         {
             Log.PrintWarning("FrameManager: GameObject == null !!!");
             FrameManager.Instance.StopTrack(owner);
