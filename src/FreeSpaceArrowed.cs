@@ -34,6 +34,7 @@ public class FreeSpaceArrowed {
 	    Enable = false;
 		IsVisibleArrow = false;
 		QuestArrow = false;
+        listAllObjects.RemoveAll(a => a.Owner == null);
         listAllObjects.Add(this);
 	}
 
@@ -194,6 +195,7 @@ public class FreeSpaceArrowed {
 
     public static void enableFrames(bool enable)
     {
+        listAllObjects.RemoveAll(a => a.Owner == null);
         foreach (FreeSpaceArrowed arrow in listAllObjects)
         {
             if (enable)
