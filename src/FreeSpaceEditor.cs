@@ -648,12 +648,13 @@ public class FreeSpaceEditor : MonoBehaviour
         {
             int type = rd.ReadInt32();
             int id = rd.ReadInt32();
-            // A stored point with no matching type and ID is skipped, but its two floats are then
-            // left unread, so the following records would be read from the wrong place.
+            // A stored point with no matching type and ID is skipped; its two floats are still
+            // read, so the following records are read from the right place.
+            var position = new Vector2(rd.ReadSingle(), rd.ReadSingle());
             var levelPoint = LevelPoints.SingleOrDefault(a => (int)a.Type == type && a.ID == id);
             if (levelPoint != null)
             {
-                levelPoint.Position = new Vector2(rd.ReadSingle(), rd.ReadSingle());
+                levelPoint.Position = position;
             }
         }
 

@@ -156,5 +156,25 @@ namespace Game.Tests.EventWindows
             Assert.Contains("editor: saved level 500", log);
             Assert.True(File.Exists(Path.Combine(tmp, "unity-standin", "project", "Assets/Resources/Data/LevelGrids/500.bytes")));
         }
+
+        [Fact]
+        public void EditorReadsTheRecordsAfterAPointOfARemovedStation()
+        {
+            // A grid with no areas whose first point is a station no longer in the data (id 999), then the spawn point.
+            var tmp = StartRun.NewFolder();
+            var grid = Path.Combine(tmp, "unity-standin", "project", "Assets/Resources/Data/LevelGrids/500.bytes");
+            Directory.CreateDirectory(Path.GetDirectoryName(grid));
+            using (var wr = new BinaryWriter(File.Create(grid)))
+            {
+                foreach (var bound in new[] { -1000f, 1000f, -1000f, 1000f, 100f })
+                    wr.Write(bound);
+                wr.Write(0);
+                wr.Write(2);
+                wr.Write(1); wr.Write(999); wr.Write(1f); wr.Write(2f);
+                wr.Write(0); wr.Write(0); wr.Write(400f); wr.Write(300f);
+            }
+            var log = StartRun.Run(tmp, "20", "fsp_base", "3:editor:level 0", "5:editor:save");
+            Assert.Contains("editor: saved level 500", log);
+        }
     }
 }
