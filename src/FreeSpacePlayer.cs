@@ -994,6 +994,9 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
 
         CancelPatrolObjectsIfPresent();
 
+        if (s is FreeSpaceObject fo && !(s is NewFreeSpaceFleet) && !fo.IsSelectable && !bForce)
+            return false;
+
         // The old selection is cleared only when the target changes, so re-selecting keeps any
         // running action.
         if (Selected != s)
@@ -1424,6 +1427,8 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
         UITransitionManager.StartedTransition -= this.UITransitionManager_StartedTransition;
 
         CancelProgressBarOperation();
+        CancelPatrolObjectsIfPresent();
+        CancelFlyAndDockToStation();
 
         if (FreeSpaceModeController.Instance != null && FreeSpaceModeController.Instance.ActionButton != null && FreeSpaceModeController.Instance.ActionButton.gameObject != null)
             FreeSpaceModeController.Instance.ActionButton.onClick -= new UIComplexImageButton.ClickDelegate(this.ActionButtonClick);
