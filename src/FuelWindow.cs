@@ -114,6 +114,7 @@ public class FuelWindow : MonoBehaviour
 				UIGlobal.OnWindowOpened(Instance);
 				WindowManager.PushWindow("Prefabs/UI/Galaxy/FuelWindow", WindowManager.ShowFlags.Modal, Instance);
 				Instance.switchVisibility();
+				Instance.isRepairFull = false;
 				Instance.updateItemsList();
 				Instance.UpdateImage();
 				Instance.TutorialShade.alpha = 0.0f;
@@ -367,6 +368,7 @@ public class FuelWindow : MonoBehaviour
 				}
 				if (value < 0)
 					value = 0;
+				NeededFuelLabel.text = Localization.Instance.Get(Mode == FuelWindow.Modes.REPAIR ? "Global.Damage" : "FuelWindow.NeededFuel") + " ";
 				NeededFuelValueLabel.text = value.ToString();
 
 				// Once the hull is fully repaired the list is rebuilt one time. After that,
