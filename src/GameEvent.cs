@@ -100,7 +100,7 @@ public abstract class GameEvent
         // Load task data
         foreach (TaskProgress tp in TaskProgress.ToArray())
         {
-            TaskStaticInfo taskInfo = TaskInfos.SingleOrDefault(a => a.Id == tp.Id);
+            TaskStaticInfo taskInfo = TaskInfos.SingleOrDefault(a => a != null && a.Id == tp.Id);
             if (taskInfo == null)
             {
                 TaskProgress.Remove(tp);
@@ -114,7 +114,7 @@ public abstract class GameEvent
         // Create not loaded new tasks
         foreach (TaskStaticInfo nti in TaskInfos)
         {
-            if (TaskProgress.Any(tp => tp.Id == nti.Id))
+            if (nti == null || TaskProgress.Any(tp => tp.Id == nti.Id))
             {
                 continue;
             }
