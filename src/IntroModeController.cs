@@ -170,7 +170,7 @@ public class IntroModeController : MonoBehaviour
         Label.text = string.Empty;
         // A subtitle of a single space means no text for this frame. At least one block per frame
         // is required; an empty array throws here.
-        textUpdateTime = infoBlocks[0].Subtitle.Length == 1 && infoBlocks[0].Subtitle == " " ? -1f : SpaceTime.realtimeSinceStartup + textUpdateTime;
+        textUpdateTime = infoBlocks[0].Subtitle.Length == 1 && infoBlocks[0].Subtitle == " " ? -1f : SpaceTime.realtimeSinceStartup + textBlocksDelay;
         curTextBlockIndex = 0;
         updateSound();
         return true;
