@@ -191,10 +191,10 @@ public class ItemInfoWindow : MonoBehaviour
         TitleLabel.Phase = windowPhase;
         DescriptionLabel.Phase = windowPhase;
 
-        // The OK and action buttons are mutually exclusive, so the action button is shown only in
-        // warning mode.
+        // The OK button is hidden in warning mode, and the action button is shown in warning mode
+        // or, for a sellable item, in inventory mode.
         OKButton.Visible = !WarningMode;
-        ActionButton.Visible = WarningMode;
+        ActionButton.Visible = WarningMode || (InventoryMode && SellableItem);
 
         if (OKButton.Visible)
         {
