@@ -1011,7 +1011,15 @@ internal static class ItemUtility
 		{
 			var newShip = PlayerContext.S.HangarShips
 				.Where(hs => !expiredShips.Any(es => es.ShipTemplateID == hs.ShipTemplateID)).MaxBy(hs => PackagedShipReferences.ContainsKey(hs.ShipTemplateID) ? PackagedShipReferences[hs.ShipTemplateID].Awesomeness : -1);
-			PlayerContext.S.LoadShip(newShip.ShipTemplateID, true);
+			if (newShip != null)
+			{
+				PlayerContext.S.LoadShip(newShip.ShipTemplateID, true);
+			}
+			else
+			{
+				// With no other ship to fly, the current one stays in the hangar.
+				expiredShips = expiredShips.Where(es => es.ShipTemplateID != PlayerContext.S.Ship.TemplateID).ToArray();
+			}
 		}
 		PlayerContext.S.HangarShips.RemoveAll(hs => expiredShips.Any(es => es.ShipTemplateID == hs.ShipTemplateID));
 	}
