@@ -118,12 +118,13 @@ namespace Items
 
 			public int Compare(ItemStat x, ItemStat y)
 			{
-				// These four codes always sort after everything else, but only when they are x, so
-				// the ordering is not symmetric and the result can depend on the sort's comparison
-				// order.
-				if (x.Code == "itemDurability" || x.Code == "lifeTime" || x.Code == "shieldIgnore" || x.Code == "energyCapacity")
+				// These four codes always sort after everything else; among themselves they
+				// follow TooltipStatsOrder like the rest.
+				bool xLast = x.Code == "itemDurability" || x.Code == "lifeTime" || x.Code == "shieldIgnore" || x.Code == "energyCapacity";
+				bool yLast = y.Code == "itemDurability" || y.Code == "lifeTime" || y.Code == "shieldIgnore" || y.Code == "energyCapacity";
+				if (xLast != yLast)
 				{
-					return 1;
+					return xLast ? 1 : -1;
 				}
 				else
 				{
