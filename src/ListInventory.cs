@@ -128,8 +128,9 @@ public class ListInventory: IInventory, IFastSaveLoad
                         AddToItemIDAndAmountList(addedItems, bag.BaseItem.TemplateID, bag.Amount);
                         // The remainder, smaller than a stack, goes in as its own bag, so only the
                         // newest matching bag is ever partly filled.
-                        Bags.Add((IItemBag)((IItemStack)bag).Repackage());
-                        bag.Inventory = this;
+                        var repackaged = (IItemBag)((IItemStack)bag).Repackage();
+                        Bags.Add(repackaged);
+                        repackaged.Inventory = this;
                     }
                 }
 
