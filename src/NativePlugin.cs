@@ -361,7 +361,7 @@ public class NativePlugin : MonoBehaviour
 		string dir = string.Empty;
 		using(AndroidJavaObject activity = (new UnityEngine.AndroidJavaClass("com.unity3d.player.UnityPlayer")).GetStatic<AndroidJavaObject>("currentActivity"))
 		{
-			AndroidJavaObject cacheDir = activity.Call<AndroidJavaObject>("getDir", "data", 1);
+			AndroidJavaObject cacheDir = activity.Call<AndroidJavaObject>("getDir", "data", 0);
 			dir = cacheDir.Call<string>("getAbsolutePath");
 		}
 		
