@@ -190,7 +190,6 @@ namespace Navigators
                     + 2*sVelocity.x*sVelocity.y * D.x*D.x*D.x*D.y
                     - sVelocity.y*sVelocity.y * D.x*D.x*D.x*D.x
                     + D.x*D.x*D.x*D.x * v * v + D.x*D.x*D.y*D.y * v * v
-                    + sVelocity.x * D.y*D.y - sVelocity.y * D.x*D.y
                     );
 
                 // Zero only when the ship sits exactly on the target, which the tolerance checks

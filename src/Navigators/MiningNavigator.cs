@@ -78,9 +78,7 @@ namespace Navigators
                     2 * v.x * v.y * r.x * r.x * r.x * r.y -
                     v.y * v.y * r.x * r.x * r.x * r.x +
                     r.x * r.x * r.x * r.x * s * s +
-                    r.x * r.x * r.y * r.y * s * s +
-                    v.x * r.y * r.y -
-                    v.y * r.x * r.y);
+                    r.x * r.x * r.y * r.y * s * s);
                 var mod = 1 / (r.x * r.x + r.y * r.y);
                 var second = v.x * r.y * r.y - v.y * r.x * r.y;
                 var U = new Vector2();
