@@ -94,7 +94,7 @@ public class NewFreeSpaceFleet : FreeSpaceObject
 				return UIMinimapButton.Types.ALLY;
 			}
 
-			if (I.IsBoss)
+			if (I != null && I.IsBoss)
 			{
 				return UIMinimapButton.Types.ENEMY_BOSS;
 			}
@@ -716,8 +716,6 @@ public class NewFreeSpaceFleet : FreeSpaceObject
 		{
 			IsCinematicsBehaviorEnabled = true;
 
-			ChooseBehaviorSet();
-
 			cinematicsBehaviorIndex = 0;
 
 			var info = behaviorSet.CinematicsBehaviors[0];
@@ -977,9 +975,6 @@ public class NewFreeSpaceFleet : FreeSpaceObject
 		}
 
 		
-
-		UIArrowType = ArrowType.AGGRESSIVE_FLEET;
-		FrameType = FramePrefabController.FrameType.Hostile;
 
 		// Frame tracking is stopped on whichever frame system is active so that _UpdateFramesState
 		// can pick up the new frame type.
