@@ -103,6 +103,7 @@ public class ObjectFrame : MonoBehaviour {
 
 		if( IsSelect )
 		{
+			FrameSystem.Instance.removeSelectFrame(selectFrame);
 			selectFrame = FrameSystem.Instance.getSelectFrame(owner,type);
 			selectFrame.Show(zOffset);
 			selectFrame.playDefault();
@@ -120,6 +121,10 @@ public class ObjectFrame : MonoBehaviour {
 
 	public void Hide() {
 
+		if (!IsVisible && timeToEndAnimForDeselect != float.MaxValue && selectFrame != null) {
+			FrameSystem.Instance.removeSelectFrame(selectFrame);
+			selectFrame = null;
+		}
 		timeToEndAnimForDeselect = float.MaxValue;
 
 		if (!IsVisible) return;
