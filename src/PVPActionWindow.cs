@@ -76,11 +76,11 @@ public class PVPActionWindow : MonoBehaviour
 		{
 			if (FinishPlace == 2)
 			{
-				FirstPlace.Icon = SecondPlace.Icon;
+				FirstPlace.Icon.spriteName = SecondPlace.Icon.spriteName;
 			}
 			else if (FinishPlace == 3)
 			{
-				FirstPlace.Icon = ThirdPlace.Icon;
+				FirstPlace.Icon.spriteName = ThirdPlace.Icon.spriteName;
 			}
 
 			SecondPlace.Visible = false;
