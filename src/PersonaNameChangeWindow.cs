@@ -123,6 +123,8 @@ public class PersonaNameChangeWindow : MonoBehaviour
 
     void onOkButtonClick(UIComplexImageButton button)
     {
+        onPersonaNameSubmit(EditBox.text);
+
         // An unchanged name is never charged; the window still closes and any first-time player
         // flow still runs.
         if (PlayerContext.S.PlayerName != EditBox.text)
