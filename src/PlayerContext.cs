@@ -870,9 +870,9 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 
 	protected override IEnumerator Start()
 	{
-		DeleteUnusedData();
-
 		InitialDataProcess();
+
+		DeleteUnusedData();
 
 		WindowManager.Initialize();
 
@@ -2271,6 +2271,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 					else
 					{
 						UITransitionManager.Instance.AnimationEndAction = null;
+						S.FlyIntoFreeSpace( phoenixFSID, true, 0 );
 					}
 				};
 			}
