@@ -107,8 +107,11 @@ namespace Pvp {
 							log.Error(e);
 						}
 
-						responseHandlers.RemoveAt(errorHandlerIdx);
 						handlerFoundAndCalled = true;
+					}
+
+					if(errorHandlerIdx >= 0) {
+						responseHandlers.RemoveAt(errorHandlerIdx);
 					}
 				}
 
@@ -145,6 +148,10 @@ namespace Pvp {
 
 						responseHandlers.RemoveAt(successHandlerIdx);
 						continue;
+					}
+
+					if(successHandlerIdx >= 0) {
+						responseHandlers.RemoveAt(successHandlerIdx);
 					}
 				}
 
