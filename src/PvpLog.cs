@@ -233,6 +233,10 @@ public class PvpLogEntryJsonConverter : JsonConverter {
 		return PvpLogEntry.Create(obj, serializer);
 	}
 
+	public override bool CanWrite {
+		get { return false; }
+	}
+
 	public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer) {
 		serializer.Serialize(writer, value);
 	}
