@@ -722,7 +722,7 @@ public class PvpManager
 		else
 		{
 			// Only places 0, 1 and 2 get the reward through the sale action window, and the window
-			// shows PlaceNumber + 1. Without an active action the reward is claimed directly.
+			// shows PlaceNumber + 1. Other places, and all without an active action, claim it directly.
 			if (tevnt.PlaceNumber < 3)
 			{
 				pvpAction.ClaimRewardOp = new SavedAsyncOps.GainReward(rew, true, true);
@@ -730,6 +730,10 @@ public class PvpManager
 
 				new Async().Wait(() => EventsManager.S.CanDialogBeShown() && !PlayerContext.S.IsPrepareHyper).Do(() =>
 					SaleActionsManager.S.ShowPvpActionWindow(pvpAction, true, tevnt.PlaceNumber + 1)).Run();
+			}
+			else
+			{
+				rew.Claim(null, false, false, true, false);
 			}
 		}
 
