@@ -16,6 +16,10 @@ public class ReputationLevelWindow : BaseEventWindow
 	
 	public UITexture RankImage;
 	
+	// Race and name that the prefab and labels of this instance were built from.
+	private Races builtRace;
+	private string builtName;
+	
 	public static ReputationInfo ReputationInfo
 	{
 		get; 
@@ -88,6 +92,12 @@ public class ReputationLevelWindow : BaseEventWindow
 			}
 			else
 			{
+				if (Instance.builtRace != ReputationInfo.Race || Instance.builtName != ReputationInfo.Name)
+				{
+					DestroyImmediate(Instance.gameObject);
+					GameObject prefab = (GameObject)Resources.Load("Prefabs/UI/Reputation/" + prefabPath, typeof(GameObject));
+					Instance = UITools.AddUIObject<ReputationLevelWindow>(WindowManager.MainUICamera.gameObject, prefab);
+				}
 				WindowManager.PushWindow<ReputationLevelWindow>("Prefabs/UI/Reputation/" + prefabPath, WindowManager.ShowFlags.Modal, Instance);
 				Instance.switchVisibility();
 				Instance.updateData();
@@ -185,6 +195,9 @@ public class ReputationLevelWindow : BaseEventWindow
 	protected override void Awake()
 	{
 		base.Awake();
+
+		builtRace = ReputationInfo.Race;
+		builtName = ReputationInfo.Name;
 
 		// For pvp the formatted text replaces the congratulations line in ReputationLabel; for
 		// factions it goes into CongratulationsLabel and ReputationLabel keeps the congratulations
