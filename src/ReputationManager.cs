@@ -198,7 +198,7 @@ public class ReputationManager
                 break;
             }
             //if pvp and there's no rank because of Player level restriction: don't allow gain reputation above
-            if (race == Races.pvp && PlayerContext.S.Level < rep.Info.NeededPlayerLevel)
+            if (race == Races.pvp && PlayerContext.S.Level < reputationInfo.NeededPlayerLevel)
             {
                 // Points stop at the threshold and do not grow further until the player's level
                 // allows the rank.
