@@ -398,13 +398,15 @@ public class SaveManager
                                                5374, 6508, 6509, 5365, 5358, 6036, 5363, 6393, 6394, 6050, 5402, 6367, 6368, 6369, 6370, 6358, 6008, 5412, 5405, 5432, 5438, 5440, 5442, 6051, 5495, 5410, 6017, 5956, 5961, 5964, 6842,
                                                5285, 5287, 5289, 5984, 5986, 6722, 5969, 5970, 5971, 5992, 5996, 6009, 6123, 6125, 6133, 6034, 6415, 6683, 6417, 6418, 6442, 6443, 6444, 6446, 6028, 2529, 6084,
                                                5272, 5271, 6378, 6427, 6436, 6435, 5004};
+            if (playerContext["Events"]["CompletedEvents"] == null)
+                playerContext["Events"]["CompletedEvents"] = new JArray();
             foreach (var rid in transitionalQuestGroup)
             {
                 var eventToDelete =
                     playerContext["Events"]["CompletedEvents"].FirstOrDefault(id => id.Value<int>() == rid);
                 if(eventToDelete != null)
                 eventToDelete.Remove();
-                var permanentsEventsToDelete =
+                var permanentsEventsToDelete = playerContext["Events"]["PermanentActions"] == null ? null :
                     playerContext["Events"]["PermanentActions"].FirstOrDefault(id => id["EventID"].Value<int>() == rid);
                 if(permanentsEventsToDelete != null)
                 permanentsEventsToDelete.Remove();
