@@ -149,6 +149,13 @@ public class ScrollCombatText : MonoBehaviour
 		
 	void OnDisable() {
 		foreach (GUIText text in listGUITexts) {
+			if (text != null)
+				text.enabled = false;
+		}
+	}
+
+	void OnDestroy() {
+		foreach (GUIText text in listGUITexts) {
 			Destroy(text);
 		}
 		listGUITexts.Clear();
