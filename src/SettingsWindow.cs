@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 /// <summary>
 /// Settings dialog for audio volumes and gameplay toggles. Sliders apply volume live, and values
-/// captured in Awake are restored on close or cancel unless Apply saves them.
+/// captured on open are restored on close or cancel unless Apply saves them.
 /// </summary>
 public class SettingsWindow : MonoBehaviour
 {
@@ -89,6 +89,8 @@ public class SettingsWindow : MonoBehaviour
 				UIGlobal.OnWindowOpened(Instance);
 				
 				WindowManager.PushWindow<SettingsWindow>("Prefabs/UI/Settings/SettingsWindow", WindowManager.ShowFlags.Modal, Instance);
+				
+				Instance.refreshValues();
 				
 				// Brings the children back on screen; this relies on the preload Awake having
 				// already shifted them away.
@@ -211,8 +213,8 @@ public class SettingsWindow : MonoBehaviour
         EffectsVolumeSlider.MaxValue = 1;
 
         // Snapshot of the settings used to undo slider and checkbox changes when the window closes
-        // without Apply. It is taken only once, in Awake, so a reused preloaded instance keeps the
-        // values from its first load.
+        // without Apply. It is taken in Awake and again each time a reused preloaded instance is
+        // reopened.
         oldMusicVolume = GameSettings.S.MusicVolume;
         oldEffectsVolume = GameSettings.S.EffectsVolume;
         oldUIVolume = GameSettings.S.UIVolume;
@@ -300,6 +302,25 @@ public class SettingsWindow : MonoBehaviour
                 return GameSettings.S.isAlwaysPlayIntro;
             default:
                 return false;
+        }
+    }
+
+    private void refreshValues()
+    {
+        oldMusicVolume = GameSettings.S.MusicVolume;
+        oldEffectsVolume = GameSettings.S.EffectsVolume;
+        oldUIVolume = GameSettings.S.UIVolume;
+        oldIsAutoSpeedUp = GameSettings.S.isAutoSpeedUp;
+        oldIsAutoContractsTracking = GameSettings.S.isAutoContractsTracking;
+        oldIsAlwaysPlayIntro = GameSettings.S.isAlwaysPlayIntro;
+
+        MusicVolumeSlider.Value = GameSettings.S.MusicVolume;
+        EffectsVolumeSlider.Value = GameSettings.S.EffectsVolume;
+        UIVolumeSlider.Value = GameSettings.S.UIVolume;
+
+        for (int e = 0; e < checkboxes.Length; e++)
+        {
+            checkboxes[e].Checked = GetOptionValue(e);
         }
     }
 
