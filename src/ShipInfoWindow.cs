@@ -83,10 +83,10 @@ public class ShipInfoWindow : MonoBehaviour
         hangarCharacteristicPrefab = (GameObject)Resources.Load("Prefabs/UI/Fitting/HangarCharacteristic", typeof(GameObject));
 
         OKButton.Visible = !WarningMode;
-        ActionButton.Visible = WarningMode;
+        ActionButton.Visible = WarningMode || (InventoryMode && SellableItem);
 
-        // The action button is shown only in warning mode, so the sell branch below runs only when
-        // InventoryMode and WarningMode are both set, and then it still shows repair.
+        // The action button is shown in warning mode, or in inventory mode for a sellable item;
+        // when both modes are set it shows repair.
         if (OKButton.Visible)
         {
             OKButton.SetText(Localization.Instance.Get("Global.OK"));
