@@ -28,7 +28,7 @@ public class ShipSoundPreset : BaseSoundPreset
 
         // A missing or null "type" entry leaves dicTypes empty. The same ship class listed twice
         // throws in Dictionary.Add.
-        JArray arrayOfTypes = t["type"].Value<JArray>();
+        JArray arrayOfTypes = t.Value<JArray>("type");
         if (arrayOfTypes != null)
         {
             foreach (JToken v in arrayOfTypes)
