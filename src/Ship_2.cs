@@ -101,9 +101,9 @@ public partial class Ship
 
 			set
 			{
-                // A negative result is raised to 1, so only an exact zero reaches Die.
+                // A negative result is clamped to 0, so overkill damage also reaches Die.
                 if (hp != value) hp = value;
-				if (hp < 0) hp = 1;
+				if (hp < 0) hp = 0;
 
 			    if (hp == 0) Die();
 				// The engine effect toggles on the transition only, so crossing the threshold once
