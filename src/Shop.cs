@@ -43,6 +43,7 @@ public class Shop
                 // Random.Range with ints excludes the upper bound, hence the +1: MinAmount 2,
                 // MaxAmount 5 yields 2 to 5.
                 e.Value.AmountLeft = UnityEngine.Random.Range(info.MinAmount, info.MaxAmount+1);
+                e.Value.IsAmountInfinite = false;
             }
             else if (!e.Value.IsAmountInfinite && info.IsAmountInfinite)
             {
