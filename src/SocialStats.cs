@@ -553,6 +553,10 @@ public class SocialStats
 			FbTakeReward();
 			FbPostOG (actionUrl, objectUrl, objectName);
 		}
+		else
+		{
+			IsFbPostInProgress = false;
+		}
 	}
 
 	private void FbLogin ()
