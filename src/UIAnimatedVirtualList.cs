@@ -92,9 +92,11 @@ public class UIAnimatedVirtualList : UIVirtualList
 		{
 			// Each item is queued as its own removal job, so items vanish one after another rather
 			// than all together.
-			for (int i = 0; i < ItemsList.size; i++)
+			UIVirtualListItemData[] items = new UIVirtualListItemData[ItemsList.size];
+			Array.Copy(ItemsList.buffer, items, ItemsList.size);
+			for (int i = 0; i < items.Length; i++)
 			{
-				UIVirtualListItemData data = ItemsList.buffer[i];
+				UIVirtualListItemData data = items[i];
 				Remove(data, bAnimate);
 			}
 		}
