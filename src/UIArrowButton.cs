@@ -362,7 +362,7 @@ public class UIArrowButton : UICustomCollisionButton
 	{
 		get
 		{
-			return this.cachedTransform.localRotation.z;
+			return this.cachedTransform.localEulerAngles.z;
 		}
 		set
 		{
@@ -384,7 +384,7 @@ public class UIArrowButton : UICustomCollisionButton
 	{
 		get
 		{
-			return this.cachedTransform.localRotation.y == 180f;
+			return (this.cachedTransform.localRotation * Vector3.forward).z < 0f;
 		}
 		set
 		{
