@@ -169,6 +169,7 @@ public abstract class UIBasePanel : MonoBehaviour
             if (pb != null)
             {
                 pb.Alpha = alpha;
+                return;
             }
             else
             {
