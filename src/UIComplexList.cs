@@ -359,10 +359,12 @@ public class UIComplexList : UITable
 		{
 			this.Remove(current.Value.data, bAnimate);
 		}
-		// With animations on, the removal jobs are still queued after this Clear. They then find
-		// no entry and do nothing, so entries are emptied from the map without their vanish
-		// animation.
-		this.items.Clear();
+		// With animations on, the removal jobs are still queued, so entries stay in the map until
+		// their vanish animation ends and destroyItem removes them.
+		if (this.DisableAnimations)
+		{
+			this.items.Clear();
+		}
 		this.bListClearMode = false;
 		if (!this.bLock)
 		{
@@ -1034,7 +1036,7 @@ public class UIComplexList : UITable
 			float num2 = vector2.y + vector.y * 0.5f + item.button.transform.localPosition.y;
 			float num3 = this.parentPanel.clipRange.y - this.parentPanel.clipRange.w / 2f;
 			float num4 = this.parentPanel.clipRange.y + this.parentPanel.clipRange.w / 2f;
-			if (num <= num3 && num2 >= num4)
+			if (num >= num3 && num2 <= num4)
 			{
 				return;
 			}
