@@ -20,7 +20,8 @@ public class UIComplexListPageIndicator : MonoBehaviour
 	
 	private void destroyButtonObject(UICheckedImageButton button)
 	{
-		Destroy(button);
+		if (button != null)
+			Destroy(button.gameObject);
 		button = null;
 	}
 	
