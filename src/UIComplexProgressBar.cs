@@ -13,7 +13,10 @@ public class UIComplexProgressBar : UISlider
   private CustomAnimation anim;
 
   void Start(){
-    anim = new CustomAnimation(this.gameObject);
+    if (anim == null)
+    {
+      anim = new CustomAnimation(this.gameObject);
+    }
   }
 
   protected override void Set(float input, bool force)
@@ -25,6 +28,10 @@ public class UIComplexProgressBar : UISlider
 
   public void SetProgress(float currentProgress, float newProgress, float animationDuration)
   {
+    if (anim == null)
+    {
+      anim = new CustomAnimation(this.gameObject);
+    }
     if (animationDuration <= 0)
     {
       anim.StopAnimation();
@@ -88,6 +95,11 @@ public class UIComplexProgressBar : UISlider
     if (negativeProgressThumb != null && progressThumb != null)
     {
       negativeProgressThumb.cachedTransform.localPosition = progressThumb.cachedTransform.localPosition;
+    }
+
+    if (negativeChangeForeground != null)
+    {
+      negativeChangeForeground.fillAmount = 0;
     }
 
     if (!progressIncrease && !equalProgress)
