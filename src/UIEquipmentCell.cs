@@ -33,7 +33,7 @@ public class UIEquipmentCell : UIEquipmentButton, IDraggableCell {
             } else {
                 this.updateIconAtlas(value);
                 // The placeholder is cleared so it does not show under the item icon.
-                this.CellIcon.spriteName = UIComplexImageButton.DummySpriteName;
+                this.CellIcon.spriteName = (value == UIComplexImageButton.DummySpriteName ? this.CellIconName : UIComplexImageButton.DummySpriteName);
                 this.icon.spriteName = value;
                 this.SetAllLayersSprite(2, value);
             }
