@@ -887,9 +887,9 @@ public class UIEquipmentPanel : UIFeaturesPanel
 
 					if (comparison != 0)
 					{
-						// A comparison of 1 maps to DECREASED and anything else non-zero to
-						// INCREASED.
-						type = (comparison == 1 ? UIEquipmentFeature.FeatureValueType.DECREASED : UIEquipmentFeature.FeatureValueType.INCREASED);
+						// A comparison of 1 maps to INCREASED and anything else non-zero to
+						// DECREASED.
+						type = (comparison == 1 ? UIEquipmentFeature.FeatureValueType.INCREASED : UIEquipmentFeature.FeatureValueType.DECREASED);
 					}
 					
 					UIEquipmentFeature feature =  AddFeature(type);
