@@ -20,14 +20,17 @@ public static class UIEvents
         {
             // The parent is made non-static before any visibility change so moving or fading it
             // works; it is set static again one frame after the panel animation ends.
-            EventsList.transform.parent.gameObject.isStatic = false;
+            if (EventsList != null)
+            {
+                EventsList.transform.parent.gameObject.isStatic = false;
+            }
             if (Panel != null)
             {
                 Panel.Visible = value;
             }
             // Visible is read back from the panel, so the list is enabled only if the panel exists
             // and accepted the value; hiding the list waits for the animation end.
-            if (Visible)
+            if (Visible && EventsList != null)
             {
                 EventsList.Visible = true;
             }

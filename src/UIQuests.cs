@@ -19,9 +19,12 @@ public static class UIQuests
         {
             // Objects are made non-static while animating and made static again one frame after
             // the animation ends.
-            QuestsList.transform.parent.gameObject.isStatic = false;
-            QuestsList.Background.gameObject.isStatic = false;
-            QuestsList.Header.gameObject.isStatic = false;
+            if (QuestsList != null)
+            {
+                QuestsList.transform.parent.gameObject.isStatic = false;
+                QuestsList.Background.gameObject.isStatic = false;
+                QuestsList.Header.gameObject.isStatic = false;
+            }
 
             if (Panel != null)
             {
@@ -30,7 +33,7 @@ public static class UIQuests
 
             // The list is shown at once when opening but hidden only after the closing animation
             // ends.
-            if (Visible)
+            if (Visible && QuestsList != null)
             {
                 QuestsList.Visible = true;
             }
