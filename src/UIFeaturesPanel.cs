@@ -54,7 +54,7 @@ public class UIFeaturesPanel : UIBasePanel
 	{
 		if (feature != null)
 		{
-			Destroy(feature);
+			Destroy(feature.gameObject);
 			feature = null;
 		}
 	}
