@@ -104,9 +104,9 @@ public class UIFlexibleStatusBar : MonoBehaviour
   private float GetLabelOffset(UILabel label, float minWidth)
   {
     float offset = UITools.getLabelWidth(label) - minWidth;
-    // The offset is never smaller than minWidth. So a label that is wider by 10 than a 40-wide
-    // minimum still gives 40, not 10.
-    return Mathf.Max(offset, minWidth);
+    // The offset is never smaller than zero. So a label that is wider by 10 than a 40-wide
+    // minimum gives 10.
+    return Mathf.Max(offset, 0f);
   }
 
   private void SetOffset(UIWidget widget, float minOffset, float offset)
