@@ -25,6 +25,8 @@ public class UIGalaxyLabel : MonoBehaviour
 	float yDefaultQuestsTablePos;
 	int curMaterialIndex = 0;
 	bool bWarningMode = false;
+	bool bLocked = false;
+	bool bVisible = true;
 
 	public Transform cachedTransform
 	{
@@ -46,7 +48,8 @@ public class UIGalaxyLabel : MonoBehaviour
 	{
 		set
 		{
-			LockIcon.alpha = value ? 1.0f : 0.0f;
+			bVisible = value;
+			LockIcon.alpha = value && bLocked ? 1.0f : 0.0f;
 			QuestsIcon.alpha = value ? 1.0f : 0.0f;
 			ObjectName.Visible = value;
 			StationName.Visible = value;
@@ -66,13 +69,12 @@ public class UIGalaxyLabel : MonoBehaviour
 	public bool WarningMode
 	{
 		get { return bWarningMode; }
-		// This shows the warning parts whenever the mode is on, without checking the label's own
-		// visibility.
+		// This shows the warning parts only when the mode is on and the label itself is visible.
 		set
 		{
 			bWarningMode = value;
-			WarningNote.alpha = bWarningMode ? 1.0f : 0.0f;
-			WarningButton.Visible = bWarningMode;
+			WarningNote.alpha = bVisible && bWarningMode ? 1.0f : 0.0f;
+			WarningButton.Visible = bVisible && bWarningMode;
 		}
 	}
 
@@ -100,6 +102,7 @@ public class UIGalaxyLabel : MonoBehaviour
 	
 	public void SetLock(bool bLocked)
 	{
+		this.bLocked = bLocked;
 		LockIcon.alpha = bLocked ? 1.0f : 0.0f;
 	}
 	
