@@ -314,12 +314,11 @@ public static class UIGlobal
 
     public static void AlterOrShowMessageBoxWithOkButton(string title, string message)
     {
-        // When a WarningMessageBox is already on top, the MessageBox text fields are set here
-        // instead of those of WarningMessageBox.
+        // When a WarningMessageBox is already on top, its shown texts are set here.
         if (WindowManager.IsOnTop<WarningMessageBox>())
         {
-            MessageBox.TitleText = Localization.Instance.Get(title);
-            MessageBox.DescriptionText = Localization.Instance.Get(message);
+            WarningMessageBox.Instance.TitleLabel.text = Localization.Instance.Get(title);
+            WarningMessageBox.Instance.DescriptionLabel.text = Localization.Instance.Get(message);
         }
         else
         {
