@@ -490,7 +490,7 @@ public class UIGlobalMenu : UIVisiblePanel
             else
             {
                 // OpenPvpWindow can still fail after the checks. The button is then unchecked.
-                var opened = PlayerContext.S.Pvp.OpenPvpWindow();
+                var opened = PlayerContext.S.Pvp != null && PlayerContext.S.Pvp.OpenPvpWindow();
                 if (!opened)
                 {
                     button.Checked = false;
