@@ -96,7 +96,7 @@ public abstract class UIIngameObject<T> : MonoBehaviour where T : Component
 
 	protected void destroyObject(T obj)
 	{
-		Destroy(obj);
+		Destroy(obj.gameObject);
 		obj = null;
 	}
 
