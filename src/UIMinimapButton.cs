@@ -31,7 +31,7 @@ public class UIMinimapButton : UICustomCollisionButton {
     }
 
     public bool Flip {
-        get { return (this.Contents.transform.localRotation.y != 180f); }
+        get { return ((Math.Abs(this.Contents.transform.localEulerAngles.y - 180f) < 1f) != (this.Type == Types.PLAYER)); }
         set {
             // The player marker uses the opposite rotation for the same flag. Contents and
             // OldStates turn together so state transitions line up.
