@@ -886,8 +886,8 @@ public class FreeSpaceLevel : MonoBehaviour
             UIArrows.Instance.ArrowsPanel.DisableUpdates = false;
         UIArrows.Instance.ShowArrows = true;
         FreeSpaceModeController.Instance.MinimapMode = false;
-        UIMinimapObjects.Instance.StopAllObjectsTracking();
         UIMinimapObjects.Instance.UpdatePanels(IsInMinimapMode);
+        UIMinimapObjects.Instance.StopAllObjectsTracking();
 
         FreeSpaceArrowed.enableFrames(true);
 

@@ -504,7 +504,9 @@ public class UIMinimapObjects : MonoBehaviour
         if (playerTrackedObject != null)
         {
             playerTrackedObject.Cache();
+            playerTrackedObject.UnloadResources();
             playerTrackedObject = null;
+            playerObjectPanel = null;
         }
     }
 
