@@ -493,10 +493,11 @@ public class UIMiningIndicator : MonoBehaviour
 	{
 		if(mineralAnimationEndCallback != null)
 		{
-			// The field is cleared after the call, so a new mineral callback stored inside the
-			// callback is lost.
-			mineralAnimationEndCallback();
+			// The field is cleared before the call, so a new mineral callback stored inside the
+			// callback is kept.
+			MiningIndicatorAnimationEndCallback callback = mineralAnimationEndCallback;
 			mineralAnimationEndCallback = null;
+			callback();
 		}
 	}
 	
