@@ -10,6 +10,7 @@ public class UINewsStandButton : UIComplexImageButton {
     public UILabel NewsDescriptionLabel;
     public UITexture NewsTitleImage;
     private NewsItem _newsItem;
+    private IEnumerator _fetchRoutine;
     public UINewsStandButton() {}
     public override void Awake() {
         base.Awake();
@@ -19,6 +20,10 @@ public class UINewsStandButton : UIComplexImageButton {
     /// Without bytes, a download is started on this component.
     /// </summary>
     public void SetData(NewsItem newsItem) {
+        if (this._fetchRoutine != null) {
+            base.StopCoroutine(this._fetchRoutine);
+            this._fetchRoutine = null;
+        }
         this._newsItem = newsItem;
         if (this.NewsTitleLabel != null) {
             this.NewsTitleLabel.text = this._newsItem.Title;
@@ -31,7 +36,8 @@ public class UINewsStandButton : UIComplexImageButton {
         }
         this.UpdateImage();
         if (this._newsItem.ImageBytes == null) {
-            base.StartCoroutine(this.FetchImageRoutine());
+            this._fetchRoutine = this.FetchImageRoutine();
+            base.StartCoroutine(this._fetchRoutine);
         }
     }
     private void UpdateImage() {
