@@ -59,6 +59,7 @@ public class UIQuestIndicatorPanel : UIBasePanel {
         {
             // The progress label is placed right after the main label's end.
             UITools.RepositionX(ProgressLabel.transform, Label.transform.localPosition.x + labelWidth, true);
+            ProgressLabel.Initialize();
             labelWidth += UITools.getLabelWidth(ProgressLabel);
         }
 
