@@ -82,11 +82,12 @@ public class UIShipView : MonoBehaviour
 
 	/// <summary>
 	/// Picks the ship to show: the PvP opponent's ship, then the hangar ship, then the player's own
-	/// ship. With no player context the view falls back to the default ship.
+	/// ship. With no player context, or in the main menu (no free-space controller), the view falls
+	/// back to the default ship.
 	/// </summary>
 	public void updateModel()
 	{
-		if (PlayerContext.S == null)
+		if (PlayerContext.S == null || FreeSpaceModeController.Instance == null)
 		{
 			SetShip(null, false);
 			return;
@@ -273,8 +274,8 @@ public class UIShipView : MonoBehaviour
 	{
 		get
 		{
-			// Also true whenever FreeSpaceModeController is absent, so updateModel checks the PvP
-			// branch before the hangar branch.
+			// Also true whenever FreeSpaceModeController is absent; updateModel and SetShip read it
+			// only while the controller exists.
 			return FreeSpaceModeController.Instance == null || ( WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.PVPData != null);
 		}
 	}
