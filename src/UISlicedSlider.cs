@@ -79,6 +79,7 @@ public class UISlicedSlider : MonoBehaviour, IDragAndDropController
 
     public void SetValue(float progress)
     {
+        curValue = progress;
         if (!bInitialized)
         {
             initialize();
