@@ -190,7 +190,7 @@ public class UISlotButton : UIImageButton
 
 	private void updateTextIcon()
 	{
-		if (TextIcon != null)
+		if (TextIcon != null && Application.isPlaying)
 		{
 			// The text icon shows only when the value label is missing or empty and an editor
 			// sprite was set; otherwise it shows the placeholder.
