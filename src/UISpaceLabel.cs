@@ -32,7 +32,7 @@ public class UISpaceLabel : UIComplexImageButton
 			overlappingCoefficient = 1f;
 
 		// Process the label
-		if (GetText(0) != lastLabelText)
+		if (scaledSprite != null && GetText(0) != lastLabelText)
 		{
 			onTextChanged();
 			lastLabelText = GetText(0);
