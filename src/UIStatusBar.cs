@@ -419,12 +419,13 @@ public class UIStatusBar : MonoBehaviour
 			HonorBar.Value = -1f;
 			HonorBar.Value = pvPtoNextNickname; 
 		}		
-		// Assumes Reputation and the PvP entry are not null whenever this line runs.
+		// Reputation and the PvP entry are not null whenever the NextInfo test runs.
 		if (HonorBar.MaxValue == 0 || PlayerContext.S.Reputation.Reputations[Races.pvp].NextInfo == null || bIsStorNow)
 		{
 			HonorBar.MinLabel.text = string.Empty;
 			HonorBar.MaxLabel.text = string.Empty;
-			HonorBar.Separator.text = PlayerContext.S.Reputation.Reputations[Races.pvp].Info.Name;
+			HonorBar.Separator.text = PlayerContext.S.Reputation != null && PlayerContext.S.Reputation.Reputations[Races.pvp] != null ?
+				PlayerContext.S.Reputation.Reputations[Races.pvp].Info.Name : string.Empty;
 		}
 	}
 }
