@@ -339,7 +339,7 @@ public class UITransitionManager : MonoBehaviour
 			bTransitionInProgress = true;
 
 			// start request validation
-			if (!bOpenWindow && !bEmulatedTransition && WindowManager.TopWindowType != windowType)
+			if (!bOpenWindow && !bEmulation && WindowManager.TopWindowType != windowType)
 			{
 				if (OuterLockTypes.Contains(windowType))
 				{
