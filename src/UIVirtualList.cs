@@ -201,6 +201,7 @@ public class UIVirtualList : MonoBehaviour {
             } else {
                 listCollider.size = lastColliderSize;
                 lastColliderSize = Vector3.zero;
+                updateList();
             }
         }
     }
@@ -441,7 +442,7 @@ public class UIVirtualList : MonoBehaviour {
             // If an animation in the same direction is still running, its full span is added on,
             // so repeated flings build up speed instead of restarting.
             if (interpolator.IsAnimating) {
-                bool sameDirection = Vertical ? interpolator.TargetValue > interpolator.StartValue : interpolator.TargetValue < interpolator.StartValue;
+                bool sameDirection = interpolator.TargetValue > interpolator.StartValue;
 
                 if (bScrollUp == sameDirection) {
                     rangeCompensator = Mathf.Abs(interpolator.TargetValue - interpolator.StartValue);
@@ -780,6 +781,8 @@ public class UIVirtualList : MonoBehaviour {
         if (visibleItemsMap.ContainsKey(data)) {
             invisibleButtonsList.Add(visibleItemsMap[data]);
             visibleItemsMap.Remove(data);
+        } else {
+            Reset();
         }
 
         updateList();
