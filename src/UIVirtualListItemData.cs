@@ -116,15 +116,15 @@ public abstract class UIVirtualListItemData
     }
 
     /// <summary>
-    /// Returns true while an animation is running or one was just started, and false only when the
-    /// queue is empty and the button is idle.
+    /// Returns true while an animation is running or one was just started, and false when the
+    /// button is idle and nothing could be started.
     /// </summary>
     public bool UpdateAnimations()
     {
         if (IsAnimating)
             return true;
 
-        if (queuedAnimations != null && queuedAnimations.Count > 0)
+        if (cachedButton != null && queuedAnimations != null && queuedAnimations.Count > 0)
         {
             QueuedAnimation anim = queuedAnimations.Dequeue();
             PlayAnimation(anim.clip, anim.type, false);
