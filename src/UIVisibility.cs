@@ -18,6 +18,11 @@ public static class UIVisibility
 
 	private delegate bool SetVisibilityHandler(Transform t, HiddenWidgetData data, bool bShow, ref bool bSkipChildren, ref Dictionary<Transform, HiddenWidgetData> hiddenWidgetsMap);
 	/// <summary>
+	/// Ignore list of the ShowUI call in progress, so handlers that walk children can pass it on.
+	/// </summary>
+	private static Transform[] g_currentIgnoreObjects = null;
+
+	/// <summary>
 	/// The order matters: the first handler that finds its component wins. The specific types come
 	/// before the generic UIWidget, and UIFilterButton comes before UIComplexImageButton.
 	/// </summary>
@@ -57,6 +62,7 @@ public static class UIVisibility
 	/// </summary>
 	public static void ShowUI(Transform t, bool bShow, ref Dictionary<Transform, HiddenWidgetData> hiddenWidgetsMap, Transform[] ignoreObjects)
 	{
+		g_currentIgnoreObjects = ignoreObjects;
 		// Ignored objects and their whole subtrees are left untouched.
 		if( ignoreObjects != null && System.Array.IndexOf( ignoreObjects, t ) >= 0 )
 			return;
@@ -144,9 +150,9 @@ public static class UIVisibility
 		{
 			return false;
 		}
-		// The label alpha is restored from effectColor but zeroed through SetColorAlpha.
+		// The label alpha is saved from color and zeroed through SetColorAlpha.
 		if (!bShow)
-			data.alpha = lbl.effectColor.a;
+			data.alpha = lbl.color.a;
 		lbl.SetColorAlpha(bShow ? data.alpha : 0.0f);
 
 		return true;
@@ -191,12 +197,13 @@ public static class UIVisibility
 			exp.Active = bShow;
 
 		// Hide all other widgets, except the OldStates map
+		Transform[] ignoreObjects = g_currentIgnoreObjects;
 		for (int i = 0; i < t.childCount; ++i)
 		{
 			Transform child = t.GetChild(i);
 			// The OldStates child is skipped in both directions, so it keeps its own visibility.
 			if (child.gameObject != button.OldStates)
-				ShowUI(child, bShow, ref hiddenWidgetsMap);
+				ShowUI(child, bShow, ref hiddenWidgetsMap, ignoreObjects);
 		}
 
 		// The children have already been handled above, so the generic walk must not visit them
