@@ -67,6 +67,7 @@ public class WServerThread : MonoBehaviour
         
     static DateTime serverTime = DateTime.UtcNow;
     static DateTime moscowTime = DateTime.UtcNow + TimeSpan.FromHours(4);
+    static float moscowTimeReceived = 0;
     static DateTime prevCmdDateTime = new DateTime(0);
 
     public static bool IsPvpEnabled = true;
@@ -531,7 +532,7 @@ public class WServerThread : MonoBehaviour
     public static DateTime lastMoscowTime = DateTime.UtcNow + TimeSpan.FromHours(4);
     public static DateTime GetMoscowTime()
     {
-        lastMoscowTime = moscowTime.AddSeconds((double)Time.realtimeSinceStartup);
+        lastMoscowTime = moscowTime.AddSeconds((double)(Time.realtimeSinceStartup - moscowTimeReceived));
         return lastMoscowTime;
     }
 
@@ -616,7 +617,7 @@ public class WServerThread : MonoBehaviour
 
         lock (cmdQueue)
         {
-            if (cmdQueue.Count == 0 || !TryMergeCommands(cmdQueue[cmdQueue.Count - 1], cmd))
+            if (cmdQueue.Count == 0 || cmdQueue[cmdQueue.Count - 1]["state"] == "sending" || !TryMergeCommands(cmdQueue[cmdQueue.Count - 1], cmd))
                 cmdQueue.Add(cmd);
         }
     }
@@ -746,6 +747,7 @@ public class WServerThread : MonoBehaviour
             var cmd = StrToDict(packages[i]);
             if(cmd.ContainsKey("e"))
                 eventID = Math.Max(eventID, Convert.ToInt32(cmd["e"]));
+            cmd["state"] = "new";
             cmdQueue.Add(cmd);
         }
 
@@ -838,6 +840,10 @@ public class WServerThread : MonoBehaviour
                 Log.Info("WServer: SendCommand failed. Will retry in " + sendInterval + " min");
                 Log.Print("WServer: SendCommand failed. Will retry in " + sendInterval + " min");
             }
+            lock (cmdQueue)
+                foreach (var c in cmdQueue)
+                    if (c["state"] == "sending")
+                        c["state"] = "new";
             uploadInProgress = false;
             yield break;
         }
@@ -867,6 +873,7 @@ public class WServerThread : MonoBehaviour
                     {
                         serverTime = TimeZone.CurrentTimeZone.ToUniversalTime(DateTime.Parse(resDict["server_time"]));
                         moscowTime = serverTime + TimeSpan.FromHours(4);
+                        moscowTimeReceived = Time.realtimeSinceStartup;
                     }
                     UseFlurry = resDict.ContainsKey("use_flurry") ? resDict["use_flurry"] : String.Empty;
                     UseMAT = resDict.ContainsKey("use_mat") ? resDict["use_mat"] : String.Empty;
