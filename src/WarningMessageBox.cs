@@ -266,6 +266,8 @@ public class WarningMessageBox : MonoBehaviour
 	#region Struff
 	private void callOKButtonActions()
 	{
+		System.Action closed = OnClosed;
+		OnClosed = null;
 		if(OkButtonClick != null)
 		{
 			// Each callback is cleared before it runs, so it fires at most once, and a new box
@@ -274,32 +276,36 @@ public class WarningMessageBox : MonoBehaviour
 			OkButtonClick = null;
 			del();
 		}
-		if(OnClosed != null)
-			callClosureAction();
+		if(closed != null)
+			closed();
 	}
 	
 	private void callCancelButtonActions()
 	{
+		System.Action closed = OnClosed;
+		OnClosed = null;
 		if(CancelButtonClick != null)
 		{
 			ClickDelegate del = CancelButtonClick;
 			CancelButtonClick = null;
 			del();
 		}
-		if(OnClosed != null)
-			callClosureAction();
+		if(closed != null)
+			closed();
 	}
 	
 	private void callActionButtonActions()
 	{
+		System.Action closed = OnClosed;
+		OnClosed = null;
 		if(ActionButtonClick != null)
 		{
 			ClickDelegate del = ActionButtonClick;
 			ActionButtonClick = null;
 			del();
 		}
-		if(OnClosed != null)
-			callClosureAction();
+		if(closed != null)
+			closed();
 	}
 	
 	private void callClosureAction()
