@@ -508,6 +508,10 @@ public class WeaponEffectSystem
 		AudioClip shootClip = getAudioClip(false);
 		if (shootClip != null)
 		{
+			if (objectSound != null && objectSound.audio.loop)
+			{
+				UnityEngine.Object.Destroy(objectSound);
+			}
 			objectSound = (UnityEngine.Object.Instantiate(EffectBase.prefabSound3d) as GameObject);
 			objectSound.transform.parent = owner.VisualWeapon.Ship.transform;
 			objectSound.transform.localPosition = Vector3.zero;
@@ -516,8 +520,8 @@ public class WeaponEffectSystem
 			objectSound.audio.volume = GameSettings.S.EffectsVolume;
 			objectSound.audio.Play();
 			Useful.Apply3DSound(objectSound.audio, owner.VisualWeapon.SoundEffect);
-			// Looping shot sounds are left alive until ClearEffects; one-shot sounds remove
-			// themselves after the clip ends.
+			// A looping shot sound is left alive until the next shot's sound or ClearEffects;
+			// one-shot sounds remove themselves after the clip ends.
 			if (!objectSound.audio.loop)
 			{
 				objectSound.AddComponent<EffectDestroyer>().DestroyTime = shootClip.length + SpaceTime.time;
