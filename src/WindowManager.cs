@@ -191,9 +191,10 @@ public static class WindowManager
                 UIPlayersInformation.Instance.Target.SkipAnimation();
             if (BattleModeController.Instance != null && BattleModeController.Instance.IsMining && BattleModeController.Instance.View.MiningIndicator != null)
                 BattleModeController.Instance.View.MiningIndicator.SkipAnimation();
-            if (FreeSpaceModeController.Instance.ActionsList.IsScrollingInProgress)
+            if (FreeSpaceModeController.Instance != null && FreeSpaceModeController.Instance.ActionsList.IsScrollingInProgress)
                 FreeSpaceModeController.Instance.ActionsList.SkipScrolling();
-            FreeSpaceModeController.Instance.ActionsList.Visible = false;
+            if (FreeSpaceModeController.Instance != null)
+                FreeSpaceModeController.Instance.ActionsList.Visible = false;
         }
 
         // The screenshot is taken before the new window exists and before anything is hidden, so
@@ -214,9 +215,9 @@ public static class WindowManager
             // With TrackedTasks the tracked task list stays visible under the window. Without it,
             // its scrolling and animations are finished so that hiding does not freeze them
             // midway.
-            if ((showFlags & ShowFlags.TrackedTasks) == ShowFlags.TrackedTasks)
+            if (FreeSpaceModeController.Instance != null && (showFlags & ShowFlags.TrackedTasks) == ShowFlags.TrackedTasks)
                 ignoreItems.Add(FreeSpaceModeController.Instance.TrackedTasksList.transform.parent.transform);
-            else
+            else if (FreeSpaceModeController.Instance != null)
             {
                 FreeSpaceModeController.Instance.TrackedTasksList.SkipScrolling();
                 FreeSpaceModeController.Instance.TrackedTasksList.SkipAnimations();
@@ -268,7 +269,7 @@ public static class WindowManager
                 UIVisibility.ShowUI(top, false, ref windowData.hiddenWidgetsMap, ignoreItems.ToArray());
                 // If the previous window kept tracked tasks visible, this window hides them and
                 // records that it must show them again on pop.
-                if (lastWindow !=null && (lastWindow.showFlags & ShowFlags.TrackedTasks) == ShowFlags.TrackedTasks)
+                if (lastWindow !=null && FreeSpaceModeController.Instance != null && (lastWindow.showFlags & ShowFlags.TrackedTasks) == ShowFlags.TrackedTasks)
                 {
                     windowData.bRestoreTrackedTasks = true;
                     UIVisibility.ShowUI(FreeSpaceModeController.Instance.TrackedTasksList.transform.parent.transform, false, ref windowData.hiddenWidgetsMap, null);
@@ -417,9 +418,9 @@ public static class WindowManager
         windowData.gameObject = null;
         windowData.instance = null;
 
+        windowData.PurgeCache();
         if(_destroyingWindow)
         {
-            windowData.PurgeCache();
             return;
         }
 
@@ -457,7 +458,7 @@ public static class WindowManager
                 if (FreeSpaceModeController.Instance != null && BattleInstance.S == null && MiningInstance.S == null)
                     FreeSpaceModeController.Instance.ActionsList.Visible = true;
 
-                if (!windowData.IsUtilityWindow && !DisableGameCameraDeactivation)
+                if (!DisableGameCameraDeactivation)
                 {
                     if (cameraCulling != 0 && Camera.main != null)
                     {
