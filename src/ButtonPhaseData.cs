@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-// Token: 0x020000D7 RID: 215
 [Serializable]
 public class ButtonPhaseData
 {
-	// Token: 0x06000723 RID: 1827 RVA: 0x00049AD0 File Offset: 0x00047CD0
 	public static ButtonPhaseData Clone(ButtonPhaseData sample)
 	{
 		// New lists and new LabelData objects are created. The sprite name strings and UILabel
@@ -63,21 +61,15 @@ public class ButtonPhaseData
 		}
 	}
 
-	// Token: 0x0400065D RID: 1629
 	public List<string> normalSpriteNames = new List<string>(0);
 
-	// Token: 0x0400065E RID: 1630
 	public List<string> pushedSpriteNames = new List<string>(0);
 
-	// Token: 0x0400065F RID: 1631
 	public List<string> disabledSpriteNames = new List<string>(0);
 
-	// Token: 0x04000660 RID: 1632
 	public List<string> customSpriteNames = new List<string>(0);
 
-	// Token: 0x04000661 RID: 1633
 	public List<string> additionalCustomSpriteNames = new List<string>(0);
 
-	// Token: 0x04000662 RID: 1634
 	public List<LabelData> labels = new List<LabelData>(0);
 }

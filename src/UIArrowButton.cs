@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 
-// Token: 0x020000AD RID: 173
 [ExecuteInEditMode]
 public class UIArrowButton : UICustomCollisionButton
 {
@@ -24,76 +23,52 @@ public class UIArrowButton : UICustomCollisionButton
 
 	public const int ShipIconIndex = 5;
 
-	// Token: 0x04000513 RID: 1299
 	public UISprite Background;
 
-	// Token: 0x04000514 RID: 1300
 	public UISprite ArrowBackground;
 
-	// Token: 0x04000515 RID: 1301
 	public UISprite Overlay;
 
-	// Token: 0x04000516 RID: 1302
 	public UISprite Arrow;
 
-	// Token: 0x04000517 RID: 1303
 	public UISprite ShipBackground;
 
-	// Token: 0x04000518 RID: 1304
 	public UISprite ShipIcon;
 
-	// Token: 0x04000519 RID: 1305
 	public UISprite OldShipBackground;
 
-	// Token: 0x0400051A RID: 1306
 	public UISprite OldShipIcon;
 
-	// Token: 0x0400051B RID: 1307
 	public UISprite EliteIcon;
 
-	// Token: 0x0400051C RID: 1308
 	public UITexture Image;
 
-	// Token: 0x0400051D RID: 1309
 	public Color[] BackgroundsColors = new Color[16];
 
-	// Token: 0x0400051E RID: 1310
 	public Color[] ArrowsColors = new Color[16];
 
-	// Token: 0x0400051F RID: 1311
 	public Color[] SelectedBackgroundsColors = new Color[16];
 
-	// Token: 0x04000520 RID: 1312
 	public Color[] SelectedArrowsColors = new Color[16];
 
-	// Token: 0x04000521 RID: 1313
 	public Color[] QuestArrowsColors = new Color[16];
 
-	// Token: 0x04000522 RID: 1314
 	public string[] FarthestObjectBackgroundSpriteNames = new string[16];
 
-	// Token: 0x04000523 RID: 1315
 	public string[] FarthestObjectArrowSpriteNames = new string[16];
 
-	// Token: 0x04000527 RID: 1319
 	private float squareAdditionalCollisionRadius;
 
-	// Token: 0x0400052A RID: 1322
 	private int maxTypeIndex;
 
-	// Token: 0x0400052B RID: 1323
 	private bool bQuestObject;
 
-	// Token: 0x0400052C RID: 1324
 	private bool bFarthestObject;
 
-	// Token: 0x0400052D RID: 1325
 	private bool bElite;
 
-	// Token: 0x0400052E RID: 1326
 	private string iconName = string.Empty;
 
-	// Token: 0x06000630 RID: 1584 RVA: 0x000444D8 File Offset: 0x000426D8
 	public override void Awake()
 	{
 		base.Awake();
@@ -120,7 +95,6 @@ public class UIArrowButton : UICustomCollisionButton
 		UITools.SetScaleXY(this.OldShipIcon.cachedTransform, value, value2);
 	}
 
-	// Token: 0x06000631 RID: 1585 RVA: 0x000082EE File Offset: 0x000064EE
 	public override void Update()
 	{
 		base.Update();
@@ -133,7 +107,6 @@ public class UIArrowButton : UICustomCollisionButton
 		UITexturesManager.UnloadTexture(this.Image);
 	}
 
-	// Token: 0x06000634 RID: 1588 RVA: 0x00044604 File Offset: 0x00042804
 	public override string GetPhaseDescription(int phase)
 	{
 		// Phases past ArrowType use the base description; otherwise the enum name is returned.
@@ -144,7 +117,6 @@ public class UIArrowButton : UICustomCollisionButton
 		return ((ArrowType)phase).ToString();
 	}
 
-	// Token: 0x06000635 RID: 1589 RVA: 0x00044627 File Offset: 0x00042827
 	public override void OnPressCallback(bool bPressed)
 	{
 		base.OnPressCallback(bPressed);
@@ -155,14 +127,12 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x06000636 RID: 1590 RVA: 0x0004463F File Offset: 0x0004283F
 	protected override void onPhaseChange()
 	{
 		base.onPhaseChange();
 		this.updateColors();
 	}
 
-	// Token: 0x06000637 RID: 1591 RVA: 0x00044650 File Offset: 0x00042850
 	protected override void changeSpriteDepth(UISprite sprite, int index)
 	{
 		int num = 0;
@@ -179,7 +149,6 @@ public class UIArrowButton : UICustomCollisionButton
 		sprite.depth += num;
 	}
 
-	// Token: 0x06000638 RID: 1592 RVA: 0x00084E7C File Offset: 0x0008307C
 	private void findLayers(UISprite sprite, int index)
 	{
 		// The index order is background glow, arrow background, overlay glow, arrow, ship
@@ -210,7 +179,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x06000639 RID: 1593 RVA: 0x00084EF0 File Offset: 0x000830F0
 	private void findOldShipLayers(UISprite sprite, int index)
 	{
 		if (index == 4)
@@ -223,7 +191,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x0600063A RID: 1594 RVA: 0x00084F18 File Offset: 0x00083118
 	private void updateColors()
 	{
 		// Phase indexes every color array, so it must be a valid index into them (16 entries by
@@ -242,7 +209,6 @@ public class UIArrowButton : UICustomCollisionButton
 		this.updateSpriteColor(this.Arrow, color2);
 	}
 
-	// Token: 0x0600063B RID: 1595 RVA: 0x00044681 File Offset: 0x00042881
 	private void updateSpriteColor(UISprite sprite, Color color)
 	{
 		if (sprite != null)
@@ -253,9 +219,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F2 RID: 1010
-	// (get) Token: 0x06000619 RID: 1561 RVA: 0x0004456E File Offset: 0x0004276E
-	// (set) Token: 0x0600061A RID: 1562 RVA: 0x0004457B File Offset: 0x0004277B
 	public ArrowType Type
 	{
 		get
@@ -268,9 +231,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F3 RID: 1011
-	// (get) Token: 0x0600061B RID: 1563 RVA: 0x00044584 File Offset: 0x00042784
-	// (set) Token: 0x0600061C RID: 1564 RVA: 0x0004458C File Offset: 0x0004278C
 	public bool QuestObject
 	{
 		get
@@ -284,9 +244,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F4 RID: 1012
-	// (get) Token: 0x0600061D RID: 1565 RVA: 0x0004459B File Offset: 0x0004279B
-	// (set) Token: 0x0600061E RID: 1566 RVA: 0x000845C4 File Offset: 0x000827C4
 	public bool FarthestObject
 	{
 		get
@@ -332,9 +289,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F5 RID: 1013
-	// (get) Token: 0x0600061F RID: 1567 RVA: 0x000446A0 File Offset: 0x000428A0
-	// (set) Token: 0x06000620 RID: 1568 RVA: 0x00084734 File Offset: 0x00082934
 	public float Alpha
 	{
 		get
@@ -355,9 +309,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F6 RID: 1014
-	// (get) Token: 0x06000621 RID: 1569 RVA: 0x000446A8 File Offset: 0x000428A8
-	// (set) Token: 0x06000622 RID: 1570 RVA: 0x000447C8 File Offset: 0x000429C8
 	public float Angle
 	{
 		get
@@ -377,9 +328,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F7 RID: 1015
-	// (get) Token: 0x06000623 RID: 1571 RVA: 0x000446BD File Offset: 0x000428BD
-	// (set) Token: 0x06000624 RID: 1572 RVA: 0x00084874 File Offset: 0x00082A74
 	public bool Inverse
 	{
 		get
@@ -401,9 +349,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F8 RID: 1016
-	// (get) Token: 0x06000625 RID: 1573 RVA: 0x000446C5 File Offset: 0x000428C5
-	// (set) Token: 0x06000626 RID: 1574 RVA: 0x000446CD File Offset: 0x000428CD
 	public bool IsElite
 	{
 		get
@@ -418,8 +363,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003F9 RID: 1017
-	// (get) Token: 0x06000627 RID: 1575 RVA: 0x000446E9 File Offset: 0x000428E9
 	public float SquareAdditionalCollisionRadius
 	{
 		get
@@ -428,9 +371,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003FB RID: 1019
-	// (get) Token: 0x06000629 RID: 1577 RVA: 0x00044702 File Offset: 0x00042902
-	// (set) Token: 0x0600062A RID: 1578 RVA: 0x00084930 File Offset: 0x00082B30
 	public string IconName
 	{
 		get
@@ -450,9 +390,6 @@ public class UIArrowButton : UICustomCollisionButton
 		}
 	}
 
-	// Token: 0x170003FE RID: 1022
-	// (get) Token: 0x0600063C RID: 1596 RVA: 0x000084FA File Offset: 0x000830FA
-	// (set) Token: 0x0600063D RID: 1597 RVA: 0x00044733 File Offset: 0x00042933
 	public override bool Checked
 	{
 		get

@@ -1,11 +1,9 @@
 using UnityEngine;
 
-// Token: 0x020000A8 RID: 168
 [RequireComponent(typeof(UIArrowButton))]
 [ExecuteInEditMode]
 public class UIArrowButtonAnimation : UIButtonAnimation
 {
-	// Token: 0x06000614 RID: 1556 RVA: 0x00043AFC File Offset: 0x00041CFC
 	protected override void fillStatesArrays()
 	{
 		base.fillStatesArrays();

@@ -1,17 +1,13 @@
 using UnityEngine;
 
-// Token: 0x020000B1 RID: 177
 public class UIArtifactButton : UIComplexImageButton
 {
 	public const int AdditionalOverlayLabelIndex = 2;
 
-	// Token: 0x04000538 RID: 1336
 	public UISprite ArtifactIcon;
 
-	// Token: 0x04000539 RID: 1337
 	public UISprite IndicatorIcon;
 
-	// Token: 0x0400053A RID: 1338
 	public UILabel IndicatorLabel;
 
 	/// <summary>
@@ -20,23 +16,18 @@ public class UIArtifactButton : UIComplexImageButton
 	/// </summary>
 	private int notificationsCount = -1;
 
-	// Token: 0x06000653 RID: 1619 RVA: 0x00044819 File Offset: 0x00042A19
 	public override void Awake()
 	{
 		base.Awake();
 		this.NotificationsCount = 0;
 	}
 
-	// Token: 0x06000656 RID: 1622 RVA: 0x00044851 File Offset: 0x00042A51
 	public override int GetLabelsCount()
 	{
 		// There are three labels; index 2 is AdditionalOverlayLabelIndex.
 		return 3;
 	}
 
-	// Token: 0x170003FD RID: 1021
-	// (get) Token: 0x06000654 RID: 1620 RVA: 0x00044828 File Offset: 0x00042A28
-	// (set) Token: 0x06000655 RID: 1621 RVA: 0x00085DAC File Offset: 0x00083FAC
 	public int NotificationsCount
 	{
 		get

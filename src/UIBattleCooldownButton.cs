@@ -1,16 +1,12 @@
 using System;
 using UnityEngine;
 
-// Token: 0x020000AF RID: 175
 public class UIBattleCooldownButton : UICooldownImageButton
 {
-	// Token: 0x04000536 RID: 1334
 	public UITexture IconTexture;
 
-	// Token: 0x04000537 RID: 1335
 	public UISprite HilightIcon;
 
-	// Token: 0x06000640 RID: 1600 RVA: 0x000449CC File Offset: 0x00042BCC
 	public override void Awake()
 	{
 		base.Awake();
@@ -32,13 +28,11 @@ public class UIBattleCooldownButton : UICooldownImageButton
 		}
 	}
 
-	// Token: 0x06000642 RID: 1602 RVA: 0x00044A2B File Offset: 0x00042C2B
 	public void forceUpdate()
 	{
 		this.ForEachSprite(new UIComplexImageButton.ProcessSprite(this.updateSprites));
 	}
 
-	// Token: 0x06000643 RID: 1603 RVA: 0x00085860 File Offset: 0x00083A60
 	protected override void updateSprites(UISprite sprite, int index)
 	{
 		// Layer 1 is drawn with IconTexture and its sprite is hidden; all other layers use the
@@ -84,14 +78,8 @@ public class UIBattleCooldownButton : UICooldownImageButton
 		}
 	}
 
-	// Token: 0x170003FC RID: 1020
-	// (get) Token: 0x0600063F RID: 1599 RVA: 0x000449B0 File Offset: 0x00042BB0
-	// (set) Token: 0x06000641 RID: 1601 RVA: 0x00044A1E File Offset: 0x00042C1E
 	public string TexturesFolderName { get; set; }
 
-	// Token: 0x170003FA RID: 1018
-	// (get) Token: 0x06000644 RID: 1604 RVA: 0x00044A36 File Offset: 0x00042C36
-	// (set) Token: 0x06000645 RID: 1605 RVA: 0x00044A51 File Offset: 0x00042C51
 	public bool Hilight
 	{
 		get

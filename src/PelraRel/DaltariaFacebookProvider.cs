@@ -1,7 +1,6 @@
 using Facebook;
 using UnityEngine;
 
-// Token: 0x02000014 RID: 20
 namespace PelraRel
 {
 	/// <summary>
