@@ -109,7 +109,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
     {
         get
         {
-            if (CurrentFreeSpaceID == 7211)
+            if (CurrentFreeSpaceID == PvpManager.PvpAreaID)
                 return true;
             return false;
         }
@@ -1963,7 +1963,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 		SaveManager.S.ExperimentalSave("playercontext", FastSave, new ItemBagJsonConverter());
         if (isPvp && S.Pvp.BeforePvpFreeSpaceID != 0)
         {
-            S.CurrentFreeSpaceID = 7211;
+            S.CurrentFreeSpaceID = PvpManager.PvpAreaID;
         }
 		SaveManager.S.Save( "socialstats", SocialStats.S );
 
@@ -2258,7 +2258,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 				WarningMessageBox.ActionButtonPhase = WarningMessageBox.ActionButtonPhases.CENTERED_TEXT;
 				WarningMessageBox.ActionButtonClick = () =>
 				{
-					int phoenixFSID = Useful.GetFreeSpaceIdsForObject( ObjectTypes.Station, 457 )[ 0 ];
+					int phoenixFSID = Useful.GetFreeSpaceIdsForObject( ObjectTypes.Station, GameConst.PhoenixStationID )[ 0 ];
 
 					UITransitionManager.Instance.AnimationEndAction = () =>
 					{
@@ -2281,7 +2281,7 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 				WarningMessageBox.ActionButtonPhase = WarningMessageBox.ActionButtonPhases.CENTERED_TEXT;
 				WarningMessageBox.ActionButtonClick = () =>
 				{
-					int phoenixFSID = Useful.GetFreeSpaceIdsForObject(ObjectTypes.Station, 457)[0];
+					int phoenixFSID = Useful.GetFreeSpaceIdsForObject(ObjectTypes.Station, GameConst.PhoenixStationID)[0];
 
 					if (S.CurrentScreen == GameScreen.Station && S.CurrentFreeSpaceID == phoenixFSID && WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.Station == null)
 					{
@@ -2293,13 +2293,13 @@ public class PlayerContext : CommonContext, IFastSaveLoad
 						FittingModeControler.Instance.OpenGalaxyOnClose = false;
 						UITransitionManager.Instance.StartTransition<FittingModeControler>(false);
 					}
-					else if (WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.Station != null && FittingModeControler.Instance.Station.TemplateID == 457)
+					else if (WindowManager.IsOnTop<FittingModeControler>() && FittingModeControler.Instance.Station != null && FittingModeControler.Instance.Station.TemplateID == GameConst.PhoenixStationID)
 					{
 						FittingModeControler.RemoveFromScene();
 						TradingWindow.Instance.RequestedMode = TradingWindow.StationModes.WAREHOUSE;
 						TradingWindow.Instance.SetTrackedTasksListsVisibility(false);
 					}
-					else if (WindowManager.IsOnTop<TradingWindow>() && TradingWindow.Instance.Station != null && TradingWindow.Instance.Station.TemplateID == 457)
+					else if (WindowManager.IsOnTop<TradingWindow>() && TradingWindow.Instance.Station != null && TradingWindow.Instance.Station.TemplateID == GameConst.PhoenixStationID)
 					{
 						TradingWindow.Instance.RequestedMode = TradingWindow.StationModes.WAREHOUSE;
 						TradingWindow.Instance.SetTrackedTasksListsVisibility(false);

@@ -1101,7 +1101,7 @@ public class TradingWindow : MonoBehaviour
 		{
 			StockMarketCategoryButton.onDisabledClick = b => UIGlobal.ShowUnavailableYetWindowMessageBox(PlayerContext.S.AllowAccessToStockMarketsCondition);
 		}
-		WarehouseCategoryButton.Visible = (Station != null) && (Station.TemplateID == 457);
+		WarehouseCategoryButton.Visible = (Station != null) && (Station.TemplateID == GameConst.PhoenixStationID);
 		if (WarehouseCategoryButton.Visible)
 		{
 			WarehouseCategoryButton.Disabled = !PlayerContext.S.AllowAccessToStorageCondition;
