@@ -1,4 +1,4 @@
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// OptIn reads only members marked JsonProperty; Name, Star and the path-search state stay out of

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using MonoSource.Linq;
+using System.Linq;
 
 public class BattleInstance : MonoBehaviour
 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Conditions;
 using Data;
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MonoSource.Linq;
+using System.Linq;
 using Events;
 using Events.ContractGeneration;
 using Events.TaskStaticInfos;

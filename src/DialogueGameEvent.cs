@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 

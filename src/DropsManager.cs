@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.Assertions;
-using MonoSource.Linq;
+using System.Linq;
 using System;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

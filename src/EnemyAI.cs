@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
-using MonoSource;
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// Enemy ship AI: at most one consumable and one ability per enemy phase, paced by a timer shared

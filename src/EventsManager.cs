@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using System.Collections.Generic;
 
-using MonoSource.Linq;
+using System.Linq;
 
 using Newtonsoft.Json;
 

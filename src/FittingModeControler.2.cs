@@ -1,6 +1,5 @@
 using UnityEngine;
-using MonoSource;
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 public partial class FittingModeControler : ItemsController

@@ -1,8 +1,7 @@
 using System;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
-using MonoSource;
 using Object = UnityEngine.Object;
 
 public partial class FittingModeControler : ItemsController

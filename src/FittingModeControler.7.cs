@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using System.Text;
 using UnityEngine;
 using System.IO;

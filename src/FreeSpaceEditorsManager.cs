@@ -1,5 +1,5 @@
 using UnityEngine;
-using MonoSource.Linq;
+using System.Linq;
 using System.IO;
 using Data;
 

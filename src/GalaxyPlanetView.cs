@@ -3,7 +3,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using Data;
 using Events;
-using MonoSource.Linq;
+using System.Linq;
 
 [ExecuteInEditMode]
 public class GalaxyPlanetView : MonoBehaviour, IGalaxyObject

@@ -8,7 +8,7 @@ using Object = UnityEngine.Object;
 
 using Events;
 using Data;
-using MonoSource.Linq;
+using System.Linq;
 using Items;
 
 /// <summary>

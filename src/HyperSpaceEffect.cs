@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// Plays jump-into or jump-out-of-hyperspace effects on a ship that carries a NavigationBase

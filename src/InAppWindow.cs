@@ -1,7 +1,7 @@
 using System;
 using System.Globalization;
 using UnityEngine;
-using MonoSource.Linq;
+using System.Linq;
 
 using Data;
 using Rewards;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Rewards;
 using Newtonsoft.Json.Linq;
 using Items;
-using MonoSource.Linq;
+using System.Linq;
 using System.Text.RegularExpressions;
 
 /// <summary>

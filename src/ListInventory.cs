@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using Newtonsoft.Json;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
 
 [JsonObject(MemberSerialization.OptIn)]

@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// Asteroid fragment; ore fragments can be pulled to the mining ship and gathered, others just

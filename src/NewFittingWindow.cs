@@ -1,9 +1,8 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using Data;
-using MonoSource;
 using UnityEngine;
 
 /// <summary>

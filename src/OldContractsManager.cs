@@ -1,7 +1,7 @@
 using Events;
 using Events.ContractGeneration;
 using Events.TaskStaticInfos;
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json;
 using Data;
 using Newtonsoft.Json.Linq;

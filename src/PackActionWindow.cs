@@ -1,9 +1,8 @@
 using System;
-using MonoSource.Linq;
+using System.Linq;
 using Data;
 using Items;
 using Rewards;
-using MonoSource;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
-using MonoSource.Linq;
-using MonoSource;
+using System.Linq;
 using UnityEngine;
 using Data;
 

@@ -1,5 +1,4 @@
 using Data;
-using MonoSource;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// Profile window with level, pvp rank, honour, rating and two faction reputations. With Preload

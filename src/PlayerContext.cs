@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using System.IO;
 using Newtonsoft.Json;
 using Items;

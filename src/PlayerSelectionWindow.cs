@@ -1,6 +1,6 @@
 using UnityEngine;
 
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// Avatar picker. Before the player has chosen an avatar, closing requires a selection and then

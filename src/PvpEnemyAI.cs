@@ -1,6 +1,6 @@
 using System;
 using UnityEngine;
-using MonoSource.Linq;
+using System.Linq;
 using Data;
 using Items;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using MonoSource.Linq;
+using System.Linq;
 
 /// <summary>
 /// Serialized opt-in: only members marked JsonProperty are written, so the computed Info, PrevInfo

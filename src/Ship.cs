@@ -6,8 +6,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Data;
 using Items;
-using MonoSource;
-using MonoSource.Linq;
+using System.Linq;
 
 [JsonObject(MemberSerialization.OptIn)]
 public partial class Ship : ICanBeLoadedFromEditorData, IHasShipSlotInfo, IFastSaveLoad

@@ -6,9 +6,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using System.Runtime.Serialization;
 using Items;
-using MonoSource;
 
-using MonoSource.Linq;
+using System.Linq;
 
 public partial class Ship
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using MonoSource.Linq;
+using System.Linq;
 
 public class SKProductData
 {

@@ -1,8 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using MonoSource;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
 
 /// <summary>

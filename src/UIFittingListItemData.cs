@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using MonoSource;
 
 /// <summary>
 /// Base entry for fitting lists. bPressedActionButton records whether the last press hit the action

@@ -1,4 +1,4 @@
-using MonoSource.Linq;
+using System.Linq;
 
 using UnityEngine;
 

@@ -2,7 +2,7 @@ namespace Actions
 {
     using Newtonsoft.Json.Linq;
     using Data;
-    using MonoSource.Linq;
+    using System.Linq;
 
     class ShowTutorialArrowMiningFragmentAction : ShowTutorialArrowAction
     {

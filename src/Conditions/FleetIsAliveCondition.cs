@@ -1,4 +1,4 @@
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Conditions

@@ -2,7 +2,7 @@ namespace Conditions
 {
 	using Newtonsoft.Json.Linq;
 	using System;
-	using MonoSource.Linq;
+	using System.Linq;
 
 	/// <summary>
 	/// Sums one item template across both belts and the ship slots.

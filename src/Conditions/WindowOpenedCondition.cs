@@ -1,6 +1,6 @@
 namespace Conditions
 {
-	using MonoSource.Linq;
+	using System.Linq;
 	using Newtonsoft.Json.Linq;
 
 	/// <summary>

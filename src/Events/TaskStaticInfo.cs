@@ -3,7 +3,7 @@ using System;
 using UnityEngine;
 
 
-using MonoSource.Linq;
+using System.Linq;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,5 +1,5 @@
 using System;
-using MonoSource.Linq;
+using System.Linq;
 using System.Collections.Generic;
 using Newtonsoft.Json;
 using AIFreeSpace.Navigators;

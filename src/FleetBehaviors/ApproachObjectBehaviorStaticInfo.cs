@@ -1,6 +1,6 @@
 using AIFreeSpace.Navigators;
 using AnimationOrTween;
-using MonoSource.Linq;
+using System.Linq;
 using Navigators;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -4,7 +4,7 @@ using AIFreeSpace.Navigators;
 using BattleActions;
 using Data;
 using Items;
-using MonoSource.Linq;
+using System.Linq;
 using Navigators;
 using Newtonsoft.Json;
 using UnityEngine;

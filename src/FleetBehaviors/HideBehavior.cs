@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using AIFreeSpace.Navigators;
-using MonoSource.Linq;
+using System.Linq;
 using Navigators;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

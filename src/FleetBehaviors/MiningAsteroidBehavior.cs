@@ -1,7 +1,6 @@
 using System;
-using MonoSource;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
 using Data;

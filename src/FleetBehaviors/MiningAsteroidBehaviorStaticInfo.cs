@@ -1,5 +1,4 @@
-using MonoSource;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
 using JetBrains.Annotations;

@@ -1,6 +1,5 @@
 using System;
-using MonoSource;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
 using Newtonsoft.Json;
 using Data;

@@ -1,4 +1,3 @@
-using MonoSource;
 using UnityEngine;
 using Newtonsoft.Json;
 using Data;

@@ -1,5 +1,4 @@
 using System;
-using MonoSource;
 using UnityEngine;
 using Newtonsoft.Json;
 using JetBrains.Annotations;

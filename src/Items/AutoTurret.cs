@@ -1,7 +1,7 @@
 using Items;
 using System;
 using UnityEngine;
-using MonoSource.Linq;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Items

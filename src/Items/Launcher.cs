@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using MonoSource;
 
 namespace Items {
 	/// <summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MonoSource;
 using Newtonsoft.Json.Linq;
 
 namespace Items {

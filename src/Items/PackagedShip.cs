@@ -1,7 +1,6 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
-using MonoSource;
 
 namespace Items {
 	///<summary>

@@ -1,5 +1,4 @@
 using UnityEngine;
-using MonoSource;
 
 namespace Items {
 	/// <summary>

@@ -1,7 +1,6 @@
 using System;
-using MonoSource.Linq;
+using System.Linq;
 using UnityEngine;
-using MonoSource;
 using Newtonsoft.Json.Linq;
 
 namespace Items {

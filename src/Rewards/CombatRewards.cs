@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Newtonsoft.Json.Linq;
-using MonoSource.Linq;
+using System.Linq;
 
 namespace Rewards
 {

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using MonoSource.Linq;
+using System.Linq;
 
 namespace Events.TaskStaticInfos
 {

@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Collections;
 using System.Collections.Generic;
-using MonoSource.Linq;
+using System.Linq;
 using Unibill.Impl;
 
 
