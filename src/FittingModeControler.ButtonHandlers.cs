@@ -417,11 +417,10 @@ public partial class FittingModeControler : ItemsController
 				else
 				{
 					var isSubsystem = item.Group == ItemGroup.Subsystems;
-					// True when no subsystem slot is free, despite the name. The warning is shown
-					// only in that case.
-					var isSubsystemSlotAvailable = isSubsystem && !SelectInvIdForItemToInstall(item, true).HasValue;
+					// The warning is shown only when no subsystem slot is free.
+					var noSubsystemSlotFree = isSubsystem && !SelectInvIdForItemToInstall(item, true).HasValue;
 
-					if (isSubsystem && isSubsystemSlotAvailable)
+					if (isSubsystem && noSubsystemSlotFree)
 					{
 						UIGlobal.ShowWarningMessageBoxWithOkButton("Global.Warning", "Fitting.CantInstallNoSpace");
 					}

@@ -430,9 +430,9 @@ public partial class FittingModeControler : ItemsController
                     tooltipY += beltTransform.parent.localPosition.y;
                 }
                 bool is2ndBelt = !bDefense;
-                // The name does not match the test: this is true for every button except the
-                // module cell. That value drives the upward shift and the arrow.
-                bool isModuleBelt = SelectedBeltButton != ModuleCell;
+                // True for every button except the module cell; it drives the upward shift and the
+                // arrow.
+                bool isNotModuleCell = SelectedBeltButton != ModuleCell;
                 if (SelectedBeltButton.BoxCollision != null && tooltip.BoxCollision != null)
                 {
                     float beltXOffset = (float)((SelectedBeltButton != ModuleCell) ? tooltip.BeltXOffset : 0f);
@@ -442,7 +442,7 @@ public partial class FittingModeControler : ItemsController
                     // XOffset when opening to the right.
                     tooltipX += (float)(is2ndBelt ? (-(float)halfWidth - beltXOffset) : (halfWidth + ((SelectedBeltButton != ModuleCell) ? beltXOffset : tooltip.XOffset)));
                     tooltipY -= SelectedBeltButton.BoxCollision.size.y;
-                    if (isModuleBelt)
+                    if (isNotModuleCell)
                     {
                         tooltipY += (tooltip.BoxCollision.size.y + SelectedBeltButton.BoxCollision.size.y) * 0.5f - tooltip.BeltYOffset;
                     }
@@ -451,7 +451,7 @@ public partial class FittingModeControler : ItemsController
                         tooltipY += tooltip.ModuleYOffset;
                     }
                 }
-                tooltip.SetVisibleArrow(is2ndBelt, isModuleBelt);
+                tooltip.SetVisibleArrow(is2ndBelt, isNotModuleCell);
                 UITools.Reposition(tooltip.cachedTransform, UnityEngine.Mathf.Round(tooltipX), UnityEngine.Mathf.Round(tooltipY), tooltip.cachedTransform.localPosition.z, true);
             }
         }

@@ -107,9 +107,9 @@ public class UICooldownImageButton : UICheckedImageButton
 
         if (AutoFillAmount && IsCooldown)
         {
-            // Despite the name this is seconds: with CooldownTime 10 and 4 s elapsed, fill is 0.6.
-            float elapsedMilliseconds = (float)DateTime.UtcNow.Subtract(cooldownActivationTime).TotalSeconds;
-            FillAmount = 1.0f - elapsedMilliseconds / CooldownTime;
+            // With CooldownTime 10 and 4 s elapsed, fill is 0.6.
+            float elapsedSeconds = (float)DateTime.UtcNow.Subtract(cooldownActivationTime).TotalSeconds;
+            FillAmount = 1.0f - elapsedSeconds / CooldownTime;
             // Clickable is only restored on an exact zero, which relies on the fill sprite
             // clamping negative values.
             if (FillAmount == 0.0f)

@@ -7,16 +7,16 @@ namespace Conditions
 	/// </summary>
 	class NotCondition : Condition
 	{
-		private Condition a;
+		private Condition condition;
 
 		public NotCondition(JToken t)
 		{
-			a = Parse(t["cond.1"]);
+			condition = Parse(t["cond.1"]);
 		}
 
 		public override bool Evaluate(object context)
 		{
-			return !a.Evaluate(context);
+			return !condition.Evaluate(context);
 		}
 	}
 }

@@ -185,7 +185,7 @@ namespace Navigators
               
                 // Discriminant of the quadratic for the velocity's x component; if the expression
                 // is negative Sqrt yields NaN and the course becomes NaN.
-                float lltm = Mathf.Sqrt(
+                float sqrtDiscriminant = Mathf.Sqrt(
                     - sVelocity.x*sVelocity.x * D.x*D.x * D.y*D.y
                     + 2*sVelocity.x*sVelocity.y * D.x*D.x*D.x*D.y
                     - sVelocity.y*sVelocity.y * D.x*D.x*D.x*D.x
@@ -194,15 +194,15 @@ namespace Navigators
 
                 // Zero only when the ship sits exactly on the target, which the tolerance checks
                 // above normally exclude.
-                float oneThrDaeee = 1 / (D.x*D.x + D.y*D.y);
+                float invDSquared = 1 / (D.x*D.x + D.y*D.y);
 
-                float asdsa = sVelocity.x * D.y*D.y - sVelocity.y * D.x*D.y;
+                float linearTerm = sVelocity.x * D.y*D.y - sVelocity.y * D.x*D.y;
 
                 Vector2 neededVel;
                 neededVel = new Vector2();  
                 
 
-                neededVel.x = oneThrDaeee*(-lltm + asdsa);
+                neededVel.x = invDSquared*(-sqrtDiscriminant + linearTerm);
                 // Scale along the tangent; a negative value means the chosen root points against
                 // the orbit direction.
                 float needResk = (neededVel.x - sVelocity.x) / D.x;
@@ -210,7 +210,7 @@ namespace Navigators
                 if (needResk < 0)
                 {  // если углы получаются тупые, то мы берем второй вариант
 
-                    neededVel.x = oneThrDaeee * (lltm + asdsa);
+                    neededVel.x = invDSquared * (sqrtDiscriminant + linearTerm);
 
                     needResk = (neededVel.x - sVelocity.x) / D.x;
                 }
