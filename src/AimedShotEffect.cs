@@ -83,20 +83,20 @@ public class AimedShotEffect : MonoBehaviour {
 		effect3 = Instantiate(prefabEffect3) as GameObject;
 		effect4 = Instantiate(prefabEffect4) as GameObject;
 		
-		// Scaled by 100 and put on layer 10 so the corners render at UI scale under the UI camera.
+		// Scaled by 100 and put on the UI layer so the corners render at UI scale under the UI camera.
 		Vector3 eScale = Vector3.one * 100f;
 		effect1.transform.parent = mainFrameSystem;
 		effect1.transform.localScale = eScale;
-		effect1.layer = 10;
+		effect1.layer = WindowManager.GUILayerIndex;
 		effect2.transform.parent = mainFrameSystem;
 		effect2.transform.localScale = eScale;
-		effect2.layer = 10;
+		effect2.layer = WindowManager.GUILayerIndex;
 		effect3.transform.parent = mainFrameSystem;
 		effect3.transform.localScale = eScale;
-		effect3.layer = 10;
+		effect3.layer = WindowManager.GUILayerIndex;
 		effect4.transform.parent = mainFrameSystem;
 		effect4.transform.localScale = eScale;
-		effect4.layer = 10;
+		effect4.layer = WindowManager.GUILayerIndex;
 
 		// Placed immediately so the corners do not show at the origin for the first frame.
 		updatePosEffects();

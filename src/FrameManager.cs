@@ -47,7 +47,7 @@ public class FrameManager : MonoBehaviour {
 			if(instance == null)
 				if(WindowManager.MainUICamera != null) {
 					GameObject go = new GameObject("FrameSystemNew");
-					go.layer = 10;
+					go.layer = WindowManager.GUILayerIndex;
 					go.isStatic = true;
 					go.AddComponent<UIPanel>();
 					instance = go.AddComponent<FrameManager>();

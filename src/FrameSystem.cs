@@ -50,7 +50,7 @@ public class FrameSystem : MonoBehaviour {
 			if(instance == null)
 				if(WindowManager.MainUICamera != null) {
 					GameObject go = new GameObject("FrameSystem");
-					go.layer = 10;
+					go.layer = WindowManager.GUILayerIndex;
 					go.isStatic = true;
 					go.AddComponent<UIPanel>();
 					instance = go.AddComponent<FrameSystem>();

@@ -23,7 +23,7 @@ public class UIBattleConsoleListItemData : UIFittingListItemData
     this.equipmentPanel.Mode = FittingModeControler.FittingModes.BATTLE_CONSOLE;
     this.equipmentPanel.PrefabOverride = "Prefabs/UI/Fitting/FittingEquipmentFeature";
     this.equipmentPanel.QuestBackground.Visible = false;
-    this.equipmentPanel.FittingListItemData = (UIFittingListItemData) this;
+    this.equipmentPanel.FittingListItemData = this;
     this.equipmentPanel.SetItemData(true, false, this.item, (Item) null);
   }
 
@@ -38,7 +38,7 @@ public class UIBattleConsoleListItemData : UIFittingListItemData
         GameObject gameObject = ((Component) this.equipmentPanel.ActionButton).gameObject;
         // Items the attack belt accepts go there and all others go to the defence belt; AddToBelt
         // and CanAddConsumable choose the same way.
-        bool IsAttack = PlayerContext.S.AttackBelt.IsAcceptedItem((Item) this.item);
+        bool IsAttack = PlayerContext.S.AttackBelt.IsAcceptedItem(this.item);
         BeltInventory beltInventory = !IsAttack ? PlayerContext.S.DefenceBelt : PlayerContext.S.AttackBelt;
         if (!this.bInventoryItem)
         {
@@ -234,12 +234,12 @@ public class UIBetterEquipmentListItemData : UIFittingListItemData
     this.equipmentPanel.QuestBackground.Visible = false;
     this.equipmentPanel.BetterEquipmentFreeSpaceID = this.ShopFreeSpaceID;
     this.equipmentPanel.BetterEquipmentAmount = this.ShopAmount;
-    Item s = (Item) null;
+    Item s = null;
     // Shows the first fitted ship item of the same group, or nothing, next to the suggestion for
     // comparison.
     if (this.item != null)
       s = PlayerContext.S.ShipSlots.Items.Where<Item>((Func<Item, bool>) (a => a.Group == this.item.Group)).FirstOrDefault<Item>();
-    this.equipmentPanel.SetItemData(true, false, (Item) this.item, s);
+    this.equipmentPanel.SetItemData(true, false, this.item, s);
   }
 
   public override GameObject onClick(string objectName)

@@ -52,7 +52,7 @@ public class UIPVPButton : UIComplexImageButton {
     private void setCommonData(PvpArenaPlayerRecord record, bool bHighlight, bool bOddRow) {
         this.Background.Phase = !bHighlight ? 0 : 1;
         // Odd rows are half transparent unless highlighted. Highlighted rows are always opaque.
-        this.Background.alpha = (!bOddRow || bHighlight) ? ((float) 1) : ((float) 0.5);
+        this.Background.alpha = (!bOddRow || bHighlight) ? 1f : 0.5f;
         this.PlayerNameLabel.text = record.Name;
         this.PlayerLevelLabel.text = record.Level.ToString();
         // The title comes from points even in tournament rows.

@@ -123,9 +123,9 @@ public class UIRewardButton : UIComplexImageButton {
     public void SetRewards(Reward firstReward, Reward secondReward) {
         // Top and bottom icons show only when both rewards are given. The central icon shows only
         // for a first reward alone. With no first reward, all three are hidden.
-        this.setSpriteAlpha(this.TopIcon, !((firstReward == null) || (secondReward == null)) ? ((float) 1) : ((float) 0));
-        this.setSpriteAlpha(this.BottomIcon, !((firstReward == null) || (secondReward == null)) ? ((float) 1) : ((float) 0));
-        this.setSpriteAlpha(this.CentralIcon, ((firstReward == null) || (secondReward != null)) ? ((float) 0) : ((float) 1));
+        this.setSpriteAlpha(this.TopIcon, !((firstReward == null) || (secondReward == null)) ? 1f : 0f);
+        this.setSpriteAlpha(this.BottomIcon, !((firstReward == null) || (secondReward == null)) ? 1f : 0f);
+        this.setSpriteAlpha(this.CentralIcon, ((firstReward == null) || (secondReward != null)) ? 0f : 1f);
         // Stored so RewardTitle and RewardDescription can use it later.
         this.firstRewardType = GetRewardType(firstReward);
         RewardType type = GetRewardType(secondReward);

@@ -69,8 +69,8 @@ public class UITargetFrame
 				gameObject.transform.parent = parent.transform;
 				gameObject.transform.position = Vector3.zero;
 				gameObject.transform.localScale = Vector3.one * 100f;
-				// Layer 10 is the UI layer; tick also tests it to treat an owner as a GUI object.
-				gameObject.layer	= 10; //UILayer
+				// On the UI layer; tick also tests it to treat an owner as a GUI object.
+				gameObject.layer	= WindowManager.GUILayerIndex;
 
 				gameObject.transform.RotateAround( new Vector3( 0, 0, 1 ), Mathf.PI / 180 * angle );
 
@@ -230,7 +230,7 @@ public class UITargetFrame
 
 				Transform camera;
 				// Фрейм для GUI
-				if ( owner.layer == 10 ) {
+				if ( owner.layer == WindowManager.GUILayerIndex ) {
 					camera = WindowManager.MainUICamera.transform;
 				} else {
 					camera = isInGalaxyMode ? GalaxyModeController.GalacticCamera.transform : Camera.main.transform;
@@ -248,7 +248,7 @@ public class UITargetFrame
 				bottomLeft  = pos + ( -right - up )	* sizeFrame;
 				bottomRight = pos + ( right - up  )	* sizeFrame;
 				// Трансформим если не GUI
-				if ( owner.layer != 10 ) {
+				if ( owner.layer != WindowManager.GUILayerIndex ) {
 					var frameCamera = isInGalaxyMode ? GalaxyModeController.GalacticCamera : Camera.main;
 					var uiCamera = WindowManager.MainUICamera;
 					topRight	= UITools.ProjectWorldPointToUIPosition( topRight,		frameCamera, uiCamera, zOffset );
