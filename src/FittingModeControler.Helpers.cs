@@ -37,8 +37,7 @@ public partial class FittingModeControler : ItemsController
                 if (temp != 0) return temp;
             }
             {
-                var temp = x.Awesomeness.CompareTo(y.Awesomeness);
-                return temp;
+                return x.Awesomeness.CompareTo(y.Awesomeness);
             }
         }
     }
@@ -59,9 +58,7 @@ public partial class FittingModeControler : ItemsController
         {
             if (x.TemplateID == y.TemplateID)
                 return x.Bag.UID.CompareTo(y.Bag.UID);
-            var temp2 = -x.Awesomeness.CompareTo(y.Awesomeness);
-
-            return temp2;
+            return -x.Awesomeness.CompareTo(y.Awesomeness);
         }
     }
 
@@ -84,8 +81,7 @@ public partial class FittingModeControler : ItemsController
                 if (temp != 0) return temp;
             }
             {
-                var temp = x.Awesomeness.CompareTo(y.Awesomeness);
-                return temp;
+                return x.Awesomeness.CompareTo(y.Awesomeness);
             }
         }
     }

@@ -253,8 +253,7 @@ public class ReputationManager
 
     public static ReputationInfo DeterminePvpInfo(int pvpPoints)
     {
-        var info = DetermineInfoByPoints(Races.pvp, pvpPoints);
-        return info;
+        return DetermineInfoByPoints(Races.pvp, pvpPoints);
     }
 
     /// <summary>

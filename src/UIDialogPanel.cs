@@ -185,8 +185,7 @@ public class UIDialogPanel : UIBasePanel
             return null;
         }
 
-        UIDialogPanel panel = UITools.AddUIObject<UIDialogPanel>(parent, prefab);
-        return panel;
+        return UITools.AddUIObject<UIDialogPanel>(parent, prefab);
     }
 
     #region implemetation

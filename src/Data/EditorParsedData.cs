@@ -442,8 +442,7 @@ namespace Data
                 var json = GetJsonFromFile(name);
                 if (json == null)
                     return new JObject();
-                var result = JObject.Parse(json);
-                return result;
+                return JObject.Parse(json);
             }
             catch (Exception err)
             {
@@ -477,8 +476,7 @@ namespace Data
         LazyLoader ParseAssetLazy(string name, Action<object> onLoad, Type objectType, params JsonConverter[] converters)
         {
             var reader = new JsonTextReader(new StringReader(GetJsonFromFile(name + "_map")));
-            LazyLoader res = new LazyLoader(name, reader, onLoad, objectType, converters);
-            return res;
+            return new LazyLoader(name, reader, onLoad, objectType, converters);
         }
 
         Dictionary<K, T> ParseAssetAsDictBinary<K, T>(string name, params JsonConverter[] converters)

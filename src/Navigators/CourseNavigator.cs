@@ -198,8 +198,7 @@ namespace Navigators
 
                 float linearTerm = sVelocity.x * D.y*D.y - sVelocity.y * D.x*D.y;
 
-                Vector2 neededVel;
-                neededVel = new Vector2();  
+                Vector2 neededVel = new Vector2();
                 
 
                 neededVel.x = invDSquared*(-sqrtDiscriminant + linearTerm);
