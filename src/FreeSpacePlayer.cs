@@ -994,6 +994,7 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
 
         CancelPatrolObjectsIfPresent();
 
+        // An object that can't be selected is refused before the old target is cleared.
         if (s is FreeSpaceObject fo && !(s is NewFreeSpaceFleet) && !fo.IsSelectable && !bForce)
             return false;
 
@@ -1052,9 +1053,6 @@ public class FreeSpacePlayer : NavigationBase, ISelectable
                 break;
             case FreeSpaceObject o:
                 {
-                    if (!o.IsSelectable && !bForce)
-                        return false;
-
                     UIPlayersInformation.Instance.Target.Type = TargetPhaseType.SPACE_OBJECT;
                     UIPlayersInformation.Instance.Target.UpdateInfoObject(o);
                     type = o.UIArrowType;
