@@ -111,6 +111,10 @@ namespace Items
 		{
 			ItemTypeInfo typeInfo;
 
+			// These codes always sort after everything else; among themselves they follow
+			// TooltipStatsOrder like the rest.
+			static readonly string[] LastCodes = { "itemDurability", "lifeTime", "shieldIgnore", "energyCapacity" };
+
 			public TooltipComparer(ItemTypeInfo typeInfo)
 			{
 				this.typeInfo = typeInfo;
@@ -118,10 +122,8 @@ namespace Items
 
 			public int Compare(ItemStat x, ItemStat y)
 			{
-				// These four codes always sort after everything else; among themselves they
-				// follow TooltipStatsOrder like the rest.
-				bool xLast = x.Code == "itemDurability" || x.Code == "lifeTime" || x.Code == "shieldIgnore" || x.Code == "energyCapacity";
-				bool yLast = y.Code == "itemDurability" || y.Code == "lifeTime" || y.Code == "shieldIgnore" || y.Code == "energyCapacity";
+				bool xLast = System.Array.IndexOf(LastCodes, x.Code) >= 0;
+				bool yLast = System.Array.IndexOf(LastCodes, y.Code) >= 0;
 				if (xLast != yLast)
 				{
 					return xLast ? 1 : -1;
