@@ -99,8 +99,7 @@ public abstract class NetClientBase
     public bool RobustSession;
 
     /// <summary>
-    /// Packet numbers are ushort. Comparisons below add 1 or 10 in int, so they do not wrap at
-    /// 65535.
+    /// Packet numbers are ushort and wrap from 65535 to 0, so the number after 65535 is 0.
     /// </summary>
     private ushort _lastSentAck; //last packet number ack we sent
     private ushort _lastAckedPacketNum; //last packet we don't need to resend
@@ -605,7 +604,7 @@ public abstract class NetClientBase
                     if (packetToSend == null)
                     {
                         //  make protocol only ping
-                        if (DateTime.Now - _lastSentTime > TimeSpan.FromSeconds(30) || _lastSentAck + UeberConnectionMaxNotAckedPacketsCount < _lastRecvPacketNum)
+                        if (DateTime.Now - _lastSentTime > TimeSpan.FromSeconds(30) || (ushort)(_lastRecvPacketNum - _lastSentAck) > UeberConnectionMaxNotAckedPacketsCount)
                         {
                             //  ping packet will not be returned by next call while packet has been sent and hasn't been acked
                             packetToSend = netshared.PingPacket.Instance;
@@ -768,7 +767,7 @@ public abstract class NetClientBase
             {
                 throw new CriticalSessionException(netshared.StringExt.Fmt("wrong packet number received recvNum {0}, _lastRecvPacketNum {1}", new object[] { recvNum, _lastRecvPacketNum }));
             }
-            _lastRecvPacketNum = Math.Max(_lastRecvPacketNum, recvNum);
+            _lastRecvPacketNum = (short)(recvNum - _lastRecvPacketNum) > 0 ? recvNum : _lastRecvPacketNum;
         }
 
         if (ackedNum > _lastAckedPacketNum)
@@ -831,12 +830,12 @@ public abstract class NetClientBase
         if (!netshared.UserPacket.IsRobust((netshared.PacketId)header.PacketId)) return false;
         if (!RobustSession) return false;
 
-        if (header.Num > _lastRecvPacketNum + 1)
+        if ((short)(header.Num - _lastRecvPacketNum) > 1)
         {
             throw new CriticalSessionException(netshared.StringExt.Fmt("wrong packet number received recvNum {0}, _lastRecvPacketNum {1}", new object[] { header.Num, _lastRecvPacketNum }));
         }
 
-        return header.Num != _lastRecvPacketNum + 1;
+        return header.Num != (ushort)(_lastRecvPacketNum + 1);
     }
 
     /// <summary>

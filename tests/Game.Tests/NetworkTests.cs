@@ -446,6 +446,35 @@ namespace Game.Tests.Network
         }
 
         [Fact]
+        public void RobustNumbersGoOnPastTheWrap()
+        {
+            using (var peer = new Peer())
+            {
+                var client = new TestClient(peer.Port);
+                try
+                {
+                    Login(peer, client, LoggedIn(SessionFlags.Robust));
+                    // a long session: the server numbers its packets up to 65535, the client acks them with pings
+                    for (int n = 1; n <= 65535; n += 1000)
+                    {
+                        int end = Math.Min(n + 999, 65535);
+                        for (int k = n; k <= end; k++) peer.Send(new TestPacket(k), num: (ushort)k);
+                        for (int k = n; k <= end; k++) Assert.Equal(k, ((TestPacket)client.WaitPacket()).Num);
+                        while (peer.LastHeader.LastRecvNum + NetClientBase.UeberConnectionMaxNotAckedPacketsCount < end) Assert.Null(peer.Read());
+                    }
+                    // after 65535 the numbers start again from 0
+                    for (int n = 0; n <= 10; n++) peer.Send(new TestPacket(100 + n), num: (ushort)n);
+                    for (int n = 0; n <= 10; n++) Assert.Equal(100 + n, Assert.IsType<TestPacket>(client.WaitPacket()).Num);
+                    Assert.Null(peer.Read());
+                    Assert.Equal((ushort)PacketId.PingPacket, peer.LastHeader.PacketId);
+                    Assert.True(peer.LastHeader.LastRecvNum <= 10);
+                    Assert.True(client.Connected);
+                }
+                finally { client.Shutdown(); }
+            }
+        }
+
+        [Fact]
         public void TooManyUnackedSentPacketsEndTheSession()
         {
             using (var peer = new Peer())
