@@ -747,7 +747,7 @@ public abstract class NetClientBase
     void RemoveAckedPackets()
     {          
         int currentQueueHeadNum = _lastNotAckedPacketNum - _nonAckPackets.Count;
-        int ackedPacketCount = _lastAckedPacketNum - currentQueueHeadNum;
+        int ackedPacketCount = (ushort)(_lastAckedPacketNum - currentQueueHeadNum);
         while (--ackedPacketCount >= 0 && _nonAckPackets.Count > 0)
         {
             _nonAckPackets.Dequeue();
@@ -770,7 +770,7 @@ public abstract class NetClientBase
             _lastRecvPacketNum = (short)(recvNum - _lastRecvPacketNum) > 0 ? recvNum : _lastRecvPacketNum;
         }
 
-        if (ackedNum > _lastAckedPacketNum)
+        if ((short)(ackedNum - _lastAckedPacketNum) > 0)
         {
             _lastAckedPacketNum = ackedNum;
         }
