@@ -245,11 +245,12 @@ public class PvpManager
 			TournamentTable = p.Entries;
 			var thisPlayerEntryPair = p.Entries
 				.Select((e, i) => new rx<int, PvpArenaPlayerRecord>(i, e.PlayerRecord))
-				.FirstOrDefault(ep => ep.PlayerRecord.PlayerId.Equals(Record.PlayerId));
+				.FirstOrDefault(ep => Record != null && ep.PlayerRecord.PlayerId.Equals(Record.PlayerId));
 			if (thisPlayerEntryPair != null)
 			{
 				// The list index is zero-based, so the first entry becomes place 1. The server's
-				// PlayerPlace is used only when the player is not among the listed entries.
+				// PlayerPlace is used only when the player is not among the listed entries, or
+				// when the player's own info has not arrived yet.
 				TournamentPlayerPlace = thisPlayerEntryPair.Index + 1;
 			}
 			else
@@ -272,7 +273,7 @@ public class PvpManager
 			RatingTable = p.Entries;
 			var thisPlayerEntryPair = p.Entries
 				.Select((e, i) => new rx<int, PvpArenaPlayerRecord>(i, e.PlayerRecord))
-				.FirstOrDefault(ep => ep.PlayerRecord.PlayerId.Equals(Record.PlayerId));
+				.FirstOrDefault(ep => Record != null && ep.PlayerRecord.PlayerId.Equals(Record.PlayerId));
 			if (thisPlayerEntryPair != null)
 			{
 				RatingPlayerPlace = thisPlayerEntryPair.Index + 1;
