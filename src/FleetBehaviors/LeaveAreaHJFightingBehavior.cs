@@ -29,7 +29,7 @@ namespace FleetBehaviors
 		/// </summary>
 		protected override List<INavigator> CreateNavigators()
 		{
-			LeaveAreaHJBehaviorStaticInfo leaveAreaHJBehaviorStaticInfo = (LeaveAreaHJBehaviorStaticInfo)this.I;
+			LeaveAreaHJFightingBehaviorStaticInfo leaveAreaHJBehaviorStaticInfo = (LeaveAreaHJFightingBehaviorStaticInfo)this.I;
 			return new List<INavigator>
 			{
 				new ToPointNavigator(this.Fleet, 0, null)
@@ -44,7 +44,7 @@ namespace FleetBehaviors
 			base.Update();
 			// Same one-shot jump as the non-fighting version: StartedWarpingOut and startedWarpOut guard against
 			// starting it twice.
-			if (!Useful.Squeeze(FreeSpaceLevel.S.Borderline, ((LeaveAreaHJBehaviorStaticInfo)this.I).JumpDistanceFromEdge).Contains(this.Fleet.Position) && !this.Fleet.StartedWarpingOut && !this.startedWarpOut)
+			if (!Useful.Squeeze(FreeSpaceLevel.S.Borderline, ((LeaveAreaHJFightingBehaviorStaticInfo)this.I).JumpDistanceFromEdge).Contains(this.Fleet.Position) && !this.Fleet.StartedWarpingOut && !this.startedWarpOut)
 			{
 				this.startedWarpOut = true;
 				this.Fleet.StartedWarpingOut = true;

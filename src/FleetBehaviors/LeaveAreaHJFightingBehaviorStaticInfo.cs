@@ -8,7 +8,7 @@ namespace FleetBehaviors
 {
 	/// <summary>
 	/// This configuration has no parameterless constructor and no JSON key attributes; it creates a
-	/// LeaveAreaHJBehavior.
+	/// LeaveAreaHJFightingBehavior.
 	/// </summary>
 	public class LeaveAreaHJFightingBehaviorStaticInfo : FleetBehaviorStaticInfo
 	{
@@ -25,7 +25,7 @@ namespace FleetBehaviors
 
 		public override FleetBehavior CreateBehavior()
 		{
-			return new LeaveAreaHJBehavior();
+			return new LeaveAreaHJFightingBehavior();
 		}
 	}
 }
