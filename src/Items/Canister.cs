@@ -21,8 +21,11 @@ namespace Items
 	    
 	    public void Use(InventoryBagReference bref)
 	    {
-			// Casting to PlayerContext means an enemy-owned canister throws here; the belt
-			// reference is not decremented.
+			if (bref != null)
+			{
+				--bref.Amount;
+			}
+			// Casting to PlayerContext means an enemy-owned canister throws here.
 			usable.Use();
 			((PlayerContext)Context).RestoreFuel(RestoreAmount);
 

@@ -22,6 +22,10 @@ namespace Items
 
 		public void Use(InventoryBagReference bref)
 		{
+			if (bref != null)
+			{
+				--bref.Amount;
+			}
 			usable.Use();
 			// Effects only apply when the player has a mining ship; otherwise the item is still
 			// consumed with no effect.

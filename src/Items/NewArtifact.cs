@@ -13,6 +13,7 @@ namespace Items {
 		Usable usable;
 		Usable IHasTrait<Usable>.Trait { get { return usable; } }
 		public void Use(BeltInventory.InventoryBagReference bref) {
+			if (bref != null) bref.Amount--;
 			usable.Use();
 			// Buffs are activated through the player context, even when another context owns the
 			// item.
