@@ -1140,14 +1140,13 @@ public class UIComplexImageButton : MonoBehaviour, IDragAndDropController
 			return;
 		}
 
-		// Without StateChangeAnimation the sprites are not swapped at all, so a button with no
-		// clip never shows pushed or disabled images.
+		ForEachSprite(Contents, this.updateSprites);
+
+		// Without StateChangeAnimation the sprites are swapped at once and nothing is animated.
 		if(StateChangeAnimation == null)
 		{
 			return;
 		}
-
-		ForEachSprite(Contents, this.updateSprites);
 
 		// Register animation parameters
 		int newState = GetCurStateIndex();
