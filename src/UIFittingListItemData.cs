@@ -20,15 +20,16 @@ public class UIFittingListItemData : UIVirtualListItemData
     }
     set
     {
-      // Assigning null redraws the entry that was highlighted before; assigning an entry redraws
-      // only that entry.
+      // The entry that was highlighted before is redrawn first, then the new one.
       if (UIFittingListItemData.highlightedItem == value)
         return;
-      UIFittingListItemData fittingListItemData = value != null ? value : UIFittingListItemData.highlightedItem;
+      UIFittingListItemData fittingListItemData = UIFittingListItemData.highlightedItem;
       UIFittingListItemData.highlightedItem = value;
-      if (fittingListItemData == null)
+      if (fittingListItemData != null)
+        fittingListItemData.updateBackground();
+      if (value == null)
         return;
-      fittingListItemData.updateBackground();
+      value.updateBackground();
     }
   }
 
