@@ -727,8 +727,7 @@ public static class WindowManager
     }
 
     /// <summary>
-    /// ToArray lists the stack from top to bottom, so index Length-2 is the second entry from the
-    /// bottom, not the one just below the top. With three windows A&lt;B&lt;C it returns B.
+    /// ToArray lists the stack from top to bottom, so index 1 is the window just below the top.
     /// </summary>
     public static Type PreviousWindowType
     {
@@ -737,7 +736,7 @@ public static class WindowManager
             if(windowStack.Count > 1)
             {
                 WindowData[] items = windowStack.ToArray();
-                WindowData data = items[items.Length - 2];
+                WindowData data = items[1];
                 if(data!=null)
                     return data.windowType;
             }
