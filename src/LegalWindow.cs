@@ -126,12 +126,14 @@ public class LegalWindow : MonoBehaviour
             }
 
             // The minus one drops the character just before the marker or before the end of the
-            // text, which is assumed to be a line break.
-            string block = text.Substring(posFrom, from - posFrom - 1);
+            // text, which is assumed to be a line break. A text that starts with the marker has
+            // no part before it.
+            string block = text.Substring(posFrom, Math.Max(from - posFrom - 1, 0));
             
             if (posFrom == 0)
             {
-                addTextItems(block, false);
+                if (from > 0)
+                    addTextItems(block, false);
             }
             else
             {
