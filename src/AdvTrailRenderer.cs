@@ -138,15 +138,13 @@ public class AdvTrailRenderer : MonoBehaviour
 		if (!_isVisible) {	//force update half of invisible frames to hide transition for time-based sample-and-hold
 			_needUpdatePoints = !_needUpdatePoints;
 		}
-		if (_needUpdatePoints) {
-			_lastDt = 0f;
-		}
-		// Reset happens before the add, so after a skipped frame _lastDt holds the time of both
-		// frames.
+		// The reset comes after the points have aged, so after a skipped frame _lastDt holds the
+		// time of both frames.
 		_lastDt += SpaceTime.deltaTime;
 		if (!_needUpdatePoints) return;
 		
 		_UpdateEmitters();
+		_lastDt = 0f;
 		
 		if (_isVisible) {
 			_UpdateGeometry();
