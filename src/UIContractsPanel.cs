@@ -28,7 +28,8 @@ public class UIContractsPanel : UIVisiblePanel
 
     /// <summary>
     /// From the galaxy view, the same handler is queued to run again after the return transition
-    /// ends. In the trading window, the window is closed.
+    /// ends. In the trading window, the window is closed first. The contracts window then opens on
+    /// its messages.
     /// </summary>
     void onContractsButtonClick(UIComplexImageButton button)
     {
@@ -40,10 +41,13 @@ public class UIContractsPanel : UIVisiblePanel
                 onContractsButtonClick(button);  
             };
             FreeSpaceLevel.S.ReturnFromGalaxy();
+            return;
         }else if (WindowManager.IsOnTop<TradingWindow>())
         {
             TradingWindow.RemoveFromScene();
         }
+        ContractsController.RequestedMode = ContractsController.Modes.MESSAGES;
+        UITransitionManager.Instance.StartTransition<ContractsController>(true);
     }
 
 
