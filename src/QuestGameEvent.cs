@@ -137,8 +137,8 @@ public class QuestGameEvent : GameEvent
 				
 				int ord = 0;
 				
-				// Ordering value: 0 for chronicle or main quests, -1 for quests with no chronicle,
-				// otherwise left at 0.
+				// Position in the quest list: the top (0) for chronicle or main quests, the end (-1)
+				// for quests with no chronicle, otherwise the top.
 				if (this.I.IsChronicleQuest || this.I.IsMainQuest)
 					ord = 0;
 				else if (this.I.ChronicleID == null)
@@ -161,6 +161,7 @@ public class QuestGameEvent : GameEvent
 					IconSpriteName = this.I.QuestNPC.Icon,
 					State = state
 				};
+				UIQuests.QuestsList.Insert(data, ord, !isAfterLoad);
 			}).Run());
 
 			break;
@@ -286,6 +287,7 @@ public class QuestGameEvent : GameEvent
 		                    .WaitOne(EventsManager.S.WindowsLock, EventsManager.S.CanQuestsListBeUpdated)
 		                    .Do(delegate() {
 			EventsManager.S.WindowsLock.Release();
+			UIQuests.QuestsList.Remove(UIQuests.QuestsList.GetItem(this), true);
 		}).Run());
 	}
 
