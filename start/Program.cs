@@ -68,9 +68,15 @@ public static partial class Program
         var go = step[1] == "tap" && !atPoint ? GameObject.Find(step[2]) : null;
         var there = atPoint ? Clear(ScreenPoint(step[2])) : step[1] == "tap" ? OnScreen(go) : Find(step[2]) != null;
         var late = frame - at - int.Parse(range[1]);
-        // Empty space not found by M is not tapped (the tap would select what lies there).
+        // Empty space not found by M is not tapped (the tap would select what lies there): the player taps beside it
+        // (see Beside), and where there is no such point, not at all.
         if (atPoint && !there && late >= 0)
-            step[1] = "finds no empty space at";
+        {
+            Debug.Log("player: finds no empty space at " + step[2]);
+            step[2] = Beside(ScreenPoint(step[2]));
+            if (step[2] == null)
+                step[1] = "finds no empty space beside it";
+        }
         if (there || late < 0 || go == null)
             return there || late >= 0;
         // An object that the camera has not shown by M is sought, as a player follows its arrow: each second the ship
@@ -104,6 +110,18 @@ public static partial class Program
     {
         return FreeSpaceLevel.S == null || FreeSpaceLevel.S.AllFreeSpaceObjects.Where(a => a.IsVisible).Select(a => FromMiddle(a.gameObject)).All(a => a.z <= 0
             || Mathf.Abs(a.x + 0.5f - at.x / Screen.width) > 0.1f || Mathf.Abs(a.y + 0.5f - at.y / Screen.height) > 0.1f);
+    }
+
+    // Beside a point that an object keeps: the nearest point of the screen (a fiftieth of it apart, a fifth of it away
+    // at most) that is empty space and shows a spot within the level's borders, where a tap flies the ship as in
+    // FreeSpacePlayer.Tap; null where there is none.
+    static string Beside(Vector2 at)
+    {
+        var points = from x in Enumerable.Range(-10, 21) from y in Enumerable.Range(-10, 21) orderby x * x + y * y
+                     select at + new Vector2(x * Screen.width / 50f, y * Screen.height / 50f);
+        var plane = new Plane(new Vector3(0, 1, 0), new Vector3(0, FreeSpacePlayer.PositionY, 0));
+        return points.Where(a => Clear(a) && FreeSpaceLevel.S.Borderline.Contains(Useful.RayPlaneIntersection(plane, ActionScreenCamera.S.camera.ScreenPointToRay(a)).ToGamePlane()))
+            .Select(a => a.x.ToString(CultureInfo.InvariantCulture) + "," + a.y.ToString(CultureInfo.InvariantCulture)).FirstOrDefault();
     }
 
     // A point of the screen given as "X,Y" in pixels.

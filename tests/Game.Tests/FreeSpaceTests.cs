@@ -32,7 +32,7 @@ namespace Game.Tests.FreeSpace
             args.AddRange(ChoosePlayer);
             args.AddRange(CloseOffer);
             // The objects lie about the drifting ship where the level placed them at random: three points of the screen
-            // are tapped in turn, each once it is empty space, and the last flight has the time to end.
+            // are tapped in turn, each once it is empty space (or beside it where an object stays), and the last flight has the time to end.
             args.AddRange(new[] { "+45-60:tap:512,440", "+10-30:tap:430,360", "+10-30:tap:600,330", "+240:tap:FreeSpaceStaticObject - Station", "+20:tap:FreeSpaceStaticObject - Station" });
             var log = StartRun.Run(StartRun.NewFolder(), args.ToArray());
             var loaded = log.Substring(log.IndexOf("FreeSpaceLevel loaded in"));
