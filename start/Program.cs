@@ -81,14 +81,22 @@ public static partial class Program
             return there || late >= 0;
         // An object that the camera has not shown by M is sought, as a player follows its arrow: each second the ship
         // is steered by a tap in its direction, a quarter of the screen from the middle (clear of the object), until the
-        // camera shows it.
+        // camera shows it. A tap there that an object keeps (it would select the object) is made beside it (see Beside).
         if (late % 30 == 0)
         {
             var point = FromMiddle(go);
             var toward = new Vector2(point.x, point.y) * Mathf.Sign(point.z);
             toward *= 0.25f / Mathf.Max(Mathf.Abs(toward.x), Mathf.Abs(toward.y), 0.25f);
+            var seek = new Vector2((toward.x + 0.5f) * Screen.width, (toward.y + 0.5f) * Screen.height);
             Debug.Log("player: seeks " + step[2]);
-            EngineHost.Tap(new Vector2((toward.x + 0.5f) * Screen.width, (toward.y + 0.5f) * Screen.height));
+            if (!Clear(seek))
+            {
+                var beside = Beside(seek);
+                if (beside == null)
+                    return false;
+                seek = ScreenPoint(beside);
+            }
+            EngineHost.Tap(seek);
         }
         return false;
     }

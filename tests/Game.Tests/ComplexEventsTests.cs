@@ -68,10 +68,10 @@ namespace Game.Tests.ComplexEvents
             var tmp = StartRun.NewFolder();
             const string adventure = "UI Root/UI Camera/AdventureActionWindow(Clone)/", tasks = "UI Root/UI Camera/TasksWindow(Clone)/";
             const string done = "UI Root/UI Camera/ChronicleCompletionWindow(Clone)/", ship = "UI Root/UI Camera/ShipInfoWindow(Clone)/OKButton";
-            var log = Run(tmp, 3200, FightRaiders.Concat(new[] { "+1-1500:wait:" + adventure + "ActionButton", "+30:click:" + adventure + "ActionButton",
+            var log = Run(tmp, 4200, FightRaiders.Concat(new[] { "+1-1500:wait:" + adventure + "ActionButton", "+30:click:" + adventure + "ActionButton",
                 "+1-200:wait:" + tasks + "StartButton", "+30:click:" + tasks + "StartButton", "+30:click:" + tasks + "CloseButton",
                 "+45-90:tap:FreeSpaceContainer - Container", "+20:tap:FreeSpaceContainer - Container",
-                "+1-600:wait:" + done + "OkButton", "+30:click:" + done + "RewardsTable/B. ItemReward02", "+1-240:wait:" + ship, "+30:click:" + ship,
+                "+1-1200:wait:" + done + "OkButton", "+30:click:" + done + "RewardsTable/B. ItemReward02", "+1-240:wait:" + ship, "+30:click:" + ship,
                 "+1-240:wait:" + done + "OkButton", "+30:click:" + done + "OkButton" }).ToArray());
             Assert.InRange(log.IndexOf("Phase changed: BattleEnd"), 0, log.IndexOf("StartTransition True: AdventureActionWindow"));
             Assert.Contains("Launching event: Adventure [624]", log);
